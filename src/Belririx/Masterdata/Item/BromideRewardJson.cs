@@ -1,0 +1,13 @@
+namespace Belririx.Masterdata.Item {
+    /// <summary>
+    /// Raw bromide reward row; its fields map one-to-one to the JSON keys.
+    /// </summary>
+    class BromideRewardJson {
+        public int id;
+        public int max_act;
+        public int act_reduce_time;
+        public int max_gokigen_point;
+        public int max_cost;
+        public int lover_up;
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using UnityEngine;
+using Belririx.Api;
+using UnityEngine.SceneManagement;
+using Belririx.Masterdata.Scenario;
+using Belririx.NewMasterdata;
+using Belririx.Masterdata.Combat;
+using MyUtility;
+using DG;
+using Belririx.Masterdata.Character;
+using Belririx.Masterdata.Weapon;
+
+public class Loading_Daydra : LoadingBase {
+
+    /// <summary>
+    /// Not read by the code shown here.
+    /// </summary>
+    public Transform TypeF; 
+
+    public T GetSceneBehaviour<T>()
+    {
+        return GameObject.Find("SceneBehaviour").GetComponent<T>();
+    }
+
+    public void PlayBgm(string tagname)
+    {
+        // Unlike Loading_TypeStart, false is passed as the second argument.
+        GetSceneBehaviour<BaseScene>().PlayBgm(tagname, false);
+    }
+
+    protected override void Setup(Action onEnd)
+    {
+		onEnd();
+    }
+}
