@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using CommonExtension.List;
-using CommonExtension.Dictionary;
 namespace Entity
 {
 	public class ArrivalMark

@@ -8,7 +8,7 @@ namespace Entity
     /// </summary>
     public class AuthOperate
     {
-        public Api.Models.Session.Auth auth = new Api.Models.Session.Auth();
+        public Auth auth = new Auth();
         public string accessToken = string.Empty; /* Api.Models.Session.Accessでシリアライズすると、ContratResolverの定義によってはシリアライズできない時がある */
 
         public AuthOperate()

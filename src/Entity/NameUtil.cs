@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BranoTo;
 using Util;
+using String = System.String;
 using Belririx.Masterdata.Character;
 using UnityEngine;
 using System;

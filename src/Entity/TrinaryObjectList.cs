@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Belririx.Api.Models;
 using Belririx.Api.Models.Trinary;
 using Belririx.Api.Models.Clan;
-using Belririx.Api.Models.Status;
 using System.Linq;
 
 namespace Entity {

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
-using Belririx.Util;
+using Util;
 
 namespace Belririx.Masterdata.Clan
 {

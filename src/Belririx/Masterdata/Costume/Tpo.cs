@@ -3,7 +3,8 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Belririx.Util;
+using Util;
+using String = System.String;
 
 namespace Belririx.Masterdata.Costume
 {

@@ -1,6 +1,9 @@
+using Json = LitJson.JsonMapper;
+
 namespace Belririx.Masterdata.Item {
     /// <summary>
     /// Raw bromide reward row; its fields map one-to-one to the JSON keys.
+    /// Field names must match the JSON keys exactly, because LitJson maps them by name.
     /// </summary>
     class BromideRewardJson {
         public int id;

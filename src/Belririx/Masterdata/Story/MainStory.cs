@@ -1,8 +1,16 @@
+using System;
+using LitJson;
+using Util;
+using Belririx.Masterdata.Reward;
 using System.Linq;
 
 namespace Belririx.Masterdata.Story
 {
     // ストーリー(魔神語り)
+	/// <summary>
+	/// Read-only wrapper over one row of story JSON; the same row shape also backs the event quest,
+	/// episode and special battle tables.
+	/// </summary>
     public class MainStory
     {
         /// <summary>
@@ -203,5 +211,55 @@ namespace Belririx.Masterdata.Story
             // The JSON round-trip gives the clone its own row object.
             return new MainStory(LitJson.JsonMapper.ToObject<MainStoryJson>(LitJson.JsonMapper.ToJson(json)));
         }
+    
+		static MainStory[] staticArrayEventQuest;
+
+		static void LoadEventQuest() {
+			if (staticArrayEventQuest != null) return;
+			string text = DownloadResource.Instance.LoadAllText("Belririx/Masterdata/Story/EventQuest");
+			var json_array = JsonMapper.ToObject<MainStoryJson[]>(text);
+			staticArrayEventQuest = json_array.Select(x => { return new MainStory(x); }).ToArray();
+			staticDictEventQuest = staticArrayEventQuest.ToDictionary(x => { return x.Id.Get(); });
+		}
+
+		static MainStory[] staticArrayEpisode;
+
+		static void LoadEpisode() {
+			if (staticArrayEpisode != null) return;
+			string text = DownloadResource.Instance.LoadAllText("Belririx/Masterdata/Story/Episode");
+			var json_array = JsonMapper.ToObject<MainStoryJson[]>(text);
+			// Episode and special tables get no dictionary, so they can only be scanned through
+			// their All methods.
+			staticArrayEpisode = json_array.Select(x => { return new MainStory(x); }).ToArray();
+		}
+
+		static MainStory[] staticArraySpecial;
+
+		static void LoadSpecial() {
+			if (staticArraySpecial != null) return;
+			string text = DownloadResource.Instance.LoadAllText("Belririx/Masterdata/Story/Special");
+			var json_array = JsonMapper.ToObject<MainStoryJson[]>(text);
+			staticArraySpecial = json_array.Select(x => { return new MainStory(x); }).ToArray();
+		}
+
+		static System.Collections.Generic.Dictionary<int, MainStory> staticDictEventQuest;
+
+		public static MainStory GetEventQuest(TaggedInt32<MainStoryTag> id) { LoadEventQuest(); return staticDictEventQuest[id.Get()]; }
+		public static MainStory[] AllEventQuest() { LoadEventQuest(); return staticArrayEventQuest; }
+		public static MainStory[] AllEpisodeStory() { LoadEpisode(); return staticArrayEpisode; }
+		public static MainStory[] AllSpecialBattle() { LoadSpecial(); return staticArraySpecial; }
+
+		/// <summary>
+		/// Visits main story, event quest, episode and special rows in that order, loading each
+		/// table on first use.
+		/// </summary>
+		static public void EnumAll(Action<StoryType, MainStory> act)
+		{
+			foreach (var i in All()) act(StoryType.StoryType, i);
+			foreach (var i in AllEventQuest()) act(StoryType.QuestType, i);
+			foreach (var i in AllEpisodeStory()) act(StoryType.EpisodeType, i);
+			// Special battle rows are reported with the same StoryType as main story rows.
+			foreach (var i in AllSpecialBattle()) act(StoryType.StoryType, i);
+		}
     }
 }

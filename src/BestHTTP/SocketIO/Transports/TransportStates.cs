@@ -1,4 +1,3 @@
-using BestHTTP.SocketIO.Events;
 
 namespace BestHTTP.SocketIO.Transports
 {

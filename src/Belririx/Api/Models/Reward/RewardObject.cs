@@ -11,6 +11,8 @@ using Belririx.Masterdata.Costume;
 using Belririx.Masterdata.Candy;
 
 using LitJson;
+using EquipmentJson = Belririx.Api.Models.Equipment.EquipmentJson;
+using ClanJson = Belririx.Api.Models.Clan.ClanJson;
 
 namespace Belririx.Api.Models.Reward
 {

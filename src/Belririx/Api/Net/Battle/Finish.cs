@@ -5,7 +5,6 @@ using System.Linq;
 using Util;
 using BestHTTP;
 using LitJson;
-using Belririx.Collections;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Battle;
 using Belririx.Api.Models.Reward;

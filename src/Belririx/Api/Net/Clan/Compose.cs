@@ -8,6 +8,7 @@ using Belririx.Api.Models.Equipment;
 using Belririx.Masterdata.Clan;
 using LitJson;
 using Util;
+using ClanJson = Belririx.Api.Models.Clan.ClanJson;
 
 namespace Belririx.Api.Net.Clan {
 	/// <summary>

@@ -8,6 +8,7 @@ using Belririx.Api.Models.Player;
 using Belririx.Api.Models.Clan;
 using Belririx.Api.Models.Equipment;
 using Belririx.Masterdata.Clan;
+using ClanJson = Belririx.Api.Models.Clan.ClanJson;
 
 namespace Belririx.Api.Net.Equipment
 {

@@ -2,9 +2,6 @@ using System.Linq;
 using System.Text;
 using Api.Net;
 using Belririx.Api.Models;
-using Belririx.Api.Models.Account;
-using Belririx.Api.Models.Events;
-using Belririx.Api.Models.Emblem;
 using Belririx.Api.Models.Item;
 using Belririx.Api.Models.Friend;
 

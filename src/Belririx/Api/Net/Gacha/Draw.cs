@@ -13,6 +13,8 @@ using Belririx.Api.Models.Item;
 using Belririx.Api.Models.Clan;
 using Belririx.Api.Models.Gacha;
 using Belririx.Masterdata.Gacha;
+using ItemJson = Belririx.Api.Models.Item.ItemJson;
+using GachaTicketJson = Belririx.Api.Models.Item.GachaTicketJson;
 using Belririx.Api.Models.Player;
 using Belririx.Api.Models.Equipment;
 

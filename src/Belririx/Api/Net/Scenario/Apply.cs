@@ -2,19 +2,12 @@
 using System.Linq;
 using LitJson;
 using BestHTTP;
-using Belririx.Api.Models.Asset;
-using Belririx.Api.Models.Auth;
 using Belririx.Api.Models.Candy;
 using Belririx.Api.Models.Character;
-using Belririx.Api.Models.Contact;
 using Belririx.Api.Models.Costume;
 using Belririx.Api.Models.Item;
-using Belririx.Api.Models.Present;
-using Belririx.Api.Models.Profile;
-using Belririx.Api.Models.Purchase;
 using Belririx.Api.Models.Reward;
 using Belririx.Api.Models.Scenario;
-using Belririx.Api.Models.Terms;
 using Belririx.Masterdata.Scenario;
 
 namespace Belririx.Api.Net.Scenario

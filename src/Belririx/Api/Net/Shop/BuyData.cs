@@ -1,7 +1,6 @@
 using LitJson;
 using Belririx.Api;
 using Belririx;
-using Util.App;
 
 namespace Belririx.Api.Net.Shop
 {

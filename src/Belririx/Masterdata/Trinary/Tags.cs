@@ -1,0 +1,5 @@
+namespace Belririx.Masterdata.Trinary
+{
+	// Id tags of the tables in this folder: they keep TaggedInt32 ids of different tables apart.
+	public class TrinaryTag { }
+}

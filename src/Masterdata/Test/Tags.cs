@@ -1,0 +1,6 @@
+namespace Masterdata.Test
+{
+	// Id tags of the tables in this folder: they keep TaggedInt32 ids of different tables apart.
+	public class TestRelationTag { }
+	public class TestTag { }
+}
