@@ -119,7 +119,12 @@ namespace UnityEngine
         T Get<T>(string n, T d) => props.TryGetValue(n, out var v) && v is T t ? t : d;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => Get("_MainTex_ST", Vector2.zero); set => props["_MainTex_ST"] = value; }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public void SetTextureOffset(string n, Vector2 v) => props[n + "_Offset"] = v;
+        public Vector2 GetTextureOffset(string n) => Get(n + "_Offset", Vector2.zero);
+        public void SetTextureScale(string n, Vector2 v) => props[n + "_Scale"] = v;
+        public Vector2 GetTextureScale(string n) => Get(n + "_Scale", Vector2.one);
         public bool HasProperty(string n) => true;
         public void SetFloat(string n, float v) => props[n] = v;
         public float GetFloat(string n) => Get(n, 0f);
@@ -154,7 +159,7 @@ namespace UnityEngine
         public bool SetData(float[] data, int offset) => true;
     }
 
-    public class Mesh : Object { public Vector3[] vertices { get; set; } = new Vector3[0]; public int[] triangles { get; set; } = new int[0]; public Color[] colors { get; set; } = new Color[0]; public Bounds bounds { get; set; } }
+    public class Mesh : Object { public void RecalculateNormals() { } public void RecalculateBounds() { } public Vector2[] uv { get; set; } = new Vector2[0]; public Vector3[] vertices { get; set; } = new Vector3[0]; public int[] triangles { get; set; } = new int[0]; public Color[] colors { get; set; } = new Color[0]; public Bounds bounds { get; set; } }
     public class AnimationClip : Object { public float length { get; set; } public bool legacy { get; set; } public WrapMode wrapMode { get; set; } public float frameRate { get; set; } = 30; }
     public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips => new AnimationClip[0]; }
     public class AnimatorOverrideController : RuntimeAnimatorController

@@ -86,7 +86,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        readonly Dictionary<string, object> parameters_ = new Dictionary<string, object>();
         readonly Dictionary<int, string> layerState = new Dictionary<int, string>();
         readonly Dictionary<int, float> layerStart = new Dictionary<int, float>(), layerWeight = new Dictionary<int, float>();
         readonly List<StateMachineBehaviour> smbs = new List<StateMachineBehaviour>();
@@ -99,27 +99,29 @@ namespace UnityEngine
         public int layerCount => 1;
         public bool isInitialized => true;
         public bool hasBoundPlayables => false;
+        /// <summary>The parameters the game has set so far (no controller is read).</summary>
+        public AnimatorControllerParameter[] parameters => this.parameters_.Select(kv => new AnimatorControllerParameter { name = kv.Key, type = kv.Value is float ? AnimatorControllerParameterType.Float : kv.Value is int ? AnimatorControllerParameterType.Int : AnimatorControllerParameterType.Bool }).ToArray();
         public static int StringToHash(string name) { unchecked { int h = 23; foreach (var c in name) h = h * 31 + c; return h; } }
-        T Get<T>(string n) => parameters.TryGetValue(n, out var v) && v is T t ? t : default;
-        public void SetTrigger(string n) => parameters[n] = true;
+        T Get<T>(string n) => parameters_.TryGetValue(n, out var v) && v is T t ? t : default;
+        public void SetTrigger(string n) => parameters_[n] = true;
         public void SetTrigger(int id) => SetTrigger(id.ToString());
-        public void ResetTrigger(string n) => parameters.Remove(n);
+        public void ResetTrigger(string n) => parameters_.Remove(n);
         public void ResetTrigger(int id) => ResetTrigger(id.ToString());
-        public void SetBool(string n, bool v) => parameters[n] = v;
+        public void SetBool(string n, bool v) => parameters_[n] = v;
         public void SetBool(int id, bool v) => SetBool(id.ToString(), v);
         public bool GetBool(string n) => Get<bool>(n);
         public bool GetBool(int id) => GetBool(id.ToString());
-        public void SetInteger(string n, int v) => parameters[n] = v;
+        public void SetInteger(string n, int v) => parameters_[n] = v;
         public void SetInteger(int id, int v) => SetInteger(id.ToString(), v);
         public int GetInteger(string n) => Get<int>(n);
         public int GetInteger(int id) => GetInteger(id.ToString());
-        public void SetFloat(string n, float v) => parameters[n] = v;
+        public void SetFloat(string n, float v) => parameters_[n] = v;
         public void SetFloat(string n, float v, float dampTime, float deltaTime) => SetFloat(n, v);
         public void SetFloat(int id, float v) => SetFloat(id.ToString(), v);
         public float GetFloat(string n) => Get<float>(n);
         public float GetFloat(int id) => GetFloat(id.ToString());
         /// <summary>Test hook: whether a trigger is set and not yet reset.</summary>
-        public bool IsTriggerSet(string n) => parameters.TryGetValue(n, out var v) && v is bool b && b;
+        public bool IsTriggerSet(string n) => parameters_.TryGetValue(n, out var v) && v is bool b && b;
         public void Play(string state, int layer = -1, float normalizedTime = 0)
         {
             var l = Math.Max(layer, 0);
@@ -138,7 +140,7 @@ namespace UnityEngine
         public bool HasState(int layer, int stateId) => true;
         public void SetLayerWeight(int layer, float w) => layerWeight[layer] = w;
         public float GetLayerWeight(int layer) => layerWeight.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
-        public void Rebind() { parameters.Clear(); layerState.Clear(); layerStart.Clear(); }
+        public void Rebind() { parameters_.Clear(); layerState.Clear(); layerStart.Clear(); }
         public void Update(float deltaTime) { }
         public void StopPlayback() { }
         public T GetBehaviour<T>() where T : StateMachineBehaviour
@@ -291,6 +293,8 @@ namespace UnityEngine
     public class ParticleSystemRenderer : Renderer { public Mesh mesh { get; set; } }
     public class MeshFilter : Component { public Mesh mesh { get; set; } = new Mesh(); public Mesh sharedMesh { get => mesh; set => mesh = value; } }
     public enum LightType { Spot, Directional, Point }
+    public enum TextAlignment { Left, Center, Right }
+    public class TextMesh : Component { public string text = ""; public Color color = Color.white; public int fontSize; public float characterSize = 1, lineSpacing = 1; public Font font; public FontStyle fontStyle; public TextAnchor anchor; public TextAlignment alignment; public bool richText = true; }
     public class Light : Behaviour { public Color color = Color.white; public float intensity = 1, range = 10; public LightType type = LightType.Directional; }
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }

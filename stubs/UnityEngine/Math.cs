@@ -218,6 +218,7 @@ namespace UnityEngine
         public float this[int i] { get => i == 0 ? r : i == 1 ? g : i == 2 ? b : a; set { if (i == 0) r = value; else if (i == 1) g = value; else if (i == 2) b = value; else a = value; } }
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
         public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
+        public static Color HSVToRGB(float h, float s, float v, bool hdr) => HSVToRGB(h, s, v);
         public static Color HSVToRGB(float h, float s, float v)
         {
             if (s == 0) return new Color(v, v, v);
