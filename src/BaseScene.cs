@@ -13,7 +13,6 @@ using BranoTo;
 using Belririx;
 using Belririx.Masterdata.Scenario;
 using Belririx.Api.Net.Home;
-using Belririx.Effect;
 
 public abstract class BaseScene : MonoBehaviour {
     public static string ApiVersionFirstRelease = "20170331000001";

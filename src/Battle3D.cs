@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Entity;
 using belririx;
-using belririx.Master;
 using Belririx;
 using Belririx.Masterdata.Clan;
 using Belririx.Masterdata.Battle;

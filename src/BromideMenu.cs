@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using SBaseLib;
 using System.Linq;
 using System.Collections.Generic;
 

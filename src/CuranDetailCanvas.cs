@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Belririx.Api.Models.Clan;
-using Belririx.Tool.Common;
 
 public class CuranDetailCanvas : MonoBehaviour
 {

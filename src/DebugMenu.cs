@@ -4,14 +4,10 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using Belririx;
-using Belririx.Api.LocalSave;
 using Entity;
 using System.Linq;
-using Belririx.Api.Net.Clan.List;
+using static Belririx.Api.Net.Clan.List;
 using Belririx.Api.Net.Player;
-using Belririx.Api.Net.Player.Operation;
-using Belririx.Api.Mock.Net.Clan;
-using Belririx.Api.Master;
 using Belririx.Api.Models.Clan;
 
 /// <summary>

@@ -6,8 +6,6 @@ using Belririx.Masterdata.Clan;
 using Util;
 
 using Belririx.Masterdata.Character;
-using Belririx.Masterdata.CharacterSkill;
-using Belririx.MasterSkill;
 
 /// <summary>
 /// Loads and plays the single or ten-draw cut-in prefab for the character chosen by trinaryIndex,

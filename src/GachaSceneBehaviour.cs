@@ -6,16 +6,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using BxUtil;
 using BranoTo;
-using BxSaveData;
 using Entity;
 using MiniJSON;
-using BxEffectEngine;
 using Belririx;
 using Util;
 using CharacterListWindowNamespace;
-using Gatyacon;
 
 /// <summary>
 /// Gacha scene controller that handles dialogs, info pages, the card limit check and main-menu

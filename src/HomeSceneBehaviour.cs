@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Entity;
-using valmevel.UITemplates;
 
 using Belririx;
 using Belririx.Api;
@@ -20,23 +19,17 @@ using Belririx.Api.Net;
 using Belririx.Api.Models;
 using Belririx.Api.Models.Mission;
 using Belririx.Api.Net.Home;
-using Belririx.Api.Net.Mail.List;
-using Belririx.Api.Net.Mail.Index;
-using Belririx.Api.Net.Mail.Batch;
-using Belririx.Api.Net.Mission.List;
+using static Belririx.Api.Net.Mail.List;
+using static Belririx.Api.Net.Mission.List;
 using Belririx.Masterdata;
-using Belririx.Masterdata.Chapter;
 using Belririx.Masterdata.Gacha;
 using Belririx.Masterdata.Scenario;
-using Belririx.Masterdata.Mail;
 using Belririx.Masterdata.Story;
-using Belririx.Api.Net.GokigenPoint;
 
 using BranoTo;
 
 using Util.Extension;
 using InApp;
-using pellario.templates;
 
 using Assets.Scene.Home;
 

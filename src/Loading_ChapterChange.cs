@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Belririx.Api.Models;
 using Belririx.Api.Models.Player;
-using Belririx.Api.Models.Field;
 
 public class Loading_ChapterChange : LoadingBase
 {

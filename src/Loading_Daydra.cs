@@ -3,12 +3,8 @@ using UnityEngine;
 using Belririx.Api;
 using UnityEngine.SceneManagement;
 using Belririx.Masterdata.Scenario;
-using Belririx.NewMasterdata;
-using Belririx.Masterdata.Combat;
 using MyUtility;
-using DG;
 using Belririx.Masterdata.Character;
-using Belririx.Masterdata.Weapon;
 
 public class Loading_Daydra : LoadingBase {
 

@@ -9,8 +9,6 @@ using Belririx.Masterdata.Scenario;
 using MyUtility;
 using Belririx.Masterdata.Battle;
 using Belririx;
-using EventEvaluator;
-using DG;
 
 
 

@@ -14,7 +14,6 @@ using MasterdataItem = Belririx.Masterdata.Item;
 using Belririx.Masterdata.Mission;
 using Belririx.Api.Models.Character;
 
-using Message = Belririx.PushMessage.PushMessage;
 using Belririx.Masterdata.Reward;
 using MasterClan = Belririx.Masterdata.Clan;
 

@@ -1,7 +1,6 @@
 using Belririx;
 using UnityEngine;
 using Api = Belririx.Api.Net;
-using Sound = Belririx.BaseSound;
 
 /// <summary>
 /// Opens the mission window prefab and closes it when the window reports closing.

@@ -11,7 +11,6 @@ using Belririx.Masterdata.Candy;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Item;
 
-using AppConst = Belririx.Masterdata.AppConst;
 /// <summary>
 /// アプリケーションデータ
 /// </summary>

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Util;
-using Belririx.Net.Models;
 using Belririx.Api.Models;
 using dgw = DebugWindow;
 using Masterdata = Belririx.Masterdata;
@@ -10,7 +9,6 @@ using Belririx.Masterdata;
 using Belririx.Masterdata.Scenario;
 using GS = GameServiceClient; 
 using Net = Belririx.Api.Net;
-using Belririx.Api.Net.Common;
 using UnityEngine.UI;
 /// <summary>
 /// Idle screen: it runs at 3 frames per second, and a touch anywhere returns to the Home scene.

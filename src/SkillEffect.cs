@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using belririx;
-using Belririx.FlavorText;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Clan;
-using GarravikUI;
 using UnityEngine;
 using UnityEngine.UI;
 

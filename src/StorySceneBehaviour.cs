@@ -3,8 +3,6 @@ using UnityEngine;
 using Belririx;
 
 using KNet = Belririx.Api.Net;
-using Net = Belririx.Net;
-using Belririx.ContentDownload;
 
 using Masterdata = Belririx.Masterdata;
 
@@ -14,7 +12,6 @@ using Belririx.Api.Models;
 using Belririx.Masterdata;
 using Belririx.Masterdata.Scenario;
 using dgw = DebugWindow;
-using LTTapGame;
 
 public class StorySceneBehaviour : BaseScene
 {

@@ -3,7 +3,7 @@ using Entity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI.Window;
+using static UI.Window;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonWindow;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Belririx.Api.Models.Clan;
-using Belririx.Api.Master;
-using Belririx.Api.Mock.Net.Clan;
 
 namespace Belririx
 {

@@ -1,5 +1,4 @@
 using Api.Net.Time;
-using Booth.Models;
 using Entity;
 using Belririx.Api.Models.Mail;
 using Belririx.Api.Models.Mission;
@@ -8,8 +7,6 @@ using Belririx.Api.Models.Story;
 using Belririx.Masterdata;
 using Belririx.Masterdata.Gacha;
 using Belririx.Masterdata.Shop;
-using MasterData;
-using MasterDataTable;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System;
 using Belririx.Api.Models.Reward;
 using Belririx.Masterdata.Clan;
-using Belririx.Masterdata.Clan_background;
 using Belririx.Masterdata;
 using Belririx.Api.Models.Character;
 

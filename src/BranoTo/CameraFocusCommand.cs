@@ -2,7 +2,6 @@ using UnityEngine;
 using Util.Extension;
 using System;
 using System.Collections.Generic;
-using BS.Dict;
 using String = Util.String;
 
 namespace BranoTo

@@ -18,8 +18,6 @@ using Belririx.Api.Net.Clan;
 using Belririx.Api.Net.Character;
 using Belririx.Api.Net.Player;
 using Entity;
-using Asset;
-using Debuglogger = UI.Debuglogger;
 using Belririx.Masterdata.Scenario;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BranoTo;
 using Belririx.Api;
-using Belririx.Api.Models.Currency;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;

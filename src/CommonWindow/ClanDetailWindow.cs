@@ -6,8 +6,6 @@ using Belririx;
 using Belririx.Api;
 using Belririx.Api.Net;
 using Belririx.Api.Net.Shop;
-using Belririx.Api.Net.Gacha.Get;
-using Belririx.Api.Models.Curan;
 using Belririx.Api.Models.Clan;
 using Util;
 

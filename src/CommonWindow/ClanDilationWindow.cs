@@ -2,13 +2,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using CommonWindow.Gacha;
 using Belririx;
 using Belririx.Api;
 using Belririx.Api.Net;
 using Belririx.Api.Net.Player;
 using Belririx.Api.Net.Shop;
-using Belririx.Api.Net.Gacha.Get;
 using Belririx.Api.Models.Player;
 using Util;
 

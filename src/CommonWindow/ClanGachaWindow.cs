@@ -9,7 +9,7 @@ using Belririx.Masterdata;
 using Belririx.Masterdata.Gacha;
 using Belririx.Api.Models.Gacha;
 using Belririx.Api.Models.Item;
-using Belririx.Api.Net.Gacha.List;
+using static Belririx.Api.Net.Gacha.List;
 
 namespace CommonWindow
 {

@@ -11,10 +11,8 @@ using Belririx.Masterdata.Scenario;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Gacha;
 using Belririx.Masterdata.Item;
-using Belririx.Masterdata.Auth;
 using Belririx.Api.Net;
 using Belririx.Api.Models.Clan;
-using QL;
 
 namespace CommonWindow
 {

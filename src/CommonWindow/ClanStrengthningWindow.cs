@@ -9,8 +9,6 @@ using Belririx.Masterdata.Clan;
 using Belririx.Api.Models.Clan;
 using Belririx.Api.Net.Clan;
 using Belririx.Api.Models.Item;
-using Belririx.Api.Net.Enhance;
-using Belririx.Src.Scene.Menu.Clan.Strengthning;
 using Belririx.Api.Net.Home;
 
 

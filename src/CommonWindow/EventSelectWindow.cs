@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DebugUtils;
 using UI;
 using UnityEngine.UI;
 using Util;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Linq;
-using BelririxMessage;
 using Belririx;
 using Belririx.Api.Models.Friend;
 using Belririx.Api.Net.Friend;

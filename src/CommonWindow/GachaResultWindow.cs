@@ -8,14 +8,12 @@ using System.Linq;
 using System;
 using Util;
 using Belririx;
-using Belririx.Api.Net.Gacha.Draw;
+using static Belririx.Api.Net.Gacha.Draw;
 using Belririx.Api.Net;
 using Belririx.Masterdata.Gacha;
-using Belririx.Api.Net.Gacha.Ticket;
-using Belririx.Api.Net.Player.PlayerInfo;
-using Belririx.Api.Net.Item;
+using static Belririx.Api.Net.Gacha.Ticket;
+using static Belririx.Api.Net.Player.PlayerInfo;
 using Belririx.Api.Models.Gacha;
-using Belririx.Masterdata.Tools;
 using Belririx.Api.Net.Clan;
 using Belririx.Masterdata.Clan;
 

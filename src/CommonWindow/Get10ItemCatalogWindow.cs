@@ -8,7 +8,6 @@ using Belririx.Api.Net.Gacha;
 using Belririx.Masterdata.Gacha;
 using Belririx.Api.Models.Gacha;
 using Belririx.Masterdata.Scenario;
-using Belririx.Masterdata.Sound;
 
 namespace CommonWindow
 {

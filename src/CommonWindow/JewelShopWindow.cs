@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using dialog;
 using UnityEngine.Assertions;
 using Belririx;
 using Belririx.Api.Models.Player;

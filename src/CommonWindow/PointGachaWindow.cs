@@ -3,13 +3,11 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Belririx.Api.Net.Gacha.List;
-using Belririx.Api.Net.Gacha.Draw;
+using static Belririx.Api.Net.Gacha.List;
+using static Belririx.Api.Net.Gacha.Draw;
 using Belririx.Api.Models.Gacha;
-using Belririx.Masterdata.ClanSeries;
 using Belririx.Masterdata.Scenario;
 using Belririx.Masterdata.Gacha;
-using Belririx.GameStructures;
 using UI;
 
 namespace CommonWindow {

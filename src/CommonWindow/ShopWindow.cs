@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Util;
 using UI;
 using Belririx;
-using Belririx.UI;
 using Belririx.Api;
 using Belririx.Api.Net;
 using Belririx.Api.Net.Shop;

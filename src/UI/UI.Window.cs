@@ -6,8 +6,6 @@ using Belririx;
 using UI;
 using Util;
 using Shand;
-using UI.Webview;
-using Animation;
 
 namespace UI
 {
