@@ -1,3 +1,4 @@
+using dgw = DebugWindow;
 using Api.Net;
 using BranoTo;
 using Entity;

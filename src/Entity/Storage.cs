@@ -15,13 +15,14 @@ namespace Entity
 		}
 
 		/// <summary>
-		/// False, with data left at its default, when the file does not exist.
+		/// False when the file does not exist; data is then a new, empty T (null where T cannot be
+		/// made without arguments), so callers can fill in their defaults.
 		/// </summary>
 		public static bool Load<T> (string name, out T data)
 		{
 			var path = PathOf (name);
 			if (!File.Exists (path)) {
-				data = default (T);
+				data = typeof (T).IsValueType || typeof (T).GetConstructor (System.Type.EmptyTypes) != null ? System.Activator.CreateInstance<T> () : default (T);
 				return false;
 			}
 			Serializer.Load (File.ReadAllText, path, out data);

@@ -44,9 +44,6 @@ namespace Api.Net
 			if (authOperate == null) {
 				authOperate = new AuthOperate ();
 				authOperate.LoadState ();
-				if (authOperate.auth == null) {
-					authOperate.auth = new Entity.Auth ();
-				}
 			}
 			return authOperate;
 		}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace CommonWindow
+{
+	/// <summary>
+	/// A modal message window: the prefab UI/&lt;name&gt; with its message, an optional picture and the
+	/// buttons under Panel/PicArea that its Kind uses (Ok: CenterButton; OkCancel and YesNo:
+	/// RightButton and LeftButton; Auto: LeftButton cancels, CenterButton and RightButton select 1
+	/// and 2). A button or the hardware back key closes it before its event runs.
+	/// </summary>
+	public class Dialog : UI.Window
+	{
+		public enum Kind { Ok, OkCancel, YesNo, Auto, Nothing }
+
+		public enum Alignment { UpperLeft, UpperCenter, UpperRight, Left, Center, Right, LowerLeft, LowerCenter, LowerRight }
+
+		public static bool isDialogWindowActive;
+
+		private Kind kind;
+		private string prefab, picture, message, seTag;
+		private Dictionary<string, string> texts;
+		private Action onOk, onCancel, onYes, onNo;
+		private Action<int> onSelect;
+		private int sortOrder;
+		private bool hardButton = true;
+		private Alignment? alignment;
+
+		public void Make (Kind kind, string prefab, string picture, string message, string seTag, Dictionary<string, string> texts = null)
+		{
+			this.kind = kind;
+			this.prefab = prefab;
+			this.picture = picture;
+			this.message = message;
+			this.seTag = seTag;
+			this.texts = texts;
+		}
+
+		public override string GetWindowName () { return prefab; }
+
+		protected override string GetWindowPrefabName ()
+		{
+			return prefab == null ? null : prefab.StartsWith ("UI/") ? prefab : "UI/" + prefab;
+		}
+
+		public override OpenAnimationType GetOpenAnimationType () { return OpenAnimationType.None; }
+
+		public void SetOkEvent (Action action) { onOk = action; }
+		public void SetCancelEvent (Action action) { onCancel = action; }
+		public void SetYesEvent (Action action) { onYes = action; }
+		public void SetNoEvent (Action action) { onNo = action; }
+		public void SetSelectEvent (Action<int> action) { onSelect = action; }
+		public void SetEnableHardButton (bool enable) { hardButton = enable; }
+
+		public void SetSortOrder (int order)
+		{
+			sortOrder = order;
+			if (isReady) {
+				ApplySortOrder ();
+			}
+		}
+
+		public void SetAlignment (Alignment value)
+		{
+			alignment = value;
+			if (isReady) {
+				ApplyAlignment ();
+			}
+		}
+
+		protected override void OnStart ()
+		{
+			isDialogWindowActive = true;
+			if (!string.IsNullOrEmpty (seTag)) {
+				PlaySeTag (seTag);
+			}
+			if (message != null) {
+				SetText ("Message", message);
+			}
+			var picArea = GetPanel ().FindChild ("PicArea");
+			if (!string.IsNullOrEmpty (picture)) {
+				picArea.FindChild (picture).gameObject.SetActive (true);
+			}
+			if (texts != null) {
+				foreach (var text in texts) {
+					SetText (text.Key, text.Value);
+				}
+			}
+			ApplySortOrder ();
+			ApplyAlignment ();
+			switch (kind) {
+			case Kind.Ok:
+				Wire (picArea, "CenterButton", () => onOk);
+				break;
+			case Kind.OkCancel:
+				Wire (picArea, "RightButton", () => onOk);
+				Wire (picArea, "LeftButton", () => onCancel);
+				break;
+			case Kind.YesNo:
+				Wire (picArea, "RightButton", () => onYes);
+				Wire (picArea, "LeftButton", () => onNo);
+				break;
+			case Kind.Auto:
+				Wire (picArea, "LeftButton", () => onCancel);
+				Wire (picArea, "CenterButton", () => Select (1));
+				Wire (picArea, "RightButton", () => Select (2));
+				break;
+			}
+		}
+
+		private Action Select (int index)
+		{
+			return onSelect == null ? (Action)null : () => onSelect (index);
+		}
+
+		private void Wire (Transform picArea, string name, Func<Action> action)
+		{
+			var button = picArea.FindChild (name).GetComponent<UnityEngine.UI.Button> ();
+			button.gameObject.SetActive (true);
+			button.onClick.AddListener (() => Answer (action ()));
+		}
+
+		private void Answer (Action action)
+		{
+			isDialogWindowActive = false;
+			Close ();
+			if (action != null) {
+				action ();
+			}
+		}
+
+		private void ApplySortOrder ()
+		{
+			var canvas = GetWindow ().GetComponent<Canvas> ();
+			if (canvas != null && sortOrder != 0) {
+				canvas.sortingOrder = sortOrder;
+			}
+		}
+
+		private void ApplyAlignment ()
+		{
+			var text = GetText ("Message");
+			if (alignment.HasValue && text != null) {
+				text.alignment = (TextAnchor)alignment.Value;
+			}
+		}
+
+		/// <summary>
+		/// The hardware back key answers as the dialog's negative button would.
+		/// </summary>
+		protected override void OnUpdate ()
+		{
+			if (isReady && hardButton && kind != Kind.Nothing && Input.GetKeyDown (KeyCode.Escape)) {
+				Answer (kind == Kind.Ok ? onOk : kind == Kind.YesNo ? onNo : onCancel);
+			}
+		}
+	}
+}
