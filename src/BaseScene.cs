@@ -19,7 +19,7 @@ public abstract class BaseScene : MonoBehaviour {
     public static Dictionary<string, string> SetagData = null;
     public static Dictionary<string, string> SetagPlace = null;
     private AudioSource seAudioSource;
-    private Garravik.Easing soundFadeAnimation;
+    private Shand.Easing soundFadeAnimation;
     protected Option option;
     private UnityEvent backButtonEvent = new UnityEvent();
     protected SceneType DefaultReturnBackScene = SceneType.Home;

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using MyUtility;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Scenario;
 

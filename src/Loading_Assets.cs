@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using Belririx.Masterdata.Scenario;
-using MyUtility;
 
 public class Loading_Assets : LoadingBase
 {

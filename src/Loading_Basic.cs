@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 using UnityEngine.UI;
-using MyUtility;
 using Belririx.Masterdata.Scenario;
 
 public class Loading_Basic : LoadingBase

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Belririx.Masterdata.Scenario;
-using MyUtility;
 using Belririx.Masterdata.Battle;
 
 

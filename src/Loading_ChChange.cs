@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Belririx.Masterdata.Scenario;
-using MyUtility;
 using Belririx.Masterdata.Battle;
 
 

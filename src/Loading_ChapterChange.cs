@@ -1,5 +1,4 @@
 using System;
-using MyUtility;
 
 using UnityEngine;
 using UnityEngine.UI;

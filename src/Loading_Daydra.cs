@@ -3,7 +3,6 @@ using UnityEngine;
 using Belririx.Api;
 using UnityEngine.SceneManagement;
 using Belririx.Masterdata.Scenario;
-using MyUtility;
 using Belririx.Masterdata.Character;
 
 public class Loading_Daydra : LoadingBase {

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Belririx.Masterdata.Scenario;
-using MyUtility;
 using Belririx.Masterdata.Battle;
 using Belririx;
 

@@ -1,0 +1,170 @@
+using System;
+using System.Collections;
+using System.Linq;
+using Belririx.Masterdata.Scenario;
+using UnityEngine;
+
+/// <summary>
+/// The screen fade kept across scenes, and the loading panels under it (children named by their
+/// tag, e.g. "Loading_TypeStart"): the chosen panel shows from when it is set until the next fade
+/// in ends. FadeOut waits FadeOutDelayTime first; waits set with StartWait run from Update.
+/// </summary>
+public class ScreenFadeManager : MonoBehaviour
+{
+	static ScreenFadeManager instance;
+
+	public static ScreenFadeManager Instance {
+		get {
+			if (instance == null) {
+				instance = (ScreenFadeManager)FindObjectOfType (typeof(ScreenFadeManager));
+				if (instance == null) {
+					instance = new GameObject (typeof(ScreenFadeManager).ToString ()).AddComponent<ScreenFadeManager> ();
+				}
+				DontDestroyOnLoad (instance.gameObject);
+			}
+			return instance;
+		}
+	}
+
+	public float FadeOutDelayTime;
+	public Color FadeColor;
+
+	/// <summary>True from the end of a fade out until a fade in starts.</summary>
+	public bool IsFadeout { get; private set; }
+
+	/// <summary>False while the chosen panel is still setting up its detail.</summary>
+	public bool IsLoadingScreenReady { get; private set; } = true;
+
+	Util.Waiter waiter = new Util.Waiter ();
+	Transform loadingPanel;
+	Coroutine fading;
+
+	void Update ()
+	{
+		waiter.Update ();
+	}
+
+	public void StartWait (Func<bool> pred, Action onEnd)
+	{
+		waiter.StartWait (pred, onEnd);
+	}
+
+	public void ResetWaiter ()
+	{
+		waiter = new Util.Waiter ();
+	}
+
+	public void FadeOut (float duration, Color color, Action onEnd)
+	{
+		Fade (FadeOutDelayTime, duration, color, true, onEnd);
+	}
+
+	public void FadeIn (float duration, Color color, Action onEnd)
+	{
+		IsFadeout = false;
+		Fade (0f, duration, color, false, () => {
+			SetLoadingPanel (string.Empty);
+			if (onEnd != null) {
+				onEnd ();
+			}
+		});
+	}
+
+	void Fade (float delay, float duration, Color color, bool fadeOut, Action onEnd)
+	{
+		FadeColor = color;
+		if (fading != null) {
+			StopCoroutine (fading);
+		}
+		fading = StartCoroutine (FadeE (delay + duration, fadeOut, onEnd));
+	}
+
+	IEnumerator FadeE (float seconds, bool fadeOut, Action onEnd)
+	{
+		yield return new WaitForSeconds (seconds);
+		fading = null;
+		IsFadeout = fadeOut;
+		if (onEnd != null) {
+			onEnd ();
+		}
+	}
+
+	/// <summary>
+	/// Clears the fade, the waits and the panel at once; the returned routine ends after duration.
+	/// </summary>
+	public IEnumerator ForceFadeInAndReset (float duration, Action onEnd = null)
+	{
+		if (fading != null) {
+			StopCoroutine (fading);
+			fading = null;
+		}
+		IsFadeout = false;
+		ResetWaiter ();
+		SetLoadingPanel (string.Empty);
+		return ForceFadeInE (duration, onEnd);
+	}
+
+	IEnumerator ForceFadeInE (float duration, Action onEnd)
+	{
+		yield return new WaitForSeconds (duration);
+		if (onEnd != null) {
+			onEnd ();
+		}
+	}
+
+	/// <summary>
+	/// Shows the panel named tag (none for an empty tag) in place of the current one.
+	/// </summary>
+	public Transform SetLoadingPanel (string tag)
+	{
+		if (loadingPanel != null) {
+			loadingPanel.gameObject.SetActive (false);
+		}
+		IsLoadingScreenReady = true;
+		loadingPanel = string.IsNullOrEmpty (tag) ? null : transform.FindChild (tag);
+		if (loadingPanel != null) {
+			loadingPanel.gameObject.SetActive (true);
+		}
+		return loadingPanel;
+	}
+
+	/// <summary>
+	/// Has the panel set up the detail; the screen is ready once it has.
+	/// </summary>
+	public void SetLoadingPanelDetail (LoadingScreen screen, LoadingDetail detail)
+	{
+		var panel = loadingPanel == null ? null : loadingPanel.GetComponent<LoadingBase> ();
+		if (panel != null) {
+			IsLoadingScreenReady = false;
+			panel.Initialize (screen.DetailType, detail, () => IsLoadingScreenReady = true);
+		}
+	}
+
+	/// <summary>
+	/// Chooses the loading screen for a move from current to target in this chapter, if the
+	/// master data has one.
+	/// </summary>
+	public bool SearchLoadingScreen (SceneType current, SceneType target, int chapter)
+	{
+		foreach (var screen in LoadingScreen.All ().Where (s => s.Reason == current && s.Target == target)) {
+			var detail = LoadingDetail.All ().FirstOrDefault (d => d.Type == screen.DetailType && chapter >= d.ChapterLow && chapter <= d.ChapterMax);
+			if (detail != null) {
+				SetLoadingPanel (screen.Tag);
+				SetLoadingPanelDetail (screen, detail);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Shows or hides the web view of the start loading panel.
+	/// </summary>
+	public void resetWebview (bool hide)
+	{
+		var web = transform.FindChild ("Loading_TypeStart/WebView");
+		if (web != null) {
+			web.gameObject.SetActive (!hide);
+		}
+	}
+}
