@@ -1,0 +1,133 @@
+// The start: registers the game's scenes, loads Title, runs frames and reads typed commands (show, tap, type, key, wait, quit).
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+static class Player
+{
+    const float Frame = 1f / 30f;
+    static readonly (string scene, string type)[] Scenes =
+    {
+        ("Title", "TitleSceneBehaviour"), ("Home", "HomeSceneBehaviour"), ("Scenario", "ScenarioSceneBehaviour"),
+        ("Battle3", "Battle3SceneBehaviour"), ("BattleResult", "BattleResultSceneBehaviour"), ("WatchAnime", "WatchAnimeSceneBehaviour"),
+        ("ScreenSaver", "ScreenSaverSceneBehaviour"), ("Error", "ErrorSceneBehaviour"),
+    };
+
+    static int Main()
+    {
+        Console.OutputEncoding = Encoding.UTF8;
+        var game = Assembly.Load(new AssemblyName("Game"));
+        foreach (var (scene, name) in Scenes)
+        {
+            var t = game.GetTypes().FirstOrDefault(x => x.Name == name && typeof(MonoBehaviour).IsAssignableFrom(x));
+            if (t != null) Engine.RegisterScene(scene, t);
+            else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
+        }
+        var input = new BlockingCollection<string>();
+        new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
+
+        SceneManager_LoadTitle();
+        while (!Application.quitRequested)
+        {
+            var started = DateTime.UtcNow;
+            if (input.IsCompleted) break;
+            if (input.TryTake(out var line, 0))
+            {
+                try { if (!Run(line.Trim())) break; }
+                catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            }
+            Frame1(started);
+        }
+        return 0;
+    }
+
+    static void SceneManager_LoadTitle()
+    {
+        if (Engine.IsSceneRegistered("Title")) UnityEngine.SceneManagement.SceneManager.LoadScene("Title");
+        else Console.Error.WriteLine("Title is not registered; nothing to show");
+    }
+
+    // One frame, paced to real time so that replies from other threads (HTTP) can arrive.
+    static void Frame1(DateTime started)
+    {
+        Engine.Tick(Frame);
+        var rest = Frame * 1000 - (DateTime.UtcNow - started).TotalMilliseconds;
+        if (rest > 0) Thread.Sleep((int)rest);
+    }
+
+    static bool Run(string line)
+    {
+        if (line.Length == 0) return true;
+        var parts = line.Split(' ', 2);
+        var arg = parts.Length > 1 ? parts[1].Trim() : "";
+        switch (parts[0])
+        {
+            case "quit": return false;
+            case "show": foreach (var r in Engine.Roots) Show(r.transform, r.name); break;
+            case "wait":
+                var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
+                while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
+                break;
+            case "tap": Tap(Find(arg)); break;
+            case "type":
+                var i = arg.IndexOf(' ');
+                var path = i < 0 ? arg : arg.Substring(0, i);
+                var field = Find(path).GetComponentInChildren<InputField>();
+                if (field == null) throw new Exception("no InputField at " + path);
+                field.text = i < 0 ? "" : arg.Substring(i + 1);
+                field.onEndEdit.Invoke(field.text);
+                break;
+            case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+            default: Console.WriteLine("commands: show | tap PATH | type PATH TEXT | key NAME | wait SECONDS | quit"); break;
+        }
+        return true;
+    }
+
+    static void Show(Transform t, string path)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        var sb = new StringBuilder(path);
+        foreach (var c in t.GetComponents<Component>())
+            switch (c)
+            {
+                case InputField f when f.enabled: sb.Append($" [input \"{f.text}\"]"); break;
+                case Text x when x.enabled && !string.IsNullOrEmpty(x.text): sb.Append($" \"{x.text.Replace("\n", "\\n")}\""); break;
+                case Toggle g when g.enabled: sb.Append(g.isOn ? " [x]" : " [ ]"); break;
+                case Button b when b.enabled: sb.Append(b.IsInteractable() ? " [button]" : " [button, disabled]"); break;
+            }
+        Console.WriteLine(sb);
+        for (int i = 0; i < t.childCount; i++) { var k = t.GetChild(i); Show(k, path + "/" + k.name); }
+    }
+
+    // A path of names from a root; active objects are preferred where names repeat.
+    static GameObject Find(string path)
+    {
+        var names = path.Trim('/').Split('/');
+        var cands = Engine.Roots.Select(r => r.transform);
+        Transform hit = null;
+        foreach (var n in names)
+        {
+            hit = cands.Where(x => x.name == n).OrderBy(x => x.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            if (hit == null) throw new Exception("nothing at " + path);
+            cands = Enumerable.Range(0, hit.childCount).Select(hit.GetChild).ToArray();
+        }
+        return hit.gameObject;
+    }
+
+    static void Tap(GameObject go)
+    {
+        if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
+        var pos = (Vector2)go.transform.position;
+        var e = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
+        e.pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler);
+        var up = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerUpHandler);
+        var click = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerClickHandler);
+        if (e.pointerPress == null && up == null && click == null) Console.WriteLine("nothing reacts to a tap on " + go.name);
+    }
+}
