@@ -120,14 +120,18 @@ static class Player
         return hit.gameObject;
     }
 
+    // A tap as the device gives it: mouse down with pointer-down handlers, a frame, then mouse up with pointer-up and click handlers.
     static void Tap(GameObject go)
     {
         if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
         var pos = (Vector2)go.transform.position;
         var e = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
+        Input.PressMouse(0, true, pos);
         e.pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler);
+        Frame1(DateTime.UtcNow);
+        Input.PressMouse(0, false, pos);
         var up = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerUpHandler);
-        var click = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerClickHandler);
-        if (e.pointerPress == null && up == null && click == null) Console.WriteLine("nothing reacts to a tap on " + go.name);
+        var click = go.activeInHierarchy ? ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerClickHandler) : null;
+        if (e.pointerPress == null && up == null && click == null) Console.WriteLine("no UI handler at " + go.name + " (mouse click only)");
     }
 }

@@ -195,6 +195,7 @@ namespace UnityEngine
             set { root = value; rootSought = true; cache.Clear(); }
         }
 
+        internal static void ClearCache() => cache.Clear();
         internal static string FindFile(string path)
         {
             if (Root == null || string.IsNullOrEmpty(path)) return null;

@@ -59,6 +59,9 @@ namespace UnityEngine
             pendingScene = null; activeScene = ""; inTick = inLoad = false; suspend = 0;
             Time.Reset();
             Input.Reset();
+            Resources.ClearCache();
+            PlayerPrefs.Reload();
+            Application.quitRequested = false;
         }
 
         /// <summary>One frame: main-thread queue, Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, destroys, scene load.</summary>
@@ -229,13 +232,13 @@ namespace UnityEngine
             {
                 if (f.GetValue(target) != null) continue;
                 object v = null;
-                try { v = BlankValue(f.FieldType, f.Name, owner, depth); }
+                try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }
                 catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); }
                 if (v != null) f.SetValue(target, v);
             }
         }
 
-        static object BlankValue(Type ft, string name, GameObject owner, int depth)
+        static object BlankValue(Type ft, string name, GameObject owner, int depth, object self)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
@@ -246,7 +249,7 @@ namespace UnityEngine
             {
                 for (var a = owner.transform; a != null; a = a.parentF)
                 {
-                    var c = a.go.comps.FirstOrDefault(x => !x.destroyed && ft.IsInstanceOfType(x));
+                    var c = a.go.comps.FirstOrDefault(x => !x.destroyed && x != self && ft.IsInstanceOfType(x));
                     if (c != null) return c;
                 }
                 var ct = Concrete(ft);
