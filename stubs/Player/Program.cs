@@ -33,6 +33,7 @@ static class Player
         new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
         SceneManager_LoadTitle();
+        Frame1(DateTime.UtcNow);
         while (!Application.quitRequested)
         {
             var started = DateTime.UtcNow;
