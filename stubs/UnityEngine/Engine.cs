@@ -294,7 +294,7 @@ namespace UnityEngine
                 foreach (var (from, to) in pairs) CopyFields(from, to, map);
                 if (parent != null)
                 {
-                    Vector3 wp = root.transform.position; Quaternion wr = root.transform.rotation;
+                    Vector3 wp = src.transform.position; Quaternion wr = src.transform.rotation;
                     root.transform.parentF = parent; parent.kids.Add(root.transform);
                     if (worldStays) { root.transform.position = wp; root.transform.rotation = wr; }
                 }
