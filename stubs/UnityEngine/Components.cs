@@ -122,12 +122,27 @@ namespace UnityEngine
         public float GetFloat(int id) => GetFloat(id.ToString());
         /// <summary>Test hook: whether a trigger is set and not yet reset.</summary>
         public bool IsTriggerSet(string n) => parameters_.TryGetValue(n, out var v) && v is bool b && b;
+        /// <summary>Enters the state: its behaviours get OnStateExit for the old state and OnStateEnter for the new one.</summary>
         public void Play(string state, int layer = -1, float normalizedTime = 0)
         {
             var l = Math.Max(layer, 0);
+            var old = GetCurrentAnimatorStateInfo(l);
             var i = state.LastIndexOf('.');
             layerState[l] = i >= 0 ? state.Substring(i + 1) : state;
             layerStart[l] = Time.time - normalizedTime;
+            if (old.stateName != null) Each(b => b.OnStateExit(this, old, l));
+            var now = GetCurrentAnimatorStateInfo(l);
+            Each(b => b.OnStateEnter(this, now, l));
+        }
+        void Each(Action<StateMachineBehaviour> f) { foreach (var b in smbs.ToArray()) try { f(b); } catch (Exception e) { Debug.LogException(e); } }
+        internal static readonly List<Animator> driven = new List<Animator>();
+        /// <summary>Each frame: OnStateUpdate for the behaviours of every animator that has a state.</summary>
+        internal static void StepAll()
+        {
+            driven.RemoveAll(a => a == null);
+            foreach (var a in driven.ToArray())
+                if (a.isActiveAndEnabled)
+                    foreach (var l in a.layerState.Keys.ToArray()) { var info = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateUpdate(a, info, l)); }
         }
         public void Play(int stateHash, int layer = -1, float normalizedTime = 0) => Play(stateHash.ToString(), layer, normalizedTime);
         public void CrossFade(string state, float duration, int layer = -1, float normalizedTime = 0) => Play(state, layer, normalizedTime);
@@ -146,7 +161,7 @@ namespace UnityEngine
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
             var b = smbs.OfType<T>().FirstOrDefault();
-            if (b == null && gameObject.placeholder && !typeof(T).IsAbstract) { b = ScriptableObject.CreateInstance<T>(); smbs.Add(b); }
+            if (b == null && gameObject.placeholder && !typeof(T).IsAbstract) { b = ScriptableObject.CreateInstance<T>(); smbs.Add(b); if (!driven.Contains(this)) driven.Add(this); }
             return b;
         }
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour => smbs.OfType<T>().ToArray();

@@ -53,7 +53,7 @@ namespace UnityEngine
         public static void Reset(bool clearScenes = false)
         {
             foreach (var g in objects) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
-            objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
+            objects.Clear(); behaviours.Clear(); Animator.driven.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
             while (mainQueue.TryDequeue(out _)) { }
             if (clearScenes) scenes.Clear();
             pendingScene = null; activeScene = ""; inTick = inLoad = false; suspend = 0;
@@ -76,6 +76,7 @@ namespace UnityEngine
                 foreach (var m in behaviours.ToArray())
                     if (m.live && !m.started && !m.destroyed) { m.started = true; var r = Call(m, "Start") as IEnumerator; if (r != null) Start(m, r, null); }
                 foreach (var m in behaviours.ToArray()) if (m.live && m.started && !m.destroyed) Call(m, "Update");
+                Animator.StepAll();
                 foreach (var inv in invokes.ToArray())
                 {
                     if (!invokes.Contains(inv)) continue;
