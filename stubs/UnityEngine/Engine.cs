@@ -53,12 +53,15 @@ namespace UnityEngine
         public static void Reset(bool clearScenes = false)
         {
             foreach (var g in objects) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
-            objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
+            objects.Clear(); behaviours.Clear(); Animator.driven.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
             while (mainQueue.TryDequeue(out _)) { }
             if (clearScenes) scenes.Clear();
             pendingScene = null; activeScene = ""; inTick = inLoad = false; suspend = 0;
             Time.Reset();
             Input.Reset();
+            Resources.ClearCache();
+            PlayerPrefs.Reload();
+            Application.quitRequested = false;
         }
 
         /// <summary>One frame: main-thread queue, Start, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, destroys, scene load.</summary>
@@ -73,6 +76,7 @@ namespace UnityEngine
                 foreach (var m in behaviours.ToArray())
                     if (m.live && !m.started && !m.destroyed) { m.started = true; var r = Call(m, "Start") as IEnumerator; if (r != null) Start(m, r, null); }
                 foreach (var m in behaviours.ToArray()) if (m.live && m.started && !m.destroyed) Call(m, "Update");
+                Animator.StepAll();
                 foreach (var inv in invokes.ToArray())
                 {
                     if (!invokes.Contains(inv)) continue;
@@ -229,13 +233,13 @@ namespace UnityEngine
             {
                 if (f.GetValue(target) != null) continue;
                 object v = null;
-                try { v = BlankValue(f.FieldType, f.Name, owner, depth); }
+                try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }
                 catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); }
                 if (v != null) f.SetValue(target, v);
             }
         }
 
-        static object BlankValue(Type ft, string name, GameObject owner, int depth)
+        static object BlankValue(Type ft, string name, GameObject owner, int depth, object self)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
@@ -246,7 +250,7 @@ namespace UnityEngine
             {
                 for (var a = owner.transform; a != null; a = a.parentF)
                 {
-                    var c = a.go.comps.FirstOrDefault(x => !x.destroyed && ft.IsInstanceOfType(x));
+                    var c = a.go.comps.FirstOrDefault(x => !x.destroyed && x != self && ft.IsInstanceOfType(x));
                     if (c != null) return c;
                 }
                 var ct = Concrete(ft);
@@ -291,7 +295,7 @@ namespace UnityEngine
                 foreach (var (from, to) in pairs) CopyFields(from, to, map);
                 if (parent != null)
                 {
-                    Vector3 wp = root.transform.position; Quaternion wr = root.transform.rotation;
+                    Vector3 wp = src.transform.position; Quaternion wr = src.transform.rotation;
                     root.transform.parentF = parent; parent.kids.Add(root.transform);
                     if (worldStays) { root.transform.position = wp; root.transform.rotation = wr; }
                 }
