@@ -5,6 +5,7 @@ using UnityEngine;
 using Shand;
 using Util;
 using Util.Extension;
+using Easing = Util.Easing;
 
 namespace BranoTo
 {

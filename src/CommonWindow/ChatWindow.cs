@@ -8,6 +8,7 @@ using BranoTo;
 using Entity;
 using Util;
 using Util.Extension;
+using Easing = Util.Easing;
 
 namespace CommonWindow
 {

@@ -16,6 +16,7 @@ using static Belririx.Api.Net.Player.PlayerInfo;
 using Belririx.Api.Models.Gacha;
 using Belririx.Api.Net.Clan;
 using Belririx.Masterdata.Clan;
+using Easing = Util.Easing;
 
 namespace CommonWindow
 {

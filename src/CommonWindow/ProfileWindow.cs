@@ -23,6 +23,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Util;
+using Easing = Util.Easing;
 
 namespace CommonWindow
 {

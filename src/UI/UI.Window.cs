@@ -6,6 +6,7 @@ using Belririx;
 using UI;
 using Util;
 using Shand;
+using Easing = Util.Easing;
 
 namespace UI
 {
