@@ -129,7 +129,7 @@ namespace UnityEngine
             {
                 for (var k = t; mi == null && k != null && k != typeof(MonoBehaviour); k = k.BaseType)
                     mi = k.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .Where(x => x.Name == name && !x.IsGenericMethodDefinition && x.GetParameters().Length <= 1)
+                        .Where(x => x.Name == name && !x.IsGenericMethodDefinition && x.GetParameters().Length <= (arg != null ? 1 : 0))
                         .OrderBy(x => x.GetParameters().Length == (arg != null ? 1 : 0) ? 0 : 1).FirstOrDefault();
                 methods[(t, name, arg != null)] = mi;
             }
@@ -339,15 +339,15 @@ namespace UnityEngine
                 if (ft is RectTransform fr && tt is RectTransform tr) { tr.sizeDelta = fr.sizeDelta; tr.anchorMin = fr.anchorMin; tr.anchorMax = fr.anchorMax; tr.pivot = fr.pivot; }
                 return;
             }
-            var fields = from.GetType().Assembly == typeof(Engine).Assembly ? EngineFields(from.GetType()) : GameFields(from.GetType());
-            foreach (var f in fields) f.SetValue(to, CloneValue(f.GetValue(from), map));
+            foreach (var f in CopiedFields(from.GetType())) f.SetValue(to, CloneValue(f.GetValue(from), map));
         }
 
-        static IEnumerable<FieldInfo> EngineFields(Type t)
+        // The game's serialized fields, and every kept field of the engine's own component classes.
+        static IEnumerable<FieldInfo> CopiedFields(Type t)
         {
             for (var k = t; k != typeof(MonoBehaviour) && k != typeof(Behaviour) && k != typeof(Component); k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (!f.IsNotSerialized && !f.IsInitOnly) yield return f;
+                    if (k.Assembly == typeof(Engine).Assembly ? !f.IsNotSerialized && !f.IsInitOnly : Serialized(f)) yield return f;
         }
 
         static object CloneValue(object v, Dictionary<object, object> map)
