@@ -8,10 +8,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using BranoTo;
 using Entity;
-using MiniJSON;
 using Belririx;
 using Util;
-using CharacterListWindowNamespace;
 
 /// <summary>
 /// Gacha scene controller that handles dialogs, info pages, the card limit check and main-menu
@@ -164,7 +162,7 @@ public class GachaSceneBehaviour : BaseScene {
                 ClosedModalWindow();
             }
 
-            ChangeScene(scene);
+            ChangeScene(scene, 0.5f);
         }
     }
         

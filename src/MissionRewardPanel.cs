@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using Belririx;
-using Api = Belririx.Api.Models.Mission;
 
 
 /// <summary>
@@ -36,7 +35,7 @@ public class MissionRewardPanel : MonoBehaviour
     [SerializeField]
     private Button buttonPanel;
 
-    private Api.MissionObject missionObject;
+    private Belririx.Api.Models.Mission.MissionObject missionObject;
     private Belririx.Masterdata.Mission.Mission missionMaster;
     public System.Action<int> onClick;
 
@@ -111,7 +110,7 @@ public class MissionRewardPanel : MonoBehaviour
     /// <summary>
     /// Status 2 means achieved but not yet claimed. Only that status gets a working click handler.
     /// </summary>
-    public void Show(Api.MissionObject mission, Belririx.Masterdata.Mission.Mission master, System.Action<int> onClick)
+    public void Show(Belririx.Api.Models.Mission.MissionObject mission, Belririx.Masterdata.Mission.Mission master, System.Action<int> onClick)
     {
         this.missionObject = mission;
         this.missionMaster = master;

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Api = Belririx.Api.Net;
 using Belririx;
 using Belririx.Api.Net.Mission;
 using System.Linq;
@@ -118,10 +117,10 @@ public class MissionWindow : MonoBehaviour
 
     private void GetMissionList()
     {
-        Api.Mission.List.Request    request = new Api.Mission.List.Request();
-        Util.Future<Api.Mission.List.Response>          future  = Api.Mission.List.Post(request);
+        Belririx.Api.Net.Mission.List.Request    request = new Belririx.Api.Net.Mission.List.Request();
+        Util.Future<Belririx.Api.Net.Mission.List.Response>          future  = Belririx.Api.Net.Mission.List.Post(request);
 
-        future.SetCallback((Util.Future<Api.Mission.List.Response> result) =>
+        future.SetCallback((Util.Future<Belririx.Api.Net.Mission.List.Response> result) =>
         {
             this.OnFinishedMissionListApi(result.Result);
         });
@@ -133,7 +132,7 @@ public class MissionWindow : MonoBehaviour
     /// There is no error check here, so a failed list request is not handled before Missions is
     /// used.
     /// </summary>
-    private void OnFinishedMissionListApi(Api.Mission.List.Response response)
+    private void OnFinishedMissionListApi(Belririx.Api.Net.Mission.List.Response response)
     {
         this.listCleard.Clear();
         this.listChallenge.Clear();
@@ -225,9 +224,9 @@ public class MissionWindow : MonoBehaviour
         // throw.
         MissionRewardPanel panel = this.GetMissionPanel(missionId);
 
-        var request = new Api.Mission.ReceiveReward.Request(panel.GetMissionCategoryType(), panel.GetUniqueId());
+        var request = new Belririx.Api.Net.Mission.ReceiveReward.Request(panel.GetMissionCategoryType(), panel.GetUniqueId());
 
-        Util.Future<Api.Mission.ReceiveReward.Response> receiveRewardFuture = Api.Mission.ReceiveReward.Post(request);
+        Util.Future<Belririx.Api.Net.Mission.ReceiveReward.Response> receiveRewardFuture = Belririx.Api.Net.Mission.ReceiveReward.Post(request);
         receiveRewardFuture.SetCallback((Util.Future<Belririx.Api.Net.Mission.ReceiveReward.Response> response) =>
         {
             objShieldLoading.SetActive(false);

@@ -9,5 +9,7 @@ namespace Belririx {
 		SkipThis,
 		/// <summary>初回でも表示しない、チュートリアルは終了しない</summary>
 		SkipAndDoNotFinish,
+		/// <summary>初回でなくても表示する</summary>
+		Show,
 	}
 }

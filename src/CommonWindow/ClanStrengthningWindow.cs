@@ -75,20 +75,20 @@ namespace CommonWindow
 				case "TutorialCuran4A":
 				case "TutorialCuran4B":
 				case "TutorialCuran4C":
-					return listShown == 0 ? TutorialHookResult.Show : TutorialHookResult.Hidden;
+					return listShown == 0 ? TutorialHookResult.Show : TutorialHookResult.SkipThis;
 
 				// 強化合成対象選択
 				case "TutorialCuran6A":
-					return listShown == 1 ? TutorialHookResult.Show : TutorialHookResult.Hidden;
+					return listShown == 1 ? TutorialHookResult.Show : TutorialHookResult.SkipThis;
 
 				// 進化合成対象選択
 				case "TutorialCuran8A":
-					return listShown == 2 ? TutorialHookResult.Show : TutorialHookResult.Hidden;
+					return listShown == 2 ? TutorialHookResult.Show : TutorialHookResult.SkipThis;
 
 				// 進化合成
 				case "TutorialCuran8C":
 				case "TutorialCuran8D":
-					return listShown == 3 ? TutorialHookResult.Show : TutorialHookResult.Hidden;
+					return listShown == 3 ? TutorialHookResult.Show : TutorialHookResult.SkipThis;
 
 				case "TutorialCuran8E":
 					return listShown == 3 ? TutorialHookResult.Show : TutorialHookResult.ShowIfFirst;
@@ -96,12 +96,12 @@ namespace CommonWindow
 				// 強化合成
 				case "TutorialCuran9A":
 				case "TutorialCuran9B":
-					return listShown == 0 ? TutorialHookResult.Show : TutorialHookResult.Hidden;
+					return listShown == 0 ? TutorialHookResult.Show : TutorialHookResult.SkipThis;
 
 				// ソート詳細
 				case "TutorialCuran11A":
 					// Sort details are shown at every stage except 0.
-					return listShown < 1 ? TutorialHookResult.Hidden : TutorialHookResult.Show;
+					return listShown < 1 ? TutorialHookResult.SkipThis : TutorialHookResult.Show;
 
 				// 強化進化クランのソートエリア(最初に出すのは胴体と進化先クラン)
 				case "TutorialCuran11B":
@@ -189,7 +189,7 @@ namespace CommonWindow
 				TargetClanIcon.OnButtonClick = () => { OnClickTargetClan(); };
 				TargetClanIcon.OnButtonLongClick = () => { onLongClickClan(targetClanObject); };
 				TargetClanIcon.ShowClanName = false;
-				TargetClanIcon.UpdateClan(null);
+				TargetClanIcon.UpdateClan((ClanObject)null);
 
 				var clans = rootMenu.FindChild("PANEL_UPPER/Panel_Right/Clans");
 
@@ -205,7 +205,7 @@ namespace CommonWindow
 					// Long-press on a seed shows details with the lock button removed; an empty
 					// slot is ignored by onLongClickClan.
 					c.GetComponent<KuranIcon>().OnButtonLongClick = () => { onLongClickClan(slotClans[index], null, true); };
-					c.GetComponent<KuranIcon>().UpdateClan(null);
+					c.GetComponent<KuranIcon>().UpdateClan((ClanObject)null);
 					seedClanIcons[i] = c.GetComponent<KuranIcon>();
 				}
 
@@ -225,7 +225,7 @@ namespace CommonWindow
 				TargetClanIcon.OnButtonClick = () => { OnClickTargetClanEvo(); };
 				TargetClanIcon.OnButtonLongClick = () => { onLongClickClan(targetClanObject); };
 				TargetClanIcon.ShowClanName = false;
-				TargetClanIcon.UpdateClan(null);
+				TargetClanIcon.UpdateClan((ClanObject)null);
 
 				SetButtonEvent("Curan_Evolution/PANEL_TO_STRENGTHNING", CheckEvolution, false);
 			}
@@ -1044,7 +1044,7 @@ namespace CommonWindow
 						item.FindChild("ItemImage").gameObject.SetActive(excute);
 					}
 					StartCoroutine(KuranIcon.LoadClanImage(result.TargetClan.Clan, afterSprite=>{
-						TargetClanIcon.UpdateClan(null);
+						TargetClanIcon.UpdateClan((ClanObject)null);
 						var afterClanImage = GetPanel("Panel").FindChild("Curan_Evolution/ClanEvolution/CuranEvolutionCutin2/EvolutionResult/AfterClanImage");
 
 						afterClanImage.GetComponent<Image>().sprite = afterSprite;
@@ -1139,7 +1139,7 @@ namespace CommonWindow
 
 			foreach(var seed in seedClanIcons)
 			{
-				seed.UpdateClan(null);
+				seed.UpdateClan((ClanObject)null);
 			}
 
 			var cuframe = strengthningRes.FindChild("Panel_Lv/CuranTweetCanvas");
@@ -1303,7 +1303,7 @@ namespace CommonWindow
 				if(this.targetClanObject == null)
 				{
 					TargetClanIcon = TargetClan.GetComponent<KuranIcon>();
-					TargetClanIcon.UpdateClan(null);
+					TargetClanIcon.UpdateClan((ClanObject)null);
 				}
 				this.isSkip = false;
 				moving = false;

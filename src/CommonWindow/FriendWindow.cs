@@ -9,6 +9,7 @@ using Belririx.Masterdata.Friend;
 using Util;
 using CommonWindow;
 using UI;
+using String = System.String;
 
 namespace CommonWindow  {
   public class FriendWindow : Window {                                              // フレンドボタンを押して出てくるウインドウ

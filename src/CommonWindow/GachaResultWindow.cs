@@ -17,6 +17,7 @@ using Belririx.Api.Models.Gacha;
 using Belririx.Api.Net.Clan;
 using Belririx.Masterdata.Clan;
 using Easing = Util.Easing;
+using String = System.String;
 
 namespace CommonWindow
 {

@@ -90,7 +90,7 @@ namespace CommonWindow
 			}
 		}
 
-		public void Make(Draw.Response res,string nextNum,bool isBonus,bool isPoint,System.Action pointUpdata)
+		public void Make(Draw.Response res,string nextNum,bool isBonus,bool isPoint,System.Action pointUpdata = null)
 		{
 			result = res;
 			this.nextNum = nextNum;

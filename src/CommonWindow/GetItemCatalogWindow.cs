@@ -136,7 +136,7 @@ namespace CommonWindow {
 		/// <param name="numTxt">リピートガチャしたときにセットされる数値</param>
 		/// <param name="isPoint">ポイント購入か</param>
 		/// <param name="playerUpdata">自プレイヤー更新処理</param>
-		public void Make(Belririx.Api.Net.Gacha.Draw.Response res, string numTxt, bool isPoint, System.Action playerUpdata) {
+		public void Make(Belririx.Api.Net.Gacha.Draw.Response res, string numTxt, bool isPoint, System.Action playerUpdata = null) {
 			result = res;
             this.numTxt = numTxt;
             this.isPoint = isPoint;

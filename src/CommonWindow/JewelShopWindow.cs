@@ -642,7 +642,7 @@ namespace CommonWindow
 			}
 		}
 
-		private void DrawDialoMassage(string msg,dialog.Dialog.Kind kind,string prefab ,string setag="DialogOpen",Dictionary<string, string> OptionParam = null){
+		private void DrawDialoMassage(string msg,Dialog.Kind kind,string prefab ,string setag="DialogOpen",Dictionary<string, string> OptionParam = null){
 			dialogWindow = gameObject.AddComponent<Dialog> ();
 			//ダイアログ作りますよ
 			dialogWindow.Make (kind, prefab, string.Empty, msg,setag,OptionParam);
@@ -661,7 +661,7 @@ namespace CommonWindow
 					if (res.HasException || (res.Result.IsError && res.Result.ErrorCode != "TRY_AGAIN")) {		
 						needRetry = false;
 						//ジュエル購入に失敗しました
-						DrawDialoMassage("ジュエル購入に失敗しました。",dialog.Dialog.Kind.Ok, "Dialog_Alert");
+						DrawDialoMassage("ジュエル購入に失敗しました。",Dialog.Kind.Ok, "Dialog_Alert");
 						dialogWindow.SetOkEvent(delegate() {
 							PlaySeTag("Cancel");
 							GetPanel("Panel").Find("Processing").gameObject.SetActive(false);
@@ -693,7 +693,7 @@ namespace CommonWindow
 							jewelBuyDialog.Close ();
 							jewelBuyDialog = null;
 						}
-						DrawDialoMassage("ジュエル購入しました。",dialog.Dialog.Kind.Ok,"Dialog_Information","UrtlaOk");
+						DrawDialoMassage("ジュエル購入しました。",Dialog.Kind.Ok,"Dialog_Information","UrtlaOk");
 
 						dialogWindow.SetOkEvent(delegate() {
 							PlaySeTag("Ok");

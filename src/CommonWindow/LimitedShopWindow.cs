@@ -15,6 +15,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Belririx.Api.Models.Shop;
 using Belririx.Masterdata.Shop;
+using ListItemObject = Belririx.Api.Models.Shop.ListItemObject;
+using ProductType = Belririx.Masterdata.Shop.ProductType;
 
 namespace CommonWindow
 {

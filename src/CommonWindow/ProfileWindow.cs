@@ -12,7 +12,6 @@ using Belririx.Masterdata.Scenario;
 using Belririx.Masterdata.Shop;
 using LitJson;
 using Shand;
-using SoundManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
@@ -43,6 +44,8 @@ namespace Belririx.Masterdata.Battle
 	{
 		public int id;
 		public string name;
+		public DateTime? start_date;
+		public DateTime? end_date;
 	}
 
 	/// <summary>
@@ -58,6 +61,8 @@ namespace Belririx.Masterdata.Battle
 
 		public TaggedInt32<SpecialBattleTag> Id { get { return TaggedInt32<SpecialBattleTag>.Make(json.id); } }
 		public string Name { get { return json.name; } }
+		public DateTime? StartDate { get { return json.start_date; } }
+		public DateTime? EndDate { get { return json.end_date; } }
 
 		static void Load()
 		{

@@ -524,6 +524,7 @@ namespace Belririx.Api.Models.Gacha
 
         public int item_type;
         public float frequency;
+        public Belririx.Api.Models.Reward.RewardJson[] rewards;
         public RandomGachaFrequencyJson() { }
     }
 
@@ -562,6 +563,15 @@ namespace Belririx.Api.Models.Gacha
 			set
 			{
 				json.frequency = value;
+			}
+		}
+		
+		/// <summary>この枠から出るもの</summary>
+		public Belririx.Api.Models.Reward.RewardObject[] Rewards
+		{
+			get
+			{
+				return json.rewards.Select(x => Belririx.Api.Models.Reward.RewardObject.FromJson(x)).ToArray();
 			}
 		}
 		
