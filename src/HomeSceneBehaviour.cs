@@ -1,6 +1,7 @@
 using Boomlagoon.JSON;
 
 using Util;
+using String = System.String;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -547,7 +548,7 @@ public class HomeSceneBehaviour : BaseScene {
         while (GameServer.Instance.busy()) {
             yield return null;
         }
-        yield return AssetBundleManager.AllLoadingCancel();
+        yield return AssetBundleManager.AllLoadingCancel(null);
         float waithot = Time.realtimeSinceStartup;
         // The cleaner waits up to 1 real-time second for menu windows that are still initializing,
         // so a window is not closed in the middle of setup. After that it proceeds anyway and

@@ -14,10 +14,7 @@ using Belririx.Api.Net.Mail;
 using System.Linq;
 using System;
 using Belririx;
-using DaydraDebug;
 using CommonWindow;
-using Masterdata = Belririx.Masterdata;
-using Api = Belririx.Api;
 
 /// <summary>
 /// Shows the login bonus sequence or the paged gift box, depending on the flag passed to Make, and
@@ -54,7 +51,7 @@ public class LoginBonusWindow : Window {
 		if(!presentbox){
 			// Each bonus type gets its own SetupView pass, and the passes run one after another
 			// because each one is awaited.
-			foreach (Masterdata.Loginbonus_type.LoginBonusType lbtype in Masterdata.Loginbonus_type.LoginBonusType.All()) {
+			foreach (Belririx.Masterdata.Loginbonus_type.LoginBonusType lbtype in Belririx.Masterdata.Loginbonus_type.LoginBonusType.All()) {
 
 				yield return SetupView(lbtype);
 			}
@@ -81,7 +78,7 @@ public class LoginBonusWindow : Window {
 		Close ();
 	}
 
-	private IEnumerator SetupView( Masterdata.Loginbonus_type.LoginBonusType lbtype ){
+	private IEnumerator SetupView( Belririx.Masterdata.Loginbonus_type.LoginBonusType lbtype ){
 
 		// Throws if the saved LastLoginBonus string cannot be parsed as a date.
 		DateTime lastReceive = DateTime.Parse(MyApplication.Instance.LocalUserData.data.LastLoginBonus);
@@ -92,7 +89,7 @@ public class LoginBonusWindow : Window {
 			// ノーマル 除外条件
 			if(lbtype == null) return true;
 			// 条件は「指定したタイプ」＆「最後に受け取った日より新しい」
-			return ( id.HasValue ) && (date > lastReceive ) && ( Masterdata.Loginbonus.Reward.Get(TaggedInt32<Masterdata.Loginbonus.RewardTag>.Make(id.Value)).Loginbonus.BonusType.Id == lbtype.Id );
+			return ( id.HasValue ) && (date > lastReceive ) && ( Belririx.Masterdata.Loginbonus.Reward.Get(TaggedInt32<Belririx.Masterdata.Loginbonus.RewardTag>.Make(id.Value)).Loginbonus.BonusType.Id == lbtype.Id );
 		};
 
 		bool clickOk = false;
@@ -129,7 +126,7 @@ public class LoginBonusWindow : Window {
 		int days = 0;
 		int nextdays = 0;
 		bool hasData = false;
-		Masterdata.Loginbonus.Reward reward = null;
+		Belririx.Masterdata.Loginbonus.Reward reward = null;
 
 		// This is a deferred query, so each Count() below filters NewMails again and sees any
 		// removals made in the meantime.
@@ -145,14 +142,14 @@ public class LoginBonusWindow : Window {
 			// lbtype2Id stays 0, so every mail of that type is skipped at the reward check below.
 			if(lbtype.Id.Get() == 2){
 				DateTime now = StoryProgressCheck.Instance.TimeNow;
-				Masterdata.Loginbonus.Loginbonus loginbonus = Masterdata.Loginbonus.Loginbonus.All().FirstOrDefault(lb => lb.BonusType == lbtype && lb.StartAt < now && lb.EndAt > now );
+				Belririx.Masterdata.Loginbonus.Loginbonus loginbonus = Belririx.Masterdata.Loginbonus.Loginbonus.All().FirstOrDefault(lb => lb.BonusType == lbtype && lb.StartAt < now && lb.EndAt > now );
 				if(loginbonus != null){
 					title = loginbonus.Name;
 					lbtype2Id = loginbonus.Id.Get();
 				}
 			}else{
 				// Throws if no master bonus row exists for this type.
-				Masterdata.Loginbonus.Loginbonus loginbonus = Masterdata.Loginbonus.Loginbonus.All().FirstOrDefault(lb => lb.BonusType == lbtype );
+				Belririx.Masterdata.Loginbonus.Loginbonus loginbonus = Belririx.Masterdata.Loginbonus.Loginbonus.All().FirstOrDefault(lb => lb.BonusType == lbtype );
 				title = loginbonus.Name;
 			}
 		}
@@ -169,7 +166,7 @@ public class LoginBonusWindow : Window {
 				}
 			}
 			if(lbint == 2){
-				reward = Masterdata.Loginbonus.Reward.Get(TaggedInt32<Masterdata.Loginbonus.RewardTag>.Make(mail.LoginbonusReward.Value)) ;
+				reward = Belririx.Masterdata.Loginbonus.Reward.Get(TaggedInt32<Belririx.Masterdata.Loginbonus.RewardTag>.Make(mail.LoginbonusReward.Value)) ;
 				if(reward.Loginbonus.Id.Get() != lbtype2Id){
 					continue;
 				}
@@ -244,7 +241,7 @@ public class LoginBonusWindow : Window {
 				// The ids are rebuilt from the current NewMails, because single receives may have
 				// removed some mail while the screen was open.
 				string[]  ids = mails.Where(m => checkBonusType (m.LoginbonusReward, m.CreatedAt)).Select(m => m.UniqueId).ToArray();
-				Future<Api.Net.Mail.Receive.Response> request = Api.Net.Mail.Receive.Post(new Api.Net.Mail.Receive.Request(ids) );
+				Future<Belririx.Api.Net.Mail.Receive.Response> request = Belririx.Api.Net.Mail.Receive.Post(new Belririx.Api.Net.Mail.Receive.Request(ids) );
 				request.SetCallback((result) => {
 					view.SheldLoading.SetActive (false);
 					BaseScene.BackbuttonLock = false;
@@ -345,7 +342,7 @@ public class LoginBonusWindow : Window {
 
 		string[]  ids = new string[1];
 		ids[0] = mail.UniqueId;
-		Future<Api.Net.Mail.Receive.Response> request = Api.Net.Mail.Receive.Post(new Api.Net.Mail.Receive.Request(ids) );
+		Future<Belririx.Api.Net.Mail.Receive.Response> request = Belririx.Api.Net.Mail.Receive.Post(new Belririx.Api.Net.Mail.Receive.Request(ids) );
 		request.SetCallback((result) => {
 			if(result.HasException){
 				Debug.LogError("Belririx.Api.Net.Mail.Receiveにしっぱい");

@@ -23,7 +23,7 @@ public class MenuTestSceneBehaviour : BaseScene {
 		var window = AddModalWindow<ClanMenuWindow>();
 		window.MakeMenu(() => {
 			ClosedModalWindow();
-		}, back: true);
+		}, isHome: true);
 	}
 
 	public void OnBattleMenu() {

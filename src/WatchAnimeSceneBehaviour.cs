@@ -210,7 +210,7 @@ public class WatchAnimeSceneBehaviour : BaseScene
 
                   ClosedModalWindow();
                   StopBgmForScript(1.5f);
-                  StartCoroutine(AssetBundleManager.AllLoadingCancel());
+                  StartCoroutine(AssetBundleManager.AllLoadingCancel(null));
                   ChangeScene(Belririx.Masterdata.Scenario.SceneType.Title, 0.5f);
                   return;
                 });
@@ -683,7 +683,7 @@ public class WatchAnimeSceneBehaviour : BaseScene
       {
         this.StopBgmForScript(1.5f);
         PlaySeTag("movieskip");
-        StartCoroutine(AssetBundleManager.AllLoadingCancel());
+        StartCoroutine(AssetBundleManager.AllLoadingCancel(null));
         ChangeScene(Belririx.Masterdata.Scenario.SceneType.Title, 0.5f);
       }
       else

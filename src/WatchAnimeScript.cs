@@ -676,14 +676,14 @@ public class WatchAnimeScript {
 			null,
 			cid,
 			costume,
-			pos: pos,
-			show: show,
-			WatchDirName: "ModelSet_Day",
-			positionDic: positionDic,
-			downloader: baseScene.DownloadOperation,
-			newObj: UnityEngine.Object.Instantiate,
-			destroyObj: UnityEngine.Object.Destroy,
-			onComplete: () => {
+			_pos: pos,
+			_isShow: show,
+			modelSetName: "ModelSet_Day",
+			_posDic: positionDic,
+			_startDownload: baseScene.DownloadOperation,
+			_instantiate: UnityEngine.Object.Instantiate,
+			_destroy: UnityEngine.Object.Destroy,
+			_onLoaded: () => {
 				done = true;
 			}
 		);

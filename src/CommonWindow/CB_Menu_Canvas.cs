@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UI;
 using Util;
+using String = System.String;
 using LitJson;
 using Belririx;
 using System;
@@ -700,7 +701,7 @@ namespace CommonWindow
 				// 達成できている状態で、Clannumがすべて取れている状態
 				// 達成できている状態で、Clannumがすべて取れていないくて、現在取れている状態
 				cbMainCanvas.SetBaseColor (index2, 
-					(exist != cb.Numclans ) ? ((exist < cb.Requireclans) ? CB_Main_Canvas.ColorType.Disabled : CB_Main_Canvas.ColorType.Available ) : (CB_Main_Canvas.ColorType.Completed)
+					(exist != cb.Numclans ) ? ((exist < cb.Requireclans) ? CB_Main_Canvas.ColorType.Red : CB_Main_Canvas.ColorType.Green ) : (CB_Main_Canvas.ColorType.Blue)
 				);
 
 
@@ -956,6 +957,21 @@ namespace CommonWindow
 		}
 
 		private void errorOccurd (System.Exception ex) {
+		}
+
+		/// <summary>
+		/// 強化状態の再取得: the characters' boosted values after a new clan boost.
+		/// </summary>
+		IEnumerator RecalcTrinaryBoost () {
+			var propertyF = Belririx.Api.Net.Character.GetCharactersProperty.Post (new Belririx.Api.Net.Character.GetCharactersProperty.Request ());
+			foreach (object v in propertyF) {
+				yield return v;
+			}
+			if (propertyF.HasException) {
+				errorOccurd (propertyF.Exception);
+				yield break;
+			}
+			MyApplication.Instance.UpdateCharacterObjects (propertyF.Result.Characters);
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Belririx;
-using DaydraDebug;
 using Entity;
 using CommonWindow;
 

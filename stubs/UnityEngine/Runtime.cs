@@ -225,6 +225,8 @@ namespace UnityEngine
                 return File.ReadAllText(p).Trim();
             }
         }
+        /// <summary>A stand-in host runs on mains power: always full.</summary>
+        public static float batteryLevel => 1f;
     }
 
     public static class QualitySettings
@@ -324,5 +326,29 @@ namespace UnityEngine.Assertions
         public static void IsNotNull<T>(T v, string m = null) where T : class { if (v is Object o ? o == null : v == null) Fail(m); }
         public static void AreEqual<T>(T a, T b, string m = null) { if (!EqualityComparer<T>.Default.Equals(a, b)) Fail(m); }
         public static void AreNotEqual<T>(T a, T b, string m = null) { if (EqualityComparer<T>.Default.Equals(a, b)) Fail(m); }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// A Java object of the device. The stand-in has no Java VM: calls do nothing and give
+    /// default values, a Java object answer being an empty object of its own.
+    /// </summary>
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+        public void Call(string methodName, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) => Answer<T>();
+        public void CallStatic(string methodName, params object[] args) { }
+        public T CallStatic<T>(string methodName, params object[] args) => Answer<T>();
+        public T GetStatic<T>(string fieldName) => Answer<T>();
+        public void Dispose() { }
+        static T Answer<T>() => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("java.lang.Object") : default;
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
     }
 }
