@@ -3,7 +3,7 @@
 /// </summary>
 public static class ScreenSaverDAO
 {
-	static Entity.Option option { get { return MyApplication.Instance.OptionOperate.option; } }
+	static Entity.Option option { get { return MyApplication.Instance.GetOptionData (); } }
 
 	public static bool EnableScreenSaver { get { return option.EnableScreenSaver; } }
 	public static float ScreenSaverTimeSec { get { return option.ScreenSaverTimeSec; } }
