@@ -46,9 +46,9 @@ namespace Shand
 			case EasingPattern.ElasticIn: return ElasticIn (t);
 			case EasingPattern.ElasticOut: return Out (ElasticIn, t);
 			case EasingPattern.ElasticInOut: return InOut (ElasticIn, t);
-			case EasingPattern.BackIn: return BackIn (t);
-			case EasingPattern.BackOut: return Out (BackIn, t);
-			case EasingPattern.BackInOut: return InOut (BackIn, t);
+			case EasingPattern.BackIn: return BackIn (t, 1.70158f);
+			case EasingPattern.BackOut: return Out (x => BackIn (x, 1.70158f), t);
+			case EasingPattern.BackInOut: return InOut (x => BackIn (x, 1.70158f * 1.525f), t);
 			case EasingPattern.BounceIn: return Out (BounceOut, t);
 			case EasingPattern.BounceOut: return BounceOut (t);
 			case EasingPattern.BounceInOut: return InOut (x => Out (BounceOut, x), t);
@@ -62,7 +62,7 @@ namespace Shand
 		static float ExpoIn (float t) => t <= 0f ? 0f : (float)Math.Pow (2, 10 * (t - 1));
 		static float CircIn (float t) => 1f - (float)Math.Sqrt (1 - t * t);
 		static float ElasticIn (float t) => t <= 0f || t >= 1f ? t : -(float)(Math.Pow (2, 10 * (t - 1)) * Math.Sin ((t - 1.075) * 2 * Math.PI / 0.3));
-		static float BackIn (float t) => t * t * (2.70158f * t - 1.70158f);
+		static float BackIn (float t, float s) => t * t * ((s + 1) * t - s);
 		static float BounceOut (float t)
 		{
 			const float n = 7.5625f, d = 2.75f;
