@@ -463,7 +463,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 				curanname);
 
 			//色分け：これをしないと揃わなかった場合緑が残ることがある
-			cbMainCanvas.SetBaseColor (boostnumber, exist == cb.Numclans ? CB_Main_Canvas.ColorType.Gold : exist < cb.Requireclans ? CB_Main_Canvas.ColorType.Gray : CB_Main_Canvas.ColorType.Green);
+			cbMainCanvas.SetBaseColor (boostnumber, exist == cb.Numclans ? CB_Main_Canvas.ColorType.Blue : exist < cb.Requireclans ? CB_Main_Canvas.ColorType.Red : CB_Main_Canvas.ColorType.Green);
 
 			boostPanel.Add (new BoostPanel(){ ClanBoost = cb, ClanIconSprite = iconSprite, ExistCount = exist} );
 		}
@@ -652,6 +652,19 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 			onError(scnarioFinishF.Exception); 
 			yield break;
 		}
+	}
+
+	/// <summary>
+	/// 強化状態の再取得: the characters' boosted values after a new clan boost.
+	/// </summary>
+	IEnumerator RecalcTrinaryBoost () {
+		var propertyF = Belririx.Api.Net.Character.GetCharactersProperty.Post (new Belririx.Api.Net.Character.GetCharactersProperty.Request ());
+		foreach (object v in propertyF) yield return v;
+		if (propertyF.HasException) {
+			errorOccurd (propertyF.Exception);
+			yield break;
+		}
+		MyApplication.Instance.UpdateCharacterObjects (propertyF.Result.Characters);
 	}
 
 	private void errorOccurd (Exception ex)
