@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BranoTo;
 using Entity;
-using MiniJSON;
 using Belririx;
 using Util;
 using CharacterListWindowNamespace;

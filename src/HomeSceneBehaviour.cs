@@ -30,7 +30,6 @@ using Belririx.Masterdata.Story;
 using BranoTo;
 
 using Util.Extension;
-using InApp;
 
 using Assets.Scene.Home;
 

@@ -10,7 +10,6 @@ using System.Linq;
 
 using CommonWindow;
 
-using SimpleJSON;
 
 public class ItemMenu : MonoBehaviour {
     #region メンバー変数

@@ -2,7 +2,6 @@ namespace BranoTo
 {
     using UnityEngine;
     using System.Collections.Generic;
-    using MiniJSON;
     using Util.Extension;
 
     /// <summary>
