@@ -69,6 +69,18 @@ namespace CommonWindow
 			}
 		}
 
+		/// <summary>The picture shown in PicArea/Image, once the window is loaded.</summary>
+		public void SetImage (Sprite sprite)
+		{
+			GetPanel ().FindChild ("PicArea/Image").GetComponent<UnityEngine.UI.Image> ().sprite = sprite;
+		}
+
+		/// <summary>The caption line above the message, once the window is loaded.</summary>
+		public void SetCaption (string caption)
+		{
+			SetText ("Caption", caption);
+		}
+
 		protected override void OnStart ()
 		{
 			isDialogWindowActive = true;
