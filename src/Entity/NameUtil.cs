@@ -12,7 +12,7 @@ namespace Entity
     /// <summary>
     /// Character name and id lookups over the Character master data.
     /// </summary>
-    public class NameUtil
+    public static class NameUtil
     {
         public static string GetName(string cid)
         {
@@ -59,7 +59,7 @@ namespace Entity
             }
         }
 
-        public static bool IsTrinaryCid(string cid)
+        public static bool IsTrinaryCid(this string cid)
         {
             // Must list the same five cids as GetTrinaryNumberDictionary.
             var tList = new HashSet<string>()

@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace Util
 {
-	internal class String
+	internal static class String
 	{
 		public static string[] Lines (string s)
 		{
@@ -12,12 +12,12 @@ namespace Util
 			return (string.IsNullOrEmpty (s)) ? new string[]{ string.Empty } : s.Split ('\n');
 		}
 
-		public static int LineCount (string s)
+		public static int LineCount (this string s)
 		{
 			return Lines (s).Length;
 		}
 
-		public static int GetMaxLineLength (string s)
+		public static int GetMaxLineLength (this string s)
 		{
 			return Lines (s).Max (x => x.Length);
 		}
