@@ -7,7 +7,6 @@ using dgw = DebugWindow;
 using Masterdata = Belririx.Masterdata;
 using Belririx.Masterdata;
 using Belririx.Masterdata.Scenario;
-using GS = GameServiceClient; 
 using Net = Belririx.Api.Net;
 using UnityEngine.UI;
 /// <summary>

@@ -7,7 +7,6 @@ using Belririx;
 using System.Linq;
 using Net = Belririx.Api.Net;
 using Masterdata = Belririx.Masterdata;
-using GS = GameServiceClient;
 using StoryGroup = Belririx.GameServer.StoryGroup;
 using Belririx.Api.Models;
 using Belririx.Api.Models.Story;

@@ -6,7 +6,6 @@ using KNet = Belririx.Api.Net;
 
 using Masterdata = Belririx.Masterdata;
 
-using GS = GameServiceClient;
 using Util;
 using Belririx.Api.Models;
 using Belririx.Masterdata;

@@ -18,11 +18,13 @@ namespace BranoTo
     using Belririx.Masterdata.Reward;
     using Belririx.Masterdata.Scenario;
     using Shand;
+    using Easing = Shand.Easing;
+    using CostumeObject = Belririx.Api.Models.Scenario.CostumeObject;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using UI.Window;
+    using static UI.Window;
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.UI;
@@ -2739,7 +2741,7 @@ namespace BranoTo
 
             stillRotateCommand.SetDrawOrder(order);
 
-            if (order == DrawOrder.Bottom)
+            if (order == DrawOrder.Background)
             {
                 setBackgroundCommand.Act(scenarioExecutor, this.bgRenderer, trueFileName, DownloadOperation);
                 stageRotateCommand.ActImmidiate(pos, zoom, order);

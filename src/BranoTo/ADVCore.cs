@@ -252,7 +252,7 @@ namespace BranoTo
 		{
 			ADVCmds.GetInstance().pauseScriptPre = true;
 			if (!isHome) {
-				ADVCmds.GetInstance ().PauseScript();
+				ADVCmds.GetInstance ().PauseScript(true);
 			}
 			//ビジー中でここが呼ばれるP
 			if (SetBusy != null) {

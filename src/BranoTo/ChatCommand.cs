@@ -141,7 +141,7 @@ namespace BranoTo
 
         }
 
-        public void AddMyText(string text, LogWindow logWindow, string stampName)
+        public void AddMyText(string text, LogWindow logWindow, string stampName = null)
         {
             if (logWindow != null)
             {

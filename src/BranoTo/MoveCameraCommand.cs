@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Shand;
+using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Shand;
+using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Shand;
+using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Shand;
-using Util;
 
 namespace BranoTo
 {
@@ -57,7 +56,7 @@ namespace BranoTo
 
 			executor.StartWait(ScenarioExecutor.WaitKind.ByAnimation);
 			animation = new Easing();
-			animation.Start(CommandUtility.stringToAnimationPattern(animationKind), TimeUtility.ConvertFrameToSec(durationFrame), 0f, 1f);
+			animation.Start(CommandUtility.stringToAnimationPattern(animationKind), Util.TimeUtility.ConvertFrameToSec(durationFrame), 0f, 1f);
 			animation.SetOnUpdate(t =>
 			{
 				target.anchoredPosition = Vector2.Lerp(fromPos, toPos, t);

@@ -16,6 +16,7 @@ namespace BranoTo
     }
 
     public enum TextDurationMode {
+        Default,
         Voice,
         Word,
         DurationFrame,

@@ -8,6 +8,7 @@ using System.Linq;
 using Entity;
 using UnityEngine.Events;
 using Shand;
+using EventTrigger = Entity.EventTrigger;
 using LitJson;
 
 namespace CommonWindow

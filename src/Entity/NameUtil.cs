@@ -4,6 +4,7 @@ using BranoTo;
 using Util;
 using String = System.String;
 using Belririx.Masterdata.Character;
+using Character = Belririx.Masterdata.Character.Character;
 using UnityEngine;
 using System;
 
