@@ -4,6 +4,7 @@ using Shand;
 using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
+using Easing = Util.Easing;
 
 namespace BranoTo
 {

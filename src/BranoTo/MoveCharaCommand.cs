@@ -6,6 +6,7 @@ using Shand;
 using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
+using Easing = Util.Easing;
 
 namespace BranoTo
 {

@@ -5,6 +5,7 @@ using Shand;
 using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
+using Easing = Util.Easing;
 
 namespace BranoTo
 {
