@@ -6,7 +6,6 @@ using UnityEngine;
 using Belririx;
 using System.Linq;
 using Net = Belririx.Api.Net;
-using Masterdata = Belririx.Masterdata;
 using StoryGroup = Belririx.GameServer.StoryGroup;
 using Belririx.Api.Models;
 using Belririx.Api.Models.Story;
@@ -50,7 +49,7 @@ public class StoryProgressCheck
     public DateTime TimeNow;
     public bool isCheckStoryDataRunning = false;
     static int NewStory = 0;
-    static Func<Masterdata.Story.StoryType, int, StoryObject> makeObj;
+    static Func<Belririx.Masterdata.Story.StoryType, int, StoryObject> makeObj;
 
     public IEnumerator CheckStoryData(StoryGroup group, Action onEnd = null, string forceCid = null)
     {
@@ -113,19 +112,19 @@ public class StoryProgressCheck
     /// chk takes (story, type), while EnumAll supplies (type, story). The Select is lazy, so every
     /// enumeration builds new StoryObjects.
     /// </summary>
-    IEnumerable<StoryObject> makeStoryList(Func<Masterdata.Story.MainStory, Masterdata.Story.StoryType, bool> chk)
+    IEnumerable<StoryObject> makeStoryList(Func<Belririx.Masterdata.Story.MainStory, Belririx.Masterdata.Story.StoryType, bool> chk)
     {
-        List<KeyValuePair<Masterdata.Story.StoryType, int>> dic = new List<KeyValuePair<Masterdata.Story.StoryType, int>>();
-        Masterdata.Story.MainStory.EnumAll((t, s) =>
+        List<KeyValuePair<Belririx.Masterdata.Story.StoryType, int>> dic = new List<KeyValuePair<Belririx.Masterdata.Story.StoryType, int>>();
+        Belririx.Masterdata.Story.MainStory.EnumAll((t, s) =>
         {
             if (chk(s, t))
             {
-                dic.Add(new KeyValuePair<Masterdata.Story.StoryType, int>(t, s.Id.Get()));
+                dic.Add(new KeyValuePair<Belririx.Masterdata.Story.StoryType, int>(t, s.Id.Get()));
             }
         });
         if (makeObj == null)
         {
-            makeObj = (Masterdata.Story.StoryType st, int id) =>
+            makeObj = (Belririx.Masterdata.Story.StoryType st, int id) =>
             {
                 // These objects carry only a type and an id.
                 var so = new StoryObject(st, null, null, null, null, 0, 0, true);
@@ -177,9 +176,9 @@ public class StoryProgressCheck
     {
         // Only opened stories that belong to the requested group are considered.
         var storyObj = GameServer.Instance.OpendStories.Where(s => group.CompareTo(s.StoryKind().StoryGroup()) == 0);
-        Func<int, string> scenarioIDe = id => Masterdata.Scenario.Scenario.Get(TaggedInt32<Masterdata.Scenario.ScenarioTag>.Make(id)).ScenarioTag;
+        Func<int, string> scenarioIDe = id => Belririx.Masterdata.Scenario.Scenario.Get(TaggedInt32<Belririx.Masterdata.Scenario.ScenarioTag>.Make(id)).ScenarioTag;
         // A scenario counts as viewed when it is active and no longer new.
-        var senlist = Net.Scenario.List.Response.ItemList.Where(s
+        var senlist = GameServer.Instance.ScenarioItems.Where(s
             => s.IsActive && !s.IsNew
         );
         Func<StoryObject, bool> SenarioAny = (so) =>
@@ -189,7 +188,7 @@ public class StoryProgressCheck
                 // For battle stories the tag name holds the battle id, parsed through float so
                 // that "12.0" gives 12.
                 int bid = (int)float.Parse(so.TagName());
-                if (Masterdata.Battle.Stage.All().Where(bs => bs.Battle.Id.Get() == bid && !string.IsNullOrEmpty(bs.ScenarioTag)).Any(bs => senlist.Any(sc => scenarioIDe(sc.ScenarioId) == bs.ScenarioTag)))
+                if (Belririx.Masterdata.Battle.Stage.All().Where(bs => bs.Battle.Id.Get() == bid && !string.IsNullOrEmpty(bs.ScenarioTag)).Any(bs => senlist.Any(sc => scenarioIDe(sc.ScenarioId) == bs.ScenarioTag)))
                 {
                     return true;
                 }
@@ -226,7 +225,7 @@ public class StoryProgressCheck
                 yield return openStory(openlist);
             }
 
-            var result = Net.Story.SetProgress.Post(new Net.Story.SetProgress.Request(so));
+            var result = Net.Story.SetProgress.Post(new Net.Story.SetProgress.Request(so, 1f, 1));
             result.SetCallback(f =>
             {
                 if (f.HasException || f.Result.IsError)
@@ -256,8 +255,8 @@ public class StoryProgressCheck
     {
         yield return Instance.CheckStoryData(group, () =>
             {
-                int cnt = GameServer.Instance.OpendStories.Count(s => s.StoryType == Masterdata.Story.StoryType.StoryType && s.Cleared.Value == 0 && !s.TagName().Contains("tutorial") &&
-                    Masterdata.Story.MainStory.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate) && rootOpen(s2.RootTag)) != 0
+                int cnt = GameServer.Instance.OpendStories.Count(s => s.StoryType == Belririx.Masterdata.Story.StoryType.StoryType && s.Cleared.Value == 0 && !s.TagName().Contains("tutorial") &&
+                    Belririx.Masterdata.Story.MainStory.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate) && rootOpen(s2.RootTag)) != 0
                     );
 
                     
@@ -274,10 +273,10 @@ public class StoryProgressCheck
     public int getLovetalkArrival(string trinary)
     {
         int cnt = GameServer.Instance.OpendStories.
-        Count(s => (s.StoryType == Masterdata.Story.StoryType.EpisodeType && s.EpisodeStory.Cid == trinary ||
-        s.StoryType == Masterdata.Story.StoryType.SpecialType && s.SpecialStory.Cid == trinary) && 
-        (Masterdata.Story.Episode.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate)) != 0 ||
-        Masterdata.Story.Special.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate)) != 0)
+        Count(s => (s.StoryType == Belririx.Masterdata.Story.StoryType.EpisodeType && s.EpisodeStory.Cid == trinary ||
+        s.StoryType == Belririx.Masterdata.Story.StoryType.SpecialType && s.SpecialStory.Cid == trinary) && 
+        (Belririx.Masterdata.Story.Episode.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate)) != 0 ||
+        Belririx.Masterdata.Story.Special.All().Count(s2 => s2.TagName == s.TagName() && inSchedule(s2.StartDate, s2.EndDate)) != 0)
         &&
         !MyApplication.Instance.ScenarioSelectionExistCheck(s.TagName()));
 
@@ -297,7 +296,7 @@ public class StoryProgressCheck
     bool rootOpen(string roottag)
     {
         var q3 =
-        from s3 in Masterdata.Story.StoryRoot.All()
+        from s3 in Belririx.Masterdata.Story.StoryRoot.All()
         where (s3.TagName == roottag)
         where (s3.Enable == true)
         select s3;

@@ -18,7 +18,7 @@ namespace BranoTo
     using Belririx.Masterdata.Reward;
     using Belririx.Masterdata.Scenario;
     using Shand;
-    using Easing = Shand.Easing;
+    using Easing = Util.Easing;
     using CostumeObject = Belririx.Api.Models.Scenario.CostumeObject;
     using System;
     using System.Collections;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Shand;
-using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 using Easing = Util.Easing;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Shand;
-using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 using Easing = Util.Easing;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Shand;
-using Easing = Shand.Easing;
 using Util;
 using Util.Extension;
 using Easing = Util.Easing;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Shand;
-using Easing = Shand.Easing;
 using LitJson;
 using BranoTo;
 using Entity;

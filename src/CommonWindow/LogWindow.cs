@@ -8,7 +8,7 @@ using System.Linq;
 using Entity;
 using UnityEngine.Events;
 using Shand;
-using EventTrigger = Entity.EventTrigger;
+using EventTrigger = UnityEngine.EventSystems.EventTrigger;
 using LitJson;
 
 namespace CommonWindow
