@@ -272,7 +272,7 @@ namespace Belririx
 						var rwcontent = rcobj.GetComponent<RewardContent>();
 
 						var reward = Belririx.Api.Models.Reward.RewardObject.Make(epitem.RewardType.Value, epitem.RewardId, epitem.RewardValue);
-						rwcontent.Setup(reward, epitem.RewardValue.Value, already);
+						rwcontent.Setup(reward, epitem.RewardValue.Value, already, null);
 
 						rcobj.transform.SetParent(EventInfo.transform.FindChild("Panel/Scroll View/Viewport/Content"), false);
 

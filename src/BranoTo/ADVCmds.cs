@@ -905,7 +905,7 @@ namespace BranoTo
                                             GameObject obj = (GameObject)(Instantiate(Resources.Load<GameObject>("UI/LoginBonus/RewardContentHeart")));
                                             RewardContent setCtrl = obj.GetComponent<RewardContent>();
 
-                                            setCtrl.Setup(reward, reward.Value.Value, false);
+                                            setCtrl.Setup(reward, reward.Value.Value, false, null);
 
                                             obj.transform.SetParent(content, false);
                                         }
@@ -4515,7 +4515,7 @@ namespace BranoTo
 
             string[] parms = matched.Split('_');
 
-            var category = Category.Undefined;
+            var category = default(Category);
             var place = Place.Both;
             int trinaryIndex = -1;
             for (int i = 1; i < parms.Count(); ++i)
@@ -4551,7 +4551,7 @@ namespace BranoTo
 
             // Place.Both is the starting value, so a tag that names no place, or names Both, is
             // rejected. The text is then returned unchanged.
-            if (category == Category.Undefined || place == Place.Both)
+            if (category == default(Category) || place == Place.Both)
             {
                 Debuglogger.LogError("カテゴリか場所の値が不正です: " + matched);
                 return text;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Shand;
 using Util;
 using Util.Extension;
-using Easing = Util.Easing;
+using Easing = Shand.Easing;
 
 namespace BranoTo
 {

@@ -182,13 +182,13 @@ namespace CommonWindow
 
 	        //開閉ボタン
 	        var buttonTrigger = GetPanel("Panel").FindChild("LogOpenClose").gameObject.AddComponent<EventTrigger>();
-	        buttonTrigger.SetButtonUpEvent(OnLogButton);
-	        buttonTrigger.SetButtonDragEvent(OnDragLogButton);
-	        buttonTrigger.SetButtonEndDragEvent(OnDragEndLogButton);
+	        Entity.EventTrigger.SetButtonUpEvent(buttonTrigger, OnLogButton);
+	        Entity.EventTrigger.SetButtonDragEvent(buttonTrigger, OnDragLogButton);
+	        Entity.EventTrigger.SetButtonEndDragEvent(buttonTrigger, OnDragEndLogButton);
 
 			// 閉じるボタン
 			var bktrigger = GetPanel("Panel").parent.FindChild("BackGround").gameObject.AddComponent<EventTrigger>();
-			bktrigger.SetButtonUpEvent(OnLogButton);
+			Entity.EventTrigger.SetButtonUpEvent(bktrigger, OnLogButton);
 
 	        //スクロールの中身
 	        itemPrefab = GetScrollContent().FindChild("Item").gameObject;
