@@ -22,5 +22,15 @@ namespace Util.Extension {
             }
             return list [index];
         }
+
+        /// <summary>
+        /// Adds the entry; a key already present throws with the key in the message.
+        /// </summary>
+        public static void CheckedAdd<K, V> (this IDictionary<K, V> dict, K key, V value) {
+            if (dict.ContainsKey (key)) {
+                throw new System.ArgumentException ("entry already present for " + key);
+            }
+            dict.Add (key, value);
+        }
     }
 }
