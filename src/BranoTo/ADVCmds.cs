@@ -18,11 +18,13 @@ namespace BranoTo
     using Belririx.Masterdata.Reward;
     using Belririx.Masterdata.Scenario;
     using Shand;
+    using Easing = Util.Easing;
+    using CostumeObject = Belririx.Api.Models.Scenario.CostumeObject;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using UI.Window;
+    using static UI.Window;
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.UI;
@@ -903,7 +905,7 @@ namespace BranoTo
                                             GameObject obj = (GameObject)(Instantiate(Resources.Load<GameObject>("UI/LoginBonus/RewardContentHeart")));
                                             RewardContent setCtrl = obj.GetComponent<RewardContent>();
 
-                                            setCtrl.Setup(reward, reward.Value.Value, false);
+                                            setCtrl.Setup(reward, reward.Value.Value, false, null);
 
                                             obj.transform.SetParent(content, false);
                                         }
@@ -2739,7 +2741,7 @@ namespace BranoTo
 
             stillRotateCommand.SetDrawOrder(order);
 
-            if (order == DrawOrder.Bottom)
+            if (order == DrawOrder.Background)
             {
                 setBackgroundCommand.Act(scenarioExecutor, this.bgRenderer, trueFileName, DownloadOperation);
                 stageRotateCommand.ActImmidiate(pos, zoom, order);
@@ -4513,7 +4515,7 @@ namespace BranoTo
 
             string[] parms = matched.Split('_');
 
-            var category = Category.Undefined;
+            var category = default(Category);
             var place = Place.Both;
             int trinaryIndex = -1;
             for (int i = 1; i < parms.Count(); ++i)
@@ -4549,7 +4551,7 @@ namespace BranoTo
 
             // Place.Both is the starting value, so a tag that names no place, or names Both, is
             // rejected. The text is then returned unchanged.
-            if (category == Category.Undefined || place == Place.Both)
+            if (category == default(Category) || place == Place.Both)
             {
                 Debuglogger.LogError("カテゴリか場所の値が不正です: " + matched);
                 return text;

@@ -4,6 +4,7 @@ using BranoTo;
 using Util;
 using String = System.String;
 using Belririx.Masterdata.Character;
+using Character = Belririx.Masterdata.Character.Character;
 using UnityEngine;
 using System;
 
@@ -12,7 +13,7 @@ namespace Entity
     /// <summary>
     /// Character name and id lookups over the Character master data.
     /// </summary>
-    public class NameUtil
+    public static class NameUtil
     {
         public static string GetName(string cid)
         {
@@ -59,7 +60,7 @@ namespace Entity
             }
         }
 
-        public static bool IsTrinaryCid(string cid)
+        public static bool IsTrinaryCid(this string cid)
         {
             // Must list the same five cids as GetTrinaryNumberDictionary.
             var tList = new HashSet<string>()
