@@ -25,9 +25,10 @@ namespace CommonWindow
 		private Action<int> onSelect;
 		private int sortOrder;
 		private bool hardButton = true;
+		private bool closeAfter = true;
 		private Alignment? alignment;
 
-		public void Make (Kind kind, string prefab, string picture, string message, string seTag, Dictionary<string, string> texts = null)
+		public void Make (Kind kind, string prefab, string picture, string message = null, string seTag = null, Dictionary<string, string> texts = null)
 		{
 			this.kind = kind;
 			this.prefab = prefab;
@@ -52,6 +53,25 @@ namespace CommonWindow
 		public void SetNoEvent (Action action) { onNo = action; }
 		public void SetSelectEvent (Action<int> action) { onSelect = action; }
 		public void SetEnableHardButton (bool enable) { hardButton = enable; }
+
+		/// <summary>Whether a button closes the dialog before its event runs (it does unless set false).</summary>
+		public void setCloseAfter (bool close) { closeAfter = close; }
+
+		public bool isDialogLoaded () { return isReady; }
+
+		public void setActive (bool active) { GetWindow ().SetActive (active); }
+
+		/// <summary>Shows or hides the child at path under the panel.</summary>
+		public void SetGameObject (string path, bool active)
+		{
+			StartCoroutine (WhenReady (() => GetPanel ().FindChild (path).gameObject.SetActive (active)));
+		}
+
+		private System.Collections.IEnumerator WhenReady (Action action)
+		{
+			yield return WaitUntilReady ();
+			action ();
+		}
 
 		public void SetSortOrder (int order)
 		{
@@ -135,8 +155,10 @@ namespace CommonWindow
 
 		private void Answer (Action action)
 		{
-			isDialogWindowActive = false;
-			Close ();
+			if (closeAfter) {
+				isDialogWindowActive = false;
+				Close ();
+			}
 			if (action != null) {
 				action ();
 			}

@@ -72,6 +72,7 @@ namespace Boomlagoon.JSON
 		public JSONValue this [int index] { get { return values [index]; } set { values [index] = value; } }
 		public int Length => values.Count;
 		public void Add (JSONValue value) => values.Add (value);
+		public void AddRange (JSONArray array) => values.AddRange (array.values);
 		public void Clear () => values.Clear ();
 		public IEnumerator<JSONValue> GetEnumerator () => values.GetEnumerator ();
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
@@ -108,6 +109,9 @@ namespace Boomlagoon.JSON
 		/// <summary>The number under key, or NaN when it is missing or not a number.</summary>
 		public double GetNumber (string key) { var v = this [key]; return v != null && v.Type == JSONValueType.Number ? v.Number : double.NaN; }
 		public bool TryGetNumber (string key, out double number) { number = GetNumber (key); if (!double.IsNaN (number)) return true; number = 0; return false; }
+		public bool TryGetString (string key, out string str) => (str = GetString (key)) != null;
+		public bool TryGetObject (string key, out JSONObject obj) => (obj = GetObject (key)) != null;
+		public bool TryGetArray (string key, out JSONArray array) => (array = GetArray (key)) != null;
 		public JSONObject GetObject (string key) { var v = this [key]; return v != null && v.Type == JSONValueType.Object ? v.Obj : null; }
 		public JSONArray GetArray (string key) { var v = this [key]; return v != null && v.Type == JSONValueType.Array ? v.Array : null; }
 		public bool GetBoolean (string key) { var v = this [key]; return v != null && v.Type == JSONValueType.Boolean && v.Boolean; }

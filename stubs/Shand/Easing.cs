@@ -90,10 +90,19 @@ namespace Shand
 
 		protected abstract T Lerp (T a, T b, float t);
 
-		public void Start (EasingPattern pattern, float duration, T from, T to)
+		public void Start (EasingPattern pattern, float duration, T begin, T end)
 		{
-			this.pattern = pattern; this.duration = duration; this.from = from; this.to = to;
-			elapsed = 0f; current = from; Ended = false;
+			this.pattern = pattern; this.duration = duration; from = begin; to = end;
+			elapsed = 0f; current = begin; Ended = false;
+		}
+
+		public T StartValue => from;
+		public T EndValue => to;
+
+		/// <summary>Jumps to the end value as the last step would.</summary>
+		public void ForceEnd ()
+		{
+			if (!Ended) UpdateValue (duration - elapsed);
 		}
 
 		public void SetOnUpdate (Action<T> onUpdate) => this.onUpdate = onUpdate;
