@@ -126,15 +126,28 @@ namespace UnityEngine.Purchasing
     public static class GooglePlay { public const string Name = "GooglePlay"; }
     public static class AppleAppStore { public const string Name = "AppleAppStore"; }
 
-    /// <summary>The store is unavailable: Initialize always reports failure. Only a test may install a store of its own through TestStore.</summary>
+    /// <summary>The store lists the products asked for and answers every purchase unpaid (PaymentDeclined). Only a test may install a store of its own through TestStore.</summary>
     public static class UnityPurchasing
     {
-        /// <summary>Test hook: when set, Initialize hands this controller to the listener instead of failing.</summary>
+        /// <summary>Test hook: when set, Initialize hands this controller to the listener instead of the unpaid store.</summary>
         public static IStoreController TestStore;
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            if (TestStore != null) listener.OnInitialized(TestStore, null);
-            else listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
+            listener.OnInitialized(TestStore ?? new UnpaidStore(listener, builder.products), null);
+        }
+
+        class UnpaidStore : IStoreController
+        {
+            readonly IStoreListener listener;
+            public ProductCollection products { get; }
+            public UnpaidStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+            {
+                this.listener = listener;
+                products = new ProductCollection(definitions.Select(d => new Product(d, true)));
+            }
+            public void InitiatePurchase(Product product) => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+            public void InitiatePurchase(string productId) => InitiatePurchase(products.WithID(productId));
+            public void ConfirmPendingPurchase(Product product) { }
         }
     }
 }
