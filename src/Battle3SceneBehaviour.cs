@@ -13,7 +13,7 @@ using belririx;
 using Belririx.Masterdata.Battle;
 using Belririx.Masterdata.Clan;
 using Belririx.Masterdata.Scenario;
-using Garravik;
+using Shand;
 
 public class Battle3SceneBehaviour : BaseScene
 {

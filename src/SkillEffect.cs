@@ -483,7 +483,7 @@ public class SkillEffect : MonoBehaviour
 
         // The banner fades in over 0.3s, holds for 1s, then fades out over 0.5s, about 1.8s in
         // total.
-        yield return easing.Start(Garravik.EasingPattern.CircularIn, 0.3f,
+        yield return easing.Start(Shand.EasingPattern.CircularIn, 0.3f,
           () =>
           {
               icon.color = text.color = easing.Alpha();
@@ -493,7 +493,7 @@ public class SkillEffect : MonoBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        yield return easing.Start(Garravik.EasingPattern.CircularIn, 0.5f,
+        yield return easing.Start(Shand.EasingPattern.CircularIn, 0.5f,
           () =>
           {
               icon.color = text.color = easing.InvAlpha();

@@ -5,11 +5,12 @@ using System;
 using System.Collections.Generic;
 using Belririx;
 using Entity;
-using Masterdata = Belririx.Masterdata;
-using Api = Belririx.Api;
 
 namespace belririx
 {
+	using Masterdata = Belririx.Masterdata;
+	using Api = Belririx.Api;
+
 	public class BattleLogic3
 	{
 		public const int TutorialBattleId = 910001;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Belririx.Masterdata.Enemy;
+using Masterdata.Enemy;
 
 namespace Entity
 {

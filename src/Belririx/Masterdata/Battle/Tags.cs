@@ -6,6 +6,7 @@ namespace Belririx.Masterdata.Battle
 	public class BattleEventRewardTag { }
 	public class BattleRewardTag { }
 	public class DroptableDetailTag { }
+	public class EnemyTag { }
 	public class SpecialBattleTag { }
 	public class StageTag { }
 }
