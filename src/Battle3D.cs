@@ -441,8 +441,8 @@ public class Battle3D : MonoBehaviour {
 			
 		// 敵のダメージセリフを介さないので、専用ダメージメソッドからダメージを表す画像の
 		// アニメーションを開始させて終了するまで待つ
-		yield return this.DamageText.Show(damage, critical, dmgscale == 0 ? DamageText.DamageAdvantage.Default :
-			(dmgscale < 0 ? DamageText.DamageAdvantage.Disadvantage : DamageText.DamageAdvantage.Advantage), clan.Element);
+		yield return this.DamageText.Show(damage, critical, dmgscale == 0 ? DamageText.DamageAdvantage.NormalAttack :
+			(dmgscale < 0 ? DamageText.DamageAdvantage.RegistedAttack : DamageText.DamageAdvantage.WeakdAttack));
 	}
 
 	/// <summary>
@@ -451,7 +451,7 @@ public class Battle3D : MonoBehaviour {
 	/// <returns>The heal.</returns>
 	/// <param name="heal">Heal.</param>
 	public IEnumerator ShowHeal(int heal){
-		yield return this.DamageText.Show(heal, false, DamageText.DamageAdvantage.Heal, Element.Ai);
+		yield return this.DamageText.Show(heal, false, DamageText.DamageAdvantage.Heal);
 	}
 
 	private string[] GetCutinFlavoerText(Clan clan) {

@@ -14,6 +14,7 @@ using Belririx.Masterdata.Battle;
 using Belririx.Masterdata.Clan;
 using Belririx.Masterdata.Scenario;
 using Shand;
+using StanceType = belririx.StanceType;
 
 public class Battle3SceneBehaviour : BaseScene
 {

@@ -1063,7 +1063,7 @@ public class BattleResultSceneBehaviour : BaseScene
             foreach (var reward in bl.StageRewards)
             {
                 getRewords = true;
-                hosyulist.Add(new HosyuItem() { id = reward.BattleRewardId.Value, type = HosyuItem.Type.GetNow, kind = HosyuItem.IsPerfectWin(reward) ? HosyuItem.Kind.Win : HosyuItem.Kind.Normal });
+                hosyulist.Add(new HosyuItem() { id = reward.BattleRewardId.Value, type = HosyuItem.Type.GetNow, kind = HosyuItem.IsPerfectWin(reward) ? HosyuItem.Kind.PerfectWin : HosyuItem.Kind.Battle });
             }
         }
         if (bl.Rewards != null)

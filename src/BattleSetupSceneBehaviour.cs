@@ -528,7 +528,7 @@ public class BattleSetupSceneBehaviour : BaseScene
                                     // Reasons are checked in order: cost over the limit, then a
                                     // duplicate clan, then too many clans, then incomplete clans;
                                     // only the first that holds is shown.
-                                    if (clanDecks.CostCheck(MyApplication.Instance.GetCurrentTrinaryIndex()))
+                                    if (clanDecks.CostCheck(MyApplication.Instance.GetCurrentTrinaryIndex(), -1))
                                     {
                                         var m = AddModalWindow<CommonWindow.Dialog>();
                                         m.Make(CommonWindow.Dialog.Kind.Ok, "Dialog_Notice", null, "<color=red>デッキコスト超過の為\nバトルを開始できません。</color>\n\nクラン編成画面で\nパーティーを切り替えてください。", "DialogOpen");
@@ -808,6 +808,25 @@ public class BattleSetupSceneBehaviour : BaseScene
         else
         {
             backButton.interactable = true;
+        }
+    }
+
+    /// <summary>
+    /// The device back key runs the back action of the step shown (friend choice, start check,
+    /// reward panel); the action is cleared first, since it restores the previous one itself.
+    /// With none, back leaves as OnClose does.
+    /// </summary>
+    void onClickSystemBackButton()
+    {
+        if (BaseScene.HardButtonAction != null)
+        {
+            var local = BaseScene.HardButtonAction;
+            BaseScene.HardButtonAction = null;
+            local();
+        }
+        else
+        {
+            OnClose();
         }
     }
 

@@ -8,6 +8,7 @@ using Belririx.Masterdata.Battle;
 using System.Linq;
 using Util;
 using System;
+using Easing = Shand.Easing;
 
 /// <summary>
 /// Confirms a battle: lists the current trinary's deck and helper clan, cycles the enemy lineup,

@@ -459,6 +459,13 @@ public partial class ChainEffect : MonoBehaviour {
         private Dictionary<ParamType, Sprite> chainIconSpriteDic;
         private Dictionary<int, Sprite> numberSpriteDic;
 
+        public ChainObject(Transform root, Animator animator, Image backgroundImage, params Image[] descriptionImages) :
+            base(root.gameObject, animator, backgroundImage, descriptionImages)
+        {
+            numberImage = root.FindChild("Number").GetComponent<Image>();
+            chainIconImage = root.FindChild("ChainIcon").GetComponent<Image>();
+        }
+
         public override IEnumerator PreLoad()
         {
             Sprite assetS = new Sprite();
@@ -553,6 +560,13 @@ public partial class ChainEffect : MonoBehaviour {
 
         private Dictionary<ParamType, Sprite> backgroundSpriteDic;
         private Dictionary<ParamType, Sprite[]> effectIconSpriteDic;
+
+        public PairObject(Transform root, Animator animator, Image backgroundImage, params Image[] descriptionImages) :
+            base(root.gameObject, animator, backgroundImage, descriptionImages)
+        {
+            iconLeftImage = root.FindChild("IconLeft").GetComponent<Image>();
+            iconRightImage = root.FindChild("IconRight").GetComponent<Image>();
+        }
 
         public override IEnumerator PreLoad()
         {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using belririx;
+using Belririx;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Clan;
 using UnityEngine;

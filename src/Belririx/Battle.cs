@@ -379,6 +379,50 @@ namespace Belririx
 			{
 				public int id;
 			}
+
+			/// <summary>
+			/// A drop table: a stage names one, and its DroptableDetail rows are what may drop.
+			/// </summary>
+			public class Droptable
+			{
+				private DroptableJson json;
+
+				private static Droptable[] staticArray;
+				private static Dictionary<int, Droptable> staticDict;
+
+				private Droptable(DroptableJson json)
+				{
+					this.json = json;
+				}
+
+				public TaggedInt32<DroptableTag> Id { get { return TaggedInt32<DroptableTag>.Make (json.id); } }
+
+				private static void Load()
+				{
+					if( staticArray != null ) {
+						return;
+					}
+
+					var text = DownloadResource.Instance.LoadAllText("Belririx/Masterdata/Battle/Droptable");
+					var jsonArray = JsonMapper.ToObject<DroptableJson[]>(text);
+
+					staticArray = jsonArray.Select(x => new Droptable(x)).ToArray();
+
+					staticDict = staticArray.ToDictionary(x => x.Id.Get());
+				}
+
+				public static Droptable Get(TaggedInt32<DroptableTag> id)
+				{
+					Load ();
+					return staticDict[id.Get()];
+				}
+
+				public static Droptable[] All()
+				{
+					Load ();
+					return staticArray;
+				}
+			}
 		}
 	}
 }

@@ -10,6 +10,7 @@ namespace belririx
 {
 	using Masterdata = Belririx.Masterdata;
 	using Api = Belririx.Api;
+	using String = System.String;
 
 	public class BattleLogic3
 	{

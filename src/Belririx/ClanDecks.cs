@@ -94,7 +94,7 @@ namespace Belririx
                         int index = (t * 4 * 1) + ( d * 4 ) + n;
                         if (index >= c_List.Count())
                             break;
-                        var deck = new DeckObject(this.charas[t], deckNumber: d, inDeckOrder: n, playerClanUniqueId: c_List[index].UniqueId);
+                        var deck = new DeckObject(this.charas[t], deck_number: d, in_deck_order: n, player_clan_unique_id: c_List[index].UniqueId);
                         this.decks.Add(deck);
                     }
                         

@@ -67,7 +67,7 @@ public class RewardContent : MonoBehaviour {
 		
 	}
 
-    public void Setup(RewardObject reward, int count, bool already, string datestr, string expirestr = null)
+    public void Setup(RewardObject reward, int count, bool already, string datestr = null, string expirestr = null)
 	{
 		if (ImageBoxPrefab == null)
 		{

@@ -10,6 +10,12 @@ namespace Belririx.Masterdata.Battle
 	{
 		public int id;
 		public string name;
+		public int battle;
+		public int stage_number;
+		public int enemy;
+		public int droptable;
+		public string bgm_name;
+		public string scenario_tag;
 	}
 
 	/// <summary>
@@ -25,6 +31,14 @@ namespace Belririx.Masterdata.Battle
 
 		public TaggedInt32<StageTag> Id { get { return TaggedInt32<StageTag>.Make(json.id); } }
 		public string Name { get { return json.name; } }
+		/// <summary>The battle this stage belongs to; its stages are fought in StageNumber order from 1.</summary>
+		public Battle Battle { get { return Battle.Get(TaggedInt32<BattleTag>.Make(json.battle)); } }
+		public int StageNumber { get { return json.stage_number; } }
+		public Enemy Enemy { get { return Enemy.Get(TaggedInt32<EnemyTag>.Make(json.enemy)); } }
+		public Droptable Droptable { get { return Droptable.Get(TaggedInt32<DroptableTag>.Make(json.droptable)); } }
+		public string BgmName { get { return json.bgm_name; } }
+		/// <summary>Tag of the scenario played after this stage is cleared; null for none.</summary>
+		public string ScenarioTag { get { return json.scenario_tag; } }
 
 		static void Load()
 		{
@@ -43,6 +57,8 @@ namespace Belririx.Masterdata.Battle
 	{
 		public int id;
 		public string name;
+		public System.DateTime? start_date;
+		public System.DateTime? end_date;
 	}
 
 	/// <summary>
@@ -58,6 +74,8 @@ namespace Belririx.Masterdata.Battle
 
 		public TaggedInt32<SpecialBattleTag> Id { get { return TaggedInt32<SpecialBattleTag>.Make(json.id); } }
 		public string Name { get { return json.name; } }
+		public System.DateTime? StartDate { get { return json.start_date; } }
+		public System.DateTime? EndDate { get { return json.end_date; } }
 
 		static void Load()
 		{
@@ -75,10 +93,11 @@ namespace Belririx.Masterdata.Battle
 	internal class DroptableDetailJson
 	{
 		public int id;
+		public int droptable;
 		public int weight;
-		public int reward_type;
-		public string reward_id;
-		public int reward_value;
+		public int? reward_type;
+		public int? reward_id;
+		public int? reward_value;
 	}
 
 	/// <summary>
@@ -93,10 +112,12 @@ namespace Belririx.Masterdata.Battle
 		DroptableDetail(DroptableDetailJson json) { this.json = json; }
 
 		public TaggedInt32<DroptableDetailTag> Id { get { return TaggedInt32<DroptableDetailTag>.Make(json.id); } }
+		/// <summary>The drop table this row is one entry of.</summary>
+		public Droptable Droptable { get { return Droptable.Get(TaggedInt32<DroptableTag>.Make(json.droptable)); } }
 		public int Weight { get { return json.weight; } }
-		public RewardType RewardType { get { return (RewardType)json.reward_type; } }
-		public string RewardId { get { return json.reward_id; } }
-		public int RewardValue { get { return json.reward_value; } }
+		public RewardType? RewardType { get { return json.reward_type.HasValue ? (RewardType?)(RewardType)json.reward_type.Value : null; } }
+		public int? RewardId { get { return json.reward_id; } }
+		public int? RewardValue { get { return json.reward_value; } }
 
 		static void Load()
 		{

@@ -5,6 +5,7 @@ namespace Belririx.Masterdata.Battle
 	public class BattleAreaTypeDataTag { }
 	public class BattleEventRewardTag { }
 	public class BattleRewardTag { }
+	public class DroptableTag { }
 	public class DroptableDetailTag { }
 	public class EnemyTag { }
 	public class SpecialBattleTag { }
