@@ -12,7 +12,6 @@ using Belririx.Masterdata.Scenario;
 using Belririx.Masterdata.Shop;
 using LitJson;
 using Shand;
-using SoundManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,6 +22,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Util;
+using Easing = Util.Easing;
 
 namespace CommonWindow
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
@@ -57,8 +58,8 @@ namespace Belririx.Masterdata.Battle
 	{
 		public int id;
 		public string name;
-		public System.DateTime? start_date;
-		public System.DateTime? end_date;
+		public DateTime? start_date;
+		public DateTime? end_date;
 	}
 
 	/// <summary>
@@ -74,8 +75,8 @@ namespace Belririx.Masterdata.Battle
 
 		public TaggedInt32<SpecialBattleTag> Id { get { return TaggedInt32<SpecialBattleTag>.Make(json.id); } }
 		public string Name { get { return json.name; } }
-		public System.DateTime? StartDate { get { return json.start_date; } }
-		public System.DateTime? EndDate { get { return json.end_date; } }
+		public DateTime? StartDate { get { return json.start_date; } }
+		public DateTime? EndDate { get { return json.end_date; } }
 
 		static void Load()
 		{
