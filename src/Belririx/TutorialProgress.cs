@@ -2,14 +2,15 @@ namespace belririx
 {
 	/// <summary>
 	/// Steps of the battle tutorial, in order; a step's name is also the name of its panel under
-	/// BattleTutorial.TutorialCanvas. The tutorial battle starts at NotYet, which is step Tutorial0.
+	/// BattleTutorial.TutorialCanvas. The tutorial battle starts at NotYet, which is step Tutorial0 (and
+	/// names itself so).
 	/// Phase 1 (the tutorial battle) ends before Phase1_Finish, phase 2 before End2, and Finish is
 	/// a battle without tutorial.
 	/// </summary>
 	public enum TutorialProgress
 	{
-		NotYet = 0,
-		Tutorial0 = NotYet,
+		Tutorial0 = 0,
+		NotYet = Tutorial0,
 		Tutorial1A,
 		Tutorial1B,
 		Tutorial2A,
