@@ -13,7 +13,8 @@ using belririx;
 using Belririx.Masterdata.Battle;
 using Belririx.Masterdata.Clan;
 using Belririx.Masterdata.Scenario;
-using Garravik;
+using Shand;
+using StanceType = belririx.StanceType;
 
 public class Battle3SceneBehaviour : BaseScene
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using belririx;
+using Belririx;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Clan;
 using UnityEngine;
@@ -483,7 +484,7 @@ public class SkillEffect : MonoBehaviour
 
         // The banner fades in over 0.3s, holds for 1s, then fades out over 0.5s, about 1.8s in
         // total.
-        yield return easing.Start(Garravik.EasingPattern.CircularIn, 0.3f,
+        yield return easing.Start(Shand.EasingPattern.CircularIn, 0.3f,
           () =>
           {
               icon.color = text.color = easing.Alpha();
@@ -493,7 +494,7 @@ public class SkillEffect : MonoBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        yield return easing.Start(Garravik.EasingPattern.CircularIn, 0.5f,
+        yield return easing.Start(Shand.EasingPattern.CircularIn, 0.5f,
           () =>
           {
               icon.color = text.color = easing.InvAlpha();

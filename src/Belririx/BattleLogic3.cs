@@ -5,11 +5,13 @@ using System;
 using System.Collections.Generic;
 using Belririx;
 using Entity;
-using Masterdata = Belririx.Masterdata;
-using Api = Belririx.Api;
 
 namespace belririx
 {
+	using Masterdata = Belririx.Masterdata;
+	using Api = Belririx.Api;
+	using String = System.String;
+
 	public class BattleLogic3
 	{
 		public const int TutorialBattleId = 910001;
