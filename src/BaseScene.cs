@@ -160,11 +160,11 @@ public abstract class BaseScene : MonoBehaviour {
     /// アプリ起動シーケンスに入ります
     /// </summary>
     /// <returns></returns>
-    protected IEnumerator Boot(Action<bool> onEnd=null, Action onAbort=null, bool create=true) {
+    protected IEnumerator Boot(Action<bool> onEnd=null, Action onAbort=null, bool needBackup=true) {
 
         if (MyApplication.Instance.LocalUserData.data.PlayerUniqId == null) {
             Debuglogger.LogError("PlayerUniqId is null");
-            MyApplication.Instance.LocalUserData.data.PlayerUniqId = Belririx.Api.Net.Requests.AuthOperate().auth.DeviceId;
+            MyApplication.Instance.LocalUserData.data.PlayerUniqId = Api.Net.Requests.AuthOperate().auth.DeviceId;
         }
         // A stored id shorter than two characters counts as a new player; only such players may be
         // signed up when the server reports no player.
@@ -172,14 +172,14 @@ public abstract class BaseScene : MonoBehaviour {
 
         // リトライ制御
         bool bootpostDone = false;
-        Belririx.Api.Net.Boot.Boot.Response boot = null;
+        Api.Net.Boot.Boot.Response boot = null;
         // Loops only while the boot response carries an ApiUrl: each redirect saves the current
         // id, points requests at the new server and resets them, then posts boot again. A response
         // without ApiUrl ends the loop and is kept as the boot result.
         while (!bootpostDone) {
             var bootF =
-                Belririx.Api.Net.Boot.Boot.Post(
-                    new Belririx.Api.Net.Boot.Boot.Request(Belririx.Api.Net.Requests.ClientApiVersion)
+                Api.Net.Boot.Boot.Post(
+                    new Api.Net.Boot.Boot.Request(Api.Net.Requests.ClientApiVersion)
                 );
 
             foreach (var v in bootF) {
@@ -194,10 +194,10 @@ public abstract class BaseScene : MonoBehaviour {
             }
 
             if (!string.IsNullOrEmpty(bootF.Result.ApiUrl)) {
-                Belririx.Api.Net.Requests.AuthOperate().auth.DeviceId = MyApplication.Instance.LocalUserData.data.PlayerUniqId;
-                Belririx.Api.Net.Requests.AuthOperate().SaveState(string.Empty);
-                Belririx.Api.Net.Requests.RedirectApiUrl = bootF.Result.ApiUrl;
-                Belririx.Api.Net.Requests.Reset();
+                Api.Net.Requests.AuthOperate().auth.DeviceId = MyApplication.Instance.LocalUserData.data.PlayerUniqId;
+                Api.Net.Requests.AuthOperate().SaveState(string.Empty);
+                Api.Net.Requests.RedirectApiUrl = bootF.Result.ApiUrl;
+                Api.Net.Requests.Reset();
                 Debuglogger.LogWarning("APIサーバーを " + bootF.Result.ApiUrl + "に変更します");
             }
             else {
@@ -208,9 +208,9 @@ public abstract class BaseScene : MonoBehaviour {
 
         // プレイヤークリエイト
         if (!boot.ExistsPlayer) {
-            // With create false, a missing player is reported through onEnd(false) instead of
+            // With needBackup false, a missing player is reported through onEnd(false) instead of
             // starting signup.
-            if (!create) {
+            if (!needBackup) {
                 onEnd?.Invoke(false);
                 yield break;
             }
@@ -373,7 +373,7 @@ public abstract class BaseScene : MonoBehaviour {
 
             // Auth state and local user data are saved only after a successful signup, so an
             // interrupted signup leaves nothing half written.
-            Belririx.Api.Net.Requests.AuthOperate().SaveState(string.Empty);
+            Api.Net.Requests.AuthOperate().SaveState(string.Empty);
             MyApplication.Instance.ResetLocalUserOperate();
 
             MyApplication.Instance.SetAssent();
@@ -595,11 +595,11 @@ public abstract class BaseScene : MonoBehaviour {
             Screen.fullScreen = false;
         }
 
-        Belririx.Api.Net.Requests.OnNetAccess = (Boolean v) => ShowLoadingIcon(v);
+        Api.Net.Requests.OnNetAccess = (Boolean v) => ShowLoadingIcon(v);
 
         // Only 503, 401 and 426 produce a dialog; other codes are logged and otherwise ignored
         // here.
-        Belririx.Api.Net.Requests.OnFatalError = (int code, string url) => {
+        Api.Net.Requests.OnFatalError = (int code, string url) => {
             Debuglogger.Log("接続エラー（接続サーバー：" + url + "）");
             string message = string.Empty;
             int ErrNo = 0;
@@ -682,7 +682,7 @@ public abstract class BaseScene : MonoBehaviour {
     void OnDestroy() {
         // Only the loading callback is cleared; OnFatalError keeps pointing at this scene until
         // the next scene replaces it.
-        Belririx.Api.Net.Requests.OnNetAccess = null;
+        Api.Net.Requests.OnNetAccess = null;
         MenuControlFlags.RemoveHook(this);
     }
 
@@ -758,7 +758,7 @@ public abstract class BaseScene : MonoBehaviour {
     }
 
     private void onClickStashButton() {
-        if (UI.CommonWindow.MainMenuWindow.isMainmenuOpen) {
+        if (CommonWindow.MainMenuWindow.isMainmenuOpen) {
             return;
         }
 
@@ -1149,7 +1149,7 @@ public abstract class BaseScene : MonoBehaviour {
             ScenarioSelector.AfterScenarioScene = result.NextScene;
 
             TutorialFader.ChangeSceneToScenario(this,
-                                                     Belririx.Usual.UsualDayUtility.GetScenarioEngine,
+                                                     UsualDayUtility.GetScenarioEngine,
                                                      onCompleteFadeout);
             return true;
         }

@@ -93,7 +93,8 @@ public class BelririxWebView : MonoBehaviour
 	/// WEBVIEWを起動
 	/// </summary>
 	/// <param name="url">表示したいサイトのURL</param>
-	public void OpenUrl (string url, System.Action onClose = null, System.Action<UniWebViewMessage> onRecvMsg = null, System.Action onOpenWebview = null, bool PermitCloseAction = true, bool eventInfo = false)
+	/// <remarks>modal and useToolbar are the title screen's display wishes; the web view takes them as given.</remarks>
+	public void OpenUrl (string url, System.Action onClose = null, System.Action<UniWebViewMessage> onRecvMsg = null, System.Action onOpenWebview = null, bool PermitCloseAction = true, bool eventInfo = false, bool modal = false, bool useToolbar = true)
 	{
 		isEventInfo = eventInfo;
 		permitClose = PermitCloseAction;

@@ -10,6 +10,7 @@ using LitJson;
 using Belririx.Masterdata.Candy;
 using Belririx.Masterdata.Character;
 using Belririx.Masterdata.Item;
+using String = System.String;
 
 /// <summary>
 /// アプリケーションデータ
@@ -856,7 +857,7 @@ public class MyApplication
         // Unused assets are unloaded and a collection is forced before each scene load.
         Resources.UnloadUnusedAssets ();
         GC.Collect();
-        UnityEngine.SceneManagement.SceneManager.LoadScene( newScene.toName() );
+        UnityEngine.SceneManagement.SceneManager.LoadScene( Belririx.SceneName.toName(newScene) );
         // currentScene changes as soon as the load is requested, so GetAndResetSceneArgment must
         // be read from the new scene.
         this.currentScene = newScene;

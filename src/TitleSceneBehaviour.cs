@@ -251,7 +251,7 @@ public class TitleSceneBehaviour : BaseScene
 			{
 				onEnd();
 			}
-		}, fulldownload: false));
+		}, fullDownload: false));
 	}
 
 	private void LoadAssetBundle(Action onEnd = null, bool fulldownload = false)

@@ -162,7 +162,7 @@ public class VoiceManager : MonoBehaviour
 	/// <param name="voiceName">Voice name.</param>
 	/// <param name="fadeInTimeSeconds">Fade in time seconds.</param>
 	/// <param name="loop">If set to <c>true</c> loop.</param>
-	public void Play( string voiceName, float fadeInTimeSeconds, bool loop, bool isRes = false )
+	public void Play( string voiceName, float fadeInTimeSeconds = 0f, bool loop = false, bool isRes = false )
 	{
 		// The callback may run later. The source is picked from current at that moment, not when
 		// Play is called.

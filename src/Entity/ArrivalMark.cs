@@ -102,7 +102,7 @@ namespace Entity
 			filterVal.Clear ();
 			for (int i = 0; i < System.Enum.GetNames (typeof(CommonWindow.ClanWeaponListWindow.ModeType)).Length; i++) {
 				string key = System.Enum.GetNames (typeof(CommonWindow.ClanWeaponListWindow.ModeType)) [i].ToString ();
-				sortVal.Add (key, (i==(int)CommonWindow.ClanWeaponListWindow.ModeType.Plan)?(int)CommonWindow.CuranSortWindow.ClanSortType.HighLevel:(int)CommonWindow.CuranSortWindow.ClanSortType.OldGet);
+				sortVal.Add (key, (i==(int)CommonWindow.ClanWeaponListWindow.ModeType.DeckSelect)?(int)CommonWindow.CuranSortWindow.ClanSortType.HighLevel:(int)CommonWindow.CuranSortWindow.ClanSortType.OldGet);
 				filterVal.Add (key, new List<bool> ());
 				for(int j=0; j< (System.Enum.GetNames (typeof(CommonWindow.CuranSortWindow.ClanSortFilter)).Length);j++ ){
 					filterVal [key].Add (false);
