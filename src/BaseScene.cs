@@ -585,6 +585,7 @@ public abstract class BaseScene : MonoBehaviour {
     /// waits for IsReady before calling OnReady.
     /// </summary>
     IEnumerator Start() {
+        MyApplication.Instance.Initialize();
 
         MenuControlFlags.AddHook(this, (v,tp)=>{
             OnSetMenuFlag1(v,tp);

@@ -29,6 +29,9 @@ static class Player
             if (t != null) Engine.RegisterScene(scene, t);
             else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
         }
+        // The prefabs the game loads by path that must carry one of its behaviours.
+        Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => WireSceneButtons();
         var input = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
@@ -88,6 +91,25 @@ static class Player
             default: Console.WriteLine("commands: show | tap PATH | type PATH TEXT | key NAME | wait SECONDS | quit"); break;
         }
         return true;
+    }
+
+    /// <summary>
+    /// The scene's own buttons are scene content, which is not written: each public parameterless
+    /// OnClick* handler of the scene root's behaviours gets a button of that name under the root.
+    /// </summary>
+    public static void WireSceneButtons()
+    {
+        var root = GameObject.Find("SceneBehaviour");
+        if (root == null) return;
+        foreach (var b in root.GetComponents<MonoBehaviour>())
+            foreach (var m in b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0 && root.transform.Find(m.Name) == null)
+                {
+                    var go = new GameObject(m.Name);
+                    go.transform.SetParent(root.transform, false);
+                    var target = b; var method = m;
+                    go.AddComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
+                }
     }
 
     static void Show(Transform t, string path)

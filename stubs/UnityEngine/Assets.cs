@@ -196,6 +196,10 @@ namespace UnityEngine
         }
 
         internal static void ClearCache() => cache.Clear();
+
+        static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
+        /// <summary>What a prefab the game loads by path must carry (prefab content is not written): its blank stand-in gets these components.</summary>
+        public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Clear(); }
         internal static string FindFile(string path)
         {
             if (Root == null || string.IsNullOrEmpty(path)) return null;
@@ -216,6 +220,8 @@ namespace UnityEngine
             var file = type.IsAssignableFrom(typeof(TextAsset)) ? FindFile(path) : null;
             if (file != null) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             else r = Blank(type, Path.GetFileName(path ?? ""));
+            if (r is GameObject g && path != null && prefabs.TryGetValue(path, out var components))
+                foreach (var t in components) g.AddComponent(t);
             if (r == null) Debug.LogWarning("Resources.Load: no file for '" + path + "'");
             else cache[(path, type)] = r;
             return r;
