@@ -1,0 +1,460 @@
+// Stand-in for the game's server: scenario, battle, gacha, shop, clan and equipment paths, and the
+// one place rewards are added to a player. Draws and battle results take the first matching
+// master data row.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using LitJson;
+using B = Belririx.Api.Net;
+using Belririx.Api.Models.Candy;
+using Belririx.Api.Models.Clan;
+using Belririx.Api.Models.Equipment;
+using Belririx.Api.Models.Gacha;
+using Belririx.Api.Models.Item;
+using Belririx.Api.Models.Reward;
+using Sc = Belririx.Api.Models.Scenario;
+using Shop = Belririx.Api.Models.Shop;
+
+namespace GameServer
+{
+    public static class GameHandlers
+    {
+        public static void Register(Dictionary<string, Func<Call, object>> map)
+        {
+            // Scenario
+            map["/kt/api/scenario/list"] = c => new B.Scenario.List.ResponseJson { items = Scenarios(c, c.Master.Rows("Scenario/Scenario")) };
+            map["/kt/api/scenario/startup"] = c => {
+                var q = c.Req<B.Scenario.Startup.RequestJson>();
+                var rows = c.Master.Rows("Scenario/Scenario").Where(r => Master.Int(r, "character") == q.character && Master.Int(r, "chapter") == q.chapter);
+                return new B.Scenario.Startup.ResponseJson { scenario_items = Scenarios(c, rows), current_costumes = c.Player.CurrentCostumes.Where(x => x.character == q.character).ToArray() };
+            };
+            map["/kt/api/scenario/start"] = c => {
+                var p = c.Player;
+                p.ReadScenarios.Add(c.Req<B.Scenario.Start.RequestJson>().scenario);
+                return new B.Scenario.Start.ResponseJson { items = p.Items.ToArray(), selection_logs = p.SelectionLogs.ToArray() };
+            };
+            map["/kt/api/scenario/apply"] = c => {
+                var p = c.Player;
+                Log(p, c.Req<B.Scenario.Apply.RequestJson>().selection_logs);
+                return new B.Scenario.Apply.ResponseJson {
+                    new_items = new Sc.ListItemJson[0], changed_characters = p.Characters.ToArray(), changed_character_chapters = p.Chapters.ToArray(),
+                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point, remaining_touch_count = p.P.remaining_touch_count,
+                    get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
+                    player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
+                };
+            };
+            map["/kt/api/scenario/finish"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Scenario.Finish.RequestJson>();
+                Log(p, q.selection_logs);
+                foreach (var k in q.costumes ?? new Sc.CostumeJson[0]) {
+                    p.CurrentCostumes.RemoveAll(x => x.character == k.character && x.timezone_name == k.timezone_name);
+                    p.CurrentCostumes.Add(k);
+                }
+                return new B.Scenario.Finish.ResponseJson {
+                    new_items = new Sc.ListItemJson[0], changed_characters = p.Characters.ToArray(), changed_character_chapters = p.Chapters.ToArray(),
+                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
+                    get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
+                    player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
+                };
+            };
+            map["/kt/api/scenario/reducetime"] = c => new B.Scenario.ReduceTime.ResponseJson { remaining_seconds = null };
+
+            // Battle: the stage is a Battle row id; a win gives the first BattleReward row of that stage.
+            map["/kt/api/battle/start"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Battle.Start.RequestJson>();
+                var row = c.Master.First("Battle/Battle", "id", q.stage);
+                if (row == null) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such stage" };
+                int act = Master.Int(row, "act") ?? 0;
+                if (p.P.act_point < act) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough act point" };
+                p.P.act_point -= act;
+                string uuid = Guid.NewGuid().ToString();
+                p.Battles[uuid] = q.stage;
+                return new B.Battle.Start.ResponseJson { stage_uuid = uuid, blind_rewards = new BlindRewardJson[0] };
+            };
+            map["/kt/api/battle/finish"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Battle.Finish.RequestJson>();
+                int stage;
+                if (q.stage_uuid == null || !p.Battles.TryGetValue(q.stage_uuid, out stage))
+                    return new B.Battle.Finish.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such battle" };
+                p.Battles.Remove(q.stage_uuid);
+                var got = new List<RewardJson>();
+                int? next = null;
+                if (q.result) {
+                    p.P.gokigen_point = Math.Min(p.P.gokigen_point + q.gokigen_point, Math.Max(p.P.gokigen_point_max, p.P.gokigen_point));
+                    var r = c.Master.First("Battle/BattleReward", "stage", stage);
+                    int? type = Master.Int(r, "reward_type");
+                    bool once = r != null && (bool)(r["reward_once"] ?? new JsonData(false));
+                    if (type != null && !(once && p.ClearedStages.Contains(stage))) got.Add(Grant(c, type.Value, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1));
+                    p.ClearedStages.Add(stage);
+                    var rows = c.Master.Rows("Battle/Battle");
+                    int i = rows.FindIndex(x => Master.Int(x, "id") == stage);
+                    if (i >= 0 && i + 1 < rows.Count) next = Master.Int(rows[i + 1], "id");
+                }
+                return new B.Battle.Finish.ResponseJson {
+                    next_stage = next, drop_rewards = new RewardJson[0], stage_rewards = got.ToArray(), missed_rewards = new RewardJson[0],
+                    new_scenarios = new Sc.ListItemJson[0], event_rewards = new RewardJson[0],
+                };
+            };
+            map["/kt/api/battle/continue"] = c => { var p = c.Player; return new B.Battle.Continue.ResponseJson(); };
+            map["/kt/api/battle/eventpoint"] = c => {
+                int v;
+                c.Player.EventPoints.TryGetValue(c.Req<B.Battle.EventPoint.RequestJson>().event_point_id, out v);
+                return new B.Battle.EventPoint.ResponseJson { event_point_value = v };
+            };
+
+            // Gacha
+            map["/kt/api/gacha/list"] = c => {
+                var p = c.Player;
+                return new B.Gacha.List.ResponseJson {
+                    gachas = c.Master.Rows("Gacha/Gacha").Select(r => Gacha(c, p, r)).ToArray(), player = p.P,
+                    gacha_tickets = p.Tickets.ToArray(), free_coin = p.FreeCoin, paid_coin = p.PaidCoin,
+                };
+            };
+            map["/kt/api/gacha/ticket"] = c => new B.Gacha.Ticket.ResponseJson { gacha_tickets = c.Player.Tickets.ToArray() };
+            map["/kt/api/gacha/draw"] = Draw;
+
+            // Shop (the client has no shop price table, so items are listed at price 0)
+            map["/kt/api/shop/list"] = c => {
+                var p = c.Player;
+                int shop = c.Req<B.Shop.List.RequestJson>().shop_type;
+                return new B.Shop.List.ResponseJson { items = c.Master.Rows("Item/Item").Select(r => new Shop.ListItemJson {
+                    item = Master.Int(r, "id") ?? 0, product_type = Master.Int(r, "product_type") ?? 1, money_type = shop == 2 ? 2 : 1,
+                    price = 0, get_count = Count(p.ShopCounts, Master.Int(r, "id") ?? 0), is_new = false, chapter = 0 }).ToArray() };
+            };
+            map["/kt/api/shop/exchange"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Shop.Exchange.RequestJson>();
+                if (c.Master.First("Item/Item", "id", q.shop_item_id) == null) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such item" };
+                Grant(c, 3, q.shop_item_id, q.quantity);
+                p.ShopCounts[q.shop_item_id] = Count(p.ShopCounts, q.shop_item_id) + q.quantity;
+                return new B.Shop.Exchange.ResponseJson { items = p.Items.ToArray() };
+            };
+            map["/kt/api/shop/candyshop"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Shop.CandyShop.RequestJson>();
+                var r = c.Master.First("Shop/CandyShop", "id", q.candy_shop_id);
+                if (r == null) return new B.Shop.CandyShop.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such goods" };
+                if (!PayJewel(p, (Master.Int(r, "price") ?? 0) * q.quantity)) return new B.Shop.CandyShop.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
+                int candy = Master.Int(r, "candy") ?? 0;
+                Grant(c, 14, candy, (Master.Int(r, "reward") ?? 1) * q.quantity);
+                return new B.Shop.CandyShop.ResponseJson { candy = p.Candies.First(x => x.candy == candy) };
+            };
+            map["/kt/api/shop/clanjewel_list"] = c => {
+                var p = c.Player;
+                return new B.Shop.ClanjewelList.ResponseJson { items = c.Master.Rows("Shop/ClanjewelShop").Select(r => new Shop.ClanjewelListItemJson {
+                    item = Master.Int(r, "id") ?? 0, period_get_count = Count(p.ShopCounts, -(Master.Int(r, "id") ?? 0)),
+                    last_used_date = p.ShopDates.ContainsKey(Master.Int(r, "id") ?? 0) ? p.ShopDates[Master.Int(r, "id") ?? 0] : DateTime.MinValue }).ToArray() };
+            };
+            map["/kt/api/shop/clanjewelshop"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Shop.ClanjewelShop.RequestJson>();
+                var r = c.Master.First("Shop/ClanjewelShop", "id", q.goods_id);
+                if (r == null) return new B.Shop.ClanjewelShop.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such goods" };
+                int price = (Master.Int(r, "price") ?? 0) * q.quantity;
+                if (p.P.clanjewel < price) return new B.Shop.ClanjewelShop.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough clanjewel" };
+                p.P.clanjewel -= price;
+                p.ShopCounts[-q.goods_id] = Count(p.ShopCounts, -q.goods_id) + q.quantity;
+                p.ShopDates[q.goods_id] = DateTime.Now;
+                return new B.Shop.ClanjewelShop.ResponseJson { goods = Grant(c, Master.Int(r, "reward_type") ?? 3, Master.Int(r, "reward_id"), (Master.Int(r, "reward") ?? 1) * q.quantity) };
+            };
+            map["/kt/api/shop/exchange_costume"] = c => {
+                var p = c.Player;
+                int id = c.Req<B.Shop.ExchangeCostume.RequestJson>().costume_id;
+                var r = c.Master.First("Costume/Costume", "id", id);
+                if (r == null) return new B.Shop.ExchangeCostume.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such costume" };
+                int ticket = Master.Int(r, "costume_ticket") ?? 0, spend = Master.Int(r, "costume_ticket_spend_value") ?? 0;
+                var have = p.Items.FirstOrDefault(x => x.item == ticket);
+                if (spend > 0 && (have == null || have.quantity < spend)) return new B.Shop.ExchangeCostume.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough tickets" };
+                if (spend > 0) have.quantity -= spend;
+                Grant(c, 13, id, 1);
+                return new B.Shop.ExchangeCostume.ResponseJson { items = p.Items.ToArray(), costume = new Belririx.Api.Models.Costume.CostumeJson { costume = id } };
+            };
+            map["/kt/api/shop/expand_maxclan"] = c => {
+                var p = c.Player;
+                p.P.clan_count_max = Math.Min(p.P.clan_count_max + c.Req<B.Shop.ExpandMaxClan.RequestJson>().quantity, Math.Max(p.P.clan_count_max_limit, p.P.clan_count_max));
+                return new B.Shop.ExpandMaxClan.ResponseJson { max_clan_count = p.P.clan_count_max };
+            };
+
+            // Clans
+            map["/kt/api/clan/list"] = c => {
+                var p = c.Player;
+                return new B.Clan.List.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, formations = p.Decks.ToArray(), current_deck_number = p.CurrentDeck };
+            };
+            map["/kt/api/clan/form"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Clan.Form.RequestJson>();
+                p.Decks = (q.formations ?? new DeckJson[0]).ToList();
+                p.CurrentDeck = q.current_deck;
+                return new B.Clan.Form.ResponseJson { clans = p.ClanArray, equipments = p.EquipmentArray, formations = p.Decks.ToArray() };
+            };
+            map["/kt/api/clan/equip"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Clan.Equip.RequestJson>();
+                foreach (var e in p.Equipments) {
+                    if (e.equipping_player_clan_unique_id == q.player_clan_unique_id) e.equipping_player_clan_unique_id = null;
+                    if ((q.player_equipment_unique_ids ?? new string[0]).Contains(e.unique_id)) e.equipping_player_clan_unique_id = q.player_clan_unique_id;
+                }
+                return new B.Clan.Equip.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+            };
+            map["/kt/api/clan/compose"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Clan.Compose.RequestJson>();
+                var target = p.Clans.FirstOrDefault(x => x.unique_id == q.target_unique_id);
+                if (target == null) return new B.Clan.Compose.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such clan" };
+                RemoveClans(p, (q.source_unique_ids ?? new string[0]).Where(u => u != target.unique_id));
+                return new B.Clan.Compose.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray, target_clan = target, success_type = 1 };
+            };
+            map["/kt/api/clan/evolve"] = c => {
+                var p = c.Player;
+                var target = p.Clans.FirstOrDefault(x => x.unique_id == c.Req<B.Clan.Evolve.RequestJson>().unique_id);
+                int? evolved = target == null ? null : Master.Int(c.Master.First("Clan/Clan", "id", target.clan), "evolved_clan");
+                if (evolved == null) return new B.Clan.Evolve.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no evolution" };
+                var need = c.Master.Rows("Clan/EvolutionNeedItem").Where(r => Master.Int(r, "clan") == target.clan).ToList();
+                foreach (var r in need) {
+                    var have = p.EvolutionItems.FirstOrDefault(x => x.evolution_item == Master.Int(r, "need_evolution_item"));
+                    if (have == null || have.quantity < (Master.Int(r, "value") ?? 0)) return new B.Clan.Evolve.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough evolution items" };
+                }
+                foreach (var r in need) p.EvolutionItems.First(x => x.evolution_item == Master.Int(r, "need_evolution_item")).quantity -= Master.Int(r, "value") ?? 0;
+                target.clan = evolved.Value;
+                p.AcquiredClans.Add(target.clan);
+                return new B.Clan.Evolve.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, target_clan = target };
+            };
+            map["/kt/api/clan/favorite"] = c => {
+                var q = c.Req<B.Clan.Favorite.RequestJson>();
+                foreach (var x in c.Player.Clans.Where(x => x.unique_id == q.unique_id)) x.favorite = q.favorite;
+                return new B.Clan.Favorite.ResponseJson();
+            };
+            map["/kt/api/clan/sell"] = c => {
+                var p = c.Player;
+                var ids = c.Req<B.Clan.Sell.RequestJson>().unique_ids ?? new string[0];
+                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Clan/Clan", "id", x.clan), "sell_base_value") ?? 0;
+                RemoveClans(p, ids);
+                return new B.Clan.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+            };
+            map["/kt/api/clan/acquired"] = c => new B.Clan.Acquired.ResponseJson { clan_ids = c.Player.AcquiredClans.OrderBy(x => x).ToArray() };
+            map["/kt/api/clan/set_support_clan"] = c => { c.Player.SupportClan = c.Req<B.Clan.SetSupportClan.RequestJson>().support_clan_unique_id; return new B.Clan.SetSupportClan.ResponseJson(); };
+
+            // Equipment
+            map["/kt/api/equipment/list"] = c => { var p = c.Player; return new B.Equipment.List.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray }; };
+            map["/kt/api/equipment/favorite"] = c => {
+                var q = c.Req<B.Equipment.Favorite.RequestJson>();
+                foreach (var x in c.Player.Equipments.Where(x => x.unique_id == q.unique_id)) x.favorite = q.favorite;
+                return new B.Equipment.Favorite.ResponseJson();
+            };
+            map["/kt/api/equipment/sell"] = c => {
+                var p = c.Player;
+                var ids = c.Req<B.Equipment.Sell.RequestJson>().unique_ids ?? new string[0];
+                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Equipment/Equipment", "id", x.equipment), "sell_base_value") ?? 0;
+                p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
+                return new B.Equipment.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+            };
+            map["/kt/api/equipment/compose"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Equipment.Compose.RequestJson>();
+                var target = p.Equipments.FirstOrDefault(x => x.unique_id == q.target_unique_id);
+                if (target == null) return new B.Equipment.Compose.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such equipment" };
+                var ids = (q.source_unique_ids ?? new string[0]).Where(u => u != target.unique_id).ToList();
+                p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
+                return new B.Equipment.Compose.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray, target_equipment = target, success_type = 1 };
+            };
+        }
+
+        /// <summary>Adds one reward to the player (reward types as the client's RewardType) and answers it as a RewardJson.</summary>
+        public static RewardJson Grant(Call c, int type, int? id, int value)
+        {
+            var p = c.Player;
+            var r = new RewardJson { reward_type = type, value = value };
+            int n = id ?? 0;
+            switch (type) {
+            case 1: p.P.exp += value; break;
+            case 2:
+                r.clan = n;
+                r.already_owned = p.AcquiredClans.Contains(n);
+                r.player_clan = new ClanJson { unique_id = c.Store.NewId("clan"), clan = n, level = 1, created_at = DateTime.Now };
+                p.Clans.Add(r.player_clan);
+                p.AcquiredClans.Add(n);
+                break;
+            case 3: r.item = n; Add(p.Items, n, value); break;
+            case 4: p.Profile.money += value; break;
+            case 9: p.P.vacance_point += value; break;
+            case 10:
+                r.gacha_ticket = n;
+                var t = p.Tickets.FirstOrDefault(x => x.gacha_ticket == n);
+                if (t == null) p.Tickets.Add(t = new GachaTicketJson { gacha_ticket = n });
+                t.quantity += value;
+                break;
+            case 11:
+                r.equipment = n;
+                r.player_equipment = new EquipmentJson { unique_id = c.Store.NewId("equipment"), equipment = n, level = 1, created_at = DateTime.Now };
+                p.Equipments.Add(r.player_equipment);
+                break;
+            case 12: p.FreeCoin += value; break;
+            case 13:
+                r.costume = n;
+                r.already_owned = p.Costumes.Any(x => x.costume == n);
+                if (r.already_owned == false) p.Costumes.Add(new Belririx.Api.Models.Costume.CostumeJson { costume = n });
+                break;
+            case 14:
+                r.candy = n;
+                var k = p.Candies.FirstOrDefault(x => x.candy == n);
+                if (k == null) p.Candies.Add(k = new CandyJson { candy = n });
+                k.quantity += value;
+                break;
+            case 17: p.P.clan_point += value; break;
+            default: r.param = id; break;
+            }
+            return r;
+        }
+
+        static void Add(List<ItemJson> items, int id, int quantity)
+        {
+            var x = items.FirstOrDefault(i => i.item == id);
+            if (x == null) items.Add(x = new ItemJson { item = id });
+            x.quantity += quantity;
+        }
+
+        static int Count(Dictionary<int, int> d, int key) { int v; return d.TryGetValue(key, out v) ? v : 0; }
+
+        static bool PayJewel(PlayerState p, int price)
+        {
+            if (p.Jewel < price) return false;
+            int free = Math.Min(p.FreeCoin, price);
+            p.FreeCoin -= free;
+            p.PaidCoin -= price - free;
+            return true;
+        }
+
+        static void RemoveClans(PlayerState p, IEnumerable<string> ids)
+        {
+            var set = new HashSet<string>(ids);
+            p.Clans.RemoveAll(x => set.Contains(x.unique_id));
+            foreach (var e in p.Equipments.Where(e => e.equipping_player_clan_unique_id != null && set.Contains(e.equipping_player_clan_unique_id))) e.equipping_player_clan_unique_id = null;
+        }
+
+        static Sc.ListItemJson[] Scenarios(Call c, IEnumerable<JsonData> rows)
+        {
+            var p = c.Player;
+            return rows.Select(r => new Sc.ListItemJson { scenario_id = Master.Int(r, "id") ?? 0, is_active = true, is_new = !p.ReadScenarios.Contains(Master.Int(r, "id") ?? 0), choice_complete_ratio = 0 }).ToArray();
+        }
+
+        static void Log(PlayerState p, Sc.SelectionLogJson[] logs)
+        {
+            foreach (var l in logs ?? new Sc.SelectionLogJson[0]) {
+                p.SelectionLogs.RemoveAll(x => x.name == l.name);
+                p.SelectionLogs.Add(l);
+            }
+        }
+
+        static DateTime? Date(JsonData row, string field)
+        {
+            DateTime d;
+            string s = Master.Str(row, field);
+            return s != null && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : (DateTime?)null;
+        }
+
+        /// <summary>The table a random draw's item type names, by RewardType.</summary>
+        static string TableOf(int rewardType)
+        {
+            switch (rewardType) {
+            case 3: return "Item/Item";
+            case 10: return "Item/GachaTicket";
+            case 11: return "Equipment/Equipment";
+            case 13: return "Costume/Costume";
+            default: return "Clan/Clan";
+            }
+        }
+
+        static RewardJson RowReward(JsonData r)
+        {
+            var w = new RewardJson { reward_type = Master.Int(r, "reward_type") ?? 0, value = Master.Int(r, "reward_value") };
+            int? id = Master.Int(r, "reward_id");
+            switch (w.reward_type) {
+            case 2: w.clan = id; break;
+            case 3: w.item = id; break;
+            case 10: w.gacha_ticket = id; break;
+            case 11: w.equipment = id; break;
+            case 13: w.costume = id; break;
+            case 14: w.candy = id; break;
+            default: w.param = id; break;
+            }
+            return w;
+        }
+
+        static GachaJson Gacha(Call c, PlayerState p, JsonData r)
+        {
+            int id = Master.Int(r, "id") ?? 0, type = Master.Int(r, "gacha_type") ?? 1;
+            var g = new GachaJson {
+                gacha_id = id, gacha_type = type, start_at = Date(r, "start_at"), end_at = Date(r, "end_at"), title = Master.Str(r, "title"),
+                description = Master.Str(r, "description"), group_type = Master.Int(r, "group_type") ?? 0, group_number = Master.Int(r, "group_number") ?? 0,
+                repeat_type = Master.Int(r, "repeat_type") ?? 0, chapter = Master.Int(r, "chapter"),
+                consume_data_list = c.Master.Rows("Gacha/ConsumeData").Where(x => Master.Int(x, "gacha") == id).Select(x => new ConsumeDataJson {
+                    consume_type = Master.Int(x, "consume_type") ?? 0, gacha_ticket = Master.Int(x, "gacha_ticket"), already_drawn = false, value = Master.Int(x, "value") }).ToArray(),
+            };
+            if (type == 2) {
+                g.box_gacha = new BoxGachaJson { contents = c.Master.Rows("Gacha/BoxGachaContent").Where(x => Master.Int(x, "box") == Master.Int(r, "box")).Select(x => new BoxGachaContentJson {
+                    reward = RowReward(x), initial_quantity = Master.Int(x, "quantity") ?? 0,
+                    quantity = (Master.Int(x, "quantity") ?? 0) - Count(p.BoxDrawn, Master.Int(x, "id") ?? 0) }).ToArray() };
+            }
+            else {
+                var seq = c.Master.First("Gacha/RandomGachaSequence", "gacha", id);
+                var details = c.Master.Rows("Gacha/RandomGachaDropTableDetail").Where(x => seq != null && Master.Int(x, "drop_table") == Master.Int(seq, "drop_table")).ToList();
+                float total = details.Sum(x => Master.Int(x, "weight") ?? 0);
+                g.random_gacha = new RandomGachaJson { frequencies = details.Select(x => new RandomGachaFrequencyJson {
+                    item_type = Master.Int(x, "item_type") ?? 0, frequency = total > 0 ? (Master.Int(x, "weight") ?? 0) / total : 0 }).ToArray() };
+            }
+            return g;
+        }
+
+        /// <summary>Pays the ConsumeData row asked for, then gives the first matching rows: for a box
+        /// gacha the first box content left, for a random one draw_count times the first row of the
+        /// item type's table in the drop table's weight group.</summary>
+        static object Draw(Call c)
+        {
+            var p = c.Player;
+            var q = c.Req<B.Gacha.Draw.RequestJson>();
+            var g = c.Master.First("Gacha/Gacha", "id", q.gacha_id);
+            var cost = c.Master.Rows("Gacha/ConsumeData").FirstOrDefault(x => Master.Int(x, "gacha") == q.gacha_id && Master.Int(x, "consume_type") == q.consume_type
+                && (q.gacha_ticket == null || Master.Int(x, "gacha_ticket") == q.gacha_ticket));
+            if (g == null || cost == null) return new B.Gacha.Draw.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such gacha" };
+            int value = Master.Int(cost, "value") ?? 0;
+            bool paid = true;
+            switch (q.consume_type) {
+            case 2: paid = p.P.clan_point >= value; if (paid) p.P.clan_point -= value; break;
+            case 3: case 7: paid = PayJewel(p, value); break;
+            case 4:
+                var t = p.Tickets.FirstOrDefault(x => x.gacha_ticket == Master.Int(cost, "gacha_ticket"));
+                paid = t != null && t.quantity >= value;
+                if (paid) t.quantity -= value;
+                break;
+            }
+            if (!paid) return new B.Gacha.Draw.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough to draw" };
+            var got = new List<RewardJson>();
+            if (Master.Int(g, "gacha_type") == 2) {
+                var box = c.Master.Rows("Gacha/BoxGachaContent").FirstOrDefault(x => Master.Int(x, "box") == Master.Int(g, "box") && (Master.Int(x, "quantity") ?? 0) > Count(p.BoxDrawn, Master.Int(x, "id") ?? 0));
+                if (box != null) {
+                    p.BoxDrawn[Master.Int(box, "id") ?? 0] = Count(p.BoxDrawn, Master.Int(box, "id") ?? 0) + 1;
+                    got.Add(Grant(c, Master.Int(box, "reward_type") ?? 0, Master.Int(box, "reward_id"), Master.Int(box, "reward_value") ?? 1));
+                }
+            }
+            else {
+                var seq = c.Master.First("Gacha/RandomGachaSequence", "gacha", q.gacha_id);
+                var table = c.Master.First("Gacha/RandomGachaDropTable", "id", Master.Int(seq, "drop_table") ?? 0);
+                var detail = c.Master.First("Gacha/RandomGachaDropTableDetail", "drop_table", Master.Int(seq, "drop_table") ?? 0);
+                int type = Master.Int(detail, "item_type") ?? 2;
+                string weight = "gacha_group" + (Master.Int(table, "item_weight_group") ?? 1) + "_weight";
+                var rows = c.Master.Rows(TableOf(type));
+                var row = rows.FirstOrDefault(x => (Master.Int(x, weight) ?? 0) > 0) ?? rows.FirstOrDefault();
+                for (int i = 0; row != null && i < Math.Max(1, Master.Int(seq, "draw_count") ?? 1); i++) got.Add(Grant(c, type, Master.Int(row, "id"), 1));
+            }
+            return new B.Gacha.Draw.ResponseJson {
+                rewards = got.ToArray(), player = p.P, items = p.Items.ToArray(), gacha_tickets = p.Tickets.ToArray(), clans = p.ClanArray, equipments = p.EquipmentArray,
+            };
+        }
+    }
+}
