@@ -38,7 +38,7 @@ namespace GameServer
                 var p = c.Player;
                 Log(p, c.Req<B.Scenario.Apply.RequestJson>().selection_logs);
                 return new B.Scenario.Apply.ResponseJson {
-                    new_items = new Sc.ListItemJson[0], changed_characters = p.Characters.ToArray(), changed_character_chapters = p.Chapters.ToArray(),
+                    new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point, remaining_touch_count = p.P.remaining_touch_count,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
@@ -54,7 +54,7 @@ namespace GameServer
                     p.CurrentCostumes.Add(k);
                 }
                 return new B.Scenario.Finish.ResponseJson {
-                    new_items = new Sc.ListItemJson[0], changed_characters = p.Characters.ToArray(), changed_character_chapters = p.Chapters.ToArray(),
+                    new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),

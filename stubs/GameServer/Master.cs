@@ -36,12 +36,16 @@ namespace GameServer
         /// <summary>The list: {"table": {"name": "file name"}, ...}; each file is at files/&lt;name&gt;.</summary>
         public string List()
         {
-            var sb = new StringBuilder("{");
+            var list = new JsonData();
+            list.SetJsonType(JsonType.Object);
             foreach (var kv in names) {
-                if (sb.Length > 1) sb.Append(",");
-                sb.Append("\n  ").Append(JsonMapper.ToJson(kv.Key)).Append(": {\"name\": \"").Append(kv.Value).Append("\"}");
+                var entry = new JsonData();
+                entry["name"] = kv.Value;
+                list[kv.Key] = entry;
             }
-            return sb.Append("\n}\n").ToString();
+            var w = new JsonWriter { PrettyPrint = true };
+            list.ToJson(w);
+            return w.ToString();
         }
 
         /// <summary>GET /resources/...: list.json, files/&lt;name&gt;, or a file under resources/ by its path.</summary>
