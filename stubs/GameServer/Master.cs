@@ -45,7 +45,7 @@ namespace GameServer
             }
             var w = new JsonWriter { PrettyPrint = true };
             list.ToJson(w);
-            return w.ToString();
+            return w.ToString().Trim() + "\n";
         }
 
         /// <summary>GET /resources/...: list.json, files/&lt;name&gt;, or a file under resources/ by its path.</summary>

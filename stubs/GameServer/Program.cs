@@ -30,9 +30,15 @@ namespace GameServer
             return 0;
         }
 
-        /// <summary>Starts a server on 127.0.0.1:port in this process; Dispose stops it.</summary>
+        /// <summary>Starts a server on 127.0.0.1:port in this process (port 0: a free one, see Server.Url); Dispose stops it.</summary>
         public static Server Start(int port, string resourcesDir = null)
         {
+            if (port == 0) {
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             var server = new Server(port, resourcesDir ?? FindResources());
             server.Run();
             return server;
@@ -134,7 +140,7 @@ namespace GameServer
 
         void Handle(HttpListenerContext ctx)
         {
-            string path = ctx.Request.Url.AbsolutePath;
+            string path = System.Text.RegularExpressions.Regex.Replace(ctx.Request.Url.AbsolutePath, "/+", "/");
             string body;
             using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
             int status = 200;
