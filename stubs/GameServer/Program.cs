@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -75,7 +76,7 @@ namespace GameServer
 
         public T Req<T>() { return string.IsNullOrWhiteSpace(Body) ? Activator.CreateInstance<T>() : JsonMapper.ToObject<T>(Body); }
 
-        /// <summary>The caller's account: by access token, else by device id header, else the last one used.</summary>
+        /// <summary>The caller's account: by access token, else by an X-Device-Id header, else the last one used.</summary>
         public Account Account {
             get {
                 string auth = Http.Headers["Authorization"];
@@ -86,7 +87,11 @@ namespace GameServer
                 }
                 string dev = Http.Headers["X-Device-Id"];
                 if (!string.IsNullOrEmpty(dev)) return Store.Last = Store.ByDevice(dev);
-                return Store.Last;
+                // No credentials (the client's API calls are sent without): the last account used,
+                // or, when that one has no player, the last one that has.
+                var last = Store.Last;
+                if (last == null || last.Player != null) return last;
+                return Store.Accounts.LastOrDefault(a => a.Player != null) ?? last;
             }
         }
 
@@ -100,7 +105,7 @@ namespace GameServer
         }
     }
 
-    public sealed class Server : IDisposable
+    public sealed partial class Server : IDisposable
     {
         public readonly string Url;
         public readonly Store Store = new Store();
@@ -116,7 +121,11 @@ namespace GameServer
             listener.Prefixes.Add(Url + "/");
             AccountHandlers.Register(map);
             GameHandlers.Register(map);
+            RegisterPending(map);
         }
+
+        /// <summary>The paths whose reply classes are not in the game build yet (PendingHandlers.cs).</summary>
+        partial void RegisterPending(Dictionary<string, Func<Call, object>> map);
 
         public void Run()
         {
