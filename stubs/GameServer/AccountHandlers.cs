@@ -171,7 +171,8 @@ namespace GameServer
         {
             created = false;
             if (string.IsNullOrWhiteSpace(name)) return null;
-            var a = c.Account ?? c.Store.NewAccount(null, null);
+            var a = c.Account;
+            if (a == null) { a = c.Store.NewAccount(null, null); a.Anonymous = true; }
             if (a.Player == null) {
                 a.Player = NewPlayer(c);
                 created = true;

@@ -83,10 +83,10 @@ namespace GameServer
                 if (auth != null && auth.StartsWith("Bearer ")) {
                     var a = Store.ByToken(auth.Substring(7).Trim());
                     if (a == null) throw new ApiError(401, "UNAUTHORIZED", "unknown access token");
-                    return Store.Last = a;
+                    return Store.Last = Store.Claim(a);
                 }
                 string dev = Http.Headers["X-Device-Id"];
-                if (!string.IsNullOrEmpty(dev)) return Store.Last = Store.ByDevice(dev);
+                if (!string.IsNullOrEmpty(dev)) return Store.Last = Store.Claim(Store.ByDevice(dev));
                 // No credentials (the client's API calls are sent without): the last account used,
                 // or, when that one has no player, the last one that has.
                 var last = Store.Last;

@@ -21,6 +21,8 @@ namespace GameServer
     {
         public string DeviceId, SecretKey, Udid, Token, Backup;
         public PlayerState Player;
+        /// <summary>Made by a signup that came with no credentials (the client signs up before it registers).</summary>
+        public bool Anonymous;
     }
 
     public partial class PlayerState
@@ -78,6 +80,19 @@ namespace GameServer
             var a = new Account { DeviceId = Guid.NewGuid().ToString("N"), SecretKey = secretKey, Udid = udid };
             Accounts.Add(a);
             return Last = a;
+        }
+
+        /// <summary>A credentialed account with no player takes over the last player signed up without
+        /// credentials, since the client signs up before its first authorized request registers it.</summary>
+        public Account Claim(Account a)
+        {
+            if (a == null || a.Player != null) return a;
+            var anon = Accounts.LastOrDefault(x => x.Anonymous && x.Player != null);
+            if (anon != null) {
+                a.Player = anon.Player;
+                Accounts.Remove(anon);
+            }
+            return a;
         }
 
         public IEnumerable<PlayerState> Players { get { return Accounts.Where(a => a.Player != null).Select(a => a.Player); } }
