@@ -103,8 +103,10 @@ namespace GameServer
             };
 
 
+            // Asked before boot on a first start (the client's tutorial check), so no player means no mail.
             map["/kt/api/mail/list"] = c => {
-                var p = c.Player;
+                var a = c.Account;
+                var p = a != null && a.Player != null ? a.Player : new PlayerState();
                 var q = c.Req<B.Mail.List.RequestJson>();
                 int limit = q.limit > 0 ? q.limit : int.MaxValue;
                 return new B.Mail.List.ResponseJson {
