@@ -60,6 +60,16 @@ namespace GameServer
                 return new B.Player.Signup.ResponseJson { created = created, player = p.P };
             };
             map["/api/home"] = c => new A.Home.Home.ResponseJson { player = c.Player.Profile };
+            map["/kt/api/home"] = c => {
+                var p = c.Player;
+                return new B.Home.Home.ResponseJson {
+                    player = p.P, characters = p.Characters.ToArray(), character_chapters = p.Chapters.ToArray(),
+                    equipments = p.EquipmentArray, items = p.Items.ToArray(), candies = p.Candies.ToArray(),
+                    vacance_point = p.P.vacance_point, player_costumes = p.Costumes.ToArray(), current_costumes = p.CurrentCostumes.ToArray(),
+                    player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
+                    unexchanged_shop_item_count = 0,
+                };
+            };
             map["/kt/api/player/player_info"] = c => {
                 var p = c.Player;
                 return new B.Player.PlayerInfo.ResponseJson { player = p.P, characters = p.Characters.ToArray(), free_coin = p.FreeCoin, paid_coin = p.PaidCoin, support_player_clan_unique_id = p.SupportClan };
@@ -102,6 +112,25 @@ namespace GameServer
                 return new B.Character.SetCharactersProperty.ResponseJson { characters = p.Characters.ToArray() };
             };
 
+
+            map["/kt/api/story/get_opened_stories"] = c => {
+                var q = c.Req<B.Story.GetOpenedStories.RequestJson>();
+                return new B.Story.GetOpenedStories.ResponseJson { stories = c.Player.Stories.Where(s => s.story_type == q.group).ToArray() };
+            };
+            map["/kt/api/story/init"] = c => { c.Player.Stories.Clear(); return new B.Story.Init.ResponseJson(); };
+            map["/kt/api/story/open_story"] = c => {
+                var q = c.Req<B.Story.OpenStory.RequestJson>();
+                var s = SaveStory(c.Player, q.story);
+                s.is_opened = q.open_flag;
+                return new B.Story.OpenStory.ResponseJson { story = s };
+            };
+            map["/kt/api/story/set_progress"] = c => {
+                var q = c.Req<B.Story.SetProgress.RequestJson>();
+                var s = SaveStory(c.Player, q.story);
+                s.progress = q.progress;
+                s.cleared = q.cleared;
+                return new B.Story.SetProgress.ResponseJson { story = s, rewards = new RewardJson[0] };
+            };
 
             // Asked before boot on a first start (the client's tutorial check), so no player means no mail.
             map["/kt/api/mail/list"] = c => {
@@ -225,6 +254,16 @@ namespace GameServer
             return p;
         }
 
+
+        static StoryJson SaveStory(PlayerState p, StoryJson s)
+        {
+            if (s == null) throw new ApiError(400, "BAD_REQUEST", "no story");
+            var old = p.Stories.FirstOrDefault(x => x.story_type == s.story_type && x.main_story == s.main_story && x.event_story == s.event_story
+                && x.episode_story == s.episode_story && x.special_story == s.special_story);
+            if (old != null) return old;
+            p.Stories.Add(s);
+            return s;
+        }
 
         static int? RewardId(RewardJson r)
         {

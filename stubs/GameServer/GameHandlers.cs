@@ -23,20 +23,97 @@ namespace GameServer
         public static void Register(Dictionary<string, Func<Call, object>> map)
         {
             // Scenario
+            // Scenario
+            map["/kt/api/scenario/list"] = c => new B.Scenario.List.ResponseJson { items = Scenarios(c, c.Master.Rows("Scenario/Scenario")) };
+            map["/kt/api/scenario/startup"] = c => {
+                var q = c.Req<B.Scenario.Startup.RequestJson>();
+                var rows = c.Master.Rows("Scenario/Scenario").Where(r => Master.Int(r, "character") == q.character && Master.Int(r, "chapter") == q.chapter);
+                return new B.Scenario.Startup.ResponseJson { scenario_items = Scenarios(c, rows), current_costumes = c.Player.CurrentCostumes.Where(x => x.character == q.character).ToArray() };
+            };
+            map["/kt/api/scenario/start"] = c => {
+                var p = c.Player;
+                p.ReadScenarios.Add(c.Req<B.Scenario.Start.RequestJson>().scenario);
+                return new B.Scenario.Start.ResponseJson { items = p.Items.ToArray(), selection_logs = p.SelectionLogs.ToArray() };
+            };
+            map["/kt/api/scenario/apply"] = c => {
+                var p = c.Player;
+                Log(p, c.Req<B.Scenario.Apply.RequestJson>().selection_logs);
+                return new B.Scenario.Apply.ResponseJson {
+                    new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
+                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point, remaining_touch_count = p.P.remaining_touch_count,
+                    get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
+                    player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
+                };
+            };
+            map["/kt/api/scenario/finish"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Scenario.Finish.RequestJson>();
+                Log(p, q.selection_logs);
+                foreach (var k in q.costumes ?? new Sc.CostumeJson[0]) {
+                    p.CurrentCostumes.RemoveAll(x => x.character == k.character && x.timezone_name == k.timezone_name);
+                    p.CurrentCostumes.Add(k);
+                }
+                return new B.Scenario.Finish.ResponseJson {
+                    new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
+                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
+                    get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
+                    player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
+                };
+            };
             map["/kt/api/scenario/reducetime"] = c => new B.Scenario.ReduceTime.ResponseJson { remaining_seconds = null };
 
-            // Battle: the stage is a Battle row id; a win gives the first BattleReward row of that stage.
+            // Battle: the stage is a Stage row (its battle row holds the act cost); the drop is the first
+            // DroptableDetail row of the stage's droptable, a win adds the first BattleReward row of the stage.
             map["/kt/api/battle/start"] = c => {
                 var p = c.Player;
                 var q = c.Req<B.Battle.Start.RequestJson>();
-                var row = c.Master.First("Battle/Battle", "id", q.stage);
-                if (row == null) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such stage" };
-                int act = Master.Int(row, "act") ?? 0;
+                var stage = c.Master.First("Battle/Stage", "id", q.stage);
+                if (stage == null) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such stage" };
+                int act = Master.Int(c.Master.First("Battle/Battle", "id", Master.Int(stage, "battle") ?? 0), "act") ?? 0;
                 if (p.P.act_point < act) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough act point" };
                 p.P.act_point -= act;
                 string uuid = Guid.NewGuid().ToString();
                 p.Battles[uuid] = q.stage;
-                return new B.Battle.Start.ResponseJson { stage_uuid = uuid, blind_rewards = new BlindRewardJson[0] };
+                var drop = c.Master.First("Battle/DroptableDetail", "droptable", Master.Int(stage, "droptable") ?? 0);
+                return new B.Battle.Start.ResponseJson { stage_uuid = uuid,
+                    blind_rewards = drop == null ? new BlindRewardJson[0] : new[] { new BlindRewardJson { droptable_detail = Master.Int(drop, "id") ?? 0 } } };
+            };
+            map["/kt/api/battle/finish"] = c => {
+                var p = c.Player;
+                var q = c.Req<B.Battle.Finish.RequestJson>();
+                int stage;
+                if (q.stage_uuid == null || !p.Battles.TryGetValue(q.stage_uuid, out stage))
+                    return new B.Battle.Finish.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such battle" };
+                p.Battles.Remove(q.stage_uuid);
+                var got = new List<RewardJson>();
+                var drops = new List<RewardJson>();
+                int? next = null;
+                if (q.result) {
+                    p.P.gokigen_point = Math.Min(p.P.gokigen_point + q.gokigen_point, Math.Max(p.P.gokigen_point_max, p.P.gokigen_point));
+                    var row = c.Master.First("Battle/Stage", "id", stage);
+                    var drop = c.Master.First("Battle/DroptableDetail", "droptable", Master.Int(row, "droptable") ?? 0);
+                    if (Master.Int(drop, "reward_type") != null) {
+                        drops.Add(Grant(c, Master.Int(drop, "reward_type").Value, Master.Int(drop, "reward_id"), Master.Int(drop, "reward_value") ?? 1));
+                        drops[0].drop_table_detail_id = Master.Int(drop, "id");
+                    }
+                    var r = c.Master.First("Battle/BattleReward", "stage", stage);
+                    int? type = Master.Int(r, "reward_type");
+                    bool once = r != null && r.ContainsKey("reward_once") && r["reward_once"] != null && r["reward_once"].IsBoolean && (bool)r["reward_once"];
+                    if (type != null && !(once && p.ClearedStages.Contains(stage))) {
+                        got.Add(Grant(c, type.Value, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1));
+                        got[0].battle_reward_id = Master.Int(r, "id");
+                    }
+                    p.ClearedStages.Add(stage);
+                    var rows = c.Master.Rows("Battle/Stage");
+                    int i = rows.FindIndex(x => Master.Int(x, "id") == stage);
+                    if (i >= 0 && i + 1 < rows.Count && Master.Int(rows[i + 1], "battle") == Master.Int(row, "battle")) next = Master.Int(rows[i + 1], "id");
+                }
+                return new B.Battle.Finish.ResponseJson {
+                    next_stage = next, drop_rewards = drops.ToArray(), stage_rewards = got.ToArray(), missed_rewards = new RewardJson[0],
+                    new_scenarios = new Sc.ListItemJson[0], event_rewards = new RewardJson[0],
+                };
             };
             map["/kt/api/battle/continue"] = c => { var p = c.Player; return new B.Battle.Continue.ResponseJson(); };
             map["/kt/api/battle/eventpoint"] = c => {
@@ -275,6 +352,20 @@ namespace GameServer
         }
 
 
+
+        static Sc.ListItemJson[] Scenarios(Call c, IEnumerable<JsonData> rows)
+        {
+            var p = c.Player;
+            return rows.Select(r => new Sc.ListItemJson { scenario_id = Master.Int(r, "id") ?? 0, is_active = true, is_new = !p.ReadScenarios.Contains(Master.Int(r, "id") ?? 0), choice_complete_ratio = 0 }).ToArray();
+        }
+
+        static void Log(PlayerState p, Sc.SelectionLogJson[] logs)
+        {
+            foreach (var l in logs ?? new Sc.SelectionLogJson[0]) {
+                p.SelectionLogs.RemoveAll(x => x.name == l.name);
+                p.SelectionLogs.Add(l);
+            }
+        }
 
         static DateTime? Date(JsonData row, string field)
         {

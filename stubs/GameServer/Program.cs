@@ -105,7 +105,7 @@ namespace GameServer
         }
     }
 
-    public sealed partial class Server : IDisposable
+    public sealed class Server : IDisposable
     {
         public readonly string Url;
         public readonly Store Store = new Store();
@@ -121,11 +121,7 @@ namespace GameServer
             listener.Prefixes.Add(Url + "/");
             AccountHandlers.Register(map);
             GameHandlers.Register(map);
-            RegisterPending(map);
         }
-
-        /// <summary>The paths whose reply classes are not in the game build yet (PendingHandlers.cs).</summary>
-        partial void RegisterPending(Dictionary<string, Func<Call, object>> map);
 
         public void Run()
         {

@@ -25,7 +25,7 @@ namespace GameServer
         public bool Anonymous;
     }
 
-    public partial class PlayerState
+    public class PlayerState
     {
         public string Id;
         public ApiPlayer.PlayerJson Profile = new ApiPlayer.PlayerJson { birthday = "" };
@@ -43,6 +43,9 @@ namespace GameServer
         public List<CandyJson> Candies = new List<CandyJson>();
         public List<Belririx.Api.Models.Costume.CostumeJson> Costumes = new List<Belririx.Api.Models.Costume.CostumeJson>();
         public List<Sc.CostumeJson> CurrentCostumes = new List<Sc.CostumeJson>();
+        public List<Sc.PlayerVariableJson> Variables = new List<Sc.PlayerVariableJson>();
+        public List<Sc.PlayerCharacterVariableJson> CharacterVariables = new List<Sc.PlayerCharacterVariableJson>();
+        public List<Sc.SelectionLogJson> SelectionLogs = new List<Sc.SelectionLogJson>();
         public List<MailJson> Mails = new List<MailJson>();
         public List<MissionJson> Missions;
         public List<StoryJson> Stories = new List<StoryJson>();
