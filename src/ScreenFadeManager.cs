@@ -18,7 +18,10 @@ public class ScreenFadeManager : MonoBehaviour
 			if (instance == null) {
 				instance = (ScreenFadeManager)FindObjectOfType (typeof(ScreenFadeManager));
 				if (instance == null) {
-					instance = new GameObject (typeof(ScreenFadeManager).ToString ()).AddComponent<ScreenFadeManager> ();
+					// Built from its prefab, which holds the loading panels.
+					var manager = Instantiate (Resources.Load ("ScreenFadeManager")) as GameObject;
+					manager.name = "ScreenFadeManager";
+					instance = manager.GetComponent<ScreenFadeManager> ();
 				}
 				DontDestroyOnLoad (instance.gameObject);
 			}

@@ -31,7 +31,16 @@ static class Player
         }
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => WireSceneButtons();
+        // The asset bundle server of the user server choice is a serialized value of the scene's
+        // SetupAssetBundle: a setting points it at this machine.
+        var assetServer = Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets";
+        var setup = game.GetType("SetupAssetBundle");
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            WireSceneButtons();
+            foreach (var c in UnityEngine.Object.FindObjectsOfType(setup))
+                setup.GetField("DevelopUserAssetBundleUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, assetServer);
+        };
         var input = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
@@ -44,7 +53,7 @@ static class Player
             if (input.TryTake(out var line, 0))
             {
                 try { if (!Run(line.Trim())) break; }
-                catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+                catch (Exception e) { Console.WriteLine("error: " + e.Message); Console.Error.WriteLine(e); }
             }
             Frame1(started);
         }
@@ -103,7 +112,7 @@ static class Player
         if (root == null) return;
         foreach (var b in root.GetComponents<MonoBehaviour>())
             foreach (var m in b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
-                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0 && root.transform.Find(m.Name) == null)
+                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0 && !Enumerable.Range(0, root.transform.childCount).Any(i => root.transform.GetChild(i).name == m.Name))
                 {
                     var go = new GameObject(m.Name);
                     go.transform.SetParent(root.transform, false);

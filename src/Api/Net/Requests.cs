@@ -26,6 +26,7 @@ namespace Api.Net
 		public static Action<int, string> OnFatalError;
 
 		private static AuthOperate authOperate;
+		private static Future<byte[]> authorizing;
 
 		/// <summary>
 		/// The API server: the address boot redirected to, else the user server's URL for
@@ -72,10 +73,12 @@ namespace Api.Net
 			}
 			try {
 				if (auth && string.IsNullOrEmpty (AuthOperate ().accessToken)) {
-					var token = new Future<byte[]> (p => Authorize (p));
+					// Requests made while the device is being authorized wait for that one.
+					var token = authorizing ?? (authorizing = new Future<byte[]> (p => Authorize (p)));
 					foreach (var v in token) {
 						yield return v;
 					}
+					authorizing = null;
 					if (token.HasException) {
 						promise.Exception = token.Exception;
 						yield break;
