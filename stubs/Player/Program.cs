@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-static class Player
+public static class Player
 {
     const float Frame = 1f / 30f;
     static readonly (string scene, string type)[] Scenes =
@@ -22,25 +22,7 @@ static class Player
     static int Main()
     {
         Console.OutputEncoding = Encoding.UTF8;
-        var game = Assembly.Load(new AssemblyName("Game"));
-        foreach (var (scene, name) in Scenes)
-        {
-            var t = game.GetTypes().FirstOrDefault(x => x.Name == name && typeof(MonoBehaviour).IsAssignableFrom(x));
-            if (t != null) Engine.RegisterScene(scene, t);
-            else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
-        }
-        // The prefabs the game loads by path that must carry one of its behaviours.
-        Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
-        // The asset bundle server of the user server choice is a serialized value of the scene's
-        // SetupAssetBundle: a setting points it at this machine.
-        var assetServer = Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets";
-        var setup = game.GetType("SetupAssetBundle");
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            WireSceneButtons();
-            foreach (var c in UnityEngine.Object.FindObjectsOfType(setup))
-                setup.GetField("DevelopUserAssetBundleUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, assetServer);
-        };
+        Setup(Assembly.Load(new AssemblyName("Game")));
         var input = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
@@ -58,6 +40,36 @@ static class Player
             Frame1(started);
         }
         return 0;
+    }
+
+    static bool setUp;
+
+    /// <summary>
+    /// The host's part before the first scene: the scene registry, the prefabs that must carry a
+    /// behaviour, and what the scenes' serialized values and buttons would hold.
+    /// </summary>
+    public static void Setup(Assembly game)
+    {
+        foreach (var (scene, name) in Scenes)
+        {
+            var t = game.GetTypes().FirstOrDefault(x => x.Name == name && typeof(MonoBehaviour).IsAssignableFrom(x));
+            if (t != null) Engine.RegisterScene(scene, t);
+            else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
+        }
+        // The prefabs the game loads by path that must carry one of its behaviours.
+        Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        if (setUp) return;
+        setUp = true;
+        // The asset bundle server of the user server choice is a serialized value of the scene's
+        // SetupAssetBundle: a setting points it at this machine.
+        var assetServer = Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets";
+        var setup = game.GetType("SetupAssetBundle");
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            WireSceneButtons();
+            foreach (var c in UnityEngine.Object.FindObjectsOfType(setup))
+                setup.GetField("DevelopUserAssetBundleUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, assetServer);
+        };
     }
 
     static void SceneManager_LoadTitle()

@@ -56,6 +56,7 @@ namespace Api.Net
 		public static void Reset ()
 		{
 			authOperate = null;
+			authorizing = null;
 		}
 
 		/// <summary>

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Api.Net;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Starts the game the way the Player does (fresh saved data, the Player's scene registry) and,
+	/// where a test needs it, the server stand-in on a free loopback port.
+	/// </summary>
+	public sealed class GameHost : IDisposable
+	{
+		public readonly GameServer.Server Server;
+
+		public GameHost (bool withServer = true)
+		{
+			var dir = Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
+			Environment.SetEnvironmentVariable ("PERSISTENT_DATA_PATH", dir);
+			Engine.Reset (true);
+			Player.Setup (typeof (BaseScene).Assembly);
+			Requests.Reset ();
+			Requests.RedirectApiUrl = null;
+			Requests.CurrentServer = ServerType.UserServer;
+			if (withServer) {
+				Server = GameServer.Program.Start (0);
+				Requests.UserServerUrl = Server.Url;
+			}
+		}
+
+		/// <summary>Runs frames (letting replies from the loopback arrive) until done() holds.</summary>
+		public static void RunUntil (Func<bool> done, float seconds = 20f)
+		{
+			var deadline = DateTime.Now.AddSeconds (seconds);
+			while (!done ()) {
+				if (DateTime.Now > deadline) throw new TimeoutException ();
+				Engine.Tick (1f / 30f);
+				Thread.Sleep (2);
+			}
+		}
+
+		/// <summary>The active object at a path of names from a root, or null.</summary>
+		public static GameObject Find (string path)
+		{
+			var names = path.Split ('/');
+			var node = Engine.Roots.FirstOrDefault (r => r.name == names [0] && r.activeInHierarchy);
+			foreach (var name in names.Skip (1)) {
+				if (node == null) return null;
+				node = Enumerable.Range (0, node.transform.childCount).Select (i => node.transform.GetChild (i).gameObject)
+					.FirstOrDefault (g => g.name == name && g.activeInHierarchy);
+			}
+			return node;
+		}
+
+		public void Dispose ()
+		{
+			if (Server != null) Server.Dispose ();
+			Engine.Reset (true);
+		}
+	}
+}

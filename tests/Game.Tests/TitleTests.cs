@@ -1,0 +1,48 @@
+using Api.Net;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	[Collection ("game state")]
+	public class TitleTests
+	{
+		const string Dialog = "SceneBehaviour/SelectServerButton/SelectServerDialog/";
+
+		[Fact]
+		public void TitleLoadsThroughThePlayersRegistryWithItsStartButtonWired ()
+		{
+			using (new GameHost (withServer: false)) {
+				Engine.LoadScene ("Title");
+				GameHost.RunUntil (() => GameHost.Find (Dialog + "UserServer") != null);
+
+				var start = GameHost.Find ("SceneBehaviour/OnClickGameStartButton").GetComponent<Button> ();
+				Assert.Equal (1, start.onClick.ListenerCount);
+				Assert.True (GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn);
+			}
+		}
+
+		[Fact]
+		public void TheChosenUserServerIsSavedAndShownOnTheNextStart ()
+		{
+			using (new GameHost (withServer: false)) {
+				Engine.LoadScene ("Title");
+				GameHost.RunUntil (() => GameHost.Find (Dialog + "UserServer/InputField") != null);
+				GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn = false;
+				GameHost.Find (Dialog + "UserServer").GetComponent<Toggle> ().isOn = true;
+				GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text = "http://127.0.0.1:9";
+				GameHost.Find ("SceneBehaviour/OnClickGameStartButton").GetComponent<Button> ().onClick.Invoke ();
+				GameHost.Find ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK").GetComponent<Button> ().onClick.Invoke ();
+
+				Requests.CurrentServer = ServerType.Production;
+				Requests.UserServerUrl = "";
+				Engine.LoadScene ("Title");
+				GameHost.RunUntil (() => GameHost.Find (Dialog + "UserServer/InputField") is GameObject field && field.GetComponent<InputField> ().text != "");
+				Assert.Equal ("http://127.0.0.1:9", GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text);
+				Assert.True (GameHost.Find (Dialog + "UserServer").GetComponent<Toggle> ().isOn);
+				Assert.False (GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn);
+			}
+		}
+	}
+}
