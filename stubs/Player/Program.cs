@@ -56,6 +56,11 @@ public static class Player
             if (t != null) Engine.RegisterScene(scene, t);
             else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
         }
+        // Battle3 holds the battle setup behaviour beside the battle's root, the setup's menu canvas
+        // (which the setup hides and shows, so the behaviour is not on it) and the battle's tuned values.
+        Engine.RegisterSceneObject("Battle3", "BattleSetup", game.GetType("BattleSetupSceneBehaviour"));
+        Engine.RegisterSceneObject("Battle3", "Battle_Menu_Canvas");
+        Engine.RegisterSceneObject("Battle3", "BattleSetting", game.GetType("belririx.BattleSetting"));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         if (setUp) return;

@@ -244,6 +244,8 @@ namespace UnityEngine
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type type)
         {
+            // A sprite sheet that is not in resources/ is a blank placeholder sheet of one sprite.
+            if (type == typeof(Sprite)) return new Object[] { Sprite.Blank() };
             if (Root == null || !type.IsAssignableFrom(typeof(TextAsset))) return new Object[0];
             var dir = Path.Combine(Root, path ?? "");
             if (!Directory.Exists(dir)) return new Object[0];

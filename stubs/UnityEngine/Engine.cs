@@ -192,7 +192,10 @@ namespace UnityEngine
         {
             if (t.IsInterface || IsSceneRootType(t)) return null;
             if (t.IsAbstract || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) t = Concrete(t);
-            return t == null ? null : Add(go, t, true, 0);
+            var c = t == null ? null : Add(go, t, true, 0);
+            // It stands for a part the instance had from the start, so it has woken even where the object is inactive now.
+            if (c is MonoBehaviour m && !m.awoken && !go.asset && suspend == 0) { m.awoken = true; Call(m, "Awake"); }
+            return c;
         }
 
         static Type Concrete(Type t)
@@ -231,7 +234,12 @@ namespace UnityEngine
         {
             foreach (var f in GameFields(target.GetType()))
             {
-                if (f.GetValue(target) != null) continue;
+                var cur = f.GetValue(target);
+                // An array the code sizes itself (new Transform[5]) holds as many entries in the scene: null ones get blanks.
+                if (cur is Array arr && arr.Rank == 1 && arr.GetType().GetElementType() is Type et && typeof(Object).IsAssignableFrom(et))
+                    for (int i = 0; i < arr.Length; i++)
+                        if (arr.GetValue(i) == null) { try { arr.SetValue(BlankValue(et, f.Name + i, owner, depth, target), i); } catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); } }
+                if (cur != null) continue;
                 object v = null;
                 try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }
                 catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); }

@@ -1,0 +1,237 @@
+using System;
+using System.Collections;
+using System.Linq;
+using belririx;
+using Belririx.Masterdata.Battle;
+using Belririx.Masterdata.Scenario;
+using Entity;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	[Collection ("game state")]
+	public class BattleTests
+	{
+		const string Dialog = "SceneBehaviour/SelectServerButton/SelectServerDialog/";
+
+		// The title flow a person runs (server choice, start, terms, name, confirm) up to Home, for a
+		// player past the tutorial who owns four different units (as gacha draws would give them).
+		static GameServer.PlayerState SignUp (GameHost host)
+		{
+			// The asset server is a serialized value of the scene's SetupAssetBundle (the Player sets it from a setting).
+			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> assets = (scene, mode) => {
+				foreach (var c in UnityEngine.Object.FindObjectsOfType (typeof (SetupAssetBundle)))
+					typeof (SetupAssetBundle).GetField ("DevelopUserAssetBundleUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue (c, host.Server.Url + "/resources/assets");
+			};
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += assets;
+			// A fresh start of the program: the game keeps its start-up state (boot, initialization,
+			// master data files, requests in flight, saved data) for the whole process, so earlier tests' starts are forgotten.
+			foreach (var f in new [] { "bootComleted", "initializeCompleted", "initializing" })
+				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
+			DownloadResource.Instance = new DownloadResource ();
+			Api.Net.Requests.busyCount = 0;
+			MyApplication.Instance.LocalUserData.LoadState ();
+			Engine.LoadScene ("Title");
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= assets;
+			GameHost.RunUntil (() => GameHost.Find (Dialog + "UserServer/InputField") != null);
+			GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn = false;
+			GameHost.Find (Dialog + "UserServer").GetComponent<Toggle> ().isOn = true;
+			var field = GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ();
+			field.text = host.Server.Url;
+			field.onEndEdit.Invoke (field.text);
+			const string Terms = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK", Login = "Dialog_Login1(Clone)/Panel/INPUT";
+			GameHost.RunUntil (() => {
+				if (GameHost.Find (Terms) == null && GameHost.Find (Login) == null) Tap ("SceneBehaviour/OnClickGameStartButton");
+				return GameHost.Find (Terms) != null || GameHost.Find (Login) != null;
+			});
+			// The terms are asked until agreed once.
+			if (GameHost.Find (Terms) != null) Tap (Terms);
+			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null);
+			var name = GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ();
+			name.text = "Alice";
+			name.onEndEdit.Invoke (name.text);
+			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
+			Tap ("Dialog_Login2(Clone)/Panel/PicArea/RightButton", wait: true);
+			GameHost.RunUntil (() => MyApplication.Instance.currentScene == SceneType.Home);
+
+			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 10);
+			MyApplication.Instance.SetTutorialProgress (0);
+			var me = host.Server.Store.Players.First ();
+			for (int n = 1; n <= 4; n++)
+				me.Clans.Add (new Belririx.Api.Models.Clan.ClanJson { unique_id = host.Server.Store.NewId ("clan"), clan = n, level = 1, created_at = DateTime.Now });
+			return me;
+		}
+
+		// A tap as the Player gives it: pointer down, a frame, pointer up and click.
+		static void Tap (string path, bool wait = false)
+		{
+			if (wait) GameHost.RunUntil (() => GameHost.Find (path) != null);
+			var go = GameHost.Find (path);
+			var e = new PointerEventData (EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
+			e.pointerPress = ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerDownHandler);
+			Engine.Tick (1f / 30f);
+			ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerUpHandler);
+			if (go.activeInHierarchy) ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerClickHandler);
+			Engine.Tick (1f / 30f);
+		}
+
+		// Runs one of the game's coroutines on a live behaviour until it ends.
+		static void Run (IEnumerator routine)
+		{
+			bool done = false;
+			Belririx.GameServer.Instance.StartCoroutine (Then (routine, () => done = true));
+			GameHost.RunUntil (() => done);
+		}
+
+		static IEnumerator Then (IEnumerator routine, Action end)
+		{
+			yield return routine;
+			end ();
+		}
+
+		static string TextAt (string path) => GameHost.Find (path).GetComponent<Text> ().text;
+
+		[Fact]
+		public void ABattleFromSetupThroughBattleLogic3ToItsResult ()
+		{
+			using (var host = new GameHost ()) {
+				var me = SignUp (host);
+				// The story menu hands the setup [battle id, battle name].
+				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
+				// No other player is a support candidate: the setup says so and goes on to the start check.
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
+
+				const string Check = "BattleSetup/Panel_00_BattleStart_Check/";
+				Assert.Equal ("Lv.1", TextAt (Check + "LevelText"));
+				Assert.Equal ("5", TextAt (Check + "ActCost"));
+				Assert.Equal ("Chapter　1-1", TextAt (Check + "BattleName"));
+				Assert.Equal ("TSUBAME", TextAt (Check + "MyClanList0/Text_Name"));
+				Assert.NotEqual ("0", TextAt (Check + "MyClanList0/Panel_EXP/Text_NextExpNum_ATK"));
+				GameHost.RunUntil (() => TextAt (Check + "EnemyName") == "Small spirit");
+
+				// Start: the battle scene sets BattleLogic3 up from the deck and posts battle/start.
+				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				GameHost.RunUntil (() => me.Battles.Count == 1);
+				Assert.Equal (95, me.P.act_point);
+				var bl = BattleLogic3.Instance;
+				GameHost.RunUntil (() => bl.EnemyHp == 300);
+				Assert.False (bl.IsBossStage ());
+
+				// Knocked out on stage 1, the player continues: full HP, energy back, and the server is told.
+				var energy = bl.KokoroEnergy;
+				bl.TakeTrinaryDamage (bl.BattleTrinaryHp);
+				Assert.Equal (BattleResultType.YouLose, bl.GetBattleFinish ());
+				Run (bl.doContinue ());
+				Assert.Equal (bl.BattleTrinaryHpMax, bl.BattleTrinaryHp);
+				Assert.Equal (Math.Min (bl.Setting.KokoroEnergyLimit, energy + bl.Setting.FullbokkoCost), bl.KokoroEnergy);
+
+				// The party attacks slot by slot until the enemy falls; each win posts finish and, short of the boss, starts the next stage.
+				for (int stage = 1; stage <= 2; stage++) {
+					for (int slot = 0; bl.EnemyHp > 0; slot = (slot + 1) % 4)
+						bl.TakeEnemyDamage (Math.Max (1, bl.TrinaryAttackPower (slot) - bl.EnemyDefence));
+					Assert.Equal (BattleResultType.YouWin, bl.GetBattleFinish ());
+					Run (bl.BattleFinished (e => throw new Exception (e)));
+					Assert.True (bl.BattleFinishedDone);
+					if (stage == 1) {
+						Assert.Equal (3, bl.battleStage.Id.Get ());
+						Assert.True (bl.IsBossStage ());
+						Assert.Single (me.Battles);
+						bl.Setup (bl.Setting, bl.ClanDecks);
+						Assert.Equal (800, bl.EnemyHp);
+					}
+				}
+				Assert.True (bl.WasBossStage);
+				Assert.Equal (BattleResultType.Completed, bl.GetBattleFinish ());
+				Assert.Empty (me.Battles);
+				Assert.Equal (100, bl.StageRewards.Single ().Value);
+				Assert.Contains (3, me.ClearedStages);
+
+				// The result scene shows the player, the experience and the coins the battle brought.
+				MyApplication.Instance.ChangeScene (SceneType.Battleresult, 1f);
+				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour/GetCoin") is GameObject g && g.GetComponent<Text> ().text == "+ 100");
+				const string Player = "SceneBehaviour/PanelRoot/Panel_ALL/Panel_All/Panel_Player/";
+				Assert.Equal ("Alice", TextAt (Player + "Text_title"));
+				Assert.Equal ("LV.1", TextAt (Player + "Text_Level"));
+				Assert.Equal ("+ 0 EXP", TextAt (Player + "Text _ExpNum"));
+				Assert.Equal (me.Profile.money.ToString (), TextAt ("SceneBehaviour/TotalCoin"));
+			}
+		}
+
+		[Theory]
+		[InlineData (EmotionType.Do, EmotionType.Ki)]
+		[InlineData (EmotionType.Ai, EmotionType.Do)]
+		[InlineData (EmotionType.Raku, EmotionType.Ai)]
+		[InlineData (EmotionType.Ki, EmotionType.Raku)]
+		public void AffinityDoublesDamageAgainstTheWeakEmotionAndHalvesItTheOtherWay (EmotionType strong, EmotionType weak)
+		{
+			Assert.Equal (100f, BattleLogic3.AttributeCorrectionRatio (strong, weak));
+			Assert.Equal (-50f, BattleLogic3.AttributeCorrectionRatio (weak, strong));
+			Assert.Equal (0f, BattleLogic3.AttributeCorrectionRatio (strong, strong));
+		}
+
+		static StanceChainType Chain (BattleLogic3 bl, params StanceType [] order)
+		{
+			bl.StanceArray = order.Select (s => s == StanceType.Empty ? null : new ClanData { Stance = s }).ToArray ();
+			return bl.CheckStanceChain (out _);
+		}
+
+		[Fact]
+		public void StanceChainsAreReadFromTheAttackOrder ()
+		{
+			const StanceType A = StanceType.Attack, S = StanceType.Energy, H = StanceType.Heal;
+			var bl = new BattleLogic3 ();
+			Assert.Equal (StanceChainType.AAAA, Chain (bl, A, A, A, A, H));
+			Assert.Equal (1, bl.FourStanceChainCount);
+			Assert.Equal (StanceChainType.AAA, Chain (bl, H, A, A, A, S));
+			Assert.Equal (3, bl.StanceChainClans.Count);
+			Assert.Equal (StanceChainType.AASS, Chain (bl, A, A, S, S, H));
+			Assert.Equal (StanceChainType.ASHH, Chain (bl, A, S, H, A, A));
+			Assert.Equal (StanceChainType.Buta, Chain (bl, A, H, A, H, A));
+			Assert.Empty (bl.StanceChainClans);
+			Assert.Equal (1, bl.FourStanceChainCount);
+
+			Assert.Equal (StanceChainYaku.ForeCard, BattleLogic3.ToYaku (StanceChainType.SSSS));
+			Assert.Equal (StanceChainYaku.ThreeCard, BattleLogic3.ToYaku (StanceChainType.HHH));
+			Assert.Equal (StanceChainYaku.TowPair, BattleLogic3.ToYaku (StanceChainType.AAHH));
+			Assert.Equal (StanceChainYaku.ThreeStance, BattleLogic3.ToYaku (StanceChainType.ASHH));
+		}
+
+		[Fact]
+		public void TheEnemyFallsOnlyOutsideTheFirstTutorialAndOnlyAimedHitsCountAsBestDamage ()
+		{
+			var bl = new BattleLogic3 { TutorialProgress = TutorialProgress.Tutorial2A };
+			bl.TakeEnemyDamage (50);
+			Assert.Equal (1, bl.EnemyHp);
+			Assert.Equal (BattleResultType.YouLose, bl.GetBattleFinish ());
+			Assert.Equal (50, bl.MaxEnemyDamage);
+
+			bl.TutorialProgress = TutorialProgress.Finish;
+			bl.TakeEnemyDamage (500, false);
+			Assert.Equal (-499, bl.EnemyHp);
+			Assert.Equal (50, bl.MaxEnemyDamage);
+			Assert.Equal (BattleResultType.Completed, bl.GetBattleFinish ());
+		}
+
+		[Fact]
+		public void HealingStopsAtMaxHpAndEnergyStaysWithinZeroAndItsLimit ()
+		{
+			using (new GameHost (withServer: false)) {
+				var bl = new BattleLogic3 { Setting = new GameObject ("BattleSetting").AddComponent<BattleSetting> (), BattleTrinaryHpMax = 500, BattleTrinaryHp = 100 };
+				bl.Heal (300);
+				Assert.Equal (400, bl.BattleTrinaryHp);
+				bl.AddHp (300);
+				Assert.Equal (500, bl.BattleTrinaryHp);
+				bl.TakeTrinaryDamage (600);
+				Assert.Equal (-100, bl.BattleTrinaryHp);
+
+				bl.AddKokoroEnergy (1000);
+				Assert.Equal (bl.Setting.KokoroEnergyLimit, bl.KokoroEnergy);
+				bl.UseKokoroEnergy (bl.Setting.KokoroEnergyLimit + 1);
+				Assert.Equal (0, bl.KokoroEnergy);
+			}
+		}
+	}
+}
