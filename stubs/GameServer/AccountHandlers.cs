@@ -156,21 +156,23 @@ namespace GameServer
 
             map["/kt/api/mission/list"] = c => {
                 var p = Missions(c);
-                return new B.Mission.List.ResponseJson { missions_cleared = p.Missions.Where(m => m.mission_status_id == 3).ToArray(), missions = p.Missions.Where(m => m.mission_status_id != 3).ToArray() };
+                return new B.Mission.List.ResponseJson { missions_cleared = p.Missions.Where(m => m.mission_status_id == 2).ToArray(), missions = p.Missions.Where(m => m.mission_status_id != 2).ToArray() };
             };
             map["/kt/api/mission/receive_reward"] = c => {
                 var p = Missions(c);
                 var q = c.Req<B.Mission.ReceiveReward.RequestJson>();
                 var m = p.Missions.FirstOrDefault(x => x.unique_id == q.unique_id);
                 if (m == null) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such mission" };
-                if (m.mission_status_id != 3) {
+                // Status (the client's MissionStatus): 1 challenge, 2 cleared and not received, 3 received.
+                if (m.mission_status_id != 2) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_CLEARED", message = "mission not cleared" };
+                {
                     m.mission_status_id = 3;
                     var row = c.Master.First("Mission/Mission", "id", m.mission_id);
                     int? type = Master.Int(row, "reward_type");
                     if (type != null) GameHandlers.Grant(c, type.Value, Master.Int(row, "reward_id"), Master.Int(row, "reward_value") ?? 1);
                 }
                 return new B.Mission.ReceiveReward.ResponseJson {
-                    missions_cleared = p.Missions.Where(x => x.mission_status_id == 3).ToArray(), missions = p.Missions.Where(x => x.mission_status_id != 3).ToArray(),
+                    missions_cleared = p.Missions.Where(x => x.mission_status_id == 2).ToArray(), missions = p.Missions.Where(x => x.mission_status_id != 2).ToArray(),
                     complete_flag = p.Missions.Where(x => x.mission_category_type == m.mission_category_type).All(x => x.mission_status_id == 3),
                 };
             };

@@ -227,7 +227,7 @@ namespace Belririx.Api.Models.Clan
 
             Exp += exp;
             int exps = 0;
-            while (Level != Clan.MaxLevel && Exp >= NextExp - exps)
+            while (Level != Clan.MaxLevel && Exp >= NextExp)
             {
                 exps += NextExp;
                 Exp -= NextExp;
