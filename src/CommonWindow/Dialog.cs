@@ -134,9 +134,11 @@ namespace CommonWindow
 				Wire (picArea, "LeftButton", () => onNo);
 				break;
 			case Kind.Auto:
-				Wire (picArea, "LeftButton", () => onCancel);
-				Wire (picArea, "CenterButton", () => Select (1));
-				Wire (picArea, "RightButton", () => Select (2));
+				// The prefab's own buttons answer the events set: a choice where SetSelectEvent
+				// was used, else Ok/Yes on the right or centre and Cancel/No on the left.
+				Wire (picArea, "LeftButton", () => onCancel ?? onNo);
+				Wire (picArea, "CenterButton", () => onSelect != null ? Select (1) : onOk);
+				Wire (picArea, "RightButton", () => onSelect != null ? Select (2) : onYes ?? onOk);
 				break;
 			}
 		}

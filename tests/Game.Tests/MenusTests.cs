@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Api.Net;
 using Belririx.Api.Models.Clan;
+using Belririx.Api.Models.Gacha;
 using Belririx.Api.Models.Mail;
 using Belririx.Api.Models.Mission;
 using Belririx.Api.Models.Reward;
@@ -57,24 +58,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void GachaDrawFromTheListPaysItsJewelCostAndGivesTheDrawnUnit ()
+		public void GachaSingleAndTenDrawsFromTheListPayTheirJewelCostsAndGiveTheDrawnUnits ()
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
-				p.FreeCoin = 50;
+				p.FreeCoin = 330;
 				var list = Call (B.Gacha.List.Post (new B.Gacha.List.Request ()));
-				var gacha = list.Gachas.First (g => g.ConsumeDataList.Any (c => c.ConsumeType == ConsumeType.Jewel));
-				int cost = gacha.ConsumeDataList.First (c => c.ConsumeType == ConsumeType.Jewel).Value.Value;
-				Assert.Equal (50, list.FreeCoin);
+				Assert.Equal (330, list.FreeCoin);
+				int Cost (GachaObject g) => g.ConsumeDataList.First (c => c.ConsumeType == ConsumeType.Jewel).Value.Value;
+				var one = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat1);
+				var ten = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat10);
+				Assert.Equal (330, Cost (one) + Cost (ten));
 
-				var draw = Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (gacha.GachaId, ConsumeType.Jewel, null)));
-				Assert.False (draw.IsError);
-				Assert.Single (draw.Clans);
-				Assert.Equal (50 - cost, p.FreeCoin);
+				Assert.Single (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).Rewards);
+				Assert.Equal (10, Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (ten.GachaId, ConsumeType.Jewel, null))).Rewards.Length);
+				Assert.Equal (0, p.FreeCoin);
+				Assert.Equal (11, p.Clans.Count);
 
-				var again = Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (gacha.GachaId, ConsumeType.Jewel, null)));
-				Assert.True (again.IsError);
-				Assert.Single (p.Clans);
+				Assert.True (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).IsError);
+				Assert.Equal (11, p.Clans.Count);
 			}
 		}
 
