@@ -231,6 +231,10 @@ namespace UnityEngine
         {
             foreach (var f in GameFields(target.GetType()))
             {
+                // An array the game sizes itself (new Transform[5]) gets blanks for its empty slots, as a prefab would fill them.
+                if (f.GetValue(target) is Array arr && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+                    for (int i = 0; i < arr.Length; i++)
+                        if (arr.GetValue(i) == null) arr.SetValue(BlankValue(f.FieldType.GetElementType(), f.Name + i, owner, depth, target), i);
                 if (f.GetValue(target) != null) continue;
                 object v = null;
                 try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }

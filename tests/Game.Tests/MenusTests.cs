@@ -97,20 +97,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AJewelPackPurchaseIsDeclinedByTheStoreAndGrantsNothing ()
+		public void AJewelPackPurchaseIsDeclinedByTheStoreTheShopShowsItsFailureAndNothingIsGranted ()
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
-				var iap = new GameObject ("JewelShop").AddComponent<BelririxIAP> ();
-				GameHost.RunUntil (() => iap.InitializeFinished);
-				string error = null;
-				PurchaseEventArgs paid = null;
-				iap.Buy (0, (e, err) => { paid = e; error = err; }, "player");
+				Engine.LoadScene ("Title");
+				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
+				Engine.RunFrames (30);
+				Requests.CurrentServer = ServerType.UserServer;
+				Requests.UserServerUrl = host.Server.Url;
+				var shop = BaseScene.GetBaseScene ().AddModalWindow<CommonWindow.JewelShopWindow> ();
+				shop.OnStartHook = () => shop.Make ();
+				Engine.RunFor (2);
+				Tap ("JewelShopWindow(Clone)/Panel/Jewel/ShopList/Scroll View/Viewport/ItemSet_01/TitleBase");
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
 
-				Assert.Null (paid);
-				Assert.Contains ("PaymentDeclined", error);
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Alert(Clone)/Panel/Message") != null);
+				Assert.Contains ("PaymentDeclined", GameHost.Find ("Dialog_Alert(Clone)/Panel/Message").GetComponent<Text> ().text);
 				Assert.Equal (0, p.Jewel);
 			}
+		}
+
+		static void Tap (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
+			Engine.RunFor (1);
 		}
 
 		[Fact]
