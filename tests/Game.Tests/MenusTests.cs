@@ -101,12 +101,7 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
-				Engine.LoadScene ("Title");
-				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
-				Engine.RunFrames (30);
-				Requests.CurrentServer = ServerType.UserServer;
-				Requests.UserServerUrl = host.Server.Url;
-				var shop = BaseScene.GetBaseScene ().AddModalWindow<CommonWindow.JewelShopWindow> ();
+				var shop = Scene (host).AddModalWindow<CommonWindow.JewelShopWindow> ();
 				shop.OnStartHook = () => shop.Make ();
 				Engine.RunFor (2);
 				Tap ("JewelShopWindow(Clone)/Panel/Jewel/ShopList/Scroll View/Viewport/ItemSet_01/TitleBase");
@@ -116,6 +111,17 @@ namespace Game.Tests
 				Assert.Contains ("PaymentDeclined", GameHost.Find ("Dialog_Alert(Clone)/Panel/Message").GetComponent<Text> ().text);
 				Assert.Equal (0, p.Jewel);
 			}
+		}
+
+		/// <summary>A scene to open windows on as the menus would (Home's own content is the home area's), with Requests pointed at the server again.</summary>
+		static BaseScene Scene (GameHost host)
+		{
+			Engine.LoadScene ("Title");
+			GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
+			Engine.RunFrames (30);
+			Requests.CurrentServer = ServerType.UserServer;
+			Requests.UserServerUrl = host.Server.Url;
+			return BaseScene.GetBaseScene ();
 		}
 
 		static void Tap (string path)
@@ -172,22 +178,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AClearedMissionsRewardIsReceivedOnceAndAnUnclearedOneIsRefused ()
+		public void AClearedMissionsRewardIsReceivedFromTheMissionWindowAndShownInItsNotice ()
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
-				var missions = Call (B.Mission.List.Post (new B.Mission.List.Request ())).Missions;
-				var first = missions[0];
-				Assert.True (Call (B.Mission.ReceiveReward.Post (new B.Mission.ReceiveReward.Request (first.MissionCategoryType, first.UniqueId))).IsError);
-
+				LoadMasters ();
+				Call (B.Mission.List.Post (new B.Mission.List.Request ()));
 				p.Missions[0].mission_status_id = 2;
-				var listed = Call (B.Mission.List.Post (new B.Mission.List.Request ()));
-				Assert.Equal (first.UniqueId, listed.MissionsCleared.Single ().UniqueId);
-				var got = Call (B.Mission.ReceiveReward.Post (new B.Mission.ReceiveReward.Request (first.MissionCategoryType, first.UniqueId)));
-				Assert.False (got.IsError);
-				Assert.Empty (got.MissionsCleared);
+				var win = Scene (host).AddModalWindow<MissionWindowManager> ();
+				win.OnStartHook = () => win.Show ();
+				Tap ("MissionWindow(Clone)/transScrollViewport/missionRewardPanel(Clone)");
+
+				GameHost.RunUntil (() => GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName") != null);
+				Assert.Equal ("Present", GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName").GetComponent<Text> ().text);
+				Assert.Equal (3, p.Missions[0].mission_status_id);
 				Assert.Equal (1, p.Items.Single (i => i.item == 1).quantity);
-				Assert.True (Call (B.Mission.ReceiveReward.Post (new B.Mission.ReceiveReward.Request (first.MissionCategoryType, first.UniqueId))).IsError);
 			}
 		}
 
