@@ -163,6 +163,10 @@ public class AssetBundleManager : MonoBehaviour
 						return Encoding.UTF8.GetString(buf);
 					});
 			foreach (var x in resultTS) yield return x;
+			if (resultTS.HasException) {
+				baseScene.ShowErrorDialog( "データサーバーに問題があります。\n<size=20>(Code:007)</size>", 202, null, null, false);
+				yield break;
+			}
 
 			Debuglogger.Log("1.GET_NEWDATE : "+resultTS.Result);
 			DateTime newCrcDate = DateTime.Parse(resultTS.Result);

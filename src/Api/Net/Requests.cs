@@ -91,6 +91,9 @@ namespace Api.Net
 					request.RawData = reqData;
 					request.SetHeader ("Content-Type", "application/json");
 					request.SetHeader ("X-Client-Api-Version", ClientApiVersion);
+					if (!string.IsNullOrEmpty (AuthOperate ().auth.DeviceId)) {
+						request.SetHeader ("X-Device-Id", AuthOperate ().auth.DeviceId);
+					}
 					if (auth) {
 						request.SetHeader ("Authorization", "Bearer " + AuthOperate ().accessToken);
 					}
