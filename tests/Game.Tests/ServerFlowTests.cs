@@ -22,5 +22,21 @@ namespace Game.Tests
 				Assert.Equal ("Alice", home.Result.Player.Player.Name);
 			}
 		}
+
+		[Fact]
+		public void AHomeRequestMadeWhileOneIsInFlightWaitsForItsReply ()
+		{
+			using (new GameHost ()) {
+				TestServer.Run (Signup.Post (new Signup.Request ("Bob")));
+				MyApplication.Instance.Initialize ();
+				Home.Response first = null, second = null;
+				var server = Belririx.GameServer.Instance;
+				server.StartCoroutine (server.RequestHomeCoroutine (r => first = r));
+				server.StartCoroutine (server.RequestHomeCoroutine (r => second = r));
+				GameHost.RunUntil (() => first != null && second != null);
+				Assert.Same (first, second);
+				Assert.Equal ("Bob", MyApplication.Instance.GetPlayerObject ().Player.Name);
+			}
+		}
 	}
 }
