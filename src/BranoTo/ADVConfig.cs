@@ -78,6 +78,8 @@ namespace BranoTo
 			// socket; every other platform, such as a phone, goes through the in-app web view.
 			switch (Application.platform) {
 
+			case RuntimePlatform.LinuxPlayer:
+			case RuntimePlatform.LinuxEditor:
 			case RuntimePlatform.OSXEditor:
 			case RuntimePlatform.OSXPlayer:
 			case RuntimePlatform.WindowsPlayer:

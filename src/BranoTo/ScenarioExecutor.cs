@@ -190,10 +190,15 @@ namespace BranoTo
 			return result;
 		}
 
+		/// <summary>
+		/// Starts the script; this ends the pause that the link's "ready" holds outside the Home
+		/// scene until a script is given.
+		/// </summary>
 		public void Run()
 		{
 			pc = 0;
 			running = !destroy;
+			cmds.PauseScript(false);
 		}
 
 		public void JumpTag(string tag)

@@ -24,7 +24,7 @@ namespace GameServer
                 var a = c.Account;
                 return new A.Boot.Boot.ResponseJson {
                     resource_base = c.Url + "/resources/files/", resource_list_url = c.Url + "/resources/list.json",
-                    api_url = null, scenario_url = c.Url + "/resources/scenario/", asset_bundle_url = c.Url + "/resources/assetbundle/",
+                    api_url = null, scenario_url = c.Url + ScenarioScripts.Path + "/", asset_bundle_url = c.Url + "/resources/assetbundle/",
                     exists_player = a != null && a.Player != null, api_version = c.Req<A.Boot.Boot.RequestJson>().client_api_version,
                 };
             };

@@ -146,6 +146,7 @@ namespace GameServer
         void Handle(HttpListenerContext ctx)
         {
             string path = System.Text.RegularExpressions.Regex.Replace(ctx.Request.Url.AbsolutePath, "/+", "/");
+            if (ctx.Request.IsWebSocketRequest && path.TrimEnd('/') == ScenarioScripts.Path) { ScenarioScripts.Accept(ctx, Master); return; }
             string body;
             using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
             int status = 200;

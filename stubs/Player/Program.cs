@@ -58,6 +58,11 @@ public static class Player
         }
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        // The Scenario scene's ADV engine object and the script link prefab (with its config).
+        Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
+        Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
+        Resources.RegisterPrefab("ScriptEngineConnector", game.GetType("BranoTo.ADVConfig"));
+        Resources.RegisterPrefab("Scenario/stage_0", game.GetType("BranoTo.ADVStage"));
         if (setUp) return;
         setUp = true;
         // The asset bundle server of the user server choice is a serialized value of the scene's
@@ -69,6 +74,30 @@ public static class Player
             WireSceneButtons();
             foreach (var c in UnityEngine.Object.FindObjectsOfType(setup))
                 setup.GetField("DevelopUserAssetBundleUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, assetServer);
+            // The script server address is a serialized value of the ScriptEngineConnector prefab: a
+            // setting, else the scenario_url that the chosen user server's boot reply names.
+            var config = Resources.Load("ScriptEngineConnector") is GameObject p ? p.GetComponent(game.GetType("BranoTo.ADVConfig")) : null;
+            var userServer = (string)game.GetType("Api.Net.Requests").GetField("UserServerUrl", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+            var scenarioServer = Environment.GetEnvironmentVariable("SCENARIO_SERVER_URL") ?? (userServer ?? "").TrimEnd('/') + "/scenario/";
+            if (config != null)
+                foreach (var f in new[] { "webSocketUrl", "webViewUrl", "developWebViewUrl", "developGustWebViewUrl" })
+                    config.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, scenarioServer);
+            // The scene's ADV engine has no stage until the script link loads one.
+            foreach (var c in UnityEngine.Object.FindObjectsOfType(game.GetType("BranoTo.ADVCmds")))
+                c.GetType().GetField("stage").SetValue(c, null);
+            // The choice window's answer button shows its candy-lock mark and answered flags only when the game sets them.
+            if (Resources.Load("UI/SelectWindow") is GameObject sw)
+                foreach (var flag in new[] { "BandedMarkImage", "AlreadyFlag", "FirstFlag", "Already" })
+                    sw.transform.Find("Panel/ScrollView/ScrollMask/ScrollContent/BalloonButton/" + flag).gameObject.SetActive(false);
+            // The ADV stage prefab holds its camera and the base position the characters stand on.
+            var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
+            if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))
+            {
+                var cam = new GameObject("cam_bc"); cam.transform.SetParent(stage.transform, false);
+                var pos = new GameObject("pos_bc"); pos.transform.SetParent(stage.transform, false);
+                stage.GetType().GetField("cams").SetValue(stage, new[] { cam.AddComponent<Camera>() });
+                stage.GetType().GetField("ts").SetValue(stage, new[] { pos.transform });
+            }
         };
     }
 
