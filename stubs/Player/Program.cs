@@ -61,6 +61,7 @@ public static class Player
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
+        Engine.RegisterSceneObject("Scenario", "Canvas");
         Resources.RegisterPrefab("ScriptEngineConnector", game.GetType("BranoTo.ADVConfig"));
         Resources.RegisterPrefab("Scenario/stage_0", game.GetType("BranoTo.ADVStage"));
         if (setUp) return;

@@ -16,9 +16,12 @@ namespace Game.Tests
 		/// <summary>A signed-up player and the common settings, as the title leaves them; the scene itself boots and reads home and master data.</summary>
 		static void SignedUp ()
 		{
-			// Game statics that GameHost does not reset yet: a request left open by an earlier test, the master file map.
+			// Game statics that GameHost does not reset yet: a request left open by an earlier test, the master file map,
+			// the once-per-process boot and initialization, so that the scene boots and reads home and master data again.
 			Api.Net.Requests.busyCount = 0;
 			DownloadResource.Instance = new DownloadResource ();
+			foreach (var f in new[] { "bootComleted", "initializeCompleted", "initializing", "showingErrorDialog" })
+				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
 			TestServer.Run (Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice")));
 			new GameObject ("loader").AddComponent<Runner> ().StartCoroutine (BaseScene.LoadCommonAssets ());
 			GameHost.RunUntil (() => BaseScene.LoadCommonAssetsDone);
@@ -60,6 +63,24 @@ namespace Game.Tests
 				Assert.Contains ("Good morning.", read);
 				Assert.DoesNotContain ("Let's go out.", read);
 				Assert.Contains (host.Server.Store.Players.Single ().SelectionLogs, l => l.name == "s01_01_q1");
+				DownloadResource.Instance = new DownloadResource ();
+			}
+		}
+
+		[Fact]
+		public void SkipRunsToTheFirstChoiceAndAutoModeOnToTheEndWithoutTaps ()
+		{
+			const string icons = "Canvas/Anchor/EventSystemIcons/SystemBase/";
+			using (new GameHost ()) {
+				SignedUp ();
+				ScenarioSelector.SetMode (ScenarioMode.Story, "s01_01");
+				Engine.LoadScene ("Scenario");
+				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."));
+				GameHost.Find (icons + "Button_Skip").GetComponent<Button> ().onClick.Invoke ();
+				GameHost.RunUntil (() => Choice ("Walk together") != null);
+				Choice ("Walk together").onClick.Invoke ();
+				GameHost.Find (icons + "Button_Auto").GetComponent<Button> ().onClick.Invoke ();
+				GameHost.RunUntil (() => Engine.ActiveScene != "Scenario");
 				DownloadResource.Instance = new DownloadResource ();
 			}
 		}
