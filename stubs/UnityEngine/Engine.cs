@@ -234,12 +234,11 @@ namespace UnityEngine
         {
             foreach (var f in GameFields(target.GetType()))
             {
-                var cur = f.GetValue(target);
-                // An array the code sizes itself (new Transform[5]) holds as many entries in the scene: null ones get blanks.
-                if (cur is Array arr && arr.Rank == 1 && arr.GetType().GetElementType() is Type et && typeof(Object).IsAssignableFrom(et))
+                // An array the game sizes itself (new Transform[5]) gets blanks for its empty slots, as a prefab would fill them.
+                if (f.GetValue(target) is Array arr && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
                     for (int i = 0; i < arr.Length; i++)
-                        if (arr.GetValue(i) == null) { try { arr.SetValue(BlankValue(et, f.Name + i, owner, depth, target), i); } catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); } }
-                if (cur != null) continue;
+                        if (arr.GetValue(i) == null) arr.SetValue(BlankValue(f.FieldType.GetElementType(), f.Name + i, owner, depth, target), i);
+                if (f.GetValue(target) != null) continue;
                 object v = null;
                 try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }
                 catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); }
