@@ -15,48 +15,27 @@ namespace Game.Tests
 	[Collection ("game state")]
 	public class BattleTests
 	{
-		const string Dialog = "SceneBehaviour/SelectServerButton/SelectServerDialog/";
-
-		// The title flow a person runs (server choice, start, terms, name, confirm) up to Home, for a
-		// player past the tutorial who owns four different units (as gacha draws would give them).
+		// A signed-up player past the tutorial who owns four different units (as gacha draws would give
+		// them), as the title leaves it; Home then boots and reads home and master data.
 		static GameServer.PlayerState SignUp (GameHost host)
 		{
-			// The asset server is a serialized value of the scene's SetupAssetBundle (the Player sets it from a setting).
-			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> assets = (scene, mode) => {
-				foreach (var c in UnityEngine.Object.FindObjectsOfType (typeof (SetupAssetBundle)))
-					typeof (SetupAssetBundle).GetField ("DevelopUserAssetBundleUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue (c, host.Server.Url + "/resources/assets");
-			};
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded += assets;
-			// A fresh start of the program: the game keeps its start-up state (boot, initialization,
-			// master data files, requests in flight, saved data) for the whole process, so earlier tests' starts are forgotten.
-			foreach (var f in new [] { "bootComleted", "initializeCompleted", "initializing" })
-				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
-			DownloadResource.Instance = new DownloadResource ();
+			// Game statics that GameHost does not reset yet: a request left open by an earlier test, the master file map,
+			// the once-per-process boot and initialization, the asset loader, and the saved data of the last host's folder.
 			Api.Net.Requests.busyCount = 0;
+			AssetBundleManager.MamagerBusy = false;
+			AssetBundleManager.AssetLoadingActiveCount = 0;
+			// The asset server of the user server choice (a serialized value of the title's SetupAssetBundle) is this host's.
+			AssetBundleManager.UserAssetBundleServer = host.Server.Url + "/resources/assets";
+			DownloadResource.Instance = new DownloadResource ();
+			foreach (var f in new [] { "bootComleted", "initializeCompleted", "initializing", "showingErrorDialog" })
+				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
 			MyApplication.Instance.LocalUserData.LoadState ();
-			Engine.LoadScene ("Title");
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= assets;
-			GameHost.RunUntil (() => GameHost.Find (Dialog + "UserServer/InputField") != null);
-			GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn = false;
-			GameHost.Find (Dialog + "UserServer").GetComponent<Toggle> ().isOn = true;
-			var field = GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ();
-			field.text = host.Server.Url;
-			field.onEndEdit.Invoke (field.text);
-			const string Terms = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK", Login = "Dialog_Login1(Clone)/Panel/INPUT";
-			GameHost.RunUntil (() => {
-				if (GameHost.Find (Terms) == null && GameHost.Find (Login) == null) Tap ("SceneBehaviour/OnClickGameStartButton");
-				return GameHost.Find (Terms) != null || GameHost.Find (Login) != null;
-			});
-			// The terms are asked until agreed once.
-			if (GameHost.Find (Terms) != null) Tap (Terms);
-			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null);
-			var name = GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ();
-			name.text = "Alice";
-			name.onEndEdit.Invoke (name.text);
-			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
-			Tap ("Dialog_Login2(Clone)/Panel/PicArea/RightButton", wait: true);
-			GameHost.RunUntil (() => MyApplication.Instance.currentScene == SceneType.Home);
-
+			MenuControlFlags.SetData (() => MyApplication.Instance.LocalUserData.data.MenuFlags);
+			var signup = Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice"));
+			TestServer.Run (signup);
+			MyApplication.Instance.SetPlayerObject (signup.Result.Player);
+			// The common settings and assets, as the title leaves them.
+			if (!BaseScene.LoadCommonAssetsDone) Run (BaseScene.LoadCommonAssets ());
 			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 10);
 			MyApplication.Instance.SetTutorialProgress (0);
 			var me = host.Server.Store.Players.First ();
@@ -99,7 +78,9 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				var me = SignUp (host);
-				// The story menu hands the setup [battle id, battle name].
+				// Home boots and reads home and master data; from there the story menu hands the setup [battle id, battle name].
+				Engine.LoadScene ("Home");
+				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
 				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
 				// No other player is a support candidate: the setup says so and goes on to the start check.
 				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
