@@ -62,6 +62,7 @@ namespace GameServer
             map["/api/home"] = c => new A.Home.Home.ResponseJson { player = c.Player.Profile };
             map["/kt/api/home"] = c => {
                 var p = c.Player;
+                LoginBonus(c, p);
                 return new B.Home.Home.ResponseJson {
                     player = p.P, characters = p.Characters.ToArray(), character_chapters = p.Chapters.ToArray(),
                     equipments = p.EquipmentArray, items = p.Items.ToArray(), candies = p.Candies.ToArray(),
@@ -263,6 +264,26 @@ namespace GameServer
             if (old != null) return old;
             p.Stories.Add(s);
             return s;
+        }
+
+        /// <summary>The login bonus of the day, once a day, as a mail: the Loginbonus/Reward row of the
+        /// running first-type bonus for the next day in its cycle.</summary>
+        static void LoginBonus(Call c, PlayerState p)
+        {
+            var now = DateTime.Now;
+            var had = p.Mails.Where(m => m.loginbonus_reward != null).ToList();
+            if (had.Any(m => m.created_at.Date == now.Date)) return;
+            var bonus = c.Master.Rows("Loginbonus/Loginbonus").FirstOrDefault(b => Master.Int(b, "bonus_type") == 1
+                && DateTime.Parse(Master.Str(b, "start_at")) < now && DateTime.Parse(Master.Str(b, "end_at")) > now);
+            var rows = c.Master.Rows("Loginbonus/Reward").Where(r => Master.Int(r, "loginbonus") == Master.Int(bonus, "id")).ToList();
+            if (bonus == null || rows.Count == 0) return;
+            var row = rows.FirstOrDefault(r => Master.Int(r, "days") == had.Count % rows.Count + 1) ?? rows[0];
+            int type = Master.Int(row, "reward_type") ?? 0, id = Master.Int(row, "reward_id") ?? 0;
+            var reward = type == 0 ? null : new RewardJson { reward_type = type, value = Master.Int(row, "reward_value") ?? 1 };
+            if (type == 2) reward.clan = id; else if (type == 3) reward.item = id; else if (type == 10) reward.gacha_ticket = id;
+            else if (type == 11) reward.equipment = id; else if (type == 13) reward.costume = id;
+            p.Mails.Add(new MailJson { unique_id = c.Store.NewId("mail"), reward = reward, title = Master.Str(row, "mail_title"),
+                description = Master.Str(row, "mail_description"), loginbonus_reward = Master.Int(row, "id"), created_at = now });
         }
 
         static int? RewardId(RewardJson r)

@@ -56,6 +56,11 @@ public static class Player
             if (t != null) Engine.RegisterScene(scene, t);
             else Console.Error.WriteLine($"scene {scene}: {name} is not in the build yet; skipped");
         }
+        // Home: the scene objects its code finds by name.
+        Engine.RegisterSceneObject("Home", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
+        Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
+        foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
+            Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         if (setUp) return;

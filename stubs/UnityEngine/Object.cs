@@ -144,7 +144,8 @@ namespace UnityEngine
             {
                 if (go.destroyed || go.name != parts[0] || (parts.Length > 1 && go.transform.parentF != null)) continue;
                 var t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
-                if (t != null && t.go.activeInHierarchy) return t.go;
+                // A path is followed from an active root, as Unity does; its end may be inactive.
+                if (t != null && (parts.Length == 1 ? t.go.activeInHierarchy : go.activeSelf)) return t.go;
             }
             return null;
         }

@@ -20,6 +20,10 @@ namespace Game.Tests
 			var dir = Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
 			Environment.SetEnvironmentVariable ("PERSISTENT_DATA_PATH", dir);
 			Engine.Reset (true);
+			// A fresh start of the app: its singletons are made again from the saved data.
+			typeof (MyApplication).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+			typeof (Belririx.Tutorial).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+			BaseScene.TutorialCheckHook = null;
 			Player.Setup (typeof (BaseScene).Assembly);
 			Requests.Reset ();
 			Requests.RedirectApiUrl = null;
