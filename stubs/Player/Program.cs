@@ -61,6 +61,11 @@ public static class Player
         Engine.RegisterSceneObject("Battle3", "BattleSetup", game.GetType("BattleSetupSceneBehaviour"));
         Engine.RegisterSceneObject("Battle3", "Battle_Menu_Canvas");
         Engine.RegisterSceneObject("Battle3", "BattleSetting", game.GetType("belririx.BattleSetting"));
+        // Home: the scene objects its code finds by name.
+        Engine.RegisterSceneObject("Home", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
+        Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
+        foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
+            Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
