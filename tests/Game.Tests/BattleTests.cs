@@ -19,16 +19,7 @@ namespace Game.Tests
 		// them), as the title leaves it; Home then boots and reads home and master data.
 		static GameServer.PlayerState SignUp (GameHost host)
 		{
-			// Game statics that GameHost does not reset yet: a request left open by an earlier test, the master file map,
-			// the once-per-process boot and initialization, the asset loader, and the saved data of the last host's folder.
-			Api.Net.Requests.busyCount = 0;
-			AssetBundleManager.MamagerBusy = false;
-			AssetBundleManager.AssetLoadingActiveCount = 0;
-			// The asset server of the user server choice (a serialized value of the title's SetupAssetBundle) is this host's.
-			AssetBundleManager.UserAssetBundleServer = host.Server.Url + "/resources/assets";
-			DownloadResource.Instance = new DownloadResource ();
-			foreach (var f in new [] { "bootComleted", "initializeCompleted", "initializing", "showingErrorDialog" })
-				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
+			// The saved data of this host's folder.
 			MyApplication.Instance.LocalUserData.LoadState ();
 			MenuControlFlags.SetData (() => MyApplication.Instance.LocalUserData.data.MenuFlags);
 			var signup = Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice"));

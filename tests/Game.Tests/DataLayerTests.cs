@@ -16,6 +16,7 @@ namespace Game.Tests
 		{
 			var dir = Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
 			Environment.SetEnvironmentVariable ("PERSISTENT_DATA_PATH", dir);
+			DownloadResource.Instance = new DownloadResource ();
 			Directory.CreateDirectory (DownloadResource.Instance.ResourceDirectory);
 			Requests.Reset ();
 			Requests.CurrentServer = ServerType.UserServer;

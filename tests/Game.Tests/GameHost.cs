@@ -22,8 +22,21 @@ namespace Game.Tests
 			Engine.Reset (true);
 			// A fresh start of the app: its singletons are made again from the saved data.
 			typeof (MyApplication).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+			typeof (ScenarioSelector).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
 			typeof (Belririx.Tutorial).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
 			BaseScene.TutorialCheckHook = null;
+			// and the rest of what one process keeps: open requests, the master file map and tables, the once-per-process
+			// boot and initialization, the asset loader's state.
+			Requests.busyCount = 0;
+			DownloadResource.Instance = new DownloadResource ();
+			foreach (var f in new[] { "bootComleted", "initializeCompleted", "initializing", "showingErrorDialog" })
+				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
+			foreach (var t in typeof (BaseScene).Assembly.GetTypes ())
+				foreach (var f in t.GetFields (System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+					if (f.Name.StartsWith ("staticArray") || f.Name.StartsWith ("staticDict"))
+						f.SetValue (null, null);
+			AssetBundleManager.MamagerBusy = false;
+			AssetBundleManager.AssetLoadingActiveCount = 0;
 			Player.Setup (typeof (BaseScene).Assembly);
 			Requests.Reset ();
 			Requests.RedirectApiUrl = null;
@@ -31,6 +44,8 @@ namespace Game.Tests
 			if (withServer) {
 				Server = GameServer.Program.Start (0);
 				Requests.UserServerUrl = Server.Url;
+				// The asset server of the user server choice (a serialized value of the title's SetupAssetBundle).
+				AssetBundleManager.UserAssetBundleServer = Server.Url + "/resources/assets";
 			}
 		}
 

@@ -16,12 +16,6 @@ namespace Game.Tests
 		/// <summary>A signed-up player and the common settings, as the title leaves them; the scene itself boots and reads home and master data.</summary>
 		static void SignedUp ()
 		{
-			// Game statics that GameHost does not reset yet: a request left open by an earlier test, the master file map,
-			// the once-per-process boot and initialization, so that the scene boots and reads home and master data again.
-			Api.Net.Requests.busyCount = 0;
-			DownloadResource.Instance = new DownloadResource ();
-			foreach (var f in new[] { "bootComleted", "initializeCompleted", "initializing", "showingErrorDialog" })
-				typeof (BaseScene).GetField (f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, false);
 			TestServer.Run (Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice")));
 			new GameObject ("loader").AddComponent<Runner> ().StartCoroutine (BaseScene.LoadCommonAssets ());
 			GameHost.RunUntil (() => BaseScene.LoadCommonAssetsDone);
