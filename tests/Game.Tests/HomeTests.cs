@@ -75,5 +75,75 @@ namespace Game.Tests
 			MenuControlFlags.Set ("no_such_flag", 5);
 			Assert.Equal (5, MenuControlFlags.Get (MenuControlFlags.Type.None));
 		}
+
+		[Fact]
+		public void OptionsSavedAsTheOptionWindowClosesAreReadBackOnTheNextStart ()
+		{
+			using (new GameHost (false)) {
+				MyApplication.Instance.Initialize ();
+				var option = MyApplication.Instance.GetOptionData ();
+				Assert.Equal (0.2f, option.BgmVolume);
+				option.BgmVolume = 0.7f; option.SeVolume = 0.1f; option.VoiceVolume = 0.9f; option.EnableSleep = false;
+				MyApplication.Instance.SaveOptionData ();
+				// A fresh start of the app on the same saved data folder.
+				typeof (MyApplication).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+				MyApplication.Instance.Initialize ();
+				var back = MyApplication.Instance.GetOptionData ();
+				Assert.Equal (new object[] { 0.7f, 0.1f, 0.9f, false, 300f }, new object[] { back.BgmVolume, back.SeVolume, back.VoiceVolume, back.EnableSleep, back.ScreenSaverTimeSec });
+			}
+		}
+
+		[Fact]
+		public void HomeTimerEndsAfterItsFramesAndTheTimeTextTurnsWhiteOnlyAtNight ()
+		{
+			using (new GameHost (false)) {
+				var day = new UsualDayUtility ();
+				int fired = 0;
+				// 60 frames are one second; the time-up handler may start the next timer.
+				day.StartTimer (() => { if (++fired == 1) day.StartTimer (() => fired++, 30); }, 60);
+				for (int i = 0; i < 27; i++) { Engine.Tick (1f / 30f); day.OnUpdate (); }
+				Assert.Equal (0, fired);
+				for (int i = 0; i < 6; i++) { Engine.Tick (1f / 30f); day.OnUpdate (); }
+				Assert.Equal (1, fired);
+				for (int i = 0; i < 20; i++) { Engine.Tick (1f / 30f); day.OnUpdate (); }
+				Assert.Equal (2, fired);
+
+				var canvas = new GameObject ("FixingObjectCanvas");
+				foreach (var name in new[] { "TimeText", "BattText" }) new GameObject (name, typeof (Text)).transform.SetParent (canvas.transform);
+				day.ChangeTimeTextColor (Belririx.Masterdata.Scenario.Timezone.Night);
+				Assert.Equal (Color.white, day.GetObjectText (UsualDayUtility.CanvasKind.Fixing, "BattText").color);
+				day.ChangeTimeTextColor (Belririx.Masterdata.Scenario.Timezone.Evening);
+				Assert.Equal (Color.black, day.GetObjectText (UsualDayUtility.CanvasKind.Fixing, "TimeText").color);
+			}
+		}
+
+		[Fact]
+		public void TutorialStepsAdvanceOnlyWhenTheCurrentStepsScenarioEnds ()
+		{
+			using (new GameHost (false)) {
+				System.IO.Directory.CreateDirectory (DownloadResource.Instance.ResourceDirectory);
+				System.IO.File.WriteAllText (System.IO.Path.Combine (DownloadResource.Instance.ResourceDirectory, "ie"),
+					"[{\"id\":1,\"tutorial_num\":1,\"chapter\":1,\"cid\":\"both\",\"reason\":2,\"target\":3,\"tag\":\"interrupt/a\"}," +
+					"{\"id\":2,\"tutorial_num\":2,\"chapter\":1,\"cid\":\"both\",\"reason\":3,\"target\":2,\"tag\":\"interrupt/b\"}," +
+					"{\"id\":3,\"tutorial_num\":3,\"chapter\":1,\"cid\":\"both\",\"reason\":2,\"target\":2,\"tag\":\"!end\"}]");
+				DownloadResource.Instance.AddMapping ("Belririx/Masterdata/Scenario/InterruptEvent", "ie");
+				MyApplication.Instance.LocalUserData.LoadState ();
+				var tutorial = Belririx.Tutorial.Instance;
+
+				Assert.Equal (999, Belririx.Tutorial.InProgress ());
+				Belririx.Tutorial.Start ();
+				Assert.Equal (1, Belririx.Tutorial.InProgress ());
+				tutorial.ScenarioEnd ("interrupt/b");
+				tutorial.ScenarioEnd ("interrupt/a", true);
+				Assert.Equal (1, MyApplication.Instance.TutorialProgress);
+				tutorial.ScenarioEnd ("interrupt/a");
+				Belririx.Tutorial.Start ();
+				Assert.Equal (2, Belririx.Tutorial.InProgress ());
+				tutorial.ScenarioEnd ("interrupt/b");
+				// The last step number counts as done.
+				Assert.Equal (3, MyApplication.Instance.TutorialProgress);
+				Assert.Equal (999, Belririx.Tutorial.InProgress ());
+			}
+		}
 	}
 }
