@@ -35,6 +35,8 @@ namespace Game.Tests
 				foreach (var f in t.GetFields (System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
 					if (f.Name.StartsWith ("staticArray") || f.Name.StartsWith ("staticDict"))
 						f.SetValue (null, null);
+			BaseScene.LoadCommonAssetsDone = false;
+			BaseScene.SetagData = null;
 			AssetBundleManager.MamagerBusy = false;
 			AssetBundleManager.AssetLoadingActiveCount = 0;
 			Player.Setup (typeof (BaseScene).Assembly);

@@ -50,7 +50,7 @@ namespace Game.Tests
 			return t == null ? null : t.GetComponent<Text> ().text;
 		}
 
-		[Fact (Skip = "passes alone; after the story tests' scenario run in the same process the title does not move on to Home")]
+		[Fact]
 		public void HomeShowsThePlayerFromTheServerInTheTopBar ()
 		{
 			using (var host = new GameHost ()) {
