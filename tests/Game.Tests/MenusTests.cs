@@ -19,13 +19,8 @@ namespace Game.Tests
 {
 	/// <summary>The menus' jobs (gacha, shop, units, friends, missions and mail) through the game's API classes and the server stand-in, and the rules they rest on.</summary>
 	[Collection ("game state")]
-	public class MenusTests : IDisposable
+	public class MenusTests
 	{
-		public void Dispose ()
-		{
-			DownloadResource.Instance = new DownloadResource ();
-		}
-
 		static GameServer.PlayerState SignUp (GameHost host, string name)
 		{
 			var f = Signup.Post (new Signup.Request (name));

@@ -57,7 +57,6 @@ namespace Game.Tests
 				Assert.Contains ("Good morning.", read);
 				Assert.DoesNotContain ("Let's go out.", read);
 				Assert.Contains (host.Server.Store.Players.Single ().SelectionLogs, l => l.name == "s01_01_q1");
-				DownloadResource.Instance = new DownloadResource ();
 			}
 		}
 
@@ -75,7 +74,6 @@ namespace Game.Tests
 				Choice ("Walk together").onClick.Invoke ();
 				GameHost.Find (icons + "Button_Auto").GetComponent<Button> ().onClick.Invoke ();
 				GameHost.RunUntil (() => Engine.ActiveScene != "Scenario");
-				DownloadResource.Instance = new DownloadResource ();
 			}
 		}
 
