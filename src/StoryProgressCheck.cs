@@ -71,6 +71,7 @@ public class StoryProgressCheck
             // forceCid takes precedence over the current character's cid.
             if (forceCid != null) cid = forceCid;
             yield return GameServer.RetrieveStoryInfoCoroutine(cid, group);
+            yield return initialStoryCheck();
             this.needLoadStory = false;
         }
         if (this.needUpdateScenario)

@@ -114,9 +114,10 @@ namespace GameServer
             };
 
 
+            // The group is a set of story types as bits (1 << type - 1): 3 main and event, 12 episode and special.
             map["/kt/api/story/get_opened_stories"] = c => {
                 var q = c.Req<B.Story.GetOpenedStories.RequestJson>();
-                return new B.Story.GetOpenedStories.ResponseJson { stories = c.Player.Stories.Where(s => s.story_type == q.group).ToArray() };
+                return new B.Story.GetOpenedStories.ResponseJson { stories = c.Player.Stories.Where(s => (q.group & (1 << (s.story_type - 1))) != 0).ToArray() };
             };
             map["/kt/api/story/init"] = c => { c.Player.Stories.Clear(); return new B.Story.Init.ResponseJson(); };
             map["/kt/api/story/open_story"] = c => {

@@ -66,6 +66,7 @@ public static class Player
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
         foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
             Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
+        Engine.RegisterSceneObject("Home", "GrandMenuCanvas", game.GetType("GrandMenu"));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
@@ -93,6 +94,11 @@ public static class Player
             if (config != null)
                 foreach (var f in new[] { "webSocketUrl", "webViewUrl", "developWebViewUrl", "developGustWebViewUrl" })
                     config.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, scenarioServer);
+            // The menu bar that the scene behaviour's GrandMenu field holds is the scene object GrandMenuCanvas.
+            var bar = GameObject.Find("GrandMenuCanvas")?.GetComponent(game.GetType("GrandMenu"));
+            var sceneBehaviour = GameObject.Find("SceneBehaviour")?.GetComponent(game.GetType("BaseScene"));
+            var barField = sceneBehaviour?.GetType().GetField("GrandMenu");
+            if (bar != null && barField != null && barField.FieldType == bar.GetType()) barField.SetValue(sceneBehaviour, bar);
             // The scene's ADV engine has no stage until the script link loads one.
             foreach (var c in UnityEngine.Object.FindObjectsOfType(game.GetType("BranoTo.ADVCmds")))
                 c.GetType().GetField("stage").SetValue(c, null);
@@ -184,6 +190,8 @@ public static class Player
                 case Text x when x.enabled && !string.IsNullOrEmpty(x.text): sb.Append($" \"{x.text.Replace("\n", "\\n")}\""); break;
                 case Toggle g when g.enabled: sb.Append(g.isOn ? " [x]" : " [ ]"); break;
                 case Button b when b.enabled: sb.Append(b.IsInteractable() ? " [button]" : " [button, disabled]"); break;
+                case Image m when m.enabled && !string.IsNullOrEmpty(m.sprite?.name): sb.Append($" [image {m.sprite.name}]"); break;
+                case AudioSource a when a.clip != null: sb.Append(a.isPlaying ? $" [playing {a.clip.name}]" : $" [played {a.clip.name}]"); break;
             }
         Console.WriteLine(sb);
         for (int i = 0; i < t.childCount; i++) { var k = t.GetChild(i); Show(k, path + "/" + k.name); }
@@ -211,6 +219,8 @@ public static class Player
         var pos = (Vector2)go.transform.position;
         var e = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
         Input.PressMouse(0, true, pos);
+        // The input module selects the pressed selectable (a button), or clears the selection.
+        if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(ExecuteEvents.GetEventHandler<ISelectHandler>(go));
         e.pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler);
         Frame1(DateTime.UtcNow);
         Input.PressMouse(0, false, pos);

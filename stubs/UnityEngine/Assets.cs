@@ -217,8 +217,11 @@ namespace UnityEngine
         {
             if (cache.TryGetValue((path, type), out var c) && c) return c;
             Object r;
-            var file = type.IsAssignableFrom(typeof(TextAsset)) ? FindFile(path) : null;
-            if (file != null) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
+            var file = type.IsAssignableFrom(typeof(TextAsset)) || type.IsAssignableFrom(typeof(Texture2D)) ? FindFile(path) : null;
+            // A picture file is a texture asset; other files are text assets.
+            if (file != null && (file.EndsWith(".png") || file.EndsWith(".jpg")) && type.IsAssignableFrom(typeof(Texture2D)))
+            { var tex = new Texture2D(1, 1) { name = Path.GetFileNameWithoutExtension(file) }; tex.LoadImage(File.ReadAllBytes(file)); r = tex; }
+            else if (file != null && type.IsAssignableFrom(typeof(TextAsset))) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             else r = Blank(type, Path.GetFileName(path ?? ""));
             if (r is GameObject g && path != null && prefabs.TryGetValue(path, out var components))
                 foreach (var t in components) g.AddComponent(t);

@@ -186,7 +186,8 @@ namespace UnityEngine
         }
 
         // ---- placeholders ----
-        static bool IsSceneRootType(Type t) => scenes.Values.Any(l => l.Any(e => e.types.Contains(t)));
+        // The game's behaviours that a scene holds once; engine parts (a Camera, a Canvas) are made blank as anywhere.
+        static bool IsSceneRootType(Type t) => t.Assembly != typeof(Engine).Assembly && scenes.Values.Any(l => l.Any(e => e.types.Contains(t)));
 
         internal static Component MakeMissing(GameObject go, Type t)
         {

@@ -16,6 +16,7 @@ namespace Game.Tests
 		/// <summary>A signed-up player and the common settings, as the title leaves them; the scene itself boots and reads home and master data.</summary>
 		static void SignedUp ()
 		{
+			MyApplication.Instance.Initialize ();
 			TestServer.Run (Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice")));
 			new GameObject ("loader").AddComponent<Runner> ().StartCoroutine (BaseScene.LoadCommonAssets ());
 			GameHost.RunUntil (() => BaseScene.LoadCommonAssetsDone);
@@ -41,19 +42,51 @@ namespace Game.Tests
 			return log == null ? new string[0] : log.GetComponentsInChildren<Text> (true).Select (t => t.text).ToArray ();
 		}
 
+		/// <summary>Home, for a player past the tutorial (saved menu flag), whose stories the list opens afresh.</summary>
+		static void AtHome ()
+		{
+			SignedUp ();
+			StoryProgressCheck.Instance.Reset ();
+			Entity.MenuControlFlags.Set (Entity.MenuControlFlags.Type.tutorial_flag, 10);
+			HomeSceneScenario.isEndInitializeHome = false;
+			Engine.LoadScene ("Home");
+			GameHost.RunUntil (() => GameHost.Find ("GrandMenuCanvas/StoryButton") != null && HomeSceneScenario.isEndInitializeHome, 30);
+		}
+
+		const string Episodes = "StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/ScrollView/Viewport/ScrollContent/";
+
+		static void Press (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			Engine.RunFor (0.5f);
+			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
+		}
+
 		[Fact]
-		public void AStoryScriptFromTheScriptServerRunsToItsEndThroughAChoice ()
+		public void TheStoryListShowsTheOpenedEpisodeWhoseScriptRunsThroughAChoiceBackToTheList ()
 		{
 			using (var host = new GameHost ()) {
-				SignedUp ();
-				ScenarioSelector.SetMode (ScenarioMode.Story, "s01_01");
-				Engine.LoadScene ("Scenario");
+				AtHome ();
+				GameHost.Find ("GrandMenuCanvas/StoryButton").GetComponent<Toggle> ().isOn = true;
+				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
+				Press (Episodes + "StoryPlate(Clone)/StoryPanel");
+				var title = GameHost.Find (Episodes + "StoryPlate(Clone)/StoryPanel/Base/Anime/Title").GetComponent<Text> ().text;
+				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."), 30);
+				var background = GameHost.Find ("SceneCtrl/bgRenderer").GetComponent<Image> ().sprite.name;
+				var music = GameHost.Find ("BgmManager").GetComponents<AudioSource> ().Where (a => a.isPlaying).Select (a => a.clip.name).ToArray ();
+				var onStage = GameHost.Find ("stage_0(Clone)/pos_bc/quake_pos/tsubame_move/tsubame") != null;
 				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; });
 				Choice ("Stay home").onClick.Invoke ();
 				GameHost.RunUntil (() => { TapScreen (); return LogLines ().Contains ("Let's stay in."); });
 				var read = LogLines ();
-				GameHost.RunUntil (() => { TapScreen (); return Engine.ActiveScene != "Scenario"; });
+				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
 
+				Assert.Equal ("Chapter 1", title);
+				Assert.Equal ("bg_room", background);
+				Assert.Equal (new[] { "M20" }, music);
+				Assert.True (onStage);
+				Assert.Equal ("Home", Engine.ActiveScene);
 				Assert.Contains ("Good morning.", read);
 				Assert.DoesNotContain ("Let's go out.", read);
 				Assert.Contains (host.Server.Store.Players.Single ().SelectionLogs, l => l.name == "s01_01_q1");
@@ -65,10 +98,9 @@ namespace Game.Tests
 		{
 			const string icons = "Canvas/Anchor/EventSystemIcons/SystemBase/";
 			using (new GameHost ()) {
-				SignedUp ();
-				ScenarioSelector.SetMode (ScenarioMode.Story, "s01_01");
-				Engine.LoadScene ("Scenario");
-				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."));
+				AtHome ();
+				DaydraFader.ChangeSceneToScenario (null, UsualDayUtility.GetScenarioEngine, "s01_01", "Chapter 1");
+				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."), 30);
 				GameHost.Find (icons + "Button_Skip").GetComponent<Button> ().onClick.Invoke ();
 				GameHost.RunUntil (() => Choice ("Walk together") != null);
 				Choice ("Walk together").onClick.Invoke ();
