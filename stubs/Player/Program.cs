@@ -66,8 +66,13 @@ public static class Player
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
         foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
             Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
+        // WatchAnime: the ADV engine object, the background and finger-help canvases and the video player's canvas.
+        Engine.RegisterSceneObject("WatchAnime", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
+        foreach (var o in new[] { "BackgroundCanvas", "FingerHelp", "VideoPlayer" }) Engine.RegisterSceneObject("WatchAnime", o);
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        foreach (var w in new[] { "WebView_Standard", "WebView_Infomation", "WebView_KT", "WebView_Menu", "WebView_Battle" })
+            Resources.RegisterPrefab("UI/WebView/" + w, game.GetType("BelririxWebView"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
@@ -100,6 +105,17 @@ public static class Player
             if (Resources.Load("UI/SelectWindow") is GameObject sw)
                 foreach (var flag in new[] { "BandedMarkImage", "AlreadyFlag", "FirstFlag", "Already" })
                     sw.transform.Find("Panel/ScrollView/ScrollMask/ScrollContent/BalloonButton/" + flag).gameObject.SetActive(false);
+            // WatchAnime's play control buttons (portrait and landscape) call the scene's OnPlayButton.
+            foreach (var w in UnityEngine.Object.FindObjectsOfType(game.GetType("WatchAnimeSceneBehaviour")))
+                foreach (var f in new[] { "portratePlayButton_", "landscapePlayButton_" })
+                    if (w.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w) is Component pb)
+                        pb.gameObject.GetComponent<Button>().onClick.AddListener(() => w.GetType().GetMethod("OnPlayButton").Invoke(w, null));
+            // The chapter (and anime) list's scroll content holds only its two hidden button templates; the game clones them.
+            if (Resources.Load("UI/ChapterSelectWindow") is GameObject cw && cw.transform.Find("Panel/ChapterBaseImage/Scroll View/Contents") is Transform contents && contents.gameObject.placeholder)
+            {
+                foreach (var b in new[] { "ChapterButton4", "ChapterButton5" }) contents.Find(b).gameObject.SetActive(false);
+                contents.gameObject.placeholder = false;
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))

@@ -80,6 +80,7 @@ public class UniWebView : MonoBehaviour
 	{
 		string target = url;
 		loadedUrls.Add (target);
+		Console.WriteLine ("web view: " + target);
 		Task.Run (async () => {
 			string error = null;
 			try {

@@ -33,7 +33,8 @@ public class VideoPlayerPlugin : MonoBehaviour
 	/// <summary>True once the player has started up (after its Start).</summary>
 	public bool Ready => VideoStatus != Status.INITIALIZE;
 
-	void Start () { if (VideoStatus == Status.INITIALIZE) SetStatus (Status.NotReady); }
+	/// <summary>Started up and holding no video: stopped (NotReady is the game's "still initializing").</summary>
+	void Start () { if (VideoStatus == Status.INITIALIZE) SetStatus (Status.STOP); }
 
 	void SetStatus (Status now)
 	{

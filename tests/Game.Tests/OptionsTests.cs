@@ -1,0 +1,103 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Anime viewing, the error scene and the web view (issue 13).</summary>
+	[Collection ("game state")]
+	public class OptionsTests
+	{
+		const string Dialog = "SceneBehaviour/SelectServerButton/SelectServerDialog/";
+		const string List = "ChapterSelectWindow(Clone)/Panel/ChapterBaseImage/Scroll View/Contents/ChapterButton4_01";
+
+		static void Tap (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null, 30);
+			Engine.RunFor (0.5f);
+			var go = GameHost.Find (path);
+			var toggle = go.GetComponents<Toggle> ().FirstOrDefault ();
+			if (toggle != null) toggle.isOn = true; else go.GetComponent<Button> ().onClick.Invoke ();
+		}
+
+		/// <summary>The title with the user server at url (its asset server beside it), then a title button.</summary>
+		static void StartFromTitle (string url, string button)
+		{
+			Engine.LoadScene ("Title");
+			foreach (var setup in Object.FindObjectsOfType<SetupAssetBundle> ())
+				typeof (SetupAssetBundle).GetField ("DevelopUserAssetBundleUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue (setup, url + "/resources/assets");
+			Tap (Dialog + "UserServer");
+			GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text = url;
+			Tap ("SceneBehaviour/" + button);
+		}
+
+		static void SignUp ()
+		{
+			Tap ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK");
+			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null, 30);
+			GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ().text = "Alice";
+			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
+			Tap ("Dialog_Login2(Clone)/Panel/PicArea/RightButton");
+		}
+
+		[Fact]
+		public void AnAnimeChosenFromTheListPlaysPausesResumesAndEndsBackAtTheList ()
+		{
+			using (var host = new GameHost ()) {
+				StartFromTitle (host.Server.Url, "OnClickViewAnimeButton");
+				SignUp ();
+				Tap ("Dialog_NoticeAnime(Clone)/Panel/PicArea/RightButton");
+				Assert.True (MyApplication.Instance.GetOptionData ().NoticeAnime);
+				Tap (List);
+				Assert.Equal ("Anime 1\n【Chapter 1】", GameHost.Find ("ChapterSelectWindow(Clone)/CharaSelectWindow/Panel/ChapterText").GetComponent<Text> ().text);
+				Tap ("ChapterSelectWindow(Clone)/CharaSelectWindow/Panel/Charas/CH00");
+				var video = Object.FindObjectOfType<VideoPlayerPlugin> ();
+				GameHost.RunUntil (() => video.VideoStatus == VideoPlayerPlugin.Status.Playing);
+				Assert.Equal ("stream_010", video.currentKey.Tag);
+				Assert.Equal ("Anime 1", GameHost.Find ("SceneBehaviour/MessageAnimeview").GetComponent<Text> ().text);
+				Assert.Null (GameHost.Find (List));
+
+				Tap ("SceneBehaviour/portratePlayButton_");
+				Assert.Equal (VideoPlayerPlugin.Status.Pause, video.VideoStatus);
+				Tap ("SceneBehaviour/landscapePlayButton_");
+				Assert.Equal (VideoPlayerPlugin.Status.Playing, video.VideoStatus);
+				// The video reaches its end: the script's OnFinish event exits to the list.
+				video.duration = video.position + 0.5f;
+				GameHost.RunUntil (() => GameHost.Find (List) != null);
+				Assert.Equal (VideoPlayerPlugin.Status.STOP, video.VideoStatus);
+			}
+		}
+	
+		[Fact]
+		public void ClosingAnErrorDialogLoadsTheErrorSceneWhichReturnsToTitle ()
+		{
+			using (new GameHost (false)) {
+				// No server answers at the chosen address.
+				StartFromTitle ("http://127.0.0.1:9", "OnClickGameStartButton");
+				Tap ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK");
+				Tap ("NetErrorDialog(Clone)/Panel/Button/CloseButton");
+				Assert.Equal ("Error", Engine.ActiveScene);
+				GameHost.RunUntil (() => Engine.ActiveScene == "Title" && GameHost.Find ("SceneBehaviour/OnClickGameStartButton") != null);
+			}
+		}
+
+		[Fact]
+		public void TitleInfoAndContactLinksOpenTheWebViewWithTheirUrls ()
+		{
+			using (var host = new GameHost ()) {
+				Engine.LoadScene ("Title");
+				var title = Object.FindObjectOfType<TitleSceneBehaviour> ();
+				// The addresses are serialized values of the title scene.
+				title.BRADAVAN_InfoUrl = title.BRADAVAN_InfoUrlSdbx = host.Server.Url + "/info";
+				title.BRADAVAN_ToiawaseUrl = title.BRADAVAN_ToiawaseUrlSdbx = host.Server.Url + "/contact?id=";
+				Tap ("SceneBehaviour/OnClick_Info");
+				Assert.Equal ("Information NEWS.", GameHost.Find ("WebView_Infomation(Clone)/TextMain").GetComponent<Text> ().text);
+				Tap ("SceneBehaviour/OnClickBRADAVAN_Toiawase");
+				var web = Object.FindObjectOfType<UniWebView> ();
+				Assert.Equal (new[] { host.Server.Url + "/info", host.Server.Url + "/contact?id=00000000" }, web.loadedUrls);
+			}
+		}
+	}
+}
