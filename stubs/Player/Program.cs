@@ -110,6 +110,12 @@ public static class Player
                 foreach (var f in new[] { "portratePlayButton_", "landscapePlayButton_" })
                     if (w.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w) is Component pb)
                         pb.gameObject.GetComponent<Button>().onClick.AddListener(() => w.GetType().GetMethod("OnPlayButton").Invoke(w, null));
+            // The main menu's hidden debug panel carries the debug menu.
+            if (Resources.Load("UI/MainMenuWindow") is GameObject mm && mm.transform.Find("Panel/DebugMenu") is Transform dm && dm.GetComponents(game.GetType("DebugMenu")).Length == 0)
+            {
+                dm.gameObject.SetActive(false);
+                dm.gameObject.AddComponent(game.GetType("DebugMenu"));
+            }
             // The chapter (and anime) list's scroll content holds only its two hidden button templates; the game clones them.
             if (Resources.Load("UI/ChapterSelectWindow") is GameObject cw && cw.transform.Find("Panel/ChapterBaseImage/Scroll View/Contents") is Transform contents && contents.gameObject.placeholder)
             {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Anime viewing, the error scene and the web view (issue 13).</summary>
+	/// <summary>Anime viewing, the error scene, the web view and the debug menu (issue 13).</summary>
 	[Collection ("game state")]
 	public class OptionsTests
 	{
@@ -97,6 +97,28 @@ namespace Game.Tests
 				Tap ("SceneBehaviour/OnClickBRADAVAN_Toiawase");
 				var web = Object.FindObjectOfType<UniWebView> ();
 				Assert.Equal (new[] { host.Server.Url + "/info", host.Server.Url + "/contact?id=00000000" }, web.loadedUrls);
+			}
+		}
+	
+		[Fact]
+		public void InADevelopmentBuildTheMainMenusDebugMenuPlaysTheChosenBgm ()
+		{
+			using (var host = new GameHost ()) {
+				StartFromTitle (host.Server.Url, "OnClickGameStartButton");
+				SignUp ();
+				GameHost.RunUntil (() => GameHost.Find ("FixingObjectCanvas/TopBar/userNameText")?.GetComponent<Text> ().text == "Alice", 30);
+				// The menu as the grand menu's menu button opens it.
+				Object.FindObjectOfType<GrandMenu> ().ShowMainMenuWindow ();
+				GameHost.RunUntil (() => GameHost.Find ("MainMenuWindow(Clone)") != null);
+				Tap ("MainMenuWindow(Clone)/ButtonRoot/デバッグメニュー/IconBack");
+				var menu = Object.FindObjectOfType<DebugMenu> ();
+				Assert.True (menu.isActiveAndEnabled);
+				Engine.RunFrames (2);
+				var m37 = menu.BgmContent.Cast<Transform> ().Single (b => b.gameObject.activeSelf && b.Find ("Text").GetComponent<Text> ().text == "M37");
+				var bgm = Object.FindObjectOfType<BgmManager> ().GetComponentsInChildren<AudioSource> ();
+				Assert.DoesNotContain (bgm, a => a.isPlaying && a.clip != null && a.clip.name.EndsWith ("M37"));
+				m37.GetComponent<Button> ().onClick.Invoke ();
+				GameHost.RunUntil (() => bgm.Any (a => a.isPlaying && a.clip != null && a.clip.name.EndsWith ("M37")));
 			}
 		}
 	}
