@@ -71,6 +71,7 @@ public static class Player
         foreach (var o in new[] { "BackgroundCanvas", "FingerHelp", "VideoPlayer" }) Engine.RegisterSceneObject("WatchAnime", o);
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        Resources.RegisterPrefab("UI/OptionWindow", game.GetType("OptionScript"));
         foreach (var w in new[] { "WebView_Standard", "WebView_Infomation", "WebView_KT", "WebView_Menu", "WebView_Battle" })
             Resources.RegisterPrefab("UI/WebView/" + w, game.GetType("BelririxWebView"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
@@ -110,6 +111,15 @@ public static class Player
                 foreach (var f in new[] { "portratePlayButton_", "landscapePlayButton_" })
                     if (w.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w) is Component pb)
                         pb.gameObject.GetComponent<Button>().onClick.AddListener(() => w.GetType().GetMethod("OnPlayButton").Invoke(w, null));
+            // The option window's time and frame-rate sliders hold their ranges (the volume sliders keep 0 to 1).
+            if (Resources.Load("UI/OptionWindow") is GameObject ow && ow.GetComponent(game.GetType("OptionScript")) is Component os)
+                foreach (var (f, min, max) in new[] { ("ScreenSaverSlider", 60f, 1800f), ("SleepSlider", 60f, 1800f), ("PerformanceSlider", 15f, 60f) })
+                    if (os.GetType().GetField(f).GetValue(os) == null)
+                    {
+                        var sl = os.transform.Find(f).GetComponent<Slider>();
+                        sl.minValue = min; sl.maxValue = max;
+                        os.GetType().GetField(f).SetValue(os, sl);
+                    }
             // The main menu's hidden debug panel carries the debug menu.
             if (Resources.Load("UI/MainMenuWindow") is GameObject mm && mm.transform.Find("Panel/DebugMenu") is Transform dm && dm.GetComponents(game.GetType("DebugMenu")).Length == 0)
             {

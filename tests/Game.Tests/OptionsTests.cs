@@ -121,5 +121,27 @@ namespace Game.Tests
 				GameHost.RunUntil (() => bgm.Any (a => a.isPlaying && a.clip != null && a.clip.name.EndsWith ("M37")));
 			}
 		}
+	
+		[Fact]
+		public void TheOptionWindowSetsTheVolumesAndKeepsTheOtherSettingsWhichPersistAcrossStarts ()
+		{
+			using (new GameHost (false)) {
+				Engine.LoadScene ("Title");
+				// As the main menu's system button opens it.
+				BaseScene.GetBaseScene ().AddModalWindow<CommonWindow.OptionWindow> ().SetCloseEvent (() => { });
+				GameHost.RunUntil (() => Object.FindObjectOfType<OptionScript> () != null);
+				Engine.RunFrames (2);
+				var ui = Object.FindObjectOfType<OptionScript> ();
+				ui.SeSlider.value = 0.6f;
+				ui.ScreenSaverButton.isOn = true;
+				Assert.Equal (0.6f, SeManager.Instance.MasterVolume);
+				Tap ("OptionWindow(Clone)/Panel/TopBar/Panel/BackButton");
+				// A fresh start of the app on the same saved data folder.
+				typeof (MyApplication).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+				MyApplication.Instance.Initialize ();
+				var back = MyApplication.Instance.GetOptionData ();
+				Assert.Equal (new object[] { 0.6f, true, 300f, 30f, 180f }, new object[] { back.SeVolume, back.EnableScreenSaver, back.ScreenSaverTimeSec, back.PerformanceValue, back.SleepTimeSec });
+			}
+		}
 	}
 }
