@@ -50,6 +50,7 @@ public static class Player
     /// </summary>
     public static void Setup(Assembly game)
     {
+        gameAssembly = game;
         foreach (var (scene, name) in Scenes)
         {
             var t = game.GetTypes().FirstOrDefault(x => x.Name == name && typeof(MonoBehaviour).IsAssignableFrom(x));
@@ -61,6 +62,18 @@ public static class Player
         Engine.RegisterSceneObject("Battle3", "BattleSetup", game.GetType("BattleSetupSceneBehaviour"));
         Engine.RegisterSceneObject("Battle3", "Battle_Menu_Canvas");
         Engine.RegisterSceneObject("Battle3", "BattleSetting", game.GetType("belririx.BattleSetting"));
+        Engine.RegisterSceneObject("Battle3", "ClickAnimationCanvas");
+        // The inspector arrays the battle indexes: one animator per character (cid order), the
+        // start check's four emotion marks and normal/boss marks, one buff icon per skill kind,
+        // the support candidate's colour per trinary.
+        foreach (var f in new[] { "CuranPositionAnimators", "CharacterPositionAnimators", "CharacterCameras" })
+            Engine.RegisterArraySize(game.GetType("Battle3D"), f, 6);
+        Engine.RegisterArraySize(game.GetType("BattleStartCheck"), "EnemyAttribute", 4);
+        Engine.RegisterArraySize(game.GetType("BattleStartCheck"), "EnemyType", 2);
+        Engine.RegisterArraySize(game.GetType("BuffDebuff"), "BuffDebuffIcons", 32);
+        Engine.RegisterArraySize(game.GetType("Panel_FriendBase"), "TrinaryBackColor", 5);
+        // The battle canvas's energy numbers sit in a group inside the HP/energy panel (the code walks up to the panel).
+        Engine.RegisterFieldPath(game.GetType("BattleCanvas"), "EnergyMaxText", "Panel_TrinaryHP_Energy/Panel/EnergyMaxText");
         // Home: the scene objects its code finds by name.
         Engine.RegisterSceneObject("Home", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
@@ -134,12 +147,12 @@ public static class Player
         switch (parts[0])
         {
             case "quit": return false;
-            case "show": foreach (var r in Engine.Roots) Show(r.transform, r.name); break;
+            case "show": WireHandlers(); foreach (var r in Engine.Roots) Show(r.transform, r.name); break;
             case "wait":
                 var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                 while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
                 break;
-            case "tap": Tap(Find(arg)); break;
+            case "tap": WireHandlers(); Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
                 var path = i < 0 ? arg : arg.Substring(0, i);
@@ -173,6 +186,24 @@ public static class Player
                 }
     }
 
+    // Buttons that the scene or a prefab wires to a behaviour's handler (serialized OnClick): each
+    // gets a button of the handler's name on the object that holds the behaviour.
+    static readonly (string type, string method)[] Handlers = { ("BattleStartCheck", "OnStartBattleButton"), ("Panel_FriendBase", "OnClickButton") };
+    static Assembly gameAssembly;
+    static void WireHandlers()
+    {
+        foreach (var (type, method) in Handlers)
+            foreach (var r in Engine.Roots)
+                foreach (var b in r.GetComponentsInChildren(gameAssembly.GetType(type), true))
+                    if (!Enumerable.Range(0, b.transform.childCount).Any(i => b.transform.GetChild(i).name == method))
+                    {
+                        var go = new GameObject(method);
+                        go.transform.SetParent(b.transform, false);
+                        var target = b; var m = b.GetType().GetMethod(method);
+                        go.AddComponent<Button>().onClick.AddListener(() => m.Invoke(target, null));
+                    }
+    }
+
     static void Show(Transform t, string path)
     {
         if (!t.gameObject.activeInHierarchy) return;
@@ -189,15 +220,18 @@ public static class Player
         for (int i = 0; i < t.childCount; i++) { var k = t.GetChild(i); Show(k, path + "/" + k.name); }
     }
 
-    // A path of names from a root; active objects are preferred where names repeat.
+    // A path of names from a root; active objects are preferred where names repeat (Name#N: the N-th).
     static GameObject Find(string path)
     {
         var names = path.Trim('/').Split('/');
         var cands = Engine.Roots.Select(r => r.transform);
         Transform hit = null;
-        foreach (var n in names)
+        foreach (var n0 in names)
         {
-            hit = cands.Where(x => x.name == n).OrderBy(x => x.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            // "Name#N" picks the N-th (from 1) of the active children of that name.
+            var n = n0; int nth = 1; var h = n0.LastIndexOf('#');
+            if (h > 0 && int.TryParse(n0.Substring(h + 1), out nth)) n = n0.Substring(0, h); else nth = 1;
+            hit = cands.Where(x => x.name == n).OrderBy(x => x.gameObject.activeInHierarchy ? 0 : 1).Skip(nth - 1).FirstOrDefault();
             if (hit == null) throw new Exception("nothing at " + path);
             cands = Enumerable.Range(0, hit.childCount).Select(hit.GetChild).ToArray();
         }

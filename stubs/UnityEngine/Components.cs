@@ -122,7 +122,7 @@ namespace UnityEngine
         public float GetFloat(int id) => GetFloat(id.ToString());
         /// <summary>Test hook: whether a trigger is set and not yet reset.</summary>
         public bool IsTriggerSet(string n) => parameters_.TryGetValue(n, out var v) && v is bool b && b;
-        /// <summary>Enters the state: its behaviours get OnStateExit for the old state and OnStateEnter for the new one.</summary>
+        /// <summary>Enters the state: at the next update its behaviours get OnStateExit for the old state and OnStateEnter for the new one.</summary>
         public void Play(string state, int layer = -1, float normalizedTime = 0)
         {
             var l = Math.Max(layer, 0);
@@ -130,10 +130,10 @@ namespace UnityEngine
             var i = state.LastIndexOf('.');
             layerState[l] = i >= 0 ? state.Substring(i + 1) : state;
             layerStart[l] = Time.time - normalizedTime;
-            if (old.stateName != null) Each(b => b.OnStateExit(this, old, l));
-            var now = GetCurrentAnimatorStateInfo(l);
-            Each(b => b.OnStateEnter(this, now, l));
+            // The state changes at the animator's next update: its behaviours hear of it then.
+            if (!entering.ContainsKey(l)) entering[l] = old;
         }
+        readonly Dictionary<int, AnimatorStateInfo> entering = new Dictionary<int, AnimatorStateInfo>();
         void Each(Action<StateMachineBehaviour> f) { foreach (var b in smbs.ToArray()) try { f(b); } catch (Exception e) { Debug.LogException(e); } }
         internal static readonly List<Animator> driven = new List<Animator>();
         /// <summary>Each frame: OnStateUpdate for the behaviours of every animator that has a state.</summary>
@@ -142,7 +142,19 @@ namespace UnityEngine
             driven.RemoveAll(a => a == null);
             foreach (var a in driven.ToArray())
                 if (a.isActiveAndEnabled)
+                {
+                    // An enabled animator plays its controller's default state (a blank controller's is unnamed).
+                    if (a.layerState.Count == 0) a.Play("", 0);
+                    foreach (var l in a.entering.Keys.ToArray())
+                    {
+                        var old = a.entering[l]; a.entering.Remove(l);
+                        if (old.stateName != null) a.Each(b => b.OnStateExit(a, old, l));
+                        var now = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateEnter(a, now, l));
+                    }
                     foreach (var l in a.layerState.Keys.ToArray()) { var info = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateUpdate(a, info, l)); }
+                }
+                // A disabled animator starts over when enabled again.
+                else if (!a.keepAnimatorControllerStateOnDisable) { a.layerState.Clear(); a.layerStart.Clear(); a.entering.Clear(); }
         }
         public void Play(int stateHash, int layer = -1, float normalizedTime = 0) => Play(stateHash.ToString(), layer, normalizedTime);
         public void CrossFade(string state, float duration, int layer = -1, float normalizedTime = 0) => Play(state, layer, normalizedTime);
@@ -155,7 +167,7 @@ namespace UnityEngine
         public bool HasState(int layer, int stateId) => true;
         public void SetLayerWeight(int layer, float w) => layerWeight[layer] = w;
         public float GetLayerWeight(int layer) => layerWeight.TryGetValue(layer, out var w) ? w : layer == 0 ? 1 : 0;
-        public void Rebind() { parameters_.Clear(); layerState.Clear(); layerStart.Clear(); }
+        public void Rebind() { parameters_.Clear(); layerState.Clear(); layerStart.Clear(); entering.Clear(); }
         public void Update(float deltaTime) { }
         public void StopPlayback() { }
         public T GetBehaviour<T>() where T : StateMachineBehaviour

@@ -38,6 +38,12 @@ namespace UnityEngine
             if (!scenes.TryGetValue(scene, out var l)) scenes[scene] = l = new List<(string, Type[])>();
             l.Add((objectName, behaviourTypes));
         }
+        static readonly Dictionary<(Type, string), int> arraySizes = new Dictionary<(Type, string), int>();
+        /// <summary>Sizes a serialized array field of a game type as its scene or prefab would; the slots get blanks.</summary>
+        public static void RegisterArraySize(Type owner, string field, int size) => arraySizes[(owner, field)] = size;
+        static readonly Dictionary<(Type, string), string> fieldPaths = new Dictionary<(Type, string), string>();
+        /// <summary>Where a serialized field's object lies below its owner in the scene or prefab (a path of names), where the code walks up from it.</summary>
+        public static void RegisterFieldPath(Type owner, string field, string path) => fieldPaths[(owner, field)] = path;
         public static bool IsSceneRegistered(string scene) => scenes.ContainsKey(scene);
         public static void ClearScenes() => scenes.Clear();
         /// <summary>Loads a scene now (or at the end of the current frame when called inside one).</summary>
@@ -216,7 +222,11 @@ namespace UnityEngine
         }
 
         static Transform Child(GameObject owner, string name)
-            => owner.transform.kids.Find(k => !k.go.destroyed && k.go.name == name) ?? Blank(name, owner.transform).transform;
+        {
+            var t = owner.transform;
+            foreach (var n in name.Split('/')) t = t.kids.Find(k => !k.go.destroyed && k.go.name == n) ?? Blank(n, t).transform;
+            return t;
+        }
 
         static bool Serialized(FieldInfo f)
             => !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized
@@ -234,13 +244,15 @@ namespace UnityEngine
         {
             foreach (var f in GameFields(target.GetType()))
             {
+                if (f.GetValue(target) == null && arraySizes.TryGetValue((f.DeclaringType, f.Name), out var size))
+                    f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), size));
                 // An array the game sizes itself (new Transform[5]) gets blanks for its empty slots, as a prefab would fill them.
                 if (f.GetValue(target) is Array arr && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
                     for (int i = 0; i < arr.Length; i++)
                         if (arr.GetValue(i) == null) arr.SetValue(BlankValue(f.FieldType.GetElementType(), f.Name + i, owner, depth, target), i);
                 if (f.GetValue(target) != null) continue;
                 object v = null;
-                try { v = BlankValue(f.FieldType, f.Name, owner, depth, target); }
+                try { v = BlankValue(f.FieldType, fieldPaths.TryGetValue((f.DeclaringType, f.Name), out var path) ? path : f.Name, owner, depth, target); }
                 catch (Exception e) { Debug.LogWarning("placeholder for " + f.Name + ": " + e.Message); }
                 if (v != null) f.SetValue(target, v);
             }

@@ -132,6 +132,32 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void RetreatFromTheInBattleMenuEndsTheBattleAsALossAndGoesBackToTheStoryMenu ()
+		{
+			using (var host = new GameHost ()) {
+				var me = SignUp (host);
+				Engine.LoadScene ("Home");
+				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
+				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
+				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
+				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				GameHost.RunUntil (() => me.Battles.Count == 1);
+
+				// The menu button opens the in-battle menu once the player may pick; its retire button asks, and yes ends the battle.
+				GameHost.RunUntil (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf, 40f);
+				Tap ("SceneBehaviour/OnClickMenuButton");
+				Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK", wait: true);
+				Assert.Equal ("撤退してよろしいですか？", TextAt ("Dialog_YesNo(Clone)/Panel/Message"));
+				Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton", wait: true);
+				GameHost.RunUntil (() => MyApplication.Instance.currentScene == SceneType.HomeStory, 40f);
+				Assert.Equal (0, BattleLogic3.Instance.BattleTrinaryHp);
+				Assert.Empty (me.Battles);
+				Assert.DoesNotContain (3, me.ClearedStages);
+			}
+		}
+
 		[Theory]
 		[InlineData (EmotionType.Do, EmotionType.Ki)]
 		[InlineData (EmotionType.Ai, EmotionType.Do)]
