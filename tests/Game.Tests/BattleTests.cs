@@ -92,11 +92,12 @@ namespace Game.Tests
 				GameHost.RunUntil (() => bl.EnemyHp == 300);
 				Assert.False (bl.IsBossStage ());
 
-				// Knocked out on stage 1, the player continues: full HP, energy back, and the server is told.
+				// Knocked out on stage 1, the player continues: full HP, energy back, and the server takes the continue (no error dialog).
 				var energy = bl.KokoroEnergy;
 				bl.TakeTrinaryDamage (bl.BattleTrinaryHp);
 				Assert.Equal (BattleResultType.YouLose, bl.GetBattleFinish ());
 				Run (bl.doContinue ());
+				Assert.False ((bool)typeof (BaseScene).GetField ("showingErrorDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
 				Assert.Equal (bl.BattleTrinaryHpMax, bl.BattleTrinaryHp);
 				Assert.Equal (Math.Min (bl.Setting.KokoroEnergyLimit, energy + bl.Setting.FullbokkoCost), bl.KokoroEnergy);
 
