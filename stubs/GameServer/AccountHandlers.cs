@@ -190,7 +190,8 @@ namespace GameServer
                 var o = c.Store.Players.FirstOrDefault(x => x != me && x.Profile.short_number == number);
                 if (o == null) return new B.Friend.Search.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such player" };
                 int st;
-                return new B.Friend.Search.ResponseJson { friend = FriendOf(o, me.Friends.TryGetValue(o.Id, out st) ? st : 0) };
+                // No relation answers Cancelled (1), the first status the client offers an apply for.
+                return new B.Friend.Search.ResponseJson { friend = FriendOf(o, me.Friends.TryGetValue(o.Id, out st) ? st : 1) };
             };
             // Friend status (the client's Friend.Status): 2 applying, 3 applied, 4 friend.
             map["/kt/api/friend/apply"] = c => new B.Friend.Apply.ResponseJson { friends = Relate(c, c.Req<B.Friend.Apply.RequestJson>().target_player_id, 2, 3) };

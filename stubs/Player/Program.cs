@@ -139,12 +139,14 @@ public static class Player
                 var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                 while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
                 break;
-            case "tap": Tap(Find(arg)); break;
+            case "tap": if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
                 var path = i < 0 ? arg : arg.Substring(0, i);
                 var field = Find(path).GetComponentInChildren<InputField>();
                 if (field == null) throw new Exception("no InputField at " + path);
+                // An InputField shows its text on its "Text" child (the editor's standard InputField).
+                if (field.textComponent == null) field.textComponent = field.transform.Find("Text")?.GetComponent<Text>();
                 field.text = i < 0 ? "" : arg.Substring(i + 1);
                 field.onEndEdit.Invoke(field.text);
                 break;
@@ -202,6 +204,20 @@ public static class Player
             cands = Enumerable.Range(0, hit.childCount).Select(hit.GetChild).ToArray();
         }
         return hit.gameObject;
+    }
+
+    /// <summary>
+    /// A button whose click listener the prefab holds (serialized, not written): `tap OBJECT/OnXxxClickXxx` runs
+    /// that public parameterless handler of a behaviour on OBJECT, as the button would.
+    /// </summary>
+    static bool TapHandler(string path)
+    {
+        int i = path.LastIndexOf('/');
+        if (i < 0 || !path.Substring(i + 1).StartsWith("On") || !path.Contains("Click")) return false;
+        var b = Find(path.Substring(0, i)).GetComponents<MonoBehaviour>().FirstOrDefault(x => x.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes) != null);
+        if (b == null) return false;
+        b.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes).Invoke(b, null);
+        return true;
     }
 
     // A tap as the device gives it: mouse down with pointer-down handlers, a frame, then mouse up with pointer-up and click handlers.

@@ -4,9 +4,6 @@ using System.Linq;
 using Api.Net;
 using Belririx.Api.Models.Clan;
 using Belririx.Api.Models.Gacha;
-using Belririx.Api.Models.Mail;
-using Belririx.Api.Models.Mission;
-using Belririx.Api.Models.Reward;
 using Belririx.Masterdata.Gacha;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -17,7 +14,7 @@ using Signup = Belririx.Api.Net.Player.Signup;
 
 namespace Game.Tests
 {
-	/// <summary>The menus' jobs (gacha, shop, units, friends, missions and mail) through the game's API classes and the server stand-in, and the rules they rest on.</summary>
+	/// <summary>The menus' jobs (gacha, shop and units) through the game's API classes and the server stand-in, and the rules they rest on.</summary>
 	[Collection ("game state")]
 	public class MenusTests
 	{
@@ -149,64 +146,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ApplyThenAcceptMakesTwoPlayersFriendsOnBothLists ()
-		{
-			using (var host = new GameHost ()) {
-				var alice = SignUp (host, "Alice");
-				var aliceAccount = host.Server.Store.Last;
-				host.Server.Store.Last = null;
-				var bob = SignUp (host, "Bob");
-				var bobAccount = host.Server.Store.Last;
-
-				host.Server.Store.Last = aliceAccount;
-				var applied = Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
-				Assert.Equal (Belririx.Masterdata.Friend.Status.Applying, applied.Friends.Single ().Status);
-
-				host.Server.Store.Last = bobAccount;
-				var accepted = Call (B.Friend.Accept.Post (new B.Friend.Accept.Request (alice.Id)));
-				Assert.Equal ("Alice", accepted.Friends.Single ().Name);
-
-				host.Server.Store.Last = aliceAccount;
-				var list = Call (B.Friend.List.Post (new B.Friend.List.Request ()));
-				Assert.Equal (Belririx.Masterdata.Friend.Status.Friend, list.Friends.Single ().Status);
-			}
-		}
-
-		[Fact]
-		public void AClearedMissionsRewardIsReceivedFromTheMissionWindowAndShownInItsNotice ()
-		{
-			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
-				LoadMasters ();
-				Call (B.Mission.List.Post (new B.Mission.List.Request ()));
-				p.Missions[0].mission_status_id = 2;
-				var win = Scene (host).AddModalWindow<MissionWindowManager> ();
-				win.OnStartHook = () => win.Show ();
-				Tap ("MissionWindow(Clone)/transScrollViewport/missionRewardPanel(Clone)");
-
-				GameHost.RunUntil (() => GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName") != null);
-				Assert.Equal ("Present", GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName").GetComponent<Text> ().text);
-				Assert.Equal (3, p.Missions[0].mission_status_id);
-				Assert.Equal (1, p.Items.Single (i => i.item == 1).quantity);
-			}
-		}
-
-		[Fact]
-		public void ReceivingAMailGrantsItsGiftOnce ()
-		{
-			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
-				p.Mails.Add (new MailJson { unique_id = "m1", title = "gift", created_at = DateTime.Now, reward = new RewardJson { reward_type = 12, value = 30 } });
-				Assert.Equal ("m1", Call (B.Mail.List.Post (new B.Mail.List.Request (0, 10))).Mails.Single ().UniqueId);
-
-				Assert.Single (Call (B.Mail.Receive.Post (new B.Mail.Receive.Request (new[] { "m1" }))).ReceivedRewards);
-				Assert.Empty (Call (B.Mail.Receive.Post (new B.Mail.Receive.Request (new[] { "m1" }))).ReceivedRewards);
-				Assert.Equal (30, p.FreeCoin);
-				Assert.Empty (Call (B.Mail.List.Post (new B.Mail.List.Request (0, 10))).Mails);
-			}
-		}
-
-		[Fact]
 		public void ComposeExperienceLevelsUpKeepingOnlyTheRemainderAndSaleGrowsHalfTheBasePerLevel ()
 		{
 			using (new GameHost (withServer: false)) {
@@ -222,26 +161,6 @@ namespace Game.Tests
 				Assert.Equal (150, unit.SellValue);
 				unit.AddExp (5);
 				Assert.Equal (new[] { 3, 0 }, new[] { unit.Level, unit.Exp });
-			}
-		}
-
-		[Fact]
-		public void OnlyAClearedMissionRowTakesAClick ()
-		{
-			using (new GameHost (withServer: false)) {
-				LoadMasters ();
-				Engine.LoadScene ("Title");
-				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
-				var master = Belririx.Masterdata.Mission.Mission.Get (Util.TaggedInt32<Belririx.Masterdata.Mission.MissionTag>.Make (2));
-				foreach (var status in new[] { 1, 2 }) {
-					var panel = UnityEngine.Object.Instantiate (Resources.Load<MissionRewardPanel> ("Prefab/MissionRewardPanel"));
-					var button = panel.gameObject.AddComponent<Button> ();
-					int clicked = 0;
-					panel.Show (MissionObject.FromJson (new MissionJson { unique_id = "m", mission_id = 2, mission_status_id = status, progress_value = 5, need_value = 3 }), master, id => clicked = id);
-					button.onClick.Invoke ();
-					Assert.Equal (status == 2 ? 2 : 0, clicked);
-					Assert.Equal (status == 2, button.interactable);
-				}
 			}
 		}
 	}

@@ -1,0 +1,260 @@
+using System;
+using System.IO;
+using System.Linq;
+using Api.Net;
+using Belririx.Api.Models.Clan;
+using Belririx.Api.Models.Mail;
+using Belririx.Api.Models.Mission;
+using Belririx.Api.Models.Reward;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using B = Belririx.Api.Net;
+using Signup = Belririx.Api.Net.Player.Signup;
+using Status = Belririx.Masterdata.Friend.Status;
+
+namespace Game.Tests
+{
+	/// <summary>Friends, missions and mail (issues 11 and 12) through the game's windows and API classes and the server stand-in, and the rules they rest on.</summary>
+	[Collection ("game state")]
+	public class SocialTests
+	{
+		static GameServer.PlayerState SignUp (GameHost host, string name)
+		{
+			host.Server.Store.Last = null;
+			TestServer.Run (Signup.Post (new Signup.Request (name)));
+			return host.Server.Store.Players.Single (p => p.Profile.name == name);
+		}
+
+		static T Call<T> (Util.Future<T> f)
+		{
+			TestServer.Run (f);
+			Assert.False (f.HasException);
+			return f.Result;
+		}
+
+		/// <summary>The client's master tables read from resources/, as the downloader would map them.</summary>
+		static void LoadMasters ()
+		{
+			var dir = AppContext.BaseDirectory;
+			while (!Directory.Exists (Path.Combine (dir, "resources", "Belririx"))) dir = Path.GetDirectoryName (dir);
+			var res = Path.Combine (dir, "resources");
+			DownloadResource.Instance = new DownloadResource ();
+			Directory.CreateDirectory (DownloadResource.Instance.ResourceDirectory);
+			foreach (var f in Directory.GetFiles (Path.Combine (res, "Belririx", "Masterdata"), "*.json", SearchOption.AllDirectories)) {
+				var table = Path.GetRelativePath (res, f).Replace ('\\', '/').Replace (".json", "");
+				var name = table.Replace ('/', '_');
+				File.Copy (f, Path.Combine (DownloadResource.Instance.ResourceDirectory, name), true);
+				DownloadResource.Instance.AddMapping (table, name);
+			}
+		}
+
+		/// <summary>A scene to open windows on as the menus would, with Requests pointed at the server again and the player's info loaded.</summary>
+		static BaseScene Scene (GameHost host)
+		{
+			Engine.LoadScene ("Title");
+			GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
+			Engine.RunFrames (30);
+			Requests.CurrentServer = ServerType.UserServer;
+			Requests.UserServerUrl = host.Server.Url;
+			bool got = false;
+			Belririx.GameServer.Instance.RetrievePlayerInfo (r => got = true);
+			GameHost.RunUntil (() => got);
+			return BaseScene.GetBaseScene ();
+		}
+
+		static void Tap (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
+			Engine.RunFor (1);
+		}
+
+		static string TextAt (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			return GameHost.Find (path).GetComponent<Text> ().text;
+		}
+
+		const string Search = "FriendWindow(Clone)/Panel/FriendSearch/SearchPanel/Panel_bottom/";
+		const string Data = "FriendWindow(Clone)/Panel/FriendData/";
+
+		/// <summary>Opens the friend window on its search tab (as the main menu's friend button does).</summary>
+		static void OpenFriendSearch (GameHost host)
+		{
+			var win = Scene (host).AddModalWindow<CommonWindow.FriendWindow> ();
+			win.OnStartHook = () => win.Make (() => { });
+			Tap ("FriendWindow(Clone)/Panel/FriendList/TopBar/Panel/FriendSearchButton");
+		}
+
+		/// <summary>Types an id into the search field (the field's text child is what the window reads) and searches.</summary>
+		static void SearchFor (string id)
+		{
+			GameHost.Find (Search + "InputField/Text").GetComponent<Text> ().text = id;
+			Engine.RunFor (0.2f);
+			Tap (Search + "Button");
+		}
+
+		static void Apply ()
+		{
+			GameHost.RunUntil (() => GameHost.Find (Data + "ApplyButton") != null);
+			GameHost.Find (Data + "ApplyButton").GetComponent<Toggle> ().isOn = true;
+			Engine.RunFor (1);
+		}
+
+		[Fact]
+		public void ApplyThenAcceptMakesTwoPlayersFriendsOnBothLists ()
+		{
+			using (var host = new GameHost ()) {
+				var alice = SignUp (host, "Alice");
+				var aliceAccount = host.Server.Store.Last;
+				var bob = SignUp (host, "Bob");
+				var bobAccount = host.Server.Store.Last;
+
+				host.Server.Store.Last = aliceAccount;
+				var applied = Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
+				Assert.Equal (Status.Applying, applied.Friends.Single ().Status);
+
+				host.Server.Store.Last = bobAccount;
+				var accepted = Call (B.Friend.Accept.Post (new B.Friend.Accept.Request (alice.Id)));
+				Assert.Equal ("Alice", accepted.Friends.Single ().Name);
+
+				host.Server.Store.Last = aliceAccount;
+				var list = Call (B.Friend.List.Post (new B.Friend.List.Request ()));
+				Assert.Equal (Status.Friend, list.Friends.Single ().Status);
+			}
+		}
+
+		[Fact]
+		public void TheFriendSearchShowsTheNotFoundMessageOrThePlayerWhomTheApplyButtonAppliesTo ()
+		{
+			using (var host = new GameHost ()) {
+				var bob = SignUp (host, "Bob");
+				bob.Clans.Add (new ClanJson { unique_id = "c1", clan = 1, level = 1 });
+				var alice = SignUp (host, "Alice");
+				LoadMasters ();
+				OpenFriendSearch (host);
+
+				SearchFor ("999999999");
+				Assert.Contains ("見つかりませんでした", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
+				Tap ("Dialog_Alert(Clone)/Panel/PicArea/CenterButton");
+
+				SearchFor (bob.Profile.short_number);
+				Assert.Equal ("Bob", TextAt (Data + "PANEL_Friend/UserName/Text"));
+				Apply ();
+				Assert.Contains ("フレンド申請を送りました", TextAt ("Dialog_Information(Clone)/Panel/Message"));
+				Assert.Equal ((int)Status.Applying, alice.Friends [bob.Id]);
+				Assert.Equal ((int)Status.Applied, bob.Friends [alice.Id]);
+			}
+		}
+
+		[Fact]
+		public void AnApplyIsRefusedWhileTheTargetsListOrOnesOwnListWithPendingAppliesIsFull ()
+		{
+			using (var host = new GameHost ()) {
+				var carol = SignUp (host, "Carol");
+				var bob = SignUp (host, "Bob");
+				bob.Clans.Add (new ClanJson { unique_id = "c1", clan = 1, level = 1 });
+				bob.P.friends_max = 0;
+				var alice = SignUp (host, "Alice");
+				// One place left, taken by a pending apply: pending applies count toward one's own limit.
+				alice.P.friends_max = 1;
+				alice.Friends [carol.Id] = (int)Status.Applying;
+				LoadMasters ();
+				OpenFriendSearch (host);
+
+				SearchFor (bob.Profile.short_number);
+				Apply ();
+				Assert.Contains ("Bobさんの\nフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
+				Tap ("Dialog_Notice(Clone)/Panel/PicArea/CenterButton");
+
+				bob.P.friends_max = 30;
+				SearchFor (bob.Profile.short_number);
+				Apply ();
+				Assert.Contains ("あなたのフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
+				Assert.False (alice.Friends.ContainsKey (bob.Id));
+			}
+		}
+
+		[Fact]
+		public void AClearedMissionsRewardIsReceivedFromTheMissionWindowAndShownInItsNotice ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				LoadMasters ();
+				Call (B.Mission.List.Post (new B.Mission.List.Request ()));
+				p.Missions[0].mission_status_id = 2;
+				var win = Scene (host).AddModalWindow<MissionWindowManager> ();
+				win.OnStartHook = () => win.Show ();
+				Tap ("MissionWindow(Clone)/transScrollViewport/missionRewardPanel(Clone)");
+
+				GameHost.RunUntil (() => GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName") != null);
+				Assert.Equal ("Present", GameHost.Find ("MissionWindow(Clone)/missionRewardNotice(Clone)/textRewardName").GetComponent<Text> ().text);
+				Assert.Equal (3, p.Missions[0].mission_status_id);
+				Assert.Equal (1, p.Items.Single (i => i.item == 1).quantity);
+			}
+		}
+
+		[Fact]
+		public void OnlyAClearedMissionRowTakesAClickAndProgressShowsCappedAtTheGoal ()
+		{
+			using (new GameHost (withServer: false)) {
+				LoadMasters ();
+				Engine.LoadScene ("Title");
+				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
+				var master = Belririx.Masterdata.Mission.Mission.Get (Util.TaggedInt32<Belririx.Masterdata.Mission.MissionTag>.Make (2));
+				foreach (var status in new[] { 1, 2 }) {
+					var panel = UnityEngine.Object.Instantiate (Resources.Load<MissionRewardPanel> ("Prefab/MissionRewardPanel"));
+					var button = panel.gameObject.AddComponent<Button> ();
+					int clicked = 0;
+					panel.Show (MissionObject.FromJson (new MissionJson { unique_id = "m", mission_id = 2, mission_status_id = status, progress_value = 5, need_value = 3 }), master, id => clicked = id);
+					button.onClick.Invoke ();
+					Assert.Equal (status == 2 ? 2 : 0, clicked);
+					Assert.Equal (status == 2, button.interactable);
+					Assert.Equal ("3/3", panel.transform.Find ("textMissionProgress").GetComponent<Text> ().text);
+					Assert.Equal (1f, panel.transform.Find ("transAchieveGauge").localScale.x);
+				}
+			}
+		}
+
+		[Fact]
+		public void ReceivingAMailGrantsItsGiftOnce ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.Mails.Add (new MailJson { unique_id = "m1", title = "gift", created_at = DateTime.Now, reward = new RewardJson { reward_type = 12, value = 30 } });
+				Assert.Equal ("m1", Call (B.Mail.List.Post (new B.Mail.List.Request (0, 10))).Mails.Single ().UniqueId);
+
+				Assert.Single (Call (B.Mail.Receive.Post (new B.Mail.Receive.Request (new[] { "m1" }))).ReceivedRewards);
+				Assert.Empty (Call (B.Mail.Receive.Post (new B.Mail.Receive.Request (new[] { "m1" }))).ReceivedRewards);
+				Assert.Equal (30, p.FreeCoin);
+				Assert.Empty (Call (B.Mail.List.Post (new B.Mail.List.Request (0, 10))).Mails);
+			}
+		}
+
+		[Fact]
+		public void ThePresentBoxShowsTheReceiveLimitOnlyOnMailNotYetReceived ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				var limit = new DateTime (2030, 1, 2, 3, 4, 0);
+				p.Mails.Add (new MailJson { unique_id = "new", title = "new", created_at = DateTime.Now, receive_limit_date = limit, reward = new RewardJson { reward_type = 12, value = 30 } });
+				p.Mails.Add (new MailJson { unique_id = "old", title = "old", created_at = DateTime.Now, received_at = DateTime.Now, receive_limit_date = limit, reward = new RewardJson { reward_type = 12, value = 5 } });
+				LoadMasters ();
+				var scene = Scene (host);
+				bool got = false;
+				Belririx.GameServer.Instance.RetrieveMailbox (r => got = true);
+				GameHost.RunUntil (() => got);
+				var win = scene.AddModalWindow<LoginBonusWindow> ();
+				win.OnStartHook = () => win.Make (true);
+
+				Belririx.RewardContent[] rows = null;
+				GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ContentsPresent") != null
+					&& (rows = GameHost.Find ("LoginBonusWindow(Clone)/ContentsPresent").GetComponentsInChildren<Belririx.RewardContent> (true)).Length == 2);
+				Assert.True (rows [0].Expire.gameObject.activeSelf);
+				Assert.Equal ("2030年01月02日 03時04分", rows [0].ExpireDateText.text);
+				Assert.False (rows [1].Expire.gameObject.activeSelf);
+			}
+		}
+	}
+}
