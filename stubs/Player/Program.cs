@@ -68,6 +68,7 @@ public static class Player
             Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
+        Resources.RegisterPrefab("UI/Menu/BromideMenu", game.GetType("BromideMenu"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
@@ -100,6 +101,14 @@ public static class Player
             if (Resources.Load("UI/SelectWindow") is GameObject sw)
                 foreach (var flag in new[] { "BandedMarkImage", "AlreadyFlag", "FirstFlag", "Already" })
                     sw.transform.Find("Panel/ScrollView/ScrollMask/ScrollContent/BalloonButton/" + flag).gameObject.SetActive(false);
+            // The photo card menu prefab holds its five rarity stars and one tab button per character (AllsNo + 1) with its Select mark.
+            var bromide = Resources.Load<GameObject>("UI/Menu/BromideMenu") is GameObject bp ? bp.GetComponent(game.GetType("BromideMenu")) : null;
+            if (bromide != null && !(bromide.GetType().GetField("RareImages").GetValue(bromide) is Array { Length: > 0 }))
+            {
+                var tabs = (int)bromide.GetType().GetField("AllsNo").GetValue(bromide) + 1;
+                bromide.GetType().GetField("RareImages").SetValue(bromide, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("RareImages" + i); g.transform.SetParent(bromide.transform, false); return g.transform; }).ToArray());
+                bromide.GetType().GetField("TrinaryButton").SetValue(bromide, Enumerable.Range(0, tabs).Select(i => { var g = new GameObject("TrinaryButton" + i); g.transform.SetParent(bromide.transform, false); new GameObject("Select").transform.SetParent(g.transform, false); return g.AddComponent<Button>(); }).ToArray());
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))

@@ -256,5 +256,51 @@ namespace Game.Tests
 				Assert.False (rows [1].Expire.gameObject.activeSelf);
 			}
 		}
+		/// <summary>The player's items and the home reply the menus read them from.</summary>
+		static void LoadHome (GameHost host)
+		{
+			bool got = false;
+			Belririx.GameServer.Instance.RequestHome (r => got = true);
+			GameHost.RunUntil (() => got);
+		}
+
+		[Fact]
+		public void TheItemMenuListsTheOwnedGiftItemsWithTheirMasterNameAndCount ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 1, quantity = 2 });
+				LoadMasters ();
+				Scene (host);
+				LoadHome (host);
+				var menu = UnityEngine.Object.Instantiate (Resources.Load<MainMenu> ("UI/MainMenuWindow")).ItemWindow.GetComponent<ItemMenu> ();
+				menu.Setup (() => { });
+				Engine.RunFor (1);
+
+				var info = menu.transform.Find ("DateItem/InfoWindow");
+				Assert.Equal ("Present", info.Find ("ItemName").GetComponent<Text> ().text);
+				Assert.Equal ("2", info.Find ("ItemInfo/SyojiCount").GetComponent<Text> ().text);
+			}
+		}
+
+		[Fact]
+		public void TheBromideMenuShowsAnOwnedCardWithItsTitleNumberAndRarityStars ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 4, quantity = 1 });
+				LoadMasters ();
+				Scene (host);
+				LoadHome (host);
+				var menu = UnityEngine.Object.Instantiate (Resources.Load<GameObject> ("UI/Menu/BromideMenu")).GetComponent<BromideMenu> ();
+				menu.Setup (() => { });
+				Engine.RunFor (1);
+
+				Assert.Single (menu.ScrollContent.GetComponentsInChildren<BromideCard> ());
+				Assert.Equal ("Summer photo", menu.TitleText.text);
+				Assert.Equal ("007", menu.bromaidNumber.text);
+				Assert.Equal (new[] { true, true, true, false, false }, menu.RareImages.Select (r => r.gameObject.activeSelf));
+			}
+		}
 	}
 }
