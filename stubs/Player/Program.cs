@@ -69,6 +69,7 @@ public static class Player
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         Resources.RegisterPrefab("UI/Menu/BromideMenu", game.GetType("BromideMenu"));
+        Resources.RegisterPrefab("UI/UserConfigWindow", typeof(Canvas), game.GetType("UserConfig"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
@@ -108,6 +109,13 @@ public static class Player
                 var tabs = (int)bromide.GetType().GetField("AllsNo").GetValue(bromide) + 1;
                 bromide.GetType().GetField("RareImages").SetValue(bromide, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("RareImages" + i); g.transform.SetParent(bromide.transform, false); return g.transform; }).ToArray());
                 bromide.GetType().GetField("TrinaryButton").SetValue(bromide, Enumerable.Range(0, tabs).Select(i => { var g = new GameObject("TrinaryButton" + i); g.transform.SetParent(bromide.transform, false); new GameObject("Select").transform.SetParent(g.transform, false); return g.AddComponent<Button>(); }).ToArray());
+            }
+            // The user settings window prefab holds one favourite-character picture per character.
+            var userConfig = ((GameObject)Resources.Load("UI/UserConfigWindow")).GetComponent(game.GetType("UserConfig"));
+            if (!(userConfig.GetType().GetField("trinarys").GetValue(userConfig) is Array { Length: > 0 }))
+            {
+                userConfig.GetType().GetField("trinarys").SetValue(userConfig, ((string[])game.GetType("Entity.NameUtil").GetMethod("GetCids").Invoke(null, null))
+                    .Select(cid => { var g = new GameObject(cid); g.transform.SetParent(userConfig.transform, false); return g.transform; }).ToArray());
             }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;

@@ -302,5 +302,23 @@ namespace Game.Tests
 				Assert.Equal (new[] { true, true, true, false, false }, menu.RareImages.Select (r => r.gameObject.activeSelf));
 			}
 		}
+		[Fact]
+		public void TheUserSettingsShowTheNameAndRefuseAnEmptyOneWithoutAsking ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				LoadMasters ();
+				var win = Scene (host).AddModalWindow<CommonWindow.UserConfigWindow> ();
+				win.OnStartHook = () => win.Make (() => { });
+				GameHost.RunUntil (() => TextAt ("UserConfigWindow(Clone)/playerName") == "Alice");
+				Tap ("UserConfigWindow(Clone)/nameSelectBtn");
+				GameHost.Find ("UserConfigWindow(Clone)/nameSelector/InputField").GetComponent<InputField> ().text = " ";
+				Tap ("UserConfigWindow(Clone)/nameOkBtn");
+
+				Assert.Equal ("この名前は使用できません。", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
+				Assert.Equal ("Alice", TextAt ("UserConfigWindow(Clone)/playerName"));
+				Assert.Equal ("Alice", p.Profile.name);
+			}
+		}
 	}
 }
