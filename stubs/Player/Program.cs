@@ -88,6 +88,8 @@ public static class Player
         Resources.RegisterPrefab("UI/OptionWindow", game.GetType("OptionScript"));
         foreach (var w in new[] { "WebView_Standard", "WebView_Infomation", "WebView_KT", "WebView_Menu", "WebView_Battle" })
             Resources.RegisterPrefab("UI/WebView/" + w, game.GetType("BelririxWebView"));
+        Resources.RegisterPrefab("UI/Menu/BromideMenu", game.GetType("BromideMenu"));
+        Resources.RegisterPrefab("UI/UserConfigWindow", typeof(Canvas), game.GetType("UserConfig"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Scenario", "Camera(DispClear)", typeof(Camera));
@@ -151,6 +153,21 @@ public static class Player
                 foreach (var b in new[] { "ChapterButton4", "ChapterButton5" }) contents.Find(b).gameObject.SetActive(false);
                 contents.gameObject.placeholder = false;
             }
+            // The photo card menu prefab holds its five rarity stars and one tab button per character (AllsNo + 1) with its Select mark.
+            var bromide = Resources.Load<GameObject>("UI/Menu/BromideMenu") is GameObject bp ? bp.GetComponent(game.GetType("BromideMenu")) : null;
+            if (bromide != null && !(bromide.GetType().GetField("RareImages").GetValue(bromide) is Array { Length: > 0 }))
+            {
+                var tabs = (int)bromide.GetType().GetField("AllsNo").GetValue(bromide) + 1;
+                bromide.GetType().GetField("RareImages").SetValue(bromide, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("RareImages" + i); g.transform.SetParent(bromide.transform, false); return g.transform; }).ToArray());
+                bromide.GetType().GetField("TrinaryButton").SetValue(bromide, Enumerable.Range(0, tabs).Select(i => { var g = new GameObject("TrinaryButton" + i); g.transform.SetParent(bromide.transform, false); new GameObject("Select").transform.SetParent(g.transform, false); return g.AddComponent<Button>(); }).ToArray());
+            }
+            // The user settings window prefab holds one favourite-character picture per character.
+            var userConfig = ((GameObject)Resources.Load("UI/UserConfigWindow")).GetComponent(game.GetType("UserConfig"));
+            if (!(userConfig.GetType().GetField("trinarys").GetValue(userConfig) is Array { Length: > 0 }))
+            {
+                userConfig.GetType().GetField("trinarys").SetValue(userConfig, ((string[])game.GetType("Entity.NameUtil").GetMethod("GetCids").Invoke(null, null))
+                    .Select(cid => { var g = new GameObject(cid); g.transform.SetParent(userConfig.transform, false); return g.transform; }).ToArray());
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))
@@ -190,12 +207,14 @@ public static class Player
                 var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                 while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
                 break;
-            case "tap": WireHandlers(); Tap(Find(arg)); break;
+            case "tap": WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
                 var path = i < 0 ? arg : arg.Substring(0, i);
                 var field = Find(path).GetComponentInChildren<InputField>();
                 if (field == null) throw new Exception("no InputField at " + path);
+                // An InputField shows its text on its "Text" child (the editor's standard InputField).
+                if (field.textComponent == null) field.textComponent = field.transform.Find("Text")?.GetComponent<Text>();
                 field.text = i < 0 ? "" : arg.Substring(i + 1);
                 field.onEndEdit.Invoke(field.text);
                 break;
@@ -276,6 +295,20 @@ public static class Player
             cands = Enumerable.Range(0, hit.childCount).Select(hit.GetChild).ToArray();
         }
         return hit.gameObject;
+    }
+
+    /// <summary>
+    /// A button whose click listener the prefab holds (serialized, not written): `tap OBJECT/OnXxxClickXxx` runs
+    /// that public parameterless handler of a behaviour on OBJECT, as the button would.
+    /// </summary>
+    static bool TapHandler(string path)
+    {
+        int i = path.LastIndexOf('/');
+        if (i < 0 || !path.Substring(i + 1).StartsWith("On") || !path.Contains("Click")) return false;
+        var b = Find(path.Substring(0, i)).GetComponents<MonoBehaviour>().FirstOrDefault(x => x.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes) != null);
+        if (b == null) return false;
+        b.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes).Invoke(b, null);
+        return true;
     }
 
     // A tap as the device gives it: mouse down with pointer-down handlers, a frame, then mouse up with pointer-up and click handlers.
