@@ -220,7 +220,8 @@ namespace GameServer
         {
             var p = new PlayerState { Id = c.Store.NewId("player") };
             p.Profile.short_number = (100000000 + c.Store.Accounts.Count).ToString();
-            p.Profile.money = 0;
+            p.Profile.money = Store.StartMoney;
+            p.FreeCoin = Store.StartJewels;
             var j = p.P;
             j.player = p.Profile;
             j.level = 1;
@@ -240,6 +241,8 @@ namespace GameServer
                 p.Chapters.Add(new CharacterChapterJson { character = ch, chapter = 1 });
                 if (j.favorite_character == 0) j.favorite_character = ch;
             }
+            // Every kind of candy is held from the start, none of it yet.
+            foreach (var row in c.Master.Rows("Candy/Candy")) p.Candies.Add(new Belririx.Api.Models.Candy.CandyJson { candy = Master.Int(row, "id") ?? 0 });
             return p;
         }
 

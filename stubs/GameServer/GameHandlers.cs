@@ -133,18 +133,23 @@ namespace GameServer
             map["/kt/api/gacha/ticket"] = c => new B.Gacha.Ticket.ResponseJson { gacha_tickets = c.Player.Tickets.ToArray() };
             map["/kt/api/gacha/draw"] = Draw;
 
-            // Shop (the client has no shop price table, so items are listed at price 0)
+            // Shop: the goods of each shop type, with their price and money, are rows of Shop/Goods (a table of the server's own).
             map["/kt/api/shop/list"] = c => {
                 var p = c.Player;
                 int shop = c.Req<B.Shop.List.RequestJson>().shop_type;
-                return new B.Shop.List.ResponseJson { items = c.Master.Rows("Item/Item").Select(r => new Shop.ListItemJson {
-                    item = Master.Int(r, "id") ?? 0, product_type = Master.Int(r, "product_type") ?? 1, money_type = shop == 2 ? 2 : 1,
-                    price = 0, get_count = Count(p.ShopCounts, Master.Int(r, "id") ?? 0), is_new = false, chapter = 0 }).ToArray() };
+                return new B.Shop.List.ResponseJson { items = c.Master.Rows("Shop/Goods").Where(r => Master.Int(r, "shop_type") == shop).Select(r => new Shop.ListItemJson {
+                    item = Master.Int(r, "item") ?? 0, product_type = Master.Int(r, "product_type") ?? 1, money_type = Master.Int(r, "money_type") ?? 2,
+                    price = Master.Int(r, "price") ?? 0, get_count = Count(p.ShopCounts, Master.Int(r, "item") ?? 0), is_new = false, chapter = Master.Int(r, "chapter") ?? 1 }).ToArray() };
             };
             map["/kt/api/shop/exchange"] = c => {
                 var p = c.Player;
                 var q = c.Req<B.Shop.Exchange.RequestJson>();
-                if (c.Master.First("Item/Item", "id", q.shop_item_id) == null) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such item" };
+                var r = c.Master.Rows("Shop/Goods").FirstOrDefault(x => Master.Int(x, "shop_type") == q.shop_type && Master.Int(x, "item") == q.shop_item_id);
+                if (r == null || c.Master.First("Item/Item", "id", q.shop_item_id) == null) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such item" };
+                int price = (Master.Int(r, "price") ?? 0) * q.quantity;
+                bool paid = Master.Int(r, "money_type") == 1 ? p.P.gokigen_point >= price : PayJewel(p, price);
+                if (!paid) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough to pay" };
+                if (Master.Int(r, "money_type") == 1) p.P.gokigen_point -= price;
                 Grant(c, 3, q.shop_item_id, q.quantity);
                 p.ShopCounts[q.shop_item_id] = Count(p.ShopCounts, q.shop_item_id) + q.quantity;
                 return new B.Shop.Exchange.ResponseJson { items = p.Items.ToArray() };

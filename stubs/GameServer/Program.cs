@@ -21,6 +21,8 @@ namespace GameServer
             for (int i = 0; i + 1 < args.Length; i++) {
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 if (args[i] == "--resources") resources = args[i + 1];
+                if (args[i] == "--jewels") Store.StartJewels = int.Parse(args[i + 1]);
+                if (args[i] == "--money") Store.StartMoney = int.Parse(args[i + 1]);
             }
             using (var server = Start(port, resources)) {
                 Console.Error.WriteLine("game server on " + server.Url + " (resources: " + server.Master.Dir + ")");

@@ -64,6 +64,7 @@ public static class Player
         // Home: the scene objects its code finds by name.
         Engine.RegisterSceneObject("Home", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
+        Engine.RegisterSceneObject("Home", "GrandMenuCanvas", game.GetType("GrandMenu"));
         foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
             Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
@@ -93,6 +94,10 @@ public static class Player
             if (config != null)
                 foreach (var f in new[] { "webSocketUrl", "webViewUrl", "developWebViewUrl", "developGustWebViewUrl" })
                     config.GetType().GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(config, scenarioServer);
+            // Home's menu bar is the GrandMenuCanvas scene object that its behaviour's serialized field points at.
+            var grandMenu = GameObject.Find("GrandMenuCanvas")?.GetComponent(game.GetType("GrandMenu"));
+            foreach (var c in UnityEngine.Object.FindObjectsOfType(game.GetType("HomeSceneBehaviour")))
+                if (grandMenu != null) c.GetType().GetField("GrandMenu").SetValue(c, grandMenu);
             // The scene's ADV engine has no stage until the script link loads one.
             foreach (var c in UnityEngine.Object.FindObjectsOfType(game.GetType("BranoTo.ADVCmds")))
                 c.GetType().GetField("stage").SetValue(c, null);

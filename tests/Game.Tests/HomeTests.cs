@@ -58,7 +58,7 @@ namespace Game.Tests
 				Assert.Equal ("01", TopBarText ("levelText"));
 				GameHost.RunUntil (() => TopBarText ("actText") != "");
 				Assert.Equal ("100", TopBarText ("actText"));
-				Assert.NotNull (GameHost.Find ("SceneBehaviour/GrandMenu/MenuButton"));
+				Assert.NotNull (GameHost.Find ("GrandMenuCanvas/MenuButton"));
 			}
 		}
 	
