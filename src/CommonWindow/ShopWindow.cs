@@ -1351,6 +1351,7 @@ namespace CommonWindow {
 			var scceedMsg = string.Empty;
 			/****残クランジュエルが最新の状態になる****/
 			var clanjewel = MyApplication.Instance.ClanJewel;
+			BuySucceed = true;
 			/****ボタン操作不可****/
 			BaseScene.BackbuttonLock = true;
 			GetPanel ("Panel").FindChild ("Processing").gameObject.SetActive (true);
@@ -1370,8 +1371,6 @@ namespace CommonWindow {
 									// exception occurred.
 									if (future.HasException || future.Result.ErrorCode == "POH010") {
 										failedMsg += string.Format("<size=24><color=green>【{0}】 {1} 個</color></size>\n", itemName, cjItem.nums);
-										// BuySucceed is not reset at the start of this coroutine,
-										// so its value carries over from earlier runs.
 										BuySucceed = false;
 									} else {
 										scceedMsg += string.Format("<size=24><color=green>【{0}】 {1} 個</color></size>\n", itemName, cjItem.nums);

@@ -229,6 +229,7 @@ namespace GameServer
             j.act_point_healing_time_seconds = 300;
             j.gokigen_point_max = 100;
             j.friends_max = 30;
+            j.clanjewel = Store.StartClanjewel;
             j.clan_count_max = 100;
             j.clan_count_max_limit = 300;
             j.comment = "";

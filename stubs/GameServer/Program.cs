@@ -23,6 +23,7 @@ namespace GameServer
                 if (args[i] == "--resources") resources = args[i + 1];
                 if (args[i] == "--jewels") Store.StartJewels = int.Parse(args[i + 1]);
                 if (args[i] == "--money") Store.StartMoney = int.Parse(args[i + 1]);
+                if (args[i] == "--clanjewel") Store.StartClanjewel = int.Parse(args[i + 1]);
             }
             using (var server = Start(port, resources)) {
                 Console.Error.WriteLine("game server on " + server.Url + " (resources: " + server.Master.Dir + ")");

@@ -64,8 +64,8 @@ namespace GameServer
     {
         public readonly List<Account> Accounts = new List<Account>();
         public Account Last;
-        /// <summary>A new player's free jewels and money (settings --jewels, --money; default 0).</summary>
-        public static int StartJewels, StartMoney;
+        /// <summary>A new player's free jewels, money and clan jewels (settings --jewels, --money, --clanjewel; default 0).</summary>
+        public static int StartJewels, StartMoney, StartClanjewel;
         int serial;
 
         public string NewId(string prefix) { return prefix + (++serial); }

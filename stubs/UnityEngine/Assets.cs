@@ -217,8 +217,11 @@ namespace UnityEngine
         {
             if (cache.TryGetValue((path, type), out var c) && c) return c;
             Object r;
-            var file = type.IsAssignableFrom(typeof(TextAsset)) ? FindFile(path) : null;
-            if (file != null) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
+            var file = type.IsAssignableFrom(typeof(TextAsset)) || type.IsAssignableFrom(typeof(Texture2D)) ? FindFile(path) : null;
+            // An image file is a texture (1x1: nothing is drawn); other files are text assets.
+            bool image = file != null && (file.EndsWith(".png") || file.EndsWith(".jpg"));
+            if (image && type.IsAssignableFrom(typeof(Texture2D))) r = new Texture2D(1, 1) { name = Path.GetFileNameWithoutExtension(file) };
+            else if (file != null && !image && type.IsAssignableFrom(typeof(TextAsset))) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             else r = Blank(type, Path.GetFileName(path ?? ""));
             if (r is GameObject g && path != null && prefabs.TryGetValue(path, out var components))
                 foreach (var t in components) g.AddComponent(t);

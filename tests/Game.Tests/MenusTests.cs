@@ -37,7 +37,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The client's master tables read from resources/, as the downloader would map them.</summary>
-		static void LoadMasters ()
+		internal static void LoadMasters ()
 		{
 			var dir = AppContext.BaseDirectory;
 			while (!Directory.Exists (Path.Combine (dir, "resources", "Belririx"))) dir = Path.GetDirectoryName (dir);
@@ -49,62 +49,6 @@ namespace Game.Tests
 				var name = table.Replace ('/', '_');
 				File.Copy (f, Path.Combine (DownloadResource.Instance.ResourceDirectory, name), true);
 				DownloadResource.Instance.AddMapping (table, name);
-			}
-		}
-
-		[Fact]
-		public void GachaSingleAndTenDrawsFromTheListPayTheirJewelCostsAndGiveTheDrawnUnits ()
-		{
-			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
-				p.FreeCoin = 330;
-				var list = Call (B.Gacha.List.Post (new B.Gacha.List.Request ()));
-				Assert.Equal (330, list.FreeCoin);
-				int Cost (GachaObject g) => g.ConsumeDataList.First (c => c.ConsumeType == ConsumeType.Jewel).Value.Value;
-				var one = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat1);
-				var ten = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat10);
-				Assert.Equal (330, Cost (one) + Cost (ten));
-
-				Assert.Single (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).Rewards);
-				Assert.Equal (10, Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (ten.GachaId, ConsumeType.Jewel, null))).Rewards.Length);
-				Assert.Equal (0, p.FreeCoin);
-				Assert.Equal (11, p.Clans.Count);
-
-				Assert.True (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).IsError);
-				Assert.Equal (11, p.Clans.Count);
-			}
-		}
-
-		[Fact]
-		public void CandyBoughtWithJewelsCostsTheShopPriceAndAddsTheCandy ()
-		{
-			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
-				p.FreeCoin = 25;
-				var bought = Call (B.Shop.CandyShop.Post (new B.Shop.CandyShop.Request (1, 2)));
-				Assert.False (bought.IsError);
-				Assert.Equal (2, p.Candies.Single ().quantity);
-				Assert.Equal (5, p.FreeCoin);
-
-				Assert.True (Call (B.Shop.CandyShop.Post (new B.Shop.CandyShop.Request (1, 1))).IsError);
-				Assert.Equal (2, p.Candies.Single ().quantity);
-			}
-		}
-
-		[Fact]
-		public void AJewelPackPurchaseIsDeclinedByTheStoreTheShopShowsItsFailureAndNothingIsGranted ()
-		{
-			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
-				var shop = Scene (host).AddModalWindow<CommonWindow.JewelShopWindow> ();
-				shop.OnStartHook = () => shop.Make ();
-				Engine.RunFor (2);
-				Tap ("JewelShopWindow(Clone)/Panel/Jewel/ShopList/Scroll View/Viewport/ItemSet_01/TitleBase");
-				Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
-
-				GameHost.RunUntil (() => GameHost.Find ("Dialog_Alert(Clone)/Panel/Message") != null);
-				Assert.Contains ("PaymentDeclined", GameHost.Find ("Dialog_Alert(Clone)/Panel/Message").GetComponent<Text> ().text);
-				Assert.Equal (0, p.Jewel);
 			}
 		}
 

@@ -1,0 +1,209 @@
+using System.Linq;
+using Api.Net;
+using Belririx.Api.Models.Gacha;
+using Belririx.Masterdata.Gacha;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using B = Belririx.Api.Net;
+using Signup = Belririx.Api.Net.Player.Signup;
+
+namespace Game.Tests
+{
+	/// <summary>The gacha and shop jobs (issues 8 and 9) through the game's windows and API classes and the server stand-in, and the cost, price and limit rules they rest on.</summary>
+	[Collection ("game state")]
+	public class GachaShopTests
+	{
+		const string Banner = "ClanGachaWindow(Clone)/Panel/GachaList/Scroll View/Viewport/Content/Banner(Clone)";
+		const string Goods = "LimitedShopWindow(Clone)/Panel/LimitedPoint/ShopList/Scroll View/Viewport";
+
+		static GameServer.PlayerState SignUp (GameHost host, string name)
+		{
+			var f = Signup.Post (new Signup.Request (name));
+			TestServer.Run (f);
+			Assert.False (f.HasException);
+			return host.Server.Store.Players.Single (p => p.Profile.name == name);
+		}
+
+		static T Call<T> (Util.Future<T> f)
+		{
+			TestServer.Run (f);
+			Assert.False (f.HasException);
+			return f.Result;
+		}
+
+		/// <summary>A scene to open the menus' windows on, holding the menu bar canvas as Home's scene does.</summary>
+		static BaseScene Scene (GameHost host)
+		{
+			MenusTests.LoadMasters ();
+			Engine.RegisterSceneObject ("Title", "GrandMenuCanvas", typeof (GrandMenu));
+			Engine.LoadScene ("Title");
+			GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
+			Engine.RunFrames (30);
+			Requests.CurrentServer = ServerType.UserServer;
+			Requests.UserServerUrl = host.Server.Url;
+			return BaseScene.GetBaseScene ();
+		}
+
+		static void Tap (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
+			Engine.RunFor (1);
+		}
+
+		static string TextAt (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			return GameHost.Find (path).GetComponent<Text> ().text;
+		}
+
+		static void OpenGacha (GameHost host, int jewel)
+		{
+			var scene = Scene (host);
+			// A player past the tutorial, whose gacha window takes clicks.
+			MyApplication.Instance.SetTutorialFlag (10);
+			var win = scene.AddModalWindow<CommonWindow.ClanGachaWindow> ();
+			win.OnStartHook = () => win.Make (() => { }, jewel, true);
+			// The banners take clicks once the player's data has come in.
+			GameHost.RunUntil (() => GameHost.Find (Banner + "/Gacha01") != null);
+			Engine.RunFor (2);
+		}
+
+		[Fact]
+		public void ASingleDrawFromTheGachaWindowShowsItsCostAsksAndPaysItsJewelsForTheDrawnUnit ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 1000;
+				OpenGacha (host, 1000);
+				Assert.Equal ("30", TextAt (Banner + "/Gacha01/Icon_Jewel/Text"));
+				Tap (Banner + "/Gacha01");
+				Tap ("Dialog_Info_Jewel(Clone)/Panel/PicArea/RightButton");
+
+				GameHost.RunUntil (() => p.FreeCoin == 970);
+				Assert.Equal (1, p.Clans.Single ().clan);
+			}
+		}
+
+		[Fact]
+		public void ADrawThePlayerCannotPayShowsTheShortageDialogAndSendsNothing ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 29;
+				OpenGacha (host, 29);
+				Tap (Banner + "/Gacha01");
+
+				Assert.Contains ("ジュエルが不足", TextAt ("Dialog_NoticeShortageJewel(Clone)/Panel/Message"));
+				Engine.RunFor (1);
+				Assert.Null (GameHost.Find ("Dialog_Info_Jewel(Clone)"));
+				Assert.Equal (29, p.FreeCoin);
+				Assert.Empty (p.Clans);
+			}
+		}
+
+		[Fact]
+		public void GachaSingleAndTenDrawsFromTheListPayTheirJewelCostsAndGiveTheDrawnUnits ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 330;
+				var list = Call (B.Gacha.List.Post (new B.Gacha.List.Request ()));
+				Assert.Equal (330, list.FreeCoin);
+				int Cost (GachaObject g) => g.ConsumeDataList.First (c => c.ConsumeType == ConsumeType.Jewel).Value.Value;
+				var one = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat1);
+				var ten = list.Gachas.First (g => g.GroupType == GroupType.Servent && g.RepeatType == RepeatType.Repeat10);
+				Assert.Equal (330, Cost (one) + Cost (ten));
+				// The drop table the draw reads: clans nine in ten, the rest items.
+				Assert.Equal (0.9f, one.RandomGacha.Frequencies.First ().Frequency, 3);
+
+				Assert.Single (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).Rewards);
+				Assert.Equal (10, Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (ten.GachaId, ConsumeType.Jewel, null))).Rewards.Length);
+				Assert.Equal (0, p.FreeCoin);
+				Assert.Equal (11, p.Clans.Count);
+
+				Assert.True (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).IsError);
+				Assert.Equal (11, p.Clans.Count);
+			}
+		}
+
+		static void OpenLimitedShop (GameHost host)
+		{
+			var win = Scene (host).AddModalWindow<CommonWindow.LimitedShopWindow> ();
+			win.OnStartHook = () => win.Make ();
+			GameHost.RunUntil (() => GameHost.Find (Goods)?.transform.childCount == 3 && MyApplication.Instance.FreeJewel == host.Server.Store.Players.Single ().FreeCoin);
+		}
+
+		[Fact]
+		public void BuyingWithJewelsInTheShopPaysTheListedPriceAndAddsTheItem ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 60;
+				OpenLimitedShop (host);
+				Assert.Equal ("50", TextAt (Goods + "/LimitedPointItem(Clone)/TitleBase/NeedPointText"));
+				Tap (Goods + "/LimitedPointItem(Clone)/TitleBase");
+				Tap ("Dialog_Info_Jewel(Clone)/Panel/PicArea/RightButton");
+
+				Assert.Contains ("Present", TextAt ("Dialog_Information(Clone)/Panel/Message"));
+				Assert.Equal (10, p.FreeCoin);
+				Assert.Equal (1, p.Items.Single (i => i.item == 1).quantity);
+			}
+		}
+
+		[Fact]
+		public void TooFewJewelsShowTheShortageDialogAndAnOwnedToTheLimitItemIsSoldOut ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 40;
+				p.ShopCounts [2] = 99;
+				OpenLimitedShop (host);
+				var outright = GameHost.Find (Goods).transform.GetChild (2);
+				Assert.True (outright.Find ("SoldOut").gameObject.activeSelf);
+				outright.Find ("TitleBase").GetComponent<Button> ().onClick.Invoke ();
+				Engine.RunFor (1);
+				Assert.Null (GameHost.Find ("Dialog_Notice(Clone)"));
+
+				Tap (Goods + "/LimitedPointItem(Clone)/TitleBase");
+				Assert.Equal ("ジュエルが足りません", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
+				Assert.Equal (40, p.FreeCoin);
+				Assert.Empty (p.Items);
+			}
+		}
+
+		[Fact]
+		public void CandyBoughtWithJewelsCostsTheShopPriceAndAddsTheCandy ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 25;
+				var bought = Call (B.Shop.CandyShop.Post (new B.Shop.CandyShop.Request (1, 2)));
+				Assert.False (bought.IsError);
+				Assert.Equal (2, p.Candies.Single ().quantity);
+				Assert.Equal (5, p.FreeCoin);
+
+				Assert.True (Call (B.Shop.CandyShop.Post (new B.Shop.CandyShop.Request (1, 1))).IsError);
+				Assert.Equal (2, p.Candies.Single ().quantity);
+			}
+		}
+
+		[Fact]
+		public void AJewelPackPurchaseIsDeclinedByTheStoreTheShopShowsItsFailureAndNothingIsGranted ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				var shop = Scene (host).AddModalWindow<CommonWindow.JewelShopWindow> ();
+				shop.OnStartHook = () => shop.Make ();
+				Engine.RunFor (2);
+				Tap ("JewelShopWindow(Clone)/Panel/Jewel/ShopList/Scroll View/Viewport/ItemSet_01/TitleBase");
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Alert(Clone)/Panel/Message") != null);
+				Assert.Contains ("PaymentDeclined", GameHost.Find ("Dialog_Alert(Clone)/Panel/Message").GetComponent<Text> ().text);
+				Assert.Equal (0, p.Jewel);
+			}
+		}
+	}
+}
