@@ -683,10 +683,6 @@ namespace CommonWindow
 			// index into kuranIcons. A stale count would make later lookups hit the wrong icon.
 			sortCnt = 0;
 
-			// RefreshClanList reads kuranIcons, which was just cleared, before the new icons
-			// exist.
-			RefreshClanList();
-
 			// Any selection is dropped on rebuild, because selected icons are recreated without
 			// their highlight state.
 			selectedClans.Clear();
@@ -695,6 +691,9 @@ namespace CommonWindow
 			{
 				SetClanIcon(clan);
 			}
+
+			// RefreshClanList reads kuranIcons, so it runs once the new icons exist.
+			RefreshClanList();
 
 			yield return null;
 		}

@@ -231,10 +231,11 @@ namespace GameServer
                 if (evolved == null) return new B.Clan.Evolve.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no evolution" };
                 var need = c.Master.Rows("Clan/EvolutionNeedItem").Where(r => Master.Int(r, "clan") == target.clan).ToList();
                 foreach (var r in need) {
-                    var have = p.EvolutionItems.FirstOrDefault(x => x.evolution_item == Master.Int(r, "need_evolution_item"));
+                    // The need is held as the player's items of that id (as the client's evolve window counts it).
+                    var have = p.Items.FirstOrDefault(x => x.item == Master.Int(r, "need_evolution_item"));
                     if (have == null || have.quantity < (Master.Int(r, "value") ?? 0)) return new B.Clan.Evolve.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough evolution items" };
                 }
-                foreach (var r in need) p.EvolutionItems.First(x => x.evolution_item == Master.Int(r, "need_evolution_item")).quantity -= Master.Int(r, "value") ?? 0;
+                foreach (var r in need) p.Items.First(x => x.item == Master.Int(r, "need_evolution_item")).quantity -= Master.Int(r, "value") ?? 0;
                 target.clan = evolved.Value;
                 p.AcquiredClans.Add(target.clan);
                 return new B.Clan.Evolve.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, target_clan = target };
@@ -248,6 +249,7 @@ namespace GameServer
                 var p = c.Player;
                 var ids = c.Req<B.Clan.Sell.RequestJson>().unique_ids ?? new string[0];
                 foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Clan/Clan", "id", x.clan), "sell_base_value") ?? 0;
+                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) p.P.clanjewel += Master.Int(c.Master.First("Clan/SellClanjewel", "rarity", Master.Int(c.Master.First("Clan/Clan", "id", x.clan), "rarity") ?? 0), "value") ?? 0;
                 RemoveClans(p, ids);
                 return new B.Clan.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
@@ -265,6 +267,7 @@ namespace GameServer
                 var p = c.Player;
                 var ids = c.Req<B.Equipment.Sell.RequestJson>().unique_ids ?? new string[0];
                 foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Equipment/Equipment", "id", x.equipment), "sell_base_value") ?? 0;
+                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) p.P.clanjewel += Master.Int(c.Master.First("Equipment/SellClanjewel", "rarity", Master.Int(c.Master.First("Equipment/Equipment", "id", x.equipment), "rarity") ?? 0), "value") ?? 0;
                 p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
                 return new B.Equipment.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };

@@ -100,6 +100,25 @@ public static class Player
             if (Resources.Load("UI/SelectWindow") is GameObject sw)
                 foreach (var flag in new[] { "BandedMarkImage", "AlreadyFlag", "FirstFlag", "Already" })
                     sw.transform.Find("Panel/ScrollView/ScrollMask/ScrollContent/BalloonButton/" + flag).gameObject.SetActive(false);
+            // The unit detail prefab holds its five limit-break marks.
+            var detail = Resources.Load("UI/Curan/CuranDetailCanvas") is GameObject dp ? dp.GetComponent(game.GetType("CuranDetailCanvas")) : null;
+            if (detail != null && !(detail.GetType().GetField("LimitBreak").GetValue(detail) is Array { Length: > 0 }))
+                detail.GetType().GetField("LimitBreak").SetValue(detail, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("LimitBreak" + i); g.transform.SetParent(detail.transform, false); return g.transform; }).ToArray());
+            // The unit list's sell button starts disabled until a unit is picked.
+            if (Resources.Load("UI/Curan/ClanListWindow3") is GameObject lw)
+            {
+                lw.transform.Find("Panel/Panel_SELL_UNDER/PanelMask/PANEL_TO_Selling").GetComponent<Button>().interactable = false;
+                // and its unit icon shows the in-deck mark only for units in a deck.
+                var ms = lw.GetComponent(game.GetType("ClanMenuSetting"));
+                if (ms != null && ms.GetType().GetField("ClanIconFrame").GetValue(ms) is GameObject frame)
+                {
+                    frame.transform.Find("InDeck").gameObject.SetActive(false);
+                    // Its lock mark (favourite or not pickable) and selection mark are the icon's Lock and Selected children.
+                    var icon = frame.GetComponent(game.GetType("Belririx.KuranIcon"));
+                    icon.GetType().GetField("LockImage").SetValue(icon, frame.transform.Find("Lock").GetComponent<Image>());
+                    icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
+                }
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))
@@ -189,15 +208,18 @@ public static class Player
         for (int i = 0; i < t.childCount; i++) { var k = t.GetChild(i); Show(k, path + "/" + k.name); }
     }
 
-    // A path of names from a root; active objects are preferred where names repeat.
+    // A path of names from a root; active objects are preferred where names repeat (Name#N: the N-th).
     static GameObject Find(string path)
     {
         var names = path.Trim('/').Split('/');
         var cands = Engine.Roots.Select(r => r.transform);
         Transform hit = null;
-        foreach (var n in names)
+        foreach (var n0 in names)
         {
-            hit = cands.Where(x => x.name == n).OrderBy(x => x.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault();
+            // "Name#N" picks the N-th (from 1) of the active children of that name.
+            var n = n0; int nth = 1; var h = n0.LastIndexOf('#');
+            if (h > 0 && int.TryParse(n0.Substring(h + 1), out nth)) n = n0.Substring(0, h); else nth = 1;
+            hit = cands.Where(x => x.name == n).OrderBy(x => x.gameObject.activeInHierarchy ? 0 : 1).Skip(nth - 1).FirstOrDefault();
             if (hit == null) throw new Exception("nothing at " + path);
             cands = Enumerable.Range(0, hit.childCount).Select(hit.GetChild).ToArray();
         }

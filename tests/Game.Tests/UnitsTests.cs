@@ -1,0 +1,179 @@
+using System.Linq;
+using Belririx.Api.Models.Clan;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.MenusTests;
+
+namespace Game.Tests
+{
+	/// <summary>The units' jobs (list, compose, evolve, sell) through the clan menu's windows and the server stand-in, and the rules they rest on.</summary>
+	[Collection ("game state")]
+	public class UnitsTests
+	{
+		const string Strengthen = "CuranStrengthningMenuCanvas3(Clone)/Panel/Curan_Strengthning/";
+		const string List = "ClanListWindow3(Clone)/Panel/";
+
+		/// <summary>A signed-up player holding level-1 units of clan 1 with these ids (the first in a formed deck, which keeps it
+		/// from sale and from being material) and money.</summary>
+		static GameServer.PlayerState SignUpWith (GameHost host, int money, params string[] ids)
+		{
+			var p = SignUp (host, "Alice");
+			p.Profile.money = money;
+			foreach (var id in ids) p.Clans.Add (new ClanJson { unique_id = id, clan = 1, level = 1 });
+			p.Decks.Add (new DeckJson { character = 1, deck_number = 0, in_deck_order = 0, player_clan_unique_id = ids [0] });
+			return p;
+		}
+
+		/// <summary>The unit window the clan menu opens (T) for a player past the tutorial, given the menu's deck list as the menu gives it.</summary>
+		static void Open<T> (GameHost host, System.Action<T> setUp) where T : UI.Window
+		{
+			LoadMasters ();
+			var scene = Scene (host);
+			Entity.MenuControlFlags.Set (Entity.MenuControlFlags.Type.tutorial_flag, 10);
+			var decks = new Belririx.ClanDecks ();
+			scene.StartCoroutine (decks.Initialize ());
+			GameHost.RunUntil (() => decks.Initialized);
+			var window = scene.AddModalWindow<T> ();
+			typeof (T).GetField ("clanDecks").SetValue (window, decks);
+			setUp (window);
+		}
+
+		/// <summary>A tap as the device gives it: a disabled button takes none.</summary>
+		static void Press (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			Engine.RunFor (0.5f);
+			GameHost.Find (path).GetComponent<Button> ().OnPointerClick (null);
+			Engine.RunFor (1);
+		}
+
+		/// <summary>The list window's unit icon of this unique id.</summary>
+		static string Icon (string id)
+		{
+			Transform icon = null;
+			GameHost.RunUntil (() => {
+				var content = GameHost.Find (List + "ScrollView/Viewport/Content");
+				icon = content == null ? null : content.GetComponentsInChildren<Text> (true).FirstOrDefault (x => x.name == "Text" && x.text == id)?.transform.parent.parent;
+				return icon != null;
+			});
+			icon.name = "icon-" + id;
+			return List + "ScrollView/Viewport/Content/icon-" + id + "/IconButton";
+		}
+
+		static string Shown (string path) => GameHost.Find (path).GetComponent<Text> ().text;
+
+		[Fact]
+		public void ComposingShowsTheExperienceAndCostOfTheChosenSeedsAndSendsThem ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 1000, "a", "b", "c");
+				Open<CommonWindow.ClanStrengthningWindow> (host, w => w.isStrengthing = true);
+				Press (Strengthen + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
+				Press (Icon ("a"));
+				Press (Strengthen + "PANEL_UPPER/Panel_Right/Clans/KuranIconFrame(Clone)/IconButton");
+				Press (Icon ("b"));
+				Press (Icon ("c"));
+				Press (List + "PANEL_SELECT_OK/PANEL_SELECT_OK_BUTTON");
+
+				// Two same-element seeds give 2 x 10 x 1.5 = 30 exp: level 1 -> 3; each seed costs level x 100.
+				Assert.Equal ("<color=red>3</color>", Shown (Strengthen + "PANEL_MIDDLE/Panel_RIGHT/Panel_OUTLINE/Panel_PRM_Lv/Text_PRM"));
+				Assert.Equal ("200", Shown (Strengthen + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
+				Press (Strengthen + "PANEL_TO_STRENGTHNING");
+				GameHost.RunUntil (() => p.Clans.Count == 1);
+				Assert.Equal ("a", p.Clans.Single ().unique_id);
+			}
+		}
+
+		[Fact]
+		public void ComposingTakesNoTapWithoutSeedsAndIsRefusedWhenCoinsAreShort ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 100, "a", "b");
+				p.Clans [0].level = 2;
+				Open<CommonWindow.ClanStrengthningWindow> (host, w => w.isStrengthing = true);
+				Press (Strengthen + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
+				Press (Icon ("a"));
+				Assert.False (GameHost.Find (Strengthen + "PANEL_TO_STRENGTHNING").GetComponent<Button> ().interactable);
+
+				Press (Strengthen + "PANEL_UPPER/Panel_Right/Clans/KuranIconFrame(Clone)/IconButton");
+				Press (Icon ("b"));
+				Press (List + "PANEL_SELECT_OK/PANEL_SELECT_OK_BUTTON");
+				// One seed on a level-2 target costs 2 x 1 x 100 = 200 coins; the player has 100.
+				Assert.Equal ("200", Shown (Strengthen + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
+				Press (Strengthen + "PANEL_TO_STRENGTHNING");
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Alert(Clone)/Panel/Message") != null);
+				Assert.StartsWith ("強化合成に必要なコインが不足しています。", Shown ("Dialog_Alert(Clone)/Panel/Message"));
+				Assert.Equal (2, p.Clans.Count);
+			}
+		}
+
+		[Fact]
+		public void EvolvingAMaxLevelUnitShowsTheNeededItemAndCoinsAndSpendsTheItem ()
+		{
+			using (var host = new GameHost ()) {
+				const string evolve = "CuranEvolutionMenuCanvas(Clone)/Panel/Curan_Evolution/";
+				var p = SignUpWith (host, 1000, "a");
+				p.Clans [0].level = 10;
+				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 1, quantity = 1 });
+				Open<CommonWindow.ClanEvolutionWindow> (host, w => w.isStrengthing = false);
+				Press (evolve + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
+				Press (Icon ("a"));
+
+				// Clan 1 needs one evolution item; the cost is the rarity's ratio x 1000 coins.
+				Assert.Equal ("1/1", Shown (evolve + "PANEL_UPPER/Panel_Right/Panel_L1/Image_ItemBase/Panel_ItemNum/Text_ItemNum"));
+				Assert.Equal ("1000", Shown (evolve + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
+				Press (evolve + "PANEL_TO_STRENGTHNING");
+				GameHost.RunUntil (() => p.Clans [0].clan == 2);
+				Assert.Equal (0, p.Items.Single ().quantity);
+			}
+		}
+
+		[Fact]
+		public void SellingShowsTheMastersMoneyAndJewelsAndSellsOnlyTheChosenFreeUnits ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 1000, "a", "b", "c", "d");
+				p.Clans [3].favorite = true;
+				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
+				Press (List + "PANEL_TO_SellingMode/PANEL_TO_SellingMode");
+				const string sell = List + "Panel_SELL_UNDER/PanelMask/";
+				Press (sell + "PANEL_TO_Selling");	// nothing chosen: the button takes no tap
+				Assert.Null (GameHost.Find ("Dialog_Info_Baikyaku(Clone)"));
+
+				Press (Icon ("a"));	// in a deck
+				Press (Icon ("d"));	// a favourite
+				Press (Icon ("b"));
+				Press (Icon ("c"));
+				// Level 1, rarity 1: 100 coins (ratio 1.0 x base 100) and 1 jewel each.
+				Assert.Equal ("200", Shown (sell + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD/Text_PRM"));
+				Press (sell + "PANEL_TO_Selling");
+				Assert.Equal ("1200", Shown ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/Jewels/After2"));
+				Assert.Equal ("2", Shown ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/Jewels/After1"));
+				Press ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => p.Clans.Count == 2);
+				Assert.Equal (new[] { "a", "d" }, p.Clans.Select (c => c.unique_id));
+				Assert.Equal (new[] { 1200, 2 }, new[] { p.Profile.money, p.P.clanjewel });
+			}
+		}
+
+		[Fact]
+		public void ComposeExperienceLevelsUpKeepingOnlyTheRemainderAndSaleGrowsHalfTheBasePerLevel ()
+		{
+			using (new GameHost (withServer: false)) {
+				LoadMasters ();
+				var unit = ClanObject.FromJson (new ClanJson { unique_id = "a", clan = 1, level = 1 });
+				var material = ClanObject.FromJson (new ClanJson { unique_id = "b", clan = 1, level = 1 });
+				Assert.Equal (15, material.GetComposedExp (unit, Belririx.Masterdata.Clan.Element.Ki));
+				Assert.Equal (10, material.GetComposedExp (unit, Belririx.Masterdata.Clan.Element.Do));
+
+				// Level 1 needs 6, level 2 needs 14: 15 reaches level 2 with 9 left; 5 more reach level 3.
+				Assert.Equal (1, unit.AddExp (15));
+				Assert.Equal (new[] { 2, 9 }, new[] { unit.Level, unit.Exp });
+				Assert.Equal (150, unit.SellValue);
+				unit.AddExp (5);
+				Assert.Equal (new[] { 3, 0 }, new[] { unit.Level, unit.Exp });
+			}
+		}
+	}
+}
