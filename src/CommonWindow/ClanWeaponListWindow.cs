@@ -679,6 +679,8 @@ namespace CommonWindow
 				SetRemoveIcon();
 
 			kuranIcons.Clear();
+			// The disabled-icon indices name icons of the list being destroyed.
+			kuranIconIndexList.Clear();
 			// sortCnt restarts at zero because SetClanIcon stores it in iconNumDict as the clan's
 			// index into kuranIcons. A stale count would make later lookups hit the wrong icon.
 			sortCnt = 0;

@@ -64,6 +64,33 @@ namespace Game.Tests
 		static string Shown (string path) => GameHost.Find (path).GetComponent<Text> ().text;
 
 		[Fact]
+		public void TheUnitListSortsNewestFirstAndFiltersToFavourites ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 0, "a", "b", "c");
+				for (int i = 0; i < 3; i++) p.Clans [i].created_at = new System.DateTime (2020, 1, 1 + i);
+				p.Clans [1].favorite = true;
+				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
+				string[] Listed () => GameHost.Find (List + "ScrollView/Viewport/Content")?.GetComponentsInChildren<Text> (true)
+					.Where (x => x.name == "Text" && x.transform.parent.name == "InDeck").Select (x => x.text).ToArray ();
+				GameHost.RunUntil (() => Listed ()?.Length == 3);
+				Assert.Equal (new[] { "a", "b", "c" }, Listed ());
+
+				const string sort = "CuranSortWindow(Clone)/Panel/CuranSort/";
+				void Choose (string option) {
+					Press (List + "SortButton");
+					GameHost.RunUntil (() => GameHost.Find (sort + option) != null);
+					GameHost.Find (sort + option).GetComponent<Toggle> ().isOn = true;
+					Press (sort + "OK");
+				}
+				Choose ("OrderSheet1/Scroll View/Viewport/NewGet");
+				Assert.Equal (new[] { "c", "b", "a" }, Listed ());
+				Choose ("OrderSheet2/Scroll View/Viewport/ProtectOn");
+				Assert.Equal (new[] { "b" }, Listed ());
+			}
+		}
+
+		[Fact]
 		public void ComposingShowsTheExperienceAndCostOfTheChosenSeedsAndSendsThem ()
 		{
 			using (var host = new GameHost ()) {
