@@ -679,13 +679,11 @@ namespace CommonWindow
 				SetRemoveIcon();
 
 			kuranIcons.Clear();
+			// The disabled-icon indices name icons of the list being destroyed.
+			kuranIconIndexList.Clear();
 			// sortCnt restarts at zero because SetClanIcon stores it in iconNumDict as the clan's
 			// index into kuranIcons. A stale count would make later lookups hit the wrong icon.
 			sortCnt = 0;
-
-			// RefreshClanList reads kuranIcons, which was just cleared, before the new icons
-			// exist.
-			RefreshClanList();
 
 			// Any selection is dropped on rebuild, because selected icons are recreated without
 			// their highlight state.
@@ -695,6 +693,9 @@ namespace CommonWindow
 			{
 				SetClanIcon(clan);
 			}
+
+			// RefreshClanList reads kuranIcons, so it runs once the new icons exist.
+			RefreshClanList();
 
 			yield return null;
 		}

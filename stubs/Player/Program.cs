@@ -168,6 +168,25 @@ public static class Player
                 userConfig.GetType().GetField("trinarys").SetValue(userConfig, ((string[])game.GetType("Entity.NameUtil").GetMethod("GetCids").Invoke(null, null))
                     .Select(cid => { var g = new GameObject(cid); g.transform.SetParent(userConfig.transform, false); return g.transform; }).ToArray());
             }
+            // The unit detail prefab holds its five limit-break marks.
+            var detail = Resources.Load("UI/Curan/CuranDetailCanvas") is GameObject dp ? dp.GetComponent(game.GetType("CuranDetailCanvas")) : null;
+            if (detail != null && !(detail.GetType().GetField("LimitBreak").GetValue(detail) is Array { Length: > 0 }))
+                detail.GetType().GetField("LimitBreak").SetValue(detail, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("LimitBreak" + i); g.transform.SetParent(detail.transform, false); return g.transform; }).ToArray());
+            // The unit list's sell button starts disabled until a unit is picked.
+            if (Resources.Load("UI/Curan/ClanListWindow3") is GameObject lw)
+            {
+                lw.transform.Find("Panel/Panel_SELL_UNDER/PanelMask/PANEL_TO_Selling").GetComponent<Button>().interactable = false;
+                // and its unit icon shows the in-deck mark only for units in a deck.
+                var ms = lw.GetComponent(game.GetType("ClanMenuSetting"));
+                if (ms != null && ms.GetType().GetField("ClanIconFrame").GetValue(ms) is GameObject frame)
+                {
+                    frame.transform.Find("InDeck").gameObject.SetActive(false);
+                    // Its lock mark (favourite or not pickable) and selection mark are the icon's Lock and Selected children.
+                    var icon = frame.GetComponent(game.GetType("Belririx.KuranIcon"));
+                    icon.GetType().GetField("LockImage").SetValue(icon, frame.transform.Find("Lock").GetComponent<Image>());
+                    icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
+                }
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))
