@@ -268,7 +268,8 @@ namespace UnityEngine
             if (ft == typeof(Transform) || ft == typeof(RectTransform)) return Child(owner, name);
             if (typeof(Component).IsAssignableFrom(ft))
             {
-                for (var a = owner.transform; a != null; a = a.parentF)
+                // A picture or text field names a part of its own (a child), not the owner's.
+                for (var a = typeof(UI.Graphic).IsAssignableFrom(ft) ? null : owner.transform; a != null; a = a.parentF)
                 {
                     var c = a.go.comps.FirstOrDefault(x => !x.destroyed && x != self && ft.IsInstanceOfType(x));
                     if (c != null) return c;
