@@ -2800,6 +2800,7 @@ namespace BranoTo
         {
             Action act = () =>
             {
+                isLoadedFirstCharacter = true;
                 onEnd();
                 // The list is rebuilt on every character load.
                 roomCameraList.Clear();

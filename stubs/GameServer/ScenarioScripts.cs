@@ -72,6 +72,9 @@ namespace GameServer
             if (!reply.IsObject || !reply.ContainsKey("data") || reply["data"] == null || !reply["data"].IsObject) return null;
             var start = reply["data"];
             string tag = start.ContainsKey("scenarioTag") ? Master.Str(start, "scenarioTag") : null;
+            // The home's starts (startHome, startNightDefault) name no tag: they play the first Home-type (4) scenario.
+            var com = Master.Str(start, "com");
+            if (tag == null && (com == "startHome" || com == "startNightDefault")) tag = Master.Str(master.First("Scenario/Scenario", "scenario_type", 4), "scenario_tag");
             string story = Story(master, tag);
             if (story == null) return null;
             var cmd = new JsonData();

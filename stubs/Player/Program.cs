@@ -66,6 +66,7 @@ public static class Player
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
         foreach (var canvas in new[] { "Canvas", "FixingObjectCanvas", "MenuCanvas", "IconCanvas", "SlideCanvas", "CircleMenuCanvas", "ControlCanvas" })
             Engine.RegisterSceneObject("Home", canvas, typeof(Canvas));
+        Engine.RegisterSceneObject("Home", "ClickAnimationCanvas", typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
@@ -100,6 +101,12 @@ public static class Player
             if (Resources.Load("UI/SelectWindow") is GameObject sw)
                 foreach (var flag in new[] { "BandedMarkImage", "AlreadyFlag", "FirstFlag", "Already" })
                     sw.transform.Find("Panel/ScrollView/ScrollMask/ScrollContent/BalloonButton/" + flag).gameObject.SetActive(false);
+            // The home's canvas holds the story back and all-skip buttons hidden (no code shows them at home).
+            if (scene.name == "Home" && GameObject.Find("Canvas") is GameObject homeCanvas)
+                foreach (var b in new[] { "BackButton", "AllSkipButton" }) homeCanvas.transform.Find("Anchor/EventSystemIcons/" + b).gameObject.SetActive(false);
+            // The home's circle menu holds its camera in its Camera field.
+            if (UnityEngine.Object.FindObjectOfType(game.GetType("CircleMenu")) is Component circle && circle.GetType().GetField("Camera").GetValue(circle) is Transform circleCam && circleCam.GetComponents<Camera>().Length == 0)
+                circleCam.gameObject.AddComponent<Camera>();
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))

@@ -72,6 +72,8 @@ namespace Game.Tests
 				// Home boots and reads home and master data; from there the story menu hands the setup [battle id, battle name].
 				Engine.LoadScene ("Home");
 				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
+				// Home is shown once its script has placed the character and the script's start is answered.
+				GameHost.RunUntil (() => UsualDayUtility.GetScenarioEngine ().IsReadyHome () && Api.Net.Requests.busyCount == 0);
 				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
 				// No other player is a support candidate: the setup says so and goes on to the start check.
 				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);

@@ -62,6 +62,93 @@ namespace Game.Tests
 			}
 		}
 	
+		static void Key (KeyCode key)
+		{
+			// The back key reaches the scene only while no dialog or lock holds it.
+			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !CommonWindow.Dialog.isDialogWindowActive, 10);
+			Input.PressKey (key);
+			Engine.RunFor (0.5f);
+		}
+
+		/// <summary>
+		/// Home past the tutorial: the saved step 9 (what the clan formation step leaves) ends at Home
+		/// with the tutorial-finished dialog, whose OK unlocks Home and runs the day's login bonus.
+		/// </summary>
+		static void ToHomePastTheTutorial (GameHost host)
+		{
+			MyApplication.Instance.Initialize ();
+			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 9);
+			MyApplication.Instance.SaveLocalUserOperate ();
+			SignUpToHome (host, "Bob");
+			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
+			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
+			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/ItemCount") != null);
+			Key (KeyCode.Escape);
+			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null && !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
+			Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+		}
+
+		[Fact]
+		public void TheDaysLoginBonusShowsOnArrivalWithItsRewardAndCountsAsReceivedOnClose ()
+		{
+			using (var host = new GameHost ()) {
+				SignUpToHome (host, "Alice");
+				Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
+				const string day = "LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/";
+				GameHost.RunUntil (() => GameHost.Find (day + "ItemCount") != null);
+				Assert.Equal (new[] { "x 1000", "1日目" }, new[] { day + "ItemCount", day + "DateText" }.Select (p => GameHost.Find (p).GetComponent<Text> ().text));
+				Assert.Equal ("Welcome back! Here is your login bonus.", GameHost.Find ("LoginBonusWindow(Clone)/Caption").GetComponent<Text> ().text);
+				// The back key counts as OK: the window closes and the bonus time is saved.
+				Key (KeyCode.Escape);
+				GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null, 10);
+				Assert.Equal (19, MyApplication.Instance.LocalUserData.data.LastLoginBonus.Length);
+			}
+		}
+
+		[Fact]
+		public void BackKeyAtHomeAsksToReturnToTitleCancelClosesItAndOkGoesToTitle ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				const string dialog = "Dialog_Information(Clone)/Panel/";
+				Key (KeyCode.Escape);
+				GameHost.RunUntil (() => GameHost.Find (dialog + "Message") != null, 5);
+				Assert.Equal ("タイトル画面に戻りますか？", GameHost.Find (dialog + "Message").GetComponent<Text> ().text);
+				Tap (dialog + "PicArea/LeftButton");
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Information(Clone)") == null, 5);
+				Engine.RunFor (0.5f);
+				Key (KeyCode.Escape);
+				Tap (dialog + "PicArea/RightButton");
+				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<TitleSceneBehaviour> () != null, 10);
+			}
+		}
+
+		[Fact]
+		public void EachMenuButtonOpensItsWindow ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				foreach (var (button, window) in new[] { ("StoryButton", typeof (StorySelectWindow)), ("GachaButton", typeof (CommonWindow.ClanGachaWindow)),
+					("ShopButton", typeof (CommonWindow.ShopWindow)), ("CuranButton", typeof (CommonWindow.ClanMenuWindow)), ("MenuButton", typeof (CommonWindow.MainMenuWindow)) }) {
+					Tap ("SceneBehaviour/GrandMenu/" + button);
+					GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType (window) != null, 10);
+				}
+			}
+		}
+
+		[Fact]
+		public void AHomeVisitWithTheServerStoppedShowsTheConnectionErrorDialog ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				host.Server.Dispose ();
+				Tap ("SceneBehaviour/GrandMenu/StoryButton");
+				GameHost.RunUntil (() => GameHost.Find ("StorySelectWindow(Clone)") != null, 10);
+				Tap ("SceneBehaviour/GrandMenu/HomeButton");
+				GameHost.RunUntil (() => GameHost.Find ("NetErrorDialog(Clone)") != null, 20);
+			}
+		}
+
 		[Fact]
 		public void MenuFlagsKeepTheSavedTextInStepAndReadAbsentFlagsAsZero ()
 		{
