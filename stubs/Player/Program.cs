@@ -83,6 +83,7 @@ public static class Player
         // WatchAnime: the ADV engine object, the background and finger-help canvases and the video player's canvas.
         Engine.RegisterSceneObject("WatchAnime", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         foreach (var o in new[] { "BackgroundCanvas", "FingerHelp", "VideoPlayer" }) Engine.RegisterSceneObject("WatchAnime", o);
+        Engine.RegisterSceneObject("Home", "ClickAnimationCanvas", typeof(Canvas));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         Resources.RegisterPrefab("UI/OptionWindow", game.GetType("OptionScript"));
@@ -187,6 +188,12 @@ public static class Player
                     icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
                 }
             }
+            // The home's canvas holds the story back and all-skip buttons hidden (no code shows them at home).
+            if (scene.name == "Home" && GameObject.Find("Canvas") is GameObject homeCanvas)
+                foreach (var b in new[] { "BackButton", "AllSkipButton" }) homeCanvas.transform.Find("Anchor/EventSystemIcons/" + b).gameObject.SetActive(false);
+            // The home's circle menu holds its camera in its Camera field.
+            if (UnityEngine.Object.FindObjectOfType(game.GetType("CircleMenu")) is Component circle && circle.GetType().GetField("Camera").GetValue(circle) is Transform circleCam && circleCam.GetComponents<Camera>().Length == 0)
+                circleCam.gameObject.AddComponent<Camera>();
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))

@@ -37,6 +37,7 @@ namespace Game.Tests
 						f.SetValue (null, null);
 			BaseScene.LoadCommonAssetsDone = false;
 			BaseScene.SetagData = null;
+			BelririxWebView.isWebviewActive = BaseScene.BackbuttonLock = BaseScene.fatalErrorOccured = CommonWindow.Dialog.isDialogWindowActive = false;
 			AssetBundleManager.MamagerBusy = false;
 			AssetBundleManager.AssetLoadingActiveCount = 0;
 			Player.Setup (typeof (BaseScene).Assembly);
