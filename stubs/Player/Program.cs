@@ -168,6 +168,10 @@ public static class Player
             {
                 userConfig.GetType().GetField("trinarys").SetValue(userConfig, ((string[])game.GetType("Entity.NameUtil").GetMethod("GetCids").Invoke(null, null))
                     .Select(cid => { var g = new GameObject(cid); g.transform.SetParent(userConfig.transform, false); return g.transform; }).ToArray());
+                // Its name field is the text part of the name selector's input.
+                var nameInput = userConfig.transform.Find("nameSelector/InputField").GetComponent<InputField>();
+                nameInput.textComponent = nameInput.transform.Find("Text").GetComponent<Text>();
+                userConfig.GetType().GetField("name").SetValue(userConfig, nameInput.textComponent);
             }
             // The unit detail prefab holds its five limit-break marks.
             var detail = Resources.Load("UI/Curan/CuranDetailCanvas") is GameObject dp ? dp.GetComponent(game.GetType("CuranDetailCanvas")) : null;

@@ -232,6 +232,34 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Opens the present box as Home's present icon does: the mailbox is fetched, then the window made in present mode.</summary>
+		static void OpenPresentBox (GameHost host)
+		{
+			LoadMasters ();
+			var scene = Scene (host);
+			bool got = false;
+			Belririx.GameServer.Instance.RetrieveMailbox (r => got = true);
+			GameHost.RunUntil (() => got);
+			var win = scene.AddModalWindow<LoginBonusWindow> ();
+			win.OnStartHook = () => win.Make (true);
+		}
+
+		[Fact]
+		public void OneMailIsReceivedFromItsDetailInThePresentBox ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.Mails.Add (new MailJson { unique_id = "m1", title = "gift", created_at = DateTime.Now, reward = new RewardJson { reward_type = 12, value = 30 } });
+				OpenPresentBox (host);
+				Tap ("LoginBonusWindow(Clone)/ContentsPresent/RewardContent(Clone)");
+				Tap ("LoginBonusWindow(Clone)/DescriptionWindow/RecieveButton");
+
+				GameHost.RunUntil (() => TextAt ("LoginBonusWindow(Clone)/MessageBoxInfo/DaysNum") == "0");
+				Assert.Equal (30, p.FreeCoin);
+				Assert.NotNull (p.Mails.Single ().received_at);
+			}
+		}
+
 		[Fact]
 		public void ThePresentBoxShowsTheReceiveLimitOnlyOnMailNotYetReceived ()
 		{
@@ -240,14 +268,7 @@ namespace Game.Tests
 				var limit = new DateTime (2030, 1, 2, 3, 4, 0);
 				p.Mails.Add (new MailJson { unique_id = "new", title = "new", created_at = DateTime.Now, receive_limit_date = limit, reward = new RewardJson { reward_type = 12, value = 30 } });
 				p.Mails.Add (new MailJson { unique_id = "old", title = "old", created_at = DateTime.Now, received_at = DateTime.Now, receive_limit_date = limit, reward = new RewardJson { reward_type = 12, value = 5 } });
-				LoadMasters ();
-				var scene = Scene (host);
-				bool got = false;
-				Belririx.GameServer.Instance.RetrieveMailbox (r => got = true);
-				GameHost.RunUntil (() => got);
-				var win = scene.AddModalWindow<LoginBonusWindow> ();
-				win.OnStartHook = () => win.Make (true);
-
+				OpenPresentBox (host);
 				Belririx.RewardContent[] rows = null;
 				GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ContentsPresent") != null
 					&& (rows = GameHost.Find ("LoginBonusWindow(Clone)/ContentsPresent").GetComponentsInChildren<Belririx.RewardContent> (true)).Length == 2);
@@ -303,7 +324,7 @@ namespace Game.Tests
 			}
 		}
 		[Fact]
-		public void TheUserSettingsShowTheNameAndRefuseAnEmptyOneWithoutAsking ()
+		public void TheUserSettingsRefuseAnEmptyNameWithoutAskingAndSendANewOne ()
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
@@ -318,6 +339,13 @@ namespace Game.Tests
 				Assert.Equal ("この名前は使用できません。", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
 				Assert.Equal ("Alice", TextAt ("UserConfigWindow(Clone)/playerName"));
 				Assert.Equal ("Alice", p.Profile.name);
+
+				// OK reopens the editor; a new name is sent and shown.
+				Tap ("Dialog_Alert(Clone)/Panel/PicArea/CenterButton");
+				GameHost.Find ("UserConfigWindow(Clone)/nameSelector/InputField").GetComponent<InputField> ().text = "Carol";
+				Tap ("UserConfigWindow(Clone)/nameOkBtn");
+				GameHost.RunUntil (() => p.Profile.name == "Carol");
+				Assert.Equal ("Carol", TextAt ("UserConfigWindow(Clone)/playerName"));
 			}
 		}
 	}
