@@ -202,5 +202,24 @@ namespace Game.Tests
 				Assert.Equal (new[] { 3, 0 }, new[] { unit.Level, unit.Exp });
 			}
 		}
+
+		[Fact]
+		public void ChoosingAChapterWithANewlyOwnedUnitRaisesItsBoostAndReportsItsScenario ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				var p = host.Server.Store.Players.Single ();
+				p.AcquiredClans.Add (1);
+				HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_curanboost");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/CB_Menu_Canvas(Clone)/MainMissionContent/Panel_missionBase(Clone)/Panel_mission");
+				// The fanfare shows ATK raised by the boost's +5, then the boost's scenario is reported as read.
+				const string bar = "CuranMenuCanvas(Clone)/Panel/CB_Main_Canvas(Clone)/Result/BackGround/Bar/Texts/";
+				GameHost.RunUntil (() => GameHost.Find (bar + "Text_num_after") != null, 10);
+				Assert.Equal (int.Parse (Shown (bar + "Text_num_before")) + 5, int.Parse (Shown (bar + "Text_num_after")));
+				GameHost.RunUntil (() => p.ReadScenarios.Contains (7), 10);
+				Assert.Equal (new[] { 1 }, MyApplication.Instance.AcquiredClanList [1]);
+			}
+		}
 	}
 }
