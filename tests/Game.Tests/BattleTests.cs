@@ -141,7 +141,8 @@ namespace Game.Tests
 			using (var host = new GameHost ()) {
 				var me = SignUp (host);
 				Engine.LoadScene ("Home");
-				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
+				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null)
+					&& UsualDayUtility.GetScenarioEngine ().IsReadyHome ());
 				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
 				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
 				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);

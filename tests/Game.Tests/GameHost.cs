@@ -37,6 +37,7 @@ namespace Game.Tests
 						f.SetValue (null, null);
 			BaseScene.LoadCommonAssetsDone = false;
 			BaseScene.SetagData = null;
+			typeof (Belririx.GameServer).GetField ("lastGetServerLocalTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, DateTime.FromFileTimeUtc (0));
 			BelririxWebView.isWebviewActive = BaseScene.BackbuttonLock = BaseScene.fatalErrorOccured = CommonWindow.Dialog.isDialogWindowActive = false;
 			AssetBundleManager.MamagerBusy = false;
 			AssetBundleManager.AssetLoadingActiveCount = 0;
