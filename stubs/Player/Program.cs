@@ -244,8 +244,13 @@ public static class Player
                 field.text = i < 0 ? "" : arg.Substring(i + 1);
                 field.onEndEdit.Invoke(field.text);
                 break;
+            // A drag of a slider's handle to a value.
+            case "slide":
+                var sp = arg.LastIndexOf(' ');
+                (Find(arg.Substring(0, sp)).GetComponent<Slider>() ?? throw new Exception("no Slider at " + arg)).value = float.Parse(arg.Substring(sp + 1), System.Globalization.CultureInfo.InvariantCulture);
+                break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
-            default: Console.WriteLine("commands: show | tap PATH | type PATH TEXT | key NAME | wait SECONDS | quit"); break;
+            default: Console.WriteLine("commands: show | tap PATH | type PATH TEXT | slide PATH VALUE | key NAME | wait SECONDS | quit"); break;
         }
         return true;
     }

@@ -74,7 +74,7 @@ namespace Game.Tests
 		/// Home past the tutorial: the saved step 9 (what the clan formation step leaves) ends at Home
 		/// with the tutorial-finished dialog, whose OK unlocks Home and runs the day's login bonus.
 		/// </summary>
-		static void ToHomePastTheTutorial (GameHost host)
+		internal static void ToHomePastTheTutorial (GameHost host)
 		{
 			MyApplication.Instance.Initialize ();
 			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 9);

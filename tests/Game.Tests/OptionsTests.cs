@@ -143,5 +143,26 @@ namespace Game.Tests
 				Assert.Equal (new object[] { 0.6f, true, 300f, 30f, 180f }, new object[] { back.SeVolume, back.EnableScreenSaver, back.ScreenSaverTimeSec, back.PerformanceValue, back.SleepTimeSec });
 			}
 		}
+
+		[Fact]
+		public void AtHomeTheScreenSaverStartsAfterItsIdleTimeAndATapReturnsHome ()
+		{
+			using (var host = new GameHost ()) {
+				// The option window's lowest screen saver time, saved before the start.
+				MyApplication.Instance.Initialize ();
+				MyApplication.Instance.GetOptionData ().EnableScreenSaver = true;
+				MyApplication.Instance.GetOptionData ().ScreenSaverTimeSec = 60;
+				MyApplication.Instance.SaveOptionData ();
+				HomeTests.ToHomePastTheTutorial (host);
+				Engine.RunFor (55);
+				Assert.Equal ("Home", Engine.ActiveScene);
+				Engine.RunFor (6);
+				Assert.Equal ("ScreenSaver", Engine.ActiveScene);
+				Input.PressMouse (0, true, Vector3.zero);
+				Engine.RunFrames (1);
+				Input.PressMouse (0, false, Vector3.zero);
+				GameHost.RunUntil (() => Engine.ActiveScene == "Home" && Object.FindObjectOfType<HomeSceneBehaviour> ().IsReady (), 30);
+			}
+		}
 	}
 }
