@@ -116,7 +116,7 @@ public abstract class SoundManagerBase<T> : MonoBehaviour where T : SoundManager
 		source.Volume = 0f;
 		source.Source.loop = loop;
 		source.Source.Play ();
-		StartCoroutine (Fade (source, toVolume, fadeIn));
+		FadeTo (source, toVolume, fadeIn);
 		nowSource = source.Source;
 		current = (current + 1) % audioSources.Length;
 	}
@@ -124,8 +124,20 @@ public abstract class SoundManagerBase<T> : MonoBehaviour where T : SoundManager
 	public void Stop (float fadeOutTimeSeconds)
 	{
 		foreach (var source in audioSources) {
-			StartCoroutine (Fade (source, 0f, fadeOutTimeSeconds, true));
+			FadeTo (source, 0f, fadeOutTimeSeconds, true);
 		}
+	}
+
+	readonly Dictionary<MasterVolumeAudioSource, Coroutine> fades = new Dictionary<MasterVolumeAudioSource, Coroutine> ();
+
+	/// <summary>A new fade on a source replaces the one running there (a stop's fade-out no longer stops a track started after it).</summary>
+	void FadeTo (MasterVolumeAudioSource source, float toVolume, float timeSeconds, bool stopAtEnd = false)
+	{
+		Coroutine running;
+		if (fades.TryGetValue (source, out running) && running != null) {
+			StopCoroutine (running);
+		}
+		fades [source] = StartCoroutine (Fade (source, toVolume, timeSeconds, stopAtEnd));
 	}
 
 	public bool isPlaying ()

@@ -119,6 +119,9 @@ namespace Game.Tests
 				Assert.DoesNotContain (bgm, a => a.isPlaying && a.clip != null && a.clip.name.EndsWith ("M37"));
 				m37.GetComponent<Button> ().onClick.Invoke ();
 				GameHost.RunUntil (() => bgm.Any (a => a.isPlaying && a.clip != null && a.clip.name.EndsWith ("M37")));
+				// A track started keeps playing past the fade-out of the one before it (here Home plays its own again).
+				Engine.RunFor (2);
+				Assert.Contains (bgm, a => a.isPlaying);
 			}
 		}
 	
