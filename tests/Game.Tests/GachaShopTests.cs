@@ -5,6 +5,7 @@ using Belririx.Masterdata.Gacha;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.MenusTests;
 using B = Belririx.Api.Net;
 using Signup = Belririx.Api.Net.Player.Signup;
 
@@ -17,50 +18,17 @@ namespace Game.Tests
 		const string Banner = "ClanGachaWindow(Clone)/Panel/GachaList/Scroll View/Viewport/Content/Banner(Clone)";
 		const string Goods = "LimitedShopWindow(Clone)/Panel/LimitedPoint/ShopList/Scroll View/Viewport";
 
-		static GameServer.PlayerState SignUp (GameHost host, string name)
-		{
-			var f = Signup.Post (new Signup.Request (name));
-			TestServer.Run (f);
-			Assert.False (f.HasException);
-			return host.Server.Store.Players.Single (p => p.Profile.name == name);
-		}
-
-		static T Call<T> (Util.Future<T> f)
-		{
-			TestServer.Run (f);
-			Assert.False (f.HasException);
-			return f.Result;
-		}
-
 		/// <summary>A scene to open the menus' windows on, holding the menu bar canvas as Home's scene does.</summary>
-		static BaseScene Scene (GameHost host)
+		static BaseScene MenuScene (GameHost host)
 		{
-			MenusTests.LoadMasters ();
+			LoadMasters ();
 			Engine.RegisterSceneObject ("Title", "GrandMenuCanvas", typeof (GrandMenu));
-			Engine.LoadScene ("Title");
-			GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
-			Engine.RunFrames (30);
-			Requests.CurrentServer = ServerType.UserServer;
-			Requests.UserServerUrl = host.Server.Url;
-			return BaseScene.GetBaseScene ();
-		}
-
-		static void Tap (string path)
-		{
-			GameHost.RunUntil (() => GameHost.Find (path) != null);
-			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
-			Engine.RunFor (1);
-		}
-
-		static string TextAt (string path)
-		{
-			GameHost.RunUntil (() => GameHost.Find (path) != null);
-			return GameHost.Find (path).GetComponent<Text> ().text;
+			return Scene (host);
 		}
 
 		static void OpenGacha (GameHost host, int jewel)
 		{
-			var scene = Scene (host);
+			var scene = MenuScene (host);
 			// A player past the tutorial, whose gacha window takes clicks.
 			MyApplication.Instance.SetTutorialFlag (10);
 			var win = scene.AddModalWindow<CommonWindow.ClanGachaWindow> ();
@@ -131,7 +99,7 @@ namespace Game.Tests
 
 		static void OpenLimitedShop (GameHost host)
 		{
-			var win = Scene (host).AddModalWindow<CommonWindow.LimitedShopWindow> ();
+			var win = MenuScene (host).AddModalWindow<CommonWindow.LimitedShopWindow> ();
 			win.OnStartHook = () => win.Make ();
 			GameHost.RunUntil (() => GameHost.Find (Goods)?.transform.childCount == 3 && MyApplication.Instance.FreeJewel == host.Server.Store.Players.Single ().FreeCoin);
 		}
@@ -195,7 +163,7 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
-				var shop = Scene (host).AddModalWindow<CommonWindow.JewelShopWindow> ();
+				var shop = MenuScene (host).AddModalWindow<CommonWindow.JewelShopWindow> ();
 				shop.OnStartHook = () => shop.Make ();
 				Engine.RunFor (2);
 				Tap ("JewelShopWindow(Clone)/Panel/Jewel/ShopList/Scroll View/Viewport/ItemSet_01/TitleBase");

@@ -65,5 +65,11 @@ namespace Game.Tests
 			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
 			Engine.RunFor (1);
 		}
+
+		internal static string TextAt (string path)
+		{
+			GameHost.RunUntil (() => GameHost.Find (path) != null);
+			return GameHost.Find (path).GetComponent<Text> ().text;
+		}
 	}
 }

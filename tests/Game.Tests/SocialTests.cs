@@ -9,6 +9,7 @@ using Belririx.Api.Models.Reward;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.MenusTests;
 using B = Belririx.Api.Net;
 using Signup = Belririx.Api.Net.Player.Signup;
 using Status = Belririx.Masterdata.Friend.Status;
@@ -26,54 +27,14 @@ namespace Game.Tests
 			return host.Server.Store.Players.Single (p => p.Profile.name == name);
 		}
 
-		static T Call<T> (Util.Future<T> f)
-		{
-			TestServer.Run (f);
-			Assert.False (f.HasException);
-			return f.Result;
-		}
-
-		/// <summary>The client's master tables read from resources/, as the downloader would map them.</summary>
-		static void LoadMasters ()
-		{
-			var dir = AppContext.BaseDirectory;
-			while (!Directory.Exists (Path.Combine (dir, "resources", "Belririx"))) dir = Path.GetDirectoryName (dir);
-			var res = Path.Combine (dir, "resources");
-			DownloadResource.Instance = new DownloadResource ();
-			Directory.CreateDirectory (DownloadResource.Instance.ResourceDirectory);
-			foreach (var f in Directory.GetFiles (Path.Combine (res, "Belririx", "Masterdata"), "*.json", SearchOption.AllDirectories)) {
-				var table = Path.GetRelativePath (res, f).Replace ('\\', '/').Replace (".json", "");
-				var name = table.Replace ('/', '_');
-				File.Copy (f, Path.Combine (DownloadResource.Instance.ResourceDirectory, name), true);
-				DownloadResource.Instance.AddMapping (table, name);
-			}
-		}
-
 		/// <summary>A scene to open windows on as the menus would, with Requests pointed at the server again and the player's info loaded.</summary>
-		static BaseScene Scene (GameHost host)
+		static BaseScene SceneWithPlayerInfo (GameHost host)
 		{
-			Engine.LoadScene ("Title");
-			GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour") != null);
-			Engine.RunFrames (30);
-			Requests.CurrentServer = ServerType.UserServer;
-			Requests.UserServerUrl = host.Server.Url;
+			var scene = Scene (host);
 			bool got = false;
 			Belririx.GameServer.Instance.RetrievePlayerInfo (r => got = true);
 			GameHost.RunUntil (() => got);
-			return BaseScene.GetBaseScene ();
-		}
-
-		static void Tap (string path)
-		{
-			GameHost.RunUntil (() => GameHost.Find (path) != null);
-			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
-			Engine.RunFor (1);
-		}
-
-		static string TextAt (string path)
-		{
-			GameHost.RunUntil (() => GameHost.Find (path) != null);
-			return GameHost.Find (path).GetComponent<Text> ().text;
+			return scene;
 		}
 
 		const string Search = "FriendWindow(Clone)/Panel/FriendSearch/SearchPanel/Panel_bottom/";
@@ -82,7 +43,7 @@ namespace Game.Tests
 		/// <summary>Opens the friend window on its search tab (as the main menu's friend button does).</summary>
 		static void OpenFriendSearch (GameHost host)
 		{
-			var win = Scene (host).AddModalWindow<CommonWindow.FriendWindow> ();
+			var win = SceneWithPlayerInfo (host).AddModalWindow<CommonWindow.FriendWindow> ();
 			win.OnStartHook = () => win.Make (() => { });
 			Tap ("FriendWindow(Clone)/Panel/FriendList/TopBar/Panel/FriendSearchButton");
 		}
@@ -184,7 +145,7 @@ namespace Game.Tests
 				LoadMasters ();
 				Call (B.Mission.List.Post (new B.Mission.List.Request ()));
 				p.Missions[0].mission_status_id = 2;
-				var win = Scene (host).AddModalWindow<MissionWindowManager> ();
+				var win = SceneWithPlayerInfo (host).AddModalWindow<MissionWindowManager> ();
 				win.OnStartHook = () => win.Show ();
 				Tap ("MissionWindow(Clone)/transScrollViewport/missionRewardPanel(Clone)");
 
@@ -236,7 +197,7 @@ namespace Game.Tests
 		static void OpenPresentBox (GameHost host)
 		{
 			LoadMasters ();
-			var scene = Scene (host);
+			var scene = SceneWithPlayerInfo (host);
 			bool got = false;
 			Belririx.GameServer.Instance.RetrieveMailbox (r => got = true);
 			GameHost.RunUntil (() => got);
@@ -292,7 +253,7 @@ namespace Game.Tests
 				var p = SignUp (host, "Alice");
 				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 1, quantity = 2 });
 				LoadMasters ();
-				Scene (host);
+				SceneWithPlayerInfo (host);
 				LoadHome (host);
 				var menu = UnityEngine.Object.Instantiate (Resources.Load<MainMenu> ("UI/MainMenuWindow")).ItemWindow.GetComponent<ItemMenu> ();
 				menu.Setup (() => { });
@@ -311,7 +272,7 @@ namespace Game.Tests
 				var p = SignUp (host, "Alice");
 				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 4, quantity = 1 });
 				LoadMasters ();
-				Scene (host);
+				SceneWithPlayerInfo (host);
 				LoadHome (host);
 				var menu = UnityEngine.Object.Instantiate (Resources.Load<GameObject> ("UI/Menu/BromideMenu")).GetComponent<BromideMenu> ();
 				menu.Setup (() => { });
@@ -329,7 +290,7 @@ namespace Game.Tests
 			using (var host = new GameHost ()) {
 				var p = SignUp (host, "Alice");
 				LoadMasters ();
-				var win = Scene (host).AddModalWindow<CommonWindow.UserConfigWindow> ();
+				var win = SceneWithPlayerInfo (host).AddModalWindow<CommonWindow.UserConfigWindow> ();
 				win.OnStartHook = () => win.Make (() => { });
 				GameHost.RunUntil (() => TextAt ("UserConfigWindow(Clone)/playerName") == "Alice");
 				Tap ("UserConfigWindow(Clone)/nameSelectBtn");
