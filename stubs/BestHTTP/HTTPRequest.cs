@@ -40,7 +40,7 @@ namespace BestHTTP
 
 		/// <summary>
 		/// Starts the request on a worker; State leaves Processing when it ends (Finished whenever a
-		/// reply came, whatever its status; Error when none did) and the callback then runs there.
+		/// reply came, whatever its status; Error when none did) and the callback then runs on the engine's main thread.
 		/// </summary>
 		public HTTPRequest Send ()
 		{
@@ -68,7 +68,7 @@ namespace BestHTTP
 					State = e is TaskCanceledException ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
 				}
 				if (callback != null) {
-					callback (this, Response);
+					UnityEngine.Engine.RunOnMainThread (() => callback (this, Response));
 				}
 			});
 			return this;

@@ -69,59 +69,58 @@ namespace Api.Net
 
 		private static IEnumerator SendE (string url, HTTPMethods methodType, byte[] reqData, bool auth, bool allow_error, Promise<byte[]> promise)
 		{
-			if (++busyCount == 1 && OnNetAccess != null) {
-				OnNetAccess (true);
-			}
-			try {
-				if (auth && string.IsNullOrEmpty (AuthOperate ().accessToken)) {
-					// Requests made while the device is being authorized wait for that one.
-					var token = authorizing ?? (authorizing = new Future<byte[]> (p => Authorize (p)));
-					foreach (var v in token) {
-						yield return v;
-					}
-					authorizing = null;
-					if (token.HasException) {
-						promise.Exception = token.Exception;
-						yield break;
-					}
+			if (auth && string.IsNullOrEmpty (AuthOperate ().accessToken)) {
+				// Requests made while the device is being authorized wait for that one.
+				var token = authorizing ?? (authorizing = new Future<byte[]> (p => Authorize (p)));
+				foreach (var v in token) {
+					yield return v;
 				}
-				HTTPRequest request = null;
-				for (int attempt = 0; attempt <= MaxRetryCount; ++attempt) {
-					request = new HTTPRequest (new Uri (url), methodType);
-					request.RawData = reqData;
-					request.SetHeader ("Content-Type", "application/json");
-					request.SetHeader ("X-Client-Api-Version", ClientApiVersion);
-					if (!string.IsNullOrEmpty (AuthOperate ().auth.DeviceId)) {
-						request.SetHeader ("X-Device-Id", AuthOperate ().auth.DeviceId);
-					}
-					if (auth) {
-						request.SetHeader ("Authorization", "Bearer " + AuthOperate ().accessToken);
-					}
-					request.Send ();
-					while (request.State == HTTPRequestStates.Processing) {
-						yield return null;
-					}
-					if (request.State == HTTPRequestStates.Finished) {
-						break;
-					}
-				}
-				var response = request.Response;
-				if (ForceError || response == null || !response.IsSuccess) {
-					if (response != null && response.StatusCode == 401) {
-						AuthOperate ().accessToken = string.Empty;
-					}
-					promise.Exception = new HTTPException (request, response);
-					if (!allow_error && OnFatalError != null) {
-						OnFatalError (response == null ? 0 : response.StatusCode, url);
-					}
+				authorizing = null;
+				if (token.HasException) {
+					promise.Exception = token.Exception;
 					yield break;
 				}
-				promise.Result = response.Data;
-			} finally {
-				if (--busyCount == 0 && OnNetAccess != null) {
-					OnNetAccess (false);
+			}
+			HTTPRequest request = null;
+			for (int attempt = 0; attempt <= MaxRetryCount; ++attempt) {
+				// The request counts as busy until its reply comes, even if the routine waiting for it is dropped.
+				request = new HTTPRequest (new Uri (url), methodType, (q, r) => {
+					if (--busyCount == 0 && OnNetAccess != null) {
+						OnNetAccess (false);
+					}
+				});
+				request.RawData = reqData;
+				request.SetHeader ("Content-Type", "application/json");
+				request.SetHeader ("X-Client-Api-Version", ClientApiVersion);
+				if (!string.IsNullOrEmpty (AuthOperate ().auth.DeviceId)) {
+					request.SetHeader ("X-Device-Id", AuthOperate ().auth.DeviceId);
+				}
+				if (auth) {
+					request.SetHeader ("Authorization", "Bearer " + AuthOperate ().accessToken);
+				}
+				if (++busyCount == 1 && OnNetAccess != null) {
+					OnNetAccess (true);
+				}
+				request.Send ();
+				while (request.State == HTTPRequestStates.Processing) {
+					yield return null;
+				}
+				if (request.State == HTTPRequestStates.Finished) {
+					break;
 				}
 			}
+			var response = request.Response;
+			if (ForceError || response == null || !response.IsSuccess) {
+				if (response != null && response.StatusCode == 401) {
+					AuthOperate ().accessToken = string.Empty;
+				}
+				promise.Exception = new HTTPException (request, response);
+				if (!allow_error && OnFatalError != null) {
+					OnFatalError (response == null ? 0 : response.StatusCode, url);
+				}
+				yield break;
+			}
+			promise.Result = response.Data;
 		}
 
 		private static IEnumerator Authorize (Promise<byte[]> promise)
