@@ -253,8 +253,7 @@ namespace GameServer
             map["/kt/api/clan/sell"] = c => {
                 var p = c.Player;
                 var ids = c.Req<B.Clan.Sell.RequestJson>().unique_ids ?? new string[0];
-                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Clan/Clan", "id", x.clan), "sell_base_value") ?? 0;
-                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) p.P.clanjewel += Master.Int(c.Master.First("Clan/SellClanjewel", "rarity", Master.Int(c.Master.First("Clan/Clan", "id", x.clan), "rarity") ?? 0), "value") ?? 0;
+                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Clan", x.clan);
                 RemoveClans(p, ids);
                 return new B.Clan.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
@@ -271,8 +270,7 @@ namespace GameServer
             map["/kt/api/equipment/sell"] = c => {
                 var p = c.Player;
                 var ids = c.Req<B.Equipment.Sell.RequestJson>().unique_ids ?? new string[0];
-                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) p.Profile.money += Master.Int(c.Master.First("Equipment/Equipment", "id", x.equipment), "sell_base_value") ?? 0;
-                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) p.P.clanjewel += Master.Int(c.Master.First("Equipment/SellClanjewel", "rarity", Master.Int(c.Master.First("Equipment/Equipment", "id", x.equipment), "rarity") ?? 0), "value") ?? 0;
+                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Equipment", x.equipment);
                 p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
                 return new B.Equipment.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
@@ -350,6 +348,15 @@ namespace GameServer
             p.FreeCoin -= free;
             p.PaidCoin -= price - free;
             return true;
+        }
+
+        // A sold unit or equipment (kind Clan or Equipment) pays its master row's base value in money
+        // and its rarity's clan jewels.
+        static void PaySale(Call c, PlayerState p, string kind, int id)
+        {
+            var row = c.Master.First(kind + "/" + kind, "id", id);
+            p.Profile.money += Master.Int(row, "sell_base_value") ?? 0;
+            p.P.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", Master.Int(row, "rarity") ?? 0), "value") ?? 0;
         }
 
         static void RemoveClans(PlayerState p, IEnumerable<string> ids)
