@@ -72,6 +72,9 @@ public static class Player
         Engine.RegisterArraySize(game.GetType("BattleStartCheck"), "EnemyType", 2);
         Engine.RegisterArraySize(game.GetType("BuffDebuff"), "BuffDebuffIcons", 32);
         Engine.RegisterArraySize(game.GetType("Panel_FriendBase"), "TrinaryBackColor", 5);
+        // The photo card menu's five rarity stars and the unit detail's five limit-break marks.
+        Engine.RegisterArraySize(game.GetType("BromideMenu"), "RareImages", 5);
+        Engine.RegisterArraySize(game.GetType("CuranDetailCanvas"), "LimitBreak", 5);
         // The battle canvas's energy numbers sit in a group inside the HP/energy panel (the code walks up to the panel).
         Engine.RegisterFieldPath(game.GetType("BattleCanvas"), "EnergyMaxText", "Panel_TrinaryHP_Energy/Panel/EnergyMaxText");
         // Home: the scene objects its code finds by name.
@@ -154,12 +157,11 @@ public static class Player
                 foreach (var b in new[] { "ChapterButton4", "ChapterButton5" }) contents.Find(b).gameObject.SetActive(false);
                 contents.gameObject.placeholder = false;
             }
-            // The photo card menu prefab holds its five rarity stars and one tab button per character (AllsNo + 1) with its Select mark.
+            // The photo card menu prefab holds one tab button per character (AllsNo + 1) with its Select mark.
             var bromide = Resources.Load<GameObject>("UI/Menu/BromideMenu") is GameObject bp ? bp.GetComponent(game.GetType("BromideMenu")) : null;
-            if (bromide != null && !(bromide.GetType().GetField("RareImages").GetValue(bromide) is Array { Length: > 0 }))
+            if (bromide != null && !(bromide.GetType().GetField("TrinaryButton").GetValue(bromide) is Array { Length: > 0 }))
             {
                 var tabs = (int)bromide.GetType().GetField("AllsNo").GetValue(bromide) + 1;
-                bromide.GetType().GetField("RareImages").SetValue(bromide, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("RareImages" + i); g.transform.SetParent(bromide.transform, false); return g.transform; }).ToArray());
                 bromide.GetType().GetField("TrinaryButton").SetValue(bromide, Enumerable.Range(0, tabs).Select(i => { var g = new GameObject("TrinaryButton" + i); g.transform.SetParent(bromide.transform, false); new GameObject("Select").transform.SetParent(g.transform, false); return g.AddComponent<Button>(); }).ToArray());
             }
             // The user settings window prefab holds one favourite-character picture per character.
@@ -173,10 +175,6 @@ public static class Player
                 nameInput.textComponent = nameInput.transform.Find("Text").GetComponent<Text>();
                 userConfig.GetType().GetField("name").SetValue(userConfig, nameInput.textComponent);
             }
-            // The unit detail prefab holds its five limit-break marks.
-            var detail = Resources.Load("UI/Curan/CuranDetailCanvas") is GameObject dp ? dp.GetComponent(game.GetType("CuranDetailCanvas")) : null;
-            if (detail != null && !(detail.GetType().GetField("LimitBreak").GetValue(detail) is Array { Length: > 0 }))
-                detail.GetType().GetField("LimitBreak").SetValue(detail, Enumerable.Range(0, 5).Select(i => { var g = new GameObject("LimitBreak" + i); g.transform.SetParent(detail.transform, false); return g.transform; }).ToArray());
             // The unit list's sell button starts disabled until a unit is picked.
             if (Resources.Load("UI/Curan/ClanListWindow3") is GameObject lw)
             {
