@@ -267,13 +267,17 @@ public static class Player
         if (root == null) return;
         foreach (var b in root.GetComponents<MonoBehaviour>())
             foreach (var m in b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
-                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0 && !Enumerable.Range(0, root.transform.childCount).Any(i => root.transform.GetChild(i).name == m.Name))
-                {
-                    var go = new GameObject(m.Name);
-                    go.transform.SetParent(root.transform, false);
-                    var target = b; var method = m;
-                    go.AddComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
-                }
+                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0) AddHandlerButton(b, m);
+    }
+
+    // A button named after the handler, under the object that holds the behaviour, unless it has one.
+    static void AddHandlerButton(Component target, MethodInfo m)
+    {
+        var holder = target.transform;
+        if (Enumerable.Range(0, holder.childCount).Any(i => holder.GetChild(i).name == m.Name)) return;
+        var go = new GameObject(m.Name);
+        go.transform.SetParent(holder, false);
+        go.AddComponent<Button>().onClick.AddListener(() => m.Invoke(target, null));
     }
 
     // Buttons that the scene or a prefab wires to a behaviour's handler (serialized OnClick): each
@@ -285,13 +289,7 @@ public static class Player
         foreach (var (type, method) in Handlers)
             foreach (var r in Engine.Roots)
                 foreach (var b in r.GetComponentsInChildren(gameAssembly.GetType(type), true))
-                    if (!Enumerable.Range(0, b.transform.childCount).Any(i => b.transform.GetChild(i).name == method))
-                    {
-                        var go = new GameObject(method);
-                        go.transform.SetParent(b.transform, false);
-                        var target = b; var m = b.GetType().GetMethod(method);
-                        go.AddComponent<Button>().onClick.AddListener(() => m.Invoke(target, null));
-                    }
+                    AddHandlerButton(b, b.GetType().GetMethod(method));
     }
 
     static void Show(Transform t, string path)
