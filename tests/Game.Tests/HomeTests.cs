@@ -26,14 +26,27 @@ namespace Game.Tests
 		/// <summary>A first start as a person makes it: the user server, consent, sign-up, then Home.</summary>
 		static void SignUpToHome (GameHost host, string name)
 		{
+			StartFromTitle (host.Server.Url, "OnClickGameStartButton");
+			SignUp (name);
+			GameHost.RunUntil (() => TopBarText ("userNameText") == name, 30);
+		}
+
+		/// <summary>The title with the user server at url (its asset server beside it), then a title button.</summary>
+		internal static void StartFromTitle (string url, string button)
+		{
 			Engine.LoadScene ("Title");
 			// The asset server of the user server choice (a serialized value the Player sets from a setting).
 			foreach (var setup in UnityEngine.Object.FindObjectsOfType<SetupAssetBundle> ())
 				typeof (SetupAssetBundle).GetField ("DevelopUserAssetBundleUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.SetValue (setup, host.Server.Url + "/resources/assets");
+					.SetValue (setup, url + "/resources/assets");
 			Tap (Dialog + "UserServer");
-			GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text = host.Server.Url;
-			Tap ("SceneBehaviour/OnClickGameStartButton");
+			GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text = url;
+			Tap ("SceneBehaviour/" + button);
+		}
+
+		/// <summary>The terms consent (where asked) and the sign-up dialogs.</summary>
+		internal static void SignUp (string name)
+		{
 			const string consent = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK";
 			GameHost.RunUntil (() => GameHost.Find (consent) != null || GameHost.Find ("Dialog_Login1(Clone)") != null, 30);
 			if (GameHost.Find (consent) != null) Tap (consent);
@@ -41,7 +54,6 @@ namespace Game.Tests
 			GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ().text = name;
 			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_Login2(Clone)/Panel/PicArea/RightButton");
-			GameHost.RunUntil (() => TopBarText ("userNameText") == name, 30);
 		}
 
 		static string TopBarText (string name)

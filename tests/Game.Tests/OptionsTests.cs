@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.HomeTests;
 
 namespace Game.Tests
 {
@@ -9,45 +10,14 @@ namespace Game.Tests
 	[Collection ("game state")]
 	public class OptionsTests
 	{
-		const string Dialog = "SceneBehaviour/SelectServerButton/SelectServerDialog/";
 		const string List = "ChapterSelectWindow(Clone)/Panel/ChapterBaseImage/Scroll View/Contents/ChapterButton4_01";
-
-		static void Tap (string path)
-		{
-			GameHost.RunUntil (() => GameHost.Find (path) != null, 30);
-			Engine.RunFor (0.5f);
-			var go = GameHost.Find (path);
-			var toggle = go.GetComponents<Toggle> ().FirstOrDefault ();
-			if (toggle != null) toggle.isOn = true; else go.GetComponent<Button> ().onClick.Invoke ();
-		}
-
-		/// <summary>The title with the user server at url (its asset server beside it), then a title button.</summary>
-		static void StartFromTitle (string url, string button)
-		{
-			Engine.LoadScene ("Title");
-			foreach (var setup in Object.FindObjectsOfType<SetupAssetBundle> ())
-				typeof (SetupAssetBundle).GetField ("DevelopUserAssetBundleUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.SetValue (setup, url + "/resources/assets");
-			Tap (Dialog + "UserServer");
-			GameHost.Find (Dialog + "UserServer/InputField").GetComponent<InputField> ().text = url;
-			Tap ("SceneBehaviour/" + button);
-		}
-
-		static void SignUp ()
-		{
-			Tap ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK");
-			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null, 30);
-			GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ().text = "Alice";
-			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
-			Tap ("Dialog_Login2(Clone)/Panel/PicArea/RightButton");
-		}
 
 		[Fact]
 		public void AnAnimeChosenFromTheListPlaysPausesResumesAndEndsBackAtTheList ()
 		{
 			using (var host = new GameHost ()) {
 				StartFromTitle (host.Server.Url, "OnClickViewAnimeButton");
-				SignUp ();
+				SignUp ("Alice");
 				Tap ("Dialog_NoticeAnime(Clone)/Panel/PicArea/RightButton");
 				Assert.True (MyApplication.Instance.GetOptionData ().NoticeAnime);
 				Tap (List);
@@ -105,7 +75,7 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				StartFromTitle (host.Server.Url, "OnClickGameStartButton");
-				SignUp ();
+				SignUp ("Alice");
 				GameHost.RunUntil (() => GameHost.Find ("FixingObjectCanvas/TopBar/userNameText")?.GetComponent<Text> ().text == "Alice", 30);
 				// The menu as the grand menu's menu button opens it.
 				Object.FindObjectOfType<GrandMenu> ().ShowMainMenuWindow ();
