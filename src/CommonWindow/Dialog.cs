@@ -8,7 +8,8 @@ namespace CommonWindow
 	/// A modal message window: the prefab UI/&lt;name&gt; with its message, an optional picture and the
 	/// buttons under Panel/PicArea that its Kind uses (Ok: CenterButton; OkCancel and YesNo:
 	/// RightButton and LeftButton; Auto: LeftButton cancels, CenterButton and RightButton select 1
-	/// and 2). A button or the hardware back key closes it before its event runs.
+	/// and 2). A button answers with its kind's event, else the other name of the same answer (Ok
+	/// or Yes, Cancel or No). A button or the hardware back key closes it before its event runs.
 	/// </summary>
 	public class Dialog : UI.Window
 	{
@@ -123,15 +124,15 @@ namespace CommonWindow
 			ApplyAlignment ();
 			switch (kind) {
 			case Kind.Ok:
-				Wire (picArea, "CenterButton", () => onOk);
+				Wire (picArea, "CenterButton", () => onOk ?? onYes);
 				break;
 			case Kind.OkCancel:
-				Wire (picArea, "RightButton", () => onOk);
-				Wire (picArea, "LeftButton", () => onCancel);
+				Wire (picArea, "RightButton", () => onOk ?? onYes);
+				Wire (picArea, "LeftButton", () => onCancel ?? onNo);
 				break;
 			case Kind.YesNo:
-				Wire (picArea, "RightButton", () => onYes);
-				Wire (picArea, "LeftButton", () => onNo);
+				Wire (picArea, "RightButton", () => onYes ?? onOk);
+				Wire (picArea, "LeftButton", () => onNo ?? onCancel);
 				break;
 			case Kind.Auto:
 				// The prefab's own buttons answer the events set: a choice where SetSelectEvent
@@ -188,7 +189,7 @@ namespace CommonWindow
 		protected override void OnUpdate ()
 		{
 			if (isReady && hardButton && kind != Kind.Nothing && Input.GetKeyDown (KeyCode.Escape)) {
-				Answer (kind == Kind.Ok ? onOk : kind == Kind.YesNo ? onNo : onCancel);
+				Answer (kind == Kind.Ok ? onOk ?? onYes : kind == Kind.YesNo ? onNo ?? onCancel : onCancel ?? onNo);
 			}
 		}
 	}

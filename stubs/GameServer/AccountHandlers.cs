@@ -221,7 +221,7 @@ namespace GameServer
         static PlayerState NewPlayer(Call c)
         {
             var p = new PlayerState { Id = c.Store.NewId("player") };
-            p.Profile.short_number = (100000000 + c.Store.Accounts.Count).ToString();
+            p.Profile.short_number = (100000001 + c.Store.Players.Count()).ToString();
             p.Profile.money = Store.StartMoney;
             p.FreeCoin = Store.StartJewels;
             var j = p.P;

@@ -87,11 +87,24 @@ public static class Player
         Engine.RegisterSceneObject("WatchAnime", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         foreach (var o in new[] { "BackgroundCanvas", "FingerHelp", "VideoPlayer" }) Engine.RegisterSceneObject("WatchAnime", o);
         Engine.RegisterSceneObject("Home", "ClickAnimationCanvas", typeof(Canvas));
+        // The web addresses that the scenes and the main menu prefab hold: a setting's address and the field's name
+        // (the real pages are not known here); the gacha's description address holds the $ID$ the code fills in.
+        var web = (Environment.GetEnvironmentVariable("WEB_SERVER_URL") ?? "http://127.0.0.1:5080/web").TrimEnd('/') + "/";
+        foreach (var (type, fields) in new[] {
+            ("TitleSceneBehaviour", "BRADAVAN_InfoUrl BRADAVAN_SyokaiUrl BRADAVAN_BackupUrl BRADAVAN_ToiawaseUrl BRADAVAN_Twitter"),
+            ("MainMenu", "TermUrl CreditUrlText InformationUrl KTSDK_ToiawaseUrl KTSDK_Twitter"),
+            ("GachaSceneBehaviour", "GachaDescriptionUrl"), ("BattleSetupSceneBehaviour", "AboutSpecialBattleUrl") })
+            foreach (var f in fields.Split(' '))
+                Engine.RegisterFieldValue(game.GetType(type), f, web + f + (f == "GachaDescriptionUrl" ? "/$ID$/" : "/"));
         // The prefabs the game loads by path that must carry one of its behaviours.
         Resources.RegisterPrefab("Network/GameServer", game.GetType("Belririx.GameServer"));
         Resources.RegisterPrefab("UI/OptionWindow", game.GetType("OptionScript"));
+        // The web view prefabs hold the web view two levels below the window (its close destroys its parent's parent).
         foreach (var w in new[] { "WebView_Standard", "WebView_Infomation", "WebView_KT", "WebView_Menu", "WebView_Battle" })
-            Resources.RegisterPrefab("UI/WebView/" + w, game.GetType("BelririxWebView"));
+            Resources.RegisterPrefab("UI/WebView/" + w, "Panel/WebView", game.GetType("BelririxWebView"));
+        // The game's pictures (a load by path that names no type gives the picture's texture).
+        foreach (var folder in new[] { "Textures/", "BundleResources/Individual/Textures/", "BundleResources/Individual/BackGround/" })
+            Resources.RegisterPictureFolder(folder);
         Resources.RegisterPrefab("UI/Menu/BromideMenu", game.GetType("BromideMenu"));
         Resources.RegisterPrefab("UI/UserConfigWindow", typeof(Canvas), game.GetType("UserConfig"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
@@ -157,6 +170,16 @@ public static class Player
                 foreach (var b in new[] { "ChapterButton4", "ChapterButton5" }) contents.Find(b).gameObject.SetActive(false);
                 contents.gameObject.placeholder = false;
             }
+            // The friend window's row templates lie hidden, tagged with their tab's kind, and so does its
+            // detail's unit icon template (the window clears its clones by tag).
+            if (Resources.Load("UI/FriendWindow") is GameObject fw)
+                foreach (var (template, tag) in new[] { ("FriendList", "Friend"), ("FriendApplying", "Applying"), ("FriendApplied", "Applied") }
+                    .Select(t => (t.Item1 + "/ScrollView/Viewport/Content/FriendPanel", t.Item2)).Append(("FriendData/PANEL_Friend/Clan/KuranIconFrame", "ClanDeck")))
+                {
+                    var row = fw.transform.Find("Panel/" + template).gameObject;
+                    row.tag = tag;
+                    row.SetActive(false);
+                }
             // The photo card menu prefab holds one tab button per character (AllsNo + 1) with its Select mark.
             var bromide = Resources.Load<GameObject>("UI/Menu/BromideMenu") is GameObject bp ? bp.GetComponent(game.GetType("BromideMenu")) : null;
             if (bromide != null && !(bromide.GetType().GetField("TrinaryButton").GetValue(bromide) is Array { Length: > 0 }))

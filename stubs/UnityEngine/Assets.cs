@@ -197,9 +197,11 @@ namespace UnityEngine
 
         internal static void ClearCache() => cache.Clear();
 
-        static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
+        static readonly Dictionary<string, (string child, Type[] components)> prefabs = new Dictionary<string, (string, Type[])>();
         /// <summary>What a prefab the game loads by path must carry (prefab content is not written): its blank stand-in gets these components.</summary>
-        public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Clear(); }
+        public static void RegisterPrefab(string path, params Type[] components) => RegisterPrefab(path, null, components);
+        /// <summary>The same, on the child at childPath (a path of names) of the blank stand-in.</summary>
+        public static void RegisterPrefab(string path, string childPath, params Type[] components) { prefabs[path] = (childPath, components); cache.Clear(); }
         internal static string FindFile(string path)
         {
             if (Root == null || string.IsNullOrEmpty(path)) return null;
@@ -213,8 +215,13 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path) => Load(path, typeof(Object));
+        static readonly List<string> pictureFolders = new List<string>();
+        /// <summary>The folders that hold the game's pictures (asset import settings are not written): a load there that names no type is a texture, as a picture's main asset is.</summary>
+        public static void RegisterPictureFolder(string folder) { if (!pictureFolders.Contains(folder)) pictureFolders.Add(folder); cache.Clear(); }
+
         public static Object Load(string path, Type type)
         {
+            if (type == typeof(Object) && path != null && pictureFolders.Any(path.StartsWith)) type = typeof(Texture2D);
             if (cache.TryGetValue((path, type), out var c) && c) return c;
             Object r;
             var file = type.IsAssignableFrom(typeof(TextAsset)) || type.IsAssignableFrom(typeof(Texture2D)) ? FindFile(path) : null;
@@ -223,8 +230,8 @@ namespace UnityEngine
             { var tex = new Texture2D(1, 1) { name = Path.GetFileNameWithoutExtension(file) }; tex.LoadImage(File.ReadAllBytes(file)); r = tex; }
             else if (file != null && type.IsAssignableFrom(typeof(TextAsset))) r = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             else r = Blank(type, Path.GetFileName(path ?? ""));
-            if (r is GameObject g && path != null && prefabs.TryGetValue(path, out var components))
-                foreach (var t in components) g.AddComponent(t);
+            if (r is GameObject g && path != null && prefabs.TryGetValue(path, out var p))
+                foreach (var t in p.components) (p.child == null ? g : g.transform.Find(p.child).gameObject).AddComponent(t);
             if (r == null) Debug.LogWarning("Resources.Load: no file for '" + path + "'");
             else cache[(path, type)] = r;
             return r;

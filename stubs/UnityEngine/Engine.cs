@@ -44,6 +44,9 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), string> fieldPaths = new Dictionary<(Type, string), string>();
         /// <summary>Where a serialized field's object lies below its owner in the scene or prefab (a path of names), where the code walks up from it.</summary>
         public static void RegisterFieldPath(Type owner, string field, string path) => fieldPaths[(owner, field)] = path;
+        static readonly Dictionary<(Type, string), object> fieldValues = new Dictionary<(Type, string), object>();
+        /// <summary>A serialized value that the scene or prefab holds for a field of a game type; like the scene's value it stands over the field's initializer.</summary>
+        public static void RegisterFieldValue(Type owner, string field, object value) => fieldValues[(owner, field)] = value;
         public static bool IsSceneRegistered(string scene) => scenes.ContainsKey(scene);
         public static void ClearScenes() => scenes.Clear();
         /// <summary>Loads a scene now (or at the end of the current frame when called inside one).</summary>
@@ -245,6 +248,7 @@ namespace UnityEngine
         {
             foreach (var f in GameFields(target.GetType()))
             {
+                if (fieldValues.TryGetValue((f.DeclaringType, f.Name), out var held)) { f.SetValue(target, held); continue; }
                 if (f.GetValue(target) == null && arraySizes.TryGetValue((f.DeclaringType, f.Name), out var size))
                     f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), size));
                 // An array the game sizes itself (new Transform[5]) gets blanks for its empty slots, as a prefab would fill them.

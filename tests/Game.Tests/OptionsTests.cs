@@ -54,19 +54,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TitleInfoAndContactLinksOpenTheWebViewWithTheirUrls ()
+		public void TitleInfoAndContactLinksOpenTheWebViewAtTheSettingsAddressesAndTheBackKeyClosesIt ()
 		{
-			using (var host = new GameHost ()) {
+			using (new GameHost ()) {
 				Engine.LoadScene ("Title");
-				var title = Object.FindObjectOfType<TitleSceneBehaviour> ();
-				// The addresses are serialized values of the title scene.
-				title.BRADAVAN_InfoUrl = title.BRADAVAN_InfoUrlSdbx = host.Server.Url + "/info";
-				title.BRADAVAN_ToiawaseUrl = title.BRADAVAN_ToiawaseUrlSdbx = host.Server.Url + "/contact?id=";
 				Tap ("SceneBehaviour/OnClick_Info");
-				Assert.Equal ("Information NEWS.", GameHost.Find ("WebView_Infomation(Clone)/TextMain").GetComponent<Text> ().text);
-				Tap ("SceneBehaviour/OnClickBRADAVAN_Toiawase");
+				Assert.Equal ("Information NEWS.", GameHost.Find ("WebView_Infomation(Clone)/Panel/WebView/TextMain").GetComponent<Text> ().text);
 				var web = Object.FindObjectOfType<UniWebView> ();
-				Assert.Equal (new[] { host.Server.Url + "/info", host.Server.Url + "/contact?id=00000000" }, web.loadedUrls);
+				Input.PressKey (KeyCode.Escape);
+				Engine.RunFor (0.5f);
+				Assert.Null (GameHost.Find ("WebView_Infomation(Clone)"));
+				Tap ("SceneBehaviour/OnClickBRADAVAN_Toiawase");
+				// The addresses are the setting's (default) with the title scene's field names.
+				Assert.Equal (new[] { "http://127.0.0.1:5080/web/BRADAVAN_InfoUrl/", "http://127.0.0.1:5080/web/BRADAVAN_ToiawaseUrl/00000000" },
+					web.loadedUrls.Concat (Object.FindObjectOfType<UniWebView> ().loadedUrls));
 			}
 		}
 	

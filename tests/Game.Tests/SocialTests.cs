@@ -40,7 +40,7 @@ namespace Game.Tests
 		const string Search = "FriendWindow(Clone)/Panel/FriendSearch/SearchPanel/Panel_bottom/";
 		const string Data = "FriendWindow(Clone)/Panel/FriendData/";
 
-		/// <summary>Opens the friend window on its search tab (as the main menu's friend button does).</summary>
+		/// <summary>Opens the friend window (as the main menu's friend button does) on its search tab.</summary>
 		static void OpenFriendSearch (GameHost host)
 		{
 			var win = SceneWithPlayerInfo (host).AddModalWindow<CommonWindow.FriendWindow> ();
@@ -64,25 +64,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ApplyThenAcceptMakesTwoPlayersFriendsOnBothLists ()
+		public void AReceivedRequestAcceptedFromItsRowMakesBothPlayersFriendsAndLeavesTheReceivedList ()
 		{
 			using (var host = new GameHost ()) {
 				var alice = SignUp (host, "Alice");
 				var aliceAccount = host.Server.Store.Last;
 				var bob = SignUp (host, "Bob");
 				var bobAccount = host.Server.Store.Last;
-
 				host.Server.Store.Last = aliceAccount;
-				var applied = Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
-				Assert.Equal (Status.Applying, applied.Friends.Single ().Status);
-
+				Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
 				host.Server.Store.Last = bobAccount;
-				var accepted = Call (B.Friend.Accept.Post (new B.Friend.Accept.Request (alice.Id)));
-				Assert.Equal ("Alice", accepted.Friends.Single ().Name);
+				LoadMasters ();
+				OpenFriendSearch (host);
 
-				host.Server.Store.Last = aliceAccount;
-				var list = Call (B.Friend.List.Post (new B.Friend.List.Request ()));
-				Assert.Equal (Status.Friend, list.Friends.Single ().Status);
+				Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ConsentWaitButton");
+				const string row = "FriendWindow(Clone)/Panel/FriendApplied/ScrollView/Viewport/Content/FriendPanel(Clone)/";
+				Assert.Equal ("Alice", TextAt (row + "FriendData/NameText"));
+				GameHost.Find (row + "ConsentSelectButton/ConsentButton").GetComponent<Toggle> ().isOn = true;
+				Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton");
+				Assert.Contains ("Aliceさんと\nフレンドになりました", TextAt ("Dialog_Information(Clone)/Panel/Message"));
+				Assert.Equal ((int)Status.Friend, alice.Friends [bob.Id]);
+				Assert.Equal ((int)Status.Friend, bob.Friends [alice.Id]);
+				Assert.Null (GameHost.Find (row));
 			}
 		}
 
