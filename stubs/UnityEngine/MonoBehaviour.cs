@@ -82,21 +82,29 @@ namespace UnityEngine
         internal object wait;
         internal float until;
         internal int stepFrame;
+        IEnumerator pushedNow;
 
         /// <summary>Runs until the next wait; false when finished.</summary>
         internal void Step()
         {
             stepFrame = Time.frameCount;
             wait = null;
+            pushedNow = null;
             while (!done && stack.Count > 0)
             {
                 var top = stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); done = true; break; }
-                if (!moved) { stack.Pop(); continue; }
+                if (!moved)
+                {
+                    stack.Pop();
+                    // A nested routine that ends without yielding still costs its caller a frame, as the engine resumes it.
+                    if (pushedNow == top && stack.Count > 0) { pushedNow = null; wait = null; return; }
+                    continue;
+                }
                 var y = top.Current;
-                if (y is IEnumerator e2) { stack.Push(e2); continue; }
+                if (y is IEnumerator e2) { stack.Push(e2); pushedNow = e2 is CustomYieldInstruction ? null : e2; continue; }
                 if (y is Coroutine c && c.done) continue;
                 if (y is AsyncOperation a && a.isDone) { wait = null; return; }
                 if (y is WaitForSeconds w) until = Time.time + w.seconds;

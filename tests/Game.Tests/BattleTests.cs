@@ -153,6 +153,7 @@ namespace Game.Tests
 				GameHost.RunUntil (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf, 40f);
 				Tap ("SceneBehaviour/OnClickMenuButton");
 				Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK", wait: true);
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_YesNo(Clone)/Panel/Message") != null);
 				Assert.Equal ("撤退してよろしいですか？", TextAt ("Dialog_YesNo(Clone)/Panel/Message"));
 				Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton", wait: true);
 				GameHost.RunUntil (() => MyApplication.Instance.currentScene == SceneType.HomeStory, 40f);

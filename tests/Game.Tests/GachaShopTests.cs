@@ -39,19 +39,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ASingleDrawFromTheGachaWindowShowsItsCostAsksAndPaysItsJewelsForTheDrawnUnit ()
+		public void ASingleDrawFromHomesGachaWindowShowsItsCostAsksPaysItsJewelsAndShowsTheDrawnUnit ()
 		{
 			using (var host = new GameHost ()) {
-				var p = SignUp (host, "Alice");
+				HomeTests.ToHomePastTheTutorial (host);
+				var p = host.Server.Store.Players.Single ();
 				p.FreeCoin = 1000;
-				OpenGacha (host, 1000);
+				HomeTests.Tap ("GrandMenuCanvas/GachaButton");
 				Assert.Equal ("30", TextAt (Banner + "/Gacha01/Icon_Jewel/Text"));
-				Tap (Banner + "/Gacha01");
+				HomeTests.Tap (Banner + "/Gacha01");
 				Tap ("Dialog_Info_Jewel(Clone)/Panel/PicArea/RightButton");
 
-				GameHost.RunUntil (() => p.Clans.Count == 1);
+				// The result window shows the drawn unit, and its back button returns to the list.
+				Assert.Equal ("Clan 1", TextAt ("GachaResultWindow(Clone)/Panel/ItemImage/ClanCard/KuranCardFrame(Clone)/ClanName"));
 				Assert.Equal (970, p.FreeCoin);
 				Assert.Equal (1, p.Clans.Single ().clan);
+				Tap ("GachaResultWindow(Clone)/Panel/BackButton");
+				GameHost.RunUntil (() => GameHost.Find ("GachaResultWindow(Clone)") == null && GameHost.Find (Banner + "/Gacha01") != null);
 			}
 		}
 

@@ -91,6 +91,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheClanMenusUnitListOpensAndNoClosedWindowIsUpdated ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				// The list opens its sort window and closes it at once: the engine gives a closed window no further frame.
+				var closedWindowUpdated = false;
+				Application.LogCallback log = (m, _, _) => closedWindowUpdated |= m.Contains ("Window instance is null");
+				Application.logMessageReceived += log;
+				try {
+					HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+					HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_curanlist");
+					GameHost.RunUntil (() => GameHost.Find (List + "SortButton/Text") != null);
+					Engine.RunFor (1);
+				} finally {
+					Application.logMessageReceived -= log;
+				}
+				Assert.False (closedWindowUpdated);
+			}
+		}
+
+		[Fact]
 		public void ComposingShowsTheExperienceAndCostOfTheChosenSeedsAndSendsThem ()
 		{
 			using (var host = new GameHost ()) {
