@@ -14,6 +14,7 @@ using Belririx.Api.Models.Gacha;
 using Belririx.Api.Models.Item;
 using Belririx.Api.Models.Reward;
 using Sc = Belririx.Api.Models.Scenario;
+using Mathf = UnityEngine.Mathf;
 using Shop = Belririx.Api.Models.Shop;
 
 namespace GameServer
@@ -226,7 +227,19 @@ namespace GameServer
                 var q = c.Req<B.Clan.Compose.RequestJson>();
                 var target = p.Clans.FirstOrDefault(x => x.unique_id == q.target_unique_id);
                 if (target == null) return new B.Clan.Compose.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such clan" };
-                RemoveClans(p, (q.source_unique_ids ?? new string[0]).Where(u => u != target.unique_id));
+                var seeds = p.Clans.Where(x => x != target && (q.source_unique_ids ?? new string[0]).Contains(x.unique_id)).ToList();
+                // The result the client's compose window shows before it asks: the seeds' exp (ClanObject.GetComposedExp)
+                // added as ClanObject.AddExp adds it, for the target's level x 100 coins a seed.
+                p.Profile.money -= target.level * seeds.Count * 100;
+                var row = c.Master.First("Clan/Clan", "id", target.clan);
+                foreach (var s in seeds) {
+                    var seed = c.Master.First("Clan/Clan", "id", s.clan);
+                    target.exp += (int)Mathf.Ceil(RarityRatio(c, seed) * ((Master.Int(seed, "compose_base_value") ?? 0) + Mathf.Pow((s.level - 1) * 1.07f, 2.5f))
+                        * Master.Float(c.Master.Rows("Clan/ComposeElementRatio").First(r => (bool)r["matched_element"] == (Master.Int(row, "element") == Master.Int(seed, "element"))), "ratio"));
+                }
+                for (int next; target.level != Master.Int(row, "max_level") && target.exp >= (next = (int)Mathf.Floor(RarityRatio(c, row) * (5 + Mathf.Pow(target.level * 1.07f, 3f)))); target.level++)
+                    target.exp -= next;
+                RemoveClans(p, seeds.Select(x => x.unique_id));
                 return new B.Clan.Compose.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray, target_clan = target, success_type = 1 };
             };
             map["/kt/api/clan/evolve"] = c => {
@@ -358,6 +371,8 @@ namespace GameServer
             p.Profile.money += Master.Int(row, "sell_base_value") ?? 0;
             p.P.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", Master.Int(row, "rarity") ?? 0), "value") ?? 0;
         }
+
+        static float RarityRatio(Call c, JsonData clan) => Master.Float(c.Master.First("Clan/ComposeRarityRatio", "rarity", Master.Int(clan, "rarity") ?? 0), "ratio");
 
         static void RemoveClans(PlayerState p, IEnumerable<string> ids)
         {

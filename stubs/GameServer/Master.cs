@@ -90,6 +90,11 @@ namespace GameServer
             return v.IsString && int.TryParse((string)v, out n) ? n : (int?)null;
         }
 
+        public static float Float(JsonData row, string field)
+        {
+            return row != null && row.ContainsKey(field) && row[field] != null && row[field].IsDouble ? (float)(double)row[field] : Int(row, field) ?? 0;
+        }
+
         public static string Str(JsonData row, string field)
         {
             if (row == null || !row.IsObject || !row.ContainsKey(field) || row[field] == null) return null;

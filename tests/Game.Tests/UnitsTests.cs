@@ -128,8 +128,11 @@ namespace Game.Tests
 				Assert.Equal ("<color=red>3</color>", Shown (Strengthen + "PANEL_MIDDLE/Panel_RIGHT/Panel_OUTLINE/Panel_PRM_Lv/Text_PRM"));
 				Assert.Equal ("200", Shown (Strengthen + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
 				Press (Strengthen + "PANEL_TO_STRENGTHNING");
-				GameHost.RunUntil (() => p.Clans.Count == 1);
+				// The result panel counts up to the level the preview showed, 3, for 200 of the 1000 coins.
+				const string level = Strengthen + "ClanStrengthning/CuranStrengthningCutin2/StrengthningResult/Panel_Lv/Text_Lv";
+				GameHost.RunUntil (() => GameHost.Find (level) != null && Shown (level) == "3");
 				Assert.Equal ("a", p.Clans.Single ().unique_id);
+				Assert.Equal (new[] { 3, 800 }, new[] { p.Clans.Single ().level, p.Profile.money });
 			}
 		}
 
