@@ -190,6 +190,10 @@ public static class Player
                     icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
                 }
             }
+            // The compose and evolve menus' execute buttons start disabled until a target is picked.
+            if (Resources.Load("UI/Curan/CuranStrengthningMenuCanvas3") is GameObject cm)
+                foreach (var menu in new[] { "Curan_Strengthning", "Curan_Evolution" })
+                    cm.transform.Find("Panel/" + menu + "/PANEL_TO_STRENGTHNING").GetComponent<Button>().interactable = false;
             // The home's canvas holds the story back and all-skip buttons hidden (no code shows them at home).
             if (scene.name == "Home" && GameObject.Find("Canvas") is GameObject homeCanvas)
                 foreach (var b in new[] { "BackButton", "AllSkipButton" }) homeCanvas.transform.Find("Anchor/EventSystemIcons/" + b).gameObject.SetActive(false);

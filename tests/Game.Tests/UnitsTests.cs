@@ -143,6 +143,7 @@ namespace Game.Tests
 				var p = SignUpWith (host, 100, "a", "b");
 				p.Clans [0].level = 2;
 				Open<CommonWindow.ClanStrengthningWindow> (host, w => w.isStrengthing = true);
+				Press (Strengthen + "PANEL_TO_STRENGTHNING");	// no target yet: no tap
 				Press (Strengthen + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
 				Press (Icon ("a"));
 				Assert.False (GameHost.Find (Strengthen + "PANEL_TO_STRENGTHNING").GetComponent<Button> ().interactable);
