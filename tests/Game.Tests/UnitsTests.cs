@@ -91,6 +91,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheClanMenusUnitListOpensAndNoClosedWindowIsUpdated ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				// The list opens its sort window and closes it at once: the engine gives a closed window no further frame.
+				var closedWindowUpdated = false;
+				Application.LogCallback log = (m, _, _) => closedWindowUpdated |= m.Contains ("Window instance is null");
+				Application.logMessageReceived += log;
+				try {
+					HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+					HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_curanlist");
+					GameHost.RunUntil (() => GameHost.Find (List + "SortButton/Text") != null);
+					Engine.RunFor (1);
+				} finally {
+					Application.logMessageReceived -= log;
+				}
+				Assert.False (closedWindowUpdated);
+			}
+		}
+
+		[Fact]
 		public void ComposingShowsTheExperienceAndCostOfTheChosenSeedsAndSendsThem ()
 		{
 			using (var host = new GameHost ()) {
@@ -107,8 +128,11 @@ namespace Game.Tests
 				Assert.Equal ("<color=red>3</color>", Shown (Strengthen + "PANEL_MIDDLE/Panel_RIGHT/Panel_OUTLINE/Panel_PRM_Lv/Text_PRM"));
 				Assert.Equal ("200", Shown (Strengthen + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
 				Press (Strengthen + "PANEL_TO_STRENGTHNING");
-				GameHost.RunUntil (() => p.Clans.Count == 1);
+				// The result panel counts up to the level the preview showed, 3, for 200 of the 1000 coins.
+				const string level = Strengthen + "ClanStrengthning/CuranStrengthningCutin2/StrengthningResult/Panel_Lv/Text_Lv";
+				GameHost.RunUntil (() => GameHost.Find (level) != null && Shown (level) == "3");
 				Assert.Equal ("a", p.Clans.Single ().unique_id);
+				Assert.Equal (new[] { 3, 800 }, new[] { p.Clans.Single ().level, p.Profile.money });
 			}
 		}
 
@@ -119,6 +143,7 @@ namespace Game.Tests
 				var p = SignUpWith (host, 100, "a", "b");
 				p.Clans [0].level = 2;
 				Open<CommonWindow.ClanStrengthningWindow> (host, w => w.isStrengthing = true);
+				Press (Strengthen + "PANEL_TO_STRENGTHNING");	// no target yet: no tap
 				Press (Strengthen + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
 				Press (Icon ("a"));
 				Assert.False (GameHost.Find (Strengthen + "PANEL_TO_STRENGTHNING").GetComponent<Button> ().interactable);
