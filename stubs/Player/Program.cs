@@ -44,6 +44,13 @@ public static class Player
 
     static bool setUp;
 
+    // The battle production's steps: trigger, length in seconds, and the events of its clip (the relay's method, time, argument).
+    static readonly (string trigger, float length, (string method, float time, int arg)[] events)[] Production =
+        new[] { ("StanceChainAttack", 1f, new (string, float, int)[0]), ("StanceChainEnergy", 1f, new (string, float, int)[0]) }
+        .Concat(Enumerable.Range(1, 4).SelectMany(n => new[] { ($"PreAttack{n}", 2.5f, new[] { ("TrinaryAttackVoice", 0.1f, n == 1 ? 1 : n + 1) }), ($"Attack{n}", 1f, new[] { ("TrinaryAttack", 0.5f, 0) }) }))
+        .Concat(new[] { ("EnemyAttack", 1.5f, new[] { ("EnemySerif", 0.1f, 0), ("EnemyAttack", 0.5f, 0) }), ("TrinaryDamage", 1f, new[] { ("TrinaryDamage", 0.2f, 0) }), ("Default", 0.5f, new (string, float, int)[0]) })
+        .ToArray();
+
     /// <summary>
     /// The host's part before the first scene: the scene registry, the prefabs that must carry a
     /// behaviour, and what the scenes' serialized values and buttons would hold.
@@ -63,6 +70,8 @@ public static class Player
         Engine.RegisterSceneObject("Battle3", "Battle_Menu_Canvas");
         Engine.RegisterSceneObject("Battle3", "BattleSetting", game.GetType("belririx.BattleSetting"));
         Engine.RegisterSceneObject("Battle3", "ClickAnimationCanvas");
+        // The layer the enemy's hit effect is put on.
+        Engine.RegisterSceneObject("Battle3", "FrontEffectsLayer");
         // The inspector arrays the battle indexes: one animator per character (cid order), the
         // start check's four emotion marks and normal/boss marks, one buff icon per skill kind,
         // the support candidate's colour per trinary.
@@ -93,6 +102,7 @@ public static class Player
         foreach (var w in new[] { "WebView_Standard", "WebView_Infomation", "WebView_KT", "WebView_Menu", "WebView_Battle" })
             Resources.RegisterPrefab("UI/WebView/" + w, game.GetType("BelririxWebView"));
         Resources.RegisterPrefab("UI/Menu/BromideMenu", game.GetType("BromideMenu"));
+        Resources.RegisterPrefab("Battle/Battle3D/Prefab/3D", game.GetType("Battle3D"), game.GetType("BattlePhaseProduction"), game.GetType("ResultPhaseProduction"));
         Resources.RegisterPrefab("UI/UserConfigWindow", typeof(Canvas), game.GetType("UserConfig"));
         // The Scenario scene's ADV engine object and the script link prefab (with its config).
         Engine.RegisterSceneObject("Scenario", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
@@ -156,6 +166,30 @@ public static class Player
             {
                 foreach (var b in new[] { "ChapterButton4", "ChapterButton5" }) contents.Find(b).gameObject.SetActive(false);
                 contents.gameObject.placeholder = false;
+            }
+            // The battle's 3D prefab holds the battle production: one sequence per trigger the battle queues, each
+            // with its length and an animator on the prefab's child "Production" (the sequence's first slot is the
+            // character's, set at the battle's start). That animator's controller plays for each trigger a clip whose
+            // events call the production's method of that step through the game's relay, BattlePhaseEventSender.
+            if (Resources.Load<GameObject>("Battle/Battle3D/Prefab/3D") is GameObject b3 && b3.GetComponent(game.GetType("BattlePhaseProduction")) is Component bpp
+                && !(bpp.GetType().GetField("Sequences").GetValue(bpp) is System.Collections.IList { Count: > 0 }))
+            {
+                var sequences = (System.Collections.IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(game.GetType("Sequence")));
+                bpp.GetType().GetField("Sequences").SetValue(bpp, sequences);
+                var relay = b3.transform.Find("Production").gameObject;
+                relay.AddComponent(game.GetType("BattlePhaseEventSender"));
+                var animator = relay.AddComponent<Animator>();
+                animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "BattlePhaseProduction" };
+                foreach (var (trigger, length, events) in Production)
+                {
+                    var clip = new AnimationClip { name = trigger, length = length };
+                    foreach (var (method, time, arg) in events) clip.AddEvent(new AnimationEvent { functionName = method, time = time, intParameter = arg });
+                    animator.runtimeAnimatorController.RegisterClip(trigger, clip);
+                    var seq = Activator.CreateInstance(game.GetType("Sequence"));
+                    foreach (var (f, v) in new (string, object)[] { ("Trigger", trigger), ("EndTime", length), ("Animators", new System.Collections.Generic.List<Animator> { null, animator }), ("LoadAtRuntimeAnimators", new System.Collections.Generic.List<GameObject>()) })
+                        seq.GetType().GetField(f).SetValue(seq, v);
+                    sequences.Add(seq);
+                }
             }
             // The photo card menu prefab holds one tab button per character (AllsNo + 1) with its Select mark.
             var bromide = Resources.Load<GameObject>("UI/Menu/BromideMenu") is GameObject bp ? bp.GetComponent(game.GetType("BromideMenu")) : null;

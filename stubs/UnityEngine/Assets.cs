@@ -160,8 +160,29 @@ namespace UnityEngine
     }
 
     public class Mesh : Object { public void RecalculateNormals() { } public void RecalculateBounds() { } public Vector2[] uv { get; set; } = new Vector2[0]; public Vector3[] vertices { get; set; } = new Vector3[0]; public int[] triangles { get; set; } = new int[0]; public Color[] colors { get; set; } = new Color[0]; public Bounds bounds { get; set; } }
-    public class AnimationClip : Object { public float length { get; set; } public bool legacy { get; set; } public WrapMode wrapMode { get; set; } public float frameRate { get; set; } = 30; }
-    public class RuntimeAnimatorController : Object { public AnimationClip[] animationClips => new AnimationClip[0]; }
+    public class AnimationClip : Object
+    {
+        public float length { get; set; } public bool legacy { get; set; } public WrapMode wrapMode { get; set; } public float frameRate { get; set; } = 30;
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+        public void AddEvent(AnimationEvent e) => events = events.Append(e).OrderBy(x => x.time).ToArray();
+    }
+    /// <summary>A clip's event: at its time the engine calls the named method, with the parameter of the type it takes, on the animator's object.</summary>
+    public class AnimationEvent
+    {
+        public string functionName, stringParameter;
+        public float time, floatParameter;
+        public int intParameter;
+        public Object objectReferenceParameter;
+        public SendMessageOptions messageOptions;
+    }
+    /// <summary>The states a controller's triggers lead to are not read: the host registers the clip that a trigger plays.</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly Dictionary<string, AnimationClip> triggers = new Dictionary<string, AnimationClip>();
+        public AnimationClip[] animationClips => triggers.Values.ToArray();
+        /// <summary>Host API: the trigger plays this clip.</summary>
+        public void RegisterClip(string trigger, AnimationClip clip) => triggers[trigger] = clip;
+    }
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         readonly Dictionary<string, AnimationClip> map = new Dictionary<string, AnimationClip>();

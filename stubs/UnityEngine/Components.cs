@@ -103,7 +103,27 @@ namespace UnityEngine
         public AnimatorControllerParameter[] parameters => this.parameters_.Select(kv => new AnimatorControllerParameter { name = kv.Key, type = kv.Value is float ? AnimatorControllerParameterType.Float : kv.Value is int ? AnimatorControllerParameterType.Int : AnimatorControllerParameterType.Bool }).ToArray();
         public static int StringToHash(string name) { unchecked { int h = 23; foreach (var c in name) h = h * 31 + c; return h; } }
         T Get<T>(string n) => parameters_.TryGetValue(n, out var v) && v is T t ? t : default;
-        public void SetTrigger(string n) => parameters_[n] = true;
+        /// <summary>Sets the trigger; where the controller has a clip for it, that clip plays from now (its events fire at their times).</summary>
+        public void SetTrigger(string n)
+        {
+            parameters_[n] = true;
+            if (runtimeAnimatorController == null || !runtimeAnimatorController.triggers.TryGetValue(n, out var c)) return;
+            Play(c.name, 0);
+            clip = c; clipFired = 0;
+            if (!driven.Contains(this)) driven.Add(this);
+        }
+        AnimationClip clip; int clipFired;
+        // The playing clip's events that are due: each calls its method on this object's behaviours.
+        void FireClipEvents()
+        {
+            if (clip == null) return;
+            var at = GetCurrentAnimatorStateInfo(0).normalizedTime;
+            while (clip != null && clipFired < clip.events.Length && clip.events[clipFired].time <= at)
+            {
+                var e = clip.events[clipFired++];
+                foreach (var b in GetComponents<MonoBehaviour>()) Engine.CallEvent(b, e);
+            }
+        }
         public void SetTrigger(int id) => SetTrigger(id.ToString());
         public void ResetTrigger(string n) => parameters_.Remove(n);
         public void ResetTrigger(int id) => ResetTrigger(id.ToString());
@@ -126,6 +146,7 @@ namespace UnityEngine
         public void Play(string state, int layer = -1, float normalizedTime = 0)
         {
             var l = Math.Max(layer, 0);
+            if (l == 0) clip = null;
             var old = GetCurrentAnimatorStateInfo(l);
             var i = state.LastIndexOf('.');
             layerState[l] = i >= 0 ? state.Substring(i + 1) : state;
@@ -152,9 +173,10 @@ namespace UnityEngine
                         var now = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateEnter(a, now, l));
                     }
                     foreach (var l in a.layerState.Keys.ToArray()) { var info = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateUpdate(a, info, l)); }
+                    a.FireClipEvents();
                 }
                 // A disabled animator starts over when enabled again.
-                else if (!a.keepAnimatorControllerStateOnDisable) { a.layerState.Clear(); a.layerStart.Clear(); a.entering.Clear(); }
+                else if (!a.keepAnimatorControllerStateOnDisable) { a.layerState.Clear(); a.layerStart.Clear(); a.entering.Clear(); a.clip = null; }
         }
         public void Play(int stateHash, int layer = -1, float normalizedTime = 0) => Play(stateHash.ToString(), layer, normalizedTime);
         public void CrossFade(string state, float duration, int layer = -1, float normalizedTime = 0) => Play(state, layer, normalizedTime);

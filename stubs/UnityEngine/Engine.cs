@@ -146,6 +146,15 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
         }
 
+        /// <summary>An animation event: the behaviour's method of that name, given the event's parameter of the type the method takes.</summary>
+        internal static void CallEvent(MonoBehaviour m, AnimationEvent e)
+        {
+            var p = m.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(x => x.Name == e.functionName && x.GetParameters().Length == 1)?.GetParameters()[0].ParameterType;
+            Call(m, e.functionName, p == null ? null : p == typeof(int) ? e.intParameter : p == typeof(float) ? e.floatParameter
+                : p == typeof(string) ? e.stringParameter : p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter);
+        }
+
         internal static void Refresh(GameObject go)
         {
             if (suspend > 0 || go.asset) return;
