@@ -71,7 +71,6 @@ public class HomeSceneBehaviour : BaseScene {
     [SerializeField]  public Transform                        diveGaugeCenter             ;
     [SerializeField]  public Text                             diveGaugeTime               ;
     [SerializeField]  public Text                             diveActPoint                ;
-    private           int                                     actPoint                    ;
     // 長押し判定
     private           ButtonLongClickDetector2                omoideLongClickDetector     ;
     private           ButtonLongClickDetector2                secretLongClickDetector     ;
@@ -2128,7 +2127,7 @@ public class HomeSceneBehaviour : BaseScene {
             return;
         }
         // Diving needs at least one action point.
-        if (actPoint == 0) {
+        if (MyApplication.Instance.ActPoint == 0) {
 
             return;
         }
