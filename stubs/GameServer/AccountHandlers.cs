@@ -250,7 +250,7 @@ namespace GameServer
         }
 
         /// <summary>Missions come from the Mission rows on first ask: one per row, unstarted (status 1).</summary>
-        static PlayerState Missions(Call c)
+        internal static PlayerState Missions(Call c)
         {
             var p = c.Player;
             if (p.Missions != null) return p;

@@ -109,13 +109,20 @@ namespace GameServer
                     var rows = c.Master.Rows("Battle/Stage");
                     int i = rows.FindIndex(x => Master.Int(x, "id") == stage);
                     if (i >= 0 && i + 1 < rows.Count && Master.Int(rows[i + 1], "battle") == Master.Int(row, "battle")) next = Master.Int(rows[i + 1], "id");
+                    // A battle won (its last stage cleared) counts toward the open missions whose condition counts battle wins.
+                    if (next == null)
+                        foreach (var m in AccountHandlers.Missions(c).Missions.Where(m => m.mission_status_id == 1))
+                            if (Master.Int(c.Master.First("Mission/MissionCondition", "id", Master.Int(c.Master.First("Mission/Mission", "id", m.mission_id), "mission_condition") ?? 0), "mission_condition_type") == 1
+                                && ++m.progress_value >= m.need_value) m.mission_status_id = 2;
                 }
                 return new B.Battle.Finish.ResponseJson {
                     next_stage = next, drop_rewards = drops.ToArray(), stage_rewards = got.ToArray(), missed_rewards = new RewardJson[0],
                     new_scenarios = new Sc.ListItemJson[0], event_rewards = new RewardJson[0],
                 };
             };
-            map["/kt/api/battle/continue"] = c => { var p = c.Player; return new B.Battle.Continue.ResponseJson(); };
+            // A continue costs the five jewels the client's continue dialog names.
+            map["/kt/api/battle/continue"] = c => PayJewel(c.Player, 5) ? new B.Battle.Continue.ResponseJson()
+                : new B.Battle.Continue.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewels" };
             map["/kt/api/battle/eventpoint"] = c => {
                 int v;
                 c.Player.EventPoints.TryGetValue(c.Req<B.Battle.EventPoint.RequestJson>().event_point_id, out v);

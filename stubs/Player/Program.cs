@@ -185,10 +185,15 @@ public static class Player
                     var clip = new AnimationClip { name = trigger, length = length };
                     foreach (var (method, time, arg) in events) clip.AddEvent(new AnimationEvent { functionName = method, time = time, intParameter = arg });
                     animator.runtimeAnimatorController.RegisterClip(trigger, clip);
-                    var seq = Activator.CreateInstance(game.GetType("Sequence"));
-                    foreach (var (f, v) in new (string, object)[] { ("Trigger", trigger), ("EndTime", length), ("Animators", new System.Collections.Generic.List<Animator> { null, animator }), ("LoadAtRuntimeAnimators", new System.Collections.Generic.List<GameObject>()) })
-                        seq.GetType().GetField(f).SetValue(seq, v);
-                    sequences.Add(seq);
+                    sequences.Add(Sequence(game, trigger, length, null, animator));
+                }
+                // The result production (win, lose, and the restart after a continue) plays one blank step each.
+                var rpp = b3.GetComponent(game.GetType("ResultPhaseProduction"));
+                foreach (var result in new[] { "Win", "Lose", "Default" })
+                {
+                    var steps = (System.Collections.IList)Activator.CreateInstance(sequences.GetType());
+                    steps.Add(Sequence(game, result, 1f));
+                    rpp.GetType().GetField(result).SetValue(rpp, steps);
                 }
             }
             // The photo card menu prefab holds one tab button per character (AllsNo + 1) with its Select mark.
@@ -240,6 +245,15 @@ public static class Player
                 stage.GetType().GetField("ts").SetValue(stage, new[] { pos.transform });
             }
         };
+    }
+
+    // A production's step (the game's Sequence): its trigger, its length and the animators it triggers.
+    static object Sequence(Assembly game, string trigger, float length, params Animator[] animators)
+    {
+        var seq = Activator.CreateInstance(game.GetType("Sequence"));
+        foreach (var (f, v) in new (string, object)[] { ("Trigger", trigger), ("EndTime", length), ("Animators", animators.ToList()), ("LoadAtRuntimeAnimators", new System.Collections.Generic.List<GameObject>()) })
+            seq.GetType().GetField(f).SetValue(seq, v);
+        return seq;
     }
 
     static void SceneManager_LoadTitle()

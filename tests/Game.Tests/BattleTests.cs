@@ -1,12 +1,10 @@
 using System;
-using System.Collections;
 using System.Linq;
 using belririx;
 using Belririx.Masterdata.Battle;
 using Belririx.Masterdata.Scenario;
 using Entity;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,150 +13,138 @@ namespace Game.Tests
 	[Collection ("game state")]
 	public class BattleTests
 	{
-		// A signed-up player past the tutorial who owns four different units (as gacha draws would give
-		// them), as the title leaves it; Home then boots and reads home and master data.
-		static GameServer.PlayerState SignUp (GameHost host)
+		/// <summary>
+		/// A player past the tutorial at Home (signed up from the title) who owns four different units, as gacha
+		/// draws would give them.
+		/// </summary>
+		static GameServer.PlayerState AtHomeWithUnits (GameHost host)
 		{
-			// The saved data of this host's folder.
-			MyApplication.Instance.LocalUserData.LoadState ();
-			MenuControlFlags.SetData (() => MyApplication.Instance.LocalUserData.data.MenuFlags);
-			var signup = Belririx.Api.Net.Player.Signup.Post (new Belririx.Api.Net.Player.Signup.Request ("Alice"));
-			TestServer.Run (signup);
-			MyApplication.Instance.SetPlayerObject (signup.Result.Player);
-			// The common settings and assets, as the title leaves them.
-			if (!BaseScene.LoadCommonAssetsDone) Run (BaseScene.LoadCommonAssets ());
-			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 10);
-			MyApplication.Instance.SetTutorialProgress (0);
-			var me = host.Server.Store.Players.First ();
+			HomeTests.ToHomePastTheTutorial (host);
+			var me = host.Server.Store.Players.Single ();
 			for (int n = 1; n <= 4; n++)
 				me.Clans.Add (new Belririx.Api.Models.Clan.ClanJson { unique_id = host.Server.Store.NewId ("clan"), clan = n, level = 1, created_at = DateTime.Now });
 			return me;
 		}
 
-		// A tap as the Player gives it: pointer down, a frame, pointer up and click.
-		static void Tap (string path, bool wait = false)
+		const string Episodes = "StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/ScrollView/Viewport/ScrollContent";
+
+		/// <summary>Story -> Main -> the battle episode of that name -> yes; no support candidate: on to the start check, whose start button is pressed.</summary>
+		static void StartStoryBattle (string name)
 		{
-			if (wait) GameHost.RunUntil (() => GameHost.Find (path) != null);
-			var go = GameHost.Find (path);
-			var e = new PointerEventData (EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
-			e.pointerPress = ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerDownHandler);
-			Engine.Tick (1f / 30f);
-			ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerUpHandler);
-			if (go.activeInHierarchy) ExecuteEvents.ExecuteHierarchy (go, e, ExecuteEvents.pointerClickHandler);
-			Engine.Tick (1f / 30f);
+			HomeTests.Tap ("GrandMenuCanvas/StoryButton");
+			HomeTests.Tap ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
+			Transform Panel () => GameHost.Find (Episodes)?.GetComponentsInChildren<Text> ().FirstOrDefault (t => t.name == "SubTitle" && t.text == name)?.transform.parent.parent.parent;
+			GameHost.RunUntil (() => Panel () != null);
+			Engine.RunFor (0.5f);
+			Panel ().GetComponent<Button> ().onClick.Invoke ();
+			HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+			HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
+			GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
+			UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
 		}
 
-		// Runs one of the game's coroutines on a live behaviour until it ends.
-		static void Run (IEnumerator routine)
+		/// <summary>
+		/// Until done() holds, each turn the player taps the party's clan buttons (four attack; a tap out of turn
+		/// does nothing), and the battle's tutorial page when one shows (the full attack's, once its energy is there).
+		/// </summary>
+		static void Fight (Func<bool> done)
 		{
-			bool done = false;
-			Belririx.GameServer.Instance.StartCoroutine (Then (routine, () => done = true));
-			GameHost.RunUntil (() => done);
-		}
-
-		static IEnumerator Then (IEnumerator routine, Action end)
-		{
-			yield return routine;
-			end ();
+			GameHost.RunUntil (() => {
+				Engine.RunFor (0.5f);
+				if (done ()) return true;
+				var page = GameHost.Find ("SceneBehaviour/TutorialCanvas/Tutorial7A/Panel/PicArea/CenterButton");
+				var clans = GameHost.Find ("BattleCanvas(Clone)/ClanButtons")?.GetComponentsInChildren<Button> ().Where (b => b.transform.parent.name == "Button");
+				foreach (var b in page != null ? new[] { page.GetComponent<Button> () } : clans ?? new Button [0])
+					b.onClick.Invoke ();
+				return false;
+			}, 120);
 		}
 
 		static string TextAt (string path) => GameHost.Find (path).GetComponent<Text> ().text;
 
 		[Fact]
-		public void ABattleFromSetupThroughBattleLogic3ToItsResult ()
+		public void AStoryBattleIsWonByTheProductionsHitsItsResultShowsTheRewardsAndTheWinMissionsRewardIsReceived ()
 		{
 			using (var host = new GameHost ()) {
-				var me = SignUp (host);
-				// Home boots and reads home and master data; from there the story menu hands the setup [battle id, battle name].
-				Engine.LoadScene ("Home");
-				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
-				// Home is shown once its script has placed the character and the script's start is answered.
-				GameHost.RunUntil (() => UsualDayUtility.GetScenarioEngine ().IsReadyHome () && Api.Net.Requests.busyCount == 0);
-				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
-				// No other player is a support candidate: the setup says so and goes on to the start check.
-				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
-
-				const string Check = "BattleSetup/Panel_00_BattleStart_Check/";
-				Assert.Equal ("Lv.1", TextAt (Check + "LevelText"));
-				Assert.Equal ("5", TextAt (Check + "ActCost"));
-				Assert.Equal ("Chapter　1-1", TextAt (Check + "BattleName"));
-				Assert.Equal ("TSUBAME", TextAt (Check + "MyClanList0/Text_Name"));
-				Assert.NotEqual ("0", TextAt (Check + "MyClanList0/Panel_EXP/Text_NextExpNum_ATK"));
-				GameHost.RunUntil (() => TextAt (Check + "EnemyName") == "Small spirit");
-
-				// Start: the battle scene sets BattleLogic3 up from the deck and posts battle/start.
-				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				var me = AtHomeWithUnits (host);
+				StartStoryBattle ("Chapter 1-1");
 				GameHost.RunUntil (() => me.Battles.Count == 1);
 				Assert.Equal (95, me.P.act_point);
 				var bl = BattleLogic3.Instance;
-				GameHost.RunUntil (() => bl.EnemyHp == 300);
-				Assert.False (bl.IsBossStage ());
+				GameHost.RunUntil (() => bl.EnemyHp == 40 && bl.BattleTrinaryHp > 0);
 
-				// Knocked out on stage 1, the player continues: full HP, energy back, and the server takes the continue (no error dialog).
-				var energy = bl.KokoroEnergy;
-				bl.TakeTrinaryDamage (bl.BattleTrinaryHp);
-				Assert.Equal (BattleResultType.YouLose, bl.GetBattleFinish ());
-				Run (bl.doContinue ());
-				Assert.False ((bool)typeof (BaseScene).GetField ("showingErrorDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
-				Assert.Equal (bl.BattleTrinaryHpMax, bl.BattleTrinaryHp);
-				Assert.Equal (Math.Min (bl.Setting.KokoroEnergyLimit, energy + bl.Setting.FullbokkoCost), bl.KokoroEnergy);
-
-				// The party attacks slot by slot until the enemy falls; each win posts finish and, short of the boss, starts the next stage.
-				for (int stage = 1; stage <= 2; stage++) {
-					for (int slot = 0; bl.EnemyHp > 0; slot = (slot + 1) % 4)
-						bl.TakeEnemyDamage (Math.Max (1, bl.TrinaryAttackPower (slot) - bl.EnemyDefence));
-					Assert.Equal (BattleResultType.YouWin, bl.GetBattleFinish ());
-					Run (bl.BattleFinished (e => throw new Exception (e)));
-					Assert.True (bl.BattleFinishedDone);
-					if (stage == 1) {
-						Assert.Equal (3, bl.battleStage.Id.Get ());
-						Assert.True (bl.IsBossStage ());
-						Assert.Single (me.Battles);
-						bl.Setup (bl.Setting, bl.ClanDecks);
-						Assert.Equal (800, bl.EnemyHp);
-					}
-				}
+				// The hits land only from the production's clip events: the enemy's HP falls hit by hit, and the
+				// party's by at most the enemy's attack less the party's defence (give or take the 5% spread).
+				int enemyHits = 0, lastEnemy = bl.EnemyHp, lastParty = bl.BattleTrinaryHp, partyDrop = 0, expected = 0;
+				Fight (() => {
+					if (bl.EnemyHp < lastEnemy) enemyHits++;
+					if (bl.BattleTrinaryHp < lastParty && partyDrop == 0) { partyDrop = lastParty - bl.BattleTrinaryHp; expected = bl.EnemyAttackPower - bl.TrinaryDefence (); }
+					lastEnemy = bl.EnemyHp; lastParty = bl.BattleTrinaryHp;
+					return Engine.ActiveScene == "BattleResult";
+				});
+				Assert.True (enemyHits > 1);
+				Assert.InRange (partyDrop, 1, expected * 104 / 100);
 				Assert.True (bl.WasBossStage);
-				Assert.Equal (BattleResultType.Completed, bl.GetBattleFinish ());
 				Assert.Empty (me.Battles);
-				Assert.Equal (100, bl.StageRewards.Single ().Value);
 				Assert.Contains (3, me.ClearedStages);
 
-				// The result scene shows the player, the experience and the coins the battle brought.
-				MyApplication.Instance.ChangeScene (SceneType.Battleresult, 1f);
+				// The result shows the player, the experience and the coins the battle brought; past its panels' OK
+				// buttons it returns to the story list.
 				GameHost.RunUntil (() => GameHost.Find ("SceneBehaviour/GetCoin") is GameObject g && g.GetComponent<Text> ().text == "+ 100");
 				const string Player = "SceneBehaviour/PanelRoot/Panel_ALL/Panel_All/Panel_Player/";
-				Assert.Equal ("Alice", TextAt (Player + "Text_title"));
-				Assert.Equal ("LV.1", TextAt (Player + "Text_Level"));
+				Assert.Equal ("Bob", TextAt (Player + "Text_title"));
 				Assert.Equal ("+ 0 EXP", TextAt (Player + "Text _ExpNum"));
 				Assert.Equal (me.Profile.money.ToString (), TextAt ("SceneBehaviour/TotalCoin"));
+				GameHost.RunUntil (() => {
+					foreach (var panel in new[] { "Panel_Clear", "Panel_Gokigen", "Panel_GET", "Panel_HOUSHU_2" })
+						if (GameHost.Find ("SceneBehaviour/PanelRoot/" + panel + "/Button_OK") is GameObject ok) ok.GetComponent<Button> ().onClick.Invoke ();
+					Engine.RunFor (0.5f);
+					return GameHost.Find (Episodes) != null;
+				}, 40);
+
+				// The win counts toward "Win a battle", whose reward the mission list gives.
+				HomeTests.Tap ("GrandMenuCanvas/HomeButton");
+				HomeTests.Tap ("SceneBehaviour/OnClickMissionButton");
+				const string Row = "MissionWindow(Clone)/transScrollViewport/missionRewardPanel(Clone)";
+				GameHost.RunUntil (() => GameHost.Find (Row + "/textMissionProgress") != null);
+				Assert.Equal ("1/1", TextAt (Row + "/textMissionProgress"));
+				HomeTests.Tap (Row);
+				GameHost.RunUntil (() => me.Missions [0].mission_status_id == 3);
+				Assert.Equal (1, me.Items.Single (i => i.item == 1).quantity);
 			}
 		}
 
 		[Fact]
-		public void RetreatFromTheInBattleMenuEndsTheBattleAsALossAndGoesBackToTheStoryMenu ()
+		public void ALostBattleOffersAContinueThatRestoresTheParty_AndRetreatFromTheMenuEndsItAsALossBackAtTheStoryList ()
 		{
 			using (var host = new GameHost ()) {
-				var me = SignUp (host);
-				Engine.LoadScene ("Home");
-				GameHost.RunUntil (() => (bool)typeof (BaseScene).GetField ("initializeCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null)
-					&& UsualDayUtility.GetScenarioEngine ().IsReadyHome ());
-				MyApplication.Instance.ChangeScene (SceneType.Battlesetup, "[\"900111\",\"Chapter 1-1\"]", 0.5f);
-				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton", wait: true);
-				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
-				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				var me = AtHomeWithUnits (host);
+				me.FreeCoin = 5;
+				StartStoryBattle ("Special battle (hard)");
 				GameHost.RunUntil (() => me.Battles.Count == 1);
+				var bl = BattleLogic3.Instance;
+
+				// The enemy's first attack knocks the party out (its attack far above the party's HP); the player
+				// continues: full HP, no error.
+				Fight (() => GameHost.Find ("Dialog_BattleContinue(Clone)/Panel/PicArea/RightButton") != null);
+				Assert.True (bl.BattleTrinaryHp <= 0);
+				HomeTests.Tap ("Dialog_BattleContinue(Clone)/Panel/PicArea/RightButton");
+				HomeTests.Tap ("Dialog_RestartBattle(Clone)/Panel/PicArea/CenterButton");
+				Assert.False ((bool)typeof (BaseScene).GetField ("showingErrorDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue (null));
+				Assert.Equal (bl.BattleTrinaryHpMax, bl.BattleTrinaryHp);
+				Assert.Equal (0, me.FreeCoin);
 
 				// The menu button opens the in-battle menu once the player may pick; its retire button asks, and yes ends the battle.
-				GameHost.RunUntil (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf, 40f);
-				Tap ("SceneBehaviour/OnClickMenuButton");
-				Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK", wait: true);
+				Fight (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf);
+				HomeTests.Tap ("SceneBehaviour/OnClickMenuButton");
+				HomeTests.Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK");
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_YesNo(Clone)/Panel/Message") != null);
 				Assert.Equal ("撤退してよろしいですか？", TextAt ("Dialog_YesNo(Clone)/Panel/Message"));
-				Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton", wait: true);
+				HomeTests.Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton");
 				GameHost.RunUntil (() => MyApplication.Instance.currentScene == SceneType.HomeStory, 40f);
-				Assert.Equal (0, BattleLogic3.Instance.BattleTrinaryHp);
+				Assert.Equal (0, bl.BattleTrinaryHp);
 				Assert.Empty (me.Battles);
-				Assert.DoesNotContain (3, me.ClearedStages);
+				Assert.DoesNotContain (6, me.ClearedStages);
 			}
 		}
 

@@ -35,6 +35,10 @@ namespace Game.Tests
 				foreach (var f in t.GetFields (System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
 					if (f.Name.StartsWith ("staticArray") || f.Name.StartsWith ("staticDict"))
 						f.SetValue (null, null);
+			// the story list's last position (StoryRoot, the enum's first) and its checked progress,
+			typeof (CommonWindow.StoryMainView).GetField ("lastMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, 0);
+			CommonWindow.StoryMainView.lastStory = CommonWindow.StoryMainView.lastSelectStory = null;
+			StoryProgressCheck.Instance.Reset ();
 			BaseScene.LoadCommonAssetsDone = false;
 			BaseScene.SetagData = null;
 			typeof (Belririx.GameServer).GetField ("lastGetServerLocalTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, DateTime.FromFileTimeUtc (0));
