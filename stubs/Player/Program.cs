@@ -69,7 +69,7 @@ public static class Player
         Engine.RegisterSceneObject("Battle3", "BattleSetup", game.GetType("BattleSetupSceneBehaviour"));
         Engine.RegisterSceneObject("Battle3", "Battle_Menu_Canvas");
         Engine.RegisterSceneObject("Battle3", "BattleSetting", game.GetType("belririx.BattleSetting"));
-        Engine.RegisterSceneObject("Battle3", "ClickAnimationCanvas");
+        foreach (var scene in new[] { "Battle3", "BattleResult" }) Engine.RegisterSceneObject(scene, "ClickAnimationCanvas");
         // The layer the enemy's hit effect is put on.
         Engine.RegisterSceneObject("Battle3", "FrontEffectsLayer");
         // The inspector arrays the battle indexes: one animator per character (cid order), the
