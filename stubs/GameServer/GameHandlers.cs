@@ -425,7 +425,7 @@ namespace GameServer
                 description = Master.Str(r, "description"), group_type = Master.Int(r, "group_type") ?? 0, group_number = Master.Int(r, "group_number") ?? 0,
                 repeat_type = Master.Int(r, "repeat_type") ?? 0, chapter = Master.Int(r, "chapter"),
                 consume_data_list = c.Master.Rows("Gacha/ConsumeData").Where(x => Master.Int(x, "gacha") == id).Select(x => new ConsumeDataJson {
-                    consume_type = Master.Int(x, "consume_type") ?? 0, gacha_ticket = Master.Int(x, "gacha_ticket"), already_drawn = false, value = Master.Int(x, "value") }).ToArray(),
+                    consume_type = Master.Int(x, "consume_type") ?? 0, gacha_ticket = Master.Int(x, "gacha_ticket"), already_drawn = p.DrawnGachas.Contains(id), value = Master.Int(x, "value") }).ToArray(),
             };
             if (type == 2) {
                 g.box_gacha = new BoxGachaJson { contents = c.Master.Rows("Gacha/BoxGachaContent").Where(x => Master.Int(x, "box") == Master.Int(r, "box")).Select(x => new BoxGachaContentJson {
@@ -443,8 +443,8 @@ namespace GameServer
         }
 
         /// <summary>Pays the ConsumeData row asked for, then gives the first matching rows: for a box
-        /// gacha the first box content left, for a random one draw_count times the first row of the
-        /// item type's table in the drop table's weight group.</summary>
+        /// gacha the first box content left, for a random one draw_count rows of the item type's
+        /// table in the drop table's weight group, in their order (a ten draw goes round them).</summary>
         static object Draw(Call c)
         {
             var p = c.Player;
@@ -465,6 +465,7 @@ namespace GameServer
                 break;
             }
             if (!paid) return new B.Gacha.Draw.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough to draw" };
+            p.DrawnGachas.Add(q.gacha_id);
             var got = new List<RewardJson>();
             if (Master.Int(g, "gacha_type") == 2) {
                 var box = c.Master.Rows("Gacha/BoxGachaContent").FirstOrDefault(x => Master.Int(x, "box") == Master.Int(g, "box") && (Master.Int(x, "quantity") ?? 0) > Count(p.BoxDrawn, Master.Int(x, "id") ?? 0));
@@ -479,9 +480,9 @@ namespace GameServer
                 var detail = c.Master.First("Gacha/RandomGachaDropTableDetail", "drop_table", Master.Int(seq, "drop_table") ?? 0);
                 int type = Master.Int(detail, "item_type") ?? 2;
                 string weight = "gacha_group" + (Master.Int(table, "item_weight_group") ?? 1) + "_weight";
-                var rows = c.Master.Rows(TableOf(type));
-                var row = rows.FirstOrDefault(x => (Master.Int(x, weight) ?? 0) > 0) ?? rows.FirstOrDefault();
-                for (int i = 0; row != null && i < Math.Max(1, Master.Int(seq, "draw_count") ?? 1); i++) got.Add(Grant(c, type, Master.Int(row, "id"), 1));
+                var rows = c.Master.Rows(TableOf(type)).Where(x => (Master.Int(x, weight) ?? 0) > 0).ToList();
+                if (rows.Count == 0) rows = c.Master.Rows(TableOf(type)).Take(1).ToList();
+                for (int i = 0; rows.Count > 0 && i < Math.Max(1, Master.Int(seq, "draw_count") ?? 1); i++) got.Add(Grant(c, type, Master.Int(rows[i % rows.Count], "id"), 1));
             }
             return new B.Gacha.Draw.ResponseJson {
                 rewards = got.ToArray(), player = p.P, items = p.Items.ToArray(), gacha_tickets = p.Tickets.ToArray(), clans = p.ClanArray, equipments = p.EquipmentArray,

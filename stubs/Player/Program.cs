@@ -190,6 +190,15 @@ public static class Player
                     icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
                 }
             }
+            // The windows' first-time tutorial pages, in order under Panel/Tutorial, each hidden until shown, with its OK button.
+            foreach (var (window, pages) in new[] { ("UI/ClanGachaWindow", new[] { "TutorialGacha1A", "TutorialGacha1B", "TutorialGacha1C" }),
+                ("UI/Curan/CuranMenuCanvas", new[] { "TutorialCuran1A" }), ("UI/Curan/CuranFormationMenuCanvas2", new[] { "TutorialCuran12B", "TutorialCuran12C", "TutorialCuran12E" }) })
+                if (Resources.Load(window) is GameObject tw && tw.transform.Find("Panel/Tutorial") is Transform tn && tn.gameObject.placeholder)
+                {
+                    foreach (var page in pages) { tn.Find(page + "/Panel/PicArea/CenterButton").GetComponent<Button>(); tn.Find(page).gameObject.SetActive(false); }
+                    tn.gameObject.placeholder = false;
+                    tn.gameObject.SetActive(false);
+                }
             // The home's canvas holds the story back and all-skip buttons hidden (no code shows them at home).
             if (scene.name == "Home" && GameObject.Find("Canvas") is GameObject homeCanvas)
                 foreach (var b in new[] { "BackButton", "AllSkipButton" }) homeCanvas.transform.Find("Anchor/EventSystemIcons/" + b).gameObject.SetActive(false);

@@ -29,8 +29,9 @@ namespace Game.Tests
 		static void OpenGacha (GameHost host, int jewel)
 		{
 			var scene = MenuScene (host);
-			// A player past the tutorial, whose gacha window takes clicks.
-			MyApplication.Instance.SetTutorialFlag (10);
+			// A player past the tutorial (who has drawn its gacha, id 6), whose gacha window takes clicks.
+			HomeTests.SavedTutorialStep (10);
+			host.Server.Store.Players.Single ().DrawnGachas.Add (6);
 			var win = scene.AddModalWindow<CommonWindow.ClanGachaWindow> ();
 			win.OnStartHook = () => win.Make (() => { }, jewel, true);
 			// The banners take clicks once the player's data has come in.

@@ -23,11 +23,16 @@ namespace Game.Tests
 			if (toggle != null) toggle.isOn = true; else go.GetComponent<Button> ().onClick.Invoke ();
 		}
 
-		/// <summary>A first start as a person makes it: the user server, consent, sign-up, then Home.</summary>
+		/// <summary>
+		/// A signed-up player's start at the tutorial's last step: its saved data, the user server, consent, then Home.
+		/// </summary>
 		static void SignUpToHome (GameHost host, string name)
 		{
+			MenusTests.SignUp (host, name);
+			SavedTutorialStep (9);
 			StartFromTitle (host.Server.Url, "OnClickGameStartButton");
-			SignUp (name);
+			GameHost.RunUntil (() => GameHost.Find (Consent) != null, 30);
+			Tap (Consent);
 			GameHost.RunUntil (() => TopBarText ("userNameText") == name, 30);
 		}
 
@@ -45,11 +50,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>The terms consent (where asked) and the sign-up dialogs.</summary>
+		const string Consent = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK";
+
 		internal static void SignUp (string name)
 		{
-			const string consent = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK";
-			GameHost.RunUntil (() => GameHost.Find (consent) != null || GameHost.Find ("Dialog_Login1(Clone)") != null, 30);
-			if (GameHost.Find (consent) != null) Tap (consent);
+			GameHost.RunUntil (() => GameHost.Find (Consent) != null || GameHost.Find ("Dialog_Login1(Clone)") != null, 30);
+			if (GameHost.Find (Consent) != null) Tap (Consent);
 			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null, 30);
 			GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ().text = name;
 			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
@@ -83,14 +89,23 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Home past the tutorial: the saved step 9 (what the clan formation step leaves) ends at Home
-		/// with the tutorial-finished dialog, whose OK unlocks Home and runs the day's login bonus.
+		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, and the
+		/// tutorial scenarios and window pages it has shown.
+		/// </summary>
+		internal static void SavedTutorialStep (int flag)
+		{
+			MyApplication.Instance.Initialize ();
+			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, flag);
+			foreach (var shown in new[] { "tutorial/tutorial_00", "tutorial/tutorial_04", "UI/ClanGachaWindow", "UI/Curan/CuranMenuCanvas", "UI/Curan/CuranFormationMenuCanvas2" })
+				MyApplication.Instance.AddTutirialShown (shown);
+		}
+
+		/// <summary>
+		/// Home past the tutorial: the saved step 9 ends at Home with the tutorial-finished dialog, whose OK
+		/// unlocks Home and runs the day's login bonus.
 		/// </summary>
 		internal static void ToHomePastTheTutorial (GameHost host)
 		{
-			MyApplication.Instance.Initialize ();
-			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 9);
-			MyApplication.Instance.SaveLocalUserOperate ();
 			SignUpToHome (host, "Bob");
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
@@ -105,6 +120,7 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				SignUpToHome (host, "Alice");
+				Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 				Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 				const string day = "LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/";
 				GameHost.RunUntil (() => GameHost.Find (day + "ItemCount") != null);

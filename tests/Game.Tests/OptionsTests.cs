@@ -74,9 +74,7 @@ namespace Game.Tests
 		public void InADevelopmentBuildTheMainMenusDebugMenuPlaysTheChosenBgm ()
 		{
 			using (var host = new GameHost ()) {
-				StartFromTitle (host.Server.Url, "OnClickGameStartButton");
-				SignUp ("Alice");
-				GameHost.RunUntil (() => GameHost.Find ("FixingObjectCanvas/TopBar/userNameText")?.GetComponent<Text> ().text == "Alice", 30);
+				HomeTests.ToHomePastTheTutorial (host);
 				// The menu as the grand menu's menu button opens it.
 				Object.FindObjectOfType<GrandMenu> ().ShowMainMenuWindow ();
 				GameHost.RunUntil (() => GameHost.Find ("MainMenuWindow(Clone)") != null);
