@@ -4,8 +4,8 @@ namespace belririx
 	/// Steps of the battle tutorial, in order; a step's name is also the name of its panel under
 	/// BattleTutorial.TutorialCanvas. The tutorial battle starts at NotYet, which is step Tutorial0 (and
 	/// names itself so).
-	/// Phase 1 (the tutorial battle) ends before Phase1_Finish, phase 2 before End2, and Finish is
-	/// a battle without tutorial.
+	/// Phase 1 (the tutorial battle) finishes at its last step, Tutorial4E (Phase1_Finish), after
+	/// which the enemy can fall; phase 2 ends before End2, and Finish is a battle without tutorial.
 	/// </summary>
 	public enum TutorialProgress
 	{
@@ -23,7 +23,7 @@ namespace belririx
 		Tutorial4C,
 		Tutorial4D,
 		Tutorial4E,
-		Phase1_Finish,
+		Phase1_Finish = Tutorial4E,
 		Tutorial_Phase2,
 		Tutorial6A,
 		Tutorial6B,

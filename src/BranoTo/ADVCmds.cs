@@ -4216,6 +4216,8 @@ namespace BranoTo
                 {
                     ADVCore.GetInstance().CancelCmdAll();
                     ActStoreFlashVariable("$FROM_BATTLE$", "1");
+                    // The scene it goes to plays BattleLogic3's tutorial battle.
+                    belririx.BattleLogic3.Instance.Initialize(Util.TaggedInt32<Belririx.Masterdata.Battle.BattleTag>.Make(belririx.BattleLogic3.TutorialBattleId), null);
                     MyApplication.Instance.SetTutorialFlag(3, () =>
                     {
                         ScenarioSelector.ChangeScene(SceneType.Tutorialbattle, () =>

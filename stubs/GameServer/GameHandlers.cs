@@ -54,12 +54,16 @@ namespace GameServer
                     p.CurrentCostumes.RemoveAll(x => x.character == k.character && x.timezone_name == k.timezone_name);
                     p.CurrentCostumes.Add(k);
                 }
+                // A scenario's rewards (rows of Scenario/ScenarioReward, a table of the server's own) come with its first finish.
+                var tag = Master.Str(c.Master.First("Scenario/Scenario", "id", q.scenario), "scenario_tag");
+                var got = !p.RewardedScenarios.Add(q.scenario) ? new RewardJson[0] : c.Master.Rows("Scenario/ScenarioReward").Where(r => Master.Str(r, "scenario_tag") == tag)
+                    .Select(r => Grant(c, Master.Int(r, "reward_type") ?? 0, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1)).ToArray();
                 return new B.Scenario.Finish.ResponseJson {
                     new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
-                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = got,
                 };
             };
             map["/kt/api/scenario/reducetime"] = c => new B.Scenario.ReduceTime.ResponseJson { remaining_seconds = null };
