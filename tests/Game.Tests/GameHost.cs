@@ -39,6 +39,7 @@ namespace Game.Tests
 			BaseScene.SetagData = null;
 			typeof (Belririx.GameServer).GetField ("lastGetServerLocalTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, DateTime.FromFileTimeUtc (0));
 			BelririxWebView.isWebviewActive = BaseScene.BackbuttonLock = BaseScene.fatalErrorOccured = CommonWindow.Dialog.isDialogWindowActive = false;
+			Battle3SceneBehaviour.BattleSetupReady = Battle3SceneBehaviour.BattleLoadingReady = Battle3SceneBehaviour.BattleSetupStart = CommonWindow.MainMenuWindow.isMainmenuOpen = false;
 			AssetBundleManager.MamagerBusy = false;
 			AssetBundleManager.AssetLoadingActiveCount = 0;
 			Player.Setup (typeof (BaseScene).Assembly);

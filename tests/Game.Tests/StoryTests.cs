@@ -22,7 +22,7 @@ namespace Game.Tests
 			GameHost.RunUntil (() => BaseScene.LoadCommonAssetsDone);
 		}
 
-		static void TapScreen ()
+		internal static void TapScreen ()
 		{
 			Input.PressMouse (0, true, Vector3.zero);
 			Engine.Tick (1f / 30f);
