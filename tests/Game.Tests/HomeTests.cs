@@ -23,11 +23,16 @@ namespace Game.Tests
 			if (toggle != null) toggle.isOn = true; else go.GetComponent<Button> ().onClick.Invoke ();
 		}
 
-		/// <summary>A first start as a person makes it: the user server, consent, sign-up, then Home.</summary>
+		/// <summary>
+		/// A signed-up player's start at the tutorial's last step: its saved data, the user server, consent, then Home.
+		/// </summary>
 		static void SignUpToHome (GameHost host, string name)
 		{
+			MenusTests.SignUp (host, name);
+			SavedTutorialStep (9);
 			StartFromTitle (host.Server.Url, "OnClickGameStartButton");
-			SignUp (name);
+			GameHost.RunUntil (() => GameHost.Find (Consent) != null, 30);
+			Tap (Consent);
 			GameHost.RunUntil (() => TopBarText ("userNameText") == name, 30);
 		}
 
@@ -45,11 +50,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>The terms consent (where asked) and the sign-up dialogs.</summary>
+		const string Consent = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK";
+
 		internal static void SignUp (string name)
 		{
-			const string consent = "Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK";
-			GameHost.RunUntil (() => GameHost.Find (consent) != null || GameHost.Find ("Dialog_Login1(Clone)") != null, 30);
-			if (GameHost.Find (consent) != null) Tap (consent);
+			GameHost.RunUntil (() => GameHost.Find (Consent) != null || GameHost.Find ("Dialog_Login1(Clone)") != null, 30);
+			if (GameHost.Find (Consent) != null) Tap (Consent);
 			GameHost.RunUntil (() => GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT") != null, 30);
 			GameHost.Find ("Dialog_Login1(Clone)/Panel/INPUT").GetComponentInChildren<InputField> ().text = name;
 			Tap ("Dialog_Login1(Clone)/Panel/PicArea/CenterButton");
@@ -83,14 +89,23 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Home past the tutorial: the saved step 9 (what the clan formation step leaves) ends at Home
-		/// with the tutorial-finished dialog, whose OK unlocks Home and runs the day's login bonus.
+		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, and the
+		/// tutorial scenarios and window pages it has shown.
+		/// </summary>
+		internal static void SavedTutorialStep (int flag)
+		{
+			MyApplication.Instance.Initialize ();
+			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, flag);
+			foreach (var shown in new[] { "tutorial/tutorial_00", "tutorial/tutorial_04", "UI/ClanGachaWindow", "UI/Curan/CuranMenuCanvas", "UI/Curan/CuranFormationMenuCanvas2" })
+				MyApplication.Instance.AddTutirialShown (shown);
+		}
+
+		/// <summary>
+		/// Home past the tutorial: the saved step 9 ends at Home with the tutorial-finished dialog, whose OK
+		/// unlocks Home and runs the day's login bonus.
 		/// </summary>
 		internal static void ToHomePastTheTutorial (GameHost host)
 		{
-			MyApplication.Instance.Initialize ();
-			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, 9);
-			MyApplication.Instance.SaveLocalUserOperate ();
 			SignUpToHome (host, "Bob");
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
@@ -100,11 +115,65 @@ namespace Game.Tests
 			Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
 		}
 
+		static bool Shown (string path) => GameHost.Find (path) != null;
+
+		[Fact]
+		public void ANewPlayerPlaysTheTutorialFromSignUpThroughItsBattleGachaAndDeckStepsToTheUnlockedMenus ()
+		{
+			using (var host = new GameHost ()) {
+				StartFromTitle (host.Server.Url, "OnClickGameStartButton");
+				SignUp ("Alice");
+				// The tutorial scenario talks, then goes to the tutorial battle.
+				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Engine.ActiveScene == "Battle3"; }, 60);
+				Assert.Equal (3, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+				// Its pages are closed and its turns played (the four units in order, the skill it teaches) until it ends.
+				const string pages = "SceneBehaviour/TutorialCanvas/", units = "BattleCanvas(Clone)/ClanButtons/BattleClanButton(Clone)";
+				GameHost.RunUntil (() => {
+					var page = GameHost.Find ("SceneBehaviour/TutorialCanvas")?.transform.Cast<Transform> ().FirstOrDefault (t => t.gameObject.activeInHierarchy);
+					if (page != null) {
+						Tap (pages + page.name + "/Panel/PicArea/CenterButton");
+						if (page.name == "Tutorial4B") {
+							const string skills = "BattleCanvas(Clone)/SkillSelectDialog(Clone)/";
+							GameHost.Find (skills + "SkillList").transform.GetChild (2).Find ("IconButton").GetComponent<Button> ().onClick.Invoke ();
+							Tap (skills + "UseSkillButton");
+						}
+					} else if (Shown (units)) {
+						foreach (Transform unit in GameHost.Find (units).transform.parent) unit.Find ("Button/Button").GetComponent<Button> ().onClick.Invoke ();
+					}
+					Engine.RunFor (2);
+					return Engine.ActiveScene != "Battle3";
+				}, 120);
+				// Home, after the scenario that follows the battle: the gacha step.
+				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown ("Dialog_Tutorial_GachaLock(Clone)"); }, 60);
+				Tap ("Dialog_Tutorial_GachaLock(Clone)/Panel/PicArea/CenterButton");
+				const string gacha = "ClanGachaWindow(Clone)/Panel/Tutorial/TutorialGacha";
+				Tap (gacha + "1A/Panel/PicArea/CenterButton");
+				Tap (gacha + "1B/Panel/PicArea/CenterButton");
+				Tap ("GachaResultWindow(Clone)/Panel/BackButton");
+				Assert.Equal (8, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+				Tap (gacha + "1C/Panel/PicArea/CenterButton");
+				// The clan menu's deck step, then back Home to the finished dialog.
+				Tap ("CuranMenuCanvas(Clone)/Panel/Tutorial/TutorialCuran1A/Panel/PicArea/CenterButton");
+				foreach (var step in new[] { "12B", "12C", "12E" })
+					Tap ("CuranFormationMenuCanvas2(Clone)/Panel/Tutorial/TutorialCuran" + step + "/Panel/PicArea/CenterButton");
+				GameHost.RunUntil (() => !Shown ("CuranFormationMenuCanvas2(Clone)"));
+				Key (KeyCode.Escape);
+				Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
+
+				Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+				// The tutorial's units and the tutorial gacha's ten draw are the player's.
+				var p = host.Server.Store.Players.Single ();
+				Assert.Equal (18, p.Clans.Count);
+				Assert.Contains (6, p.DrawnGachas);
+			}
+		}
+
 		[Fact]
 		public void TheDaysLoginBonusShowsOnArrivalWithItsRewardAndCountsAsReceivedOnClose ()
 		{
 			using (var host = new GameHost ()) {
 				SignUpToHome (host, "Alice");
+				Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 				Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 				const string day = "LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/";
 				GameHost.RunUntil (() => GameHost.Find (day + "ItemCount") != null);
