@@ -123,17 +123,15 @@ public static class Player
         Engine.RegisterSceneObject("Scenario", "Canvas");
         Resources.RegisterPrefab("ScriptEngineConnector", game.GetType("BranoTo.ADVConfig"));
         Resources.RegisterPrefab("Scenario/stage_0", game.GetType("BranoTo.ADVStage"));
-        if (setUp) return;
-        setUp = true;
         // The asset bundle server of the user server choice is a serialized value of the scene's
         // SetupAssetBundle: a setting points it at this machine.
-        var assetServer = Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets";
-        var setup = game.GetType("SetupAssetBundle");
+        Engine.RegisterFieldValue(game.GetType("SetupAssetBundle"), "DevelopUserAssetBundleUrl",
+            Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets");
+        if (setUp) return;
+        setUp = true;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
         {
             WireSceneButtons();
-            foreach (var c in UnityEngine.Object.FindObjectsOfType(setup))
-                setup.GetField("DevelopUserAssetBundleUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, assetServer);
             // The script server address is a serialized value of the ScriptEngineConnector prefab: a
             // setting, else the scenario_url that the chosen user server's boot reply names.
             var config = Resources.Load("ScriptEngineConnector") is GameObject p ? p.GetComponent(game.GetType("BranoTo.ADVConfig")) : null;
