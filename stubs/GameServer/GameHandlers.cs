@@ -1,6 +1,6 @@
 // Stand-in for the game's server: scenario, battle, gacha, shop, clan and equipment paths, and the
-// one place rewards are added to a player. Draws and battle results take the first matching
-// master data row.
+// one place rewards are added to a player. A random gacha draws its units by their weights; box draws
+// and battle results take the first matching master data row.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,14 +69,15 @@ namespace GameServer
             };
             map["/kt/api/scenario/reducetime"] = c => new B.Scenario.ReduceTime.ResponseJson { remaining_seconds = null };
 
-            // Battle: the stage is a Stage row (its battle row holds the act cost); the drop is the first
+            // Battle: the stage is a Stage row (its battle row holds the act cost, taken once at the battle's
+            // first stage, stage_number 1, as the client's start check shows it); the drop is the first
             // DroptableDetail row of the stage's droptable, a win adds the first BattleReward row of the stage.
             map["/kt/api/battle/start"] = c => {
                 var p = c.Player;
                 var q = c.Req<B.Battle.Start.RequestJson>();
                 var stage = c.Master.First("Battle/Stage", "id", q.stage);
                 if (stage == null) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such stage" };
-                int act = Master.Int(c.Master.First("Battle/Battle", "id", Master.Int(stage, "battle") ?? 0), "act") ?? 0;
+                int act = Master.Int(stage, "stage_number") != 1 ? 0 : Master.Int(c.Master.First("Battle/Battle", "id", Master.Int(stage, "battle") ?? 0), "act") ?? 0;
                 if (p.P.act_point < act) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough act point" };
                 p.P.act_point -= act;
                 string uuid = Guid.NewGuid().ToString();
@@ -468,9 +469,9 @@ namespace GameServer
             return g;
         }
 
-        /// <summary>Pays the ConsumeData row asked for, then gives the first matching rows: for a box
-        /// gacha the first box content left, for a random one draw_count rows of the item type's
-        /// table in the drop table's weight group, in their order (a ten draw goes round them).</summary>
+        /// <summary>Pays the ConsumeData row asked for, then gives for a box gacha the first box content
+        /// left, for a random one draw_count rows of the item type's table, each drawn at random by its
+        /// weight in the drop table's weight group (a weight 0 row never).</summary>
         static object Draw(Call c)
         {
             var p = c.Player;
@@ -507,8 +508,11 @@ namespace GameServer
                 int type = Master.Int(detail, "item_type") ?? 2;
                 string weight = "gacha_group" + (Master.Int(table, "item_weight_group") ?? 1) + "_weight";
                 var rows = c.Master.Rows(TableOf(type)).Where(x => (Master.Int(x, weight) ?? 0) > 0).ToList();
-                if (rows.Count == 0) rows = c.Master.Rows(TableOf(type)).Take(1).ToList();
-                for (int i = 0; rows.Count > 0 && i < Math.Max(1, Master.Int(seq, "draw_count") ?? 1); i++) got.Add(Grant(c, type, Master.Int(rows[i % rows.Count], "id"), 1));
+                int total = rows.Sum(x => Master.Int(x, weight).Value);
+                for (int i = 0; rows.Count > 0 && i < Math.Max(1, Master.Int(seq, "draw_count") ?? 1); i++) {
+                    int n = Random.Shared.Next(total);
+                    got.Add(Grant(c, type, Master.Int(rows.First(x => (n -= Master.Int(x, weight).Value) < 0), "id"), 1));
+                }
             }
             return new B.Gacha.Draw.ResponseJson {
                 rewards = got.ToArray(), player = p.P, items = p.Items.ToArray(), gacha_tickets = p.Tickets.ToArray(), clans = p.ClanArray, equipments = p.EquipmentArray,

@@ -87,6 +87,8 @@ namespace Game.Tests
 				Assert.True (bl.WasBossStage);
 				Assert.Empty (me.Battles);
 				Assert.Contains (3, me.ClearedStages);
+				// The second stage took no act again.
+				Assert.Equal (95, me.P.act_point);
 
 				// The result shows the player, the experience and the coins the battle brought; past its panels' OK
 				// buttons it returns to the story list.

@@ -52,10 +52,10 @@ namespace Game.Tests
 				HomeTests.Tap (Banner + "/Gacha01");
 				Tap ("Dialog_Info_Jewel(Clone)/Panel/PicArea/RightButton");
 
-				// The result window shows the drawn unit, and its back button returns to the list.
-				Assert.Equal ("Clan 1", TextAt ("GachaResultWindow(Clone)/Panel/ItemImage/ClanCard/KuranCardFrame(Clone)/ClanName"));
+				// The result window shows the drawn unit the store holds, and its back button returns to the list.
 				Assert.Equal (970, p.FreeCoin);
-				Assert.Equal (1, p.Clans.Single ().clan);
+				Assert.Equal (GameServer.Master.Str (host.Server.Master.First ("Clan/Clan", "id", p.Clans.Single ().clan), "name"),
+					TextAt ("GachaResultWindow(Clone)/Panel/ItemImage/ClanCard/KuranCardFrame(Clone)/ClanName"));
 				Tap ("GachaResultWindow(Clone)/Panel/BackButton");
 				GameHost.RunUntil (() => GameHost.Find ("GachaResultWindow(Clone)") == null && GameHost.Find (Banner + "/Gacha01") != null);
 			}
@@ -97,6 +97,8 @@ namespace Game.Tests
 				Assert.Equal (10, Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (ten.GachaId, ConsumeType.Jewel, null))).Rewards.Length);
 				Assert.Equal (0, p.FreeCoin);
 				Assert.Equal (11, p.Clans.Count);
+				// Each unit is drawn by its weight; a weight 0 row never.
+				Assert.All (p.Clans, u => Assert.True (GameServer.Master.Int (host.Server.Master.First ("Clan/Clan", "id", u.clan), "gacha_group1_weight") > 0));
 
 				Assert.True (Call (B.Gacha.Draw.Post (new B.Gacha.Draw.Request (one.GachaId, ConsumeType.Jewel, null))).IsError);
 				Assert.Equal (11, p.Clans.Count);
