@@ -10,6 +10,8 @@ namespace CommonWindow
 	/// RightButton and LeftButton; Auto: LeftButton cancels, CenterButton and RightButton select 1
 	/// and 2). A button answers with its kind's event, else the other name of the same answer (Ok
 	/// or Yes, Cancel or No). A button or the hardware back key closes it before its event runs.
+	/// It shows its Panel once its texts and buttons are set, as the windows do whose start hook
+	/// hides their panel until they are set up.
 	/// </summary>
 	public class Dialog : UI.Window
 	{
@@ -142,6 +144,7 @@ namespace CommonWindow
 				Wire (picArea, "RightButton", () => onSelect != null ? Select (2) : onYes ?? onOk);
 				break;
 			}
+			GetPanel ().gameObject.SetActive (true);
 		}
 
 		private Action Select (int index)

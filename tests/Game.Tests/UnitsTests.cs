@@ -246,5 +246,32 @@ namespace Game.Tests
 				Assert.Equal (new[] { 1 }, MyApplication.Instance.AcquiredClanList [1]);
 			}
 		}
+
+		[Fact]
+		public void AnAutomaticFormationConfirmedWithYesIsKept ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				// Tsubame's deck of four clan-1 units, beside spare units of clans 2 to 4.
+				var p = host.Server.Store.Players.Single ();
+				foreach (var (id, clan) in new[] { ("a0", 1), ("a1", 1), ("a2", 1), ("a3", 1), ("b", 2), ("c", 3), ("d", 4) })
+					p.Clans.Add (new ClanJson { unique_id = id, clan = clan, level = 1 });
+				for (int i = 0; i < 4; i++)
+					p.Decks.Add (new DeckJson { character = 1, deck_number = 0, in_deck_order = i, player_clan_unique_id = "a" + i });
+				HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_hensei");
+				HomeTests.Tap ("CuranFormationMenuCanvas2(Clone)/Panel/AutoFormationButton");
+				HomeTests.Tap ("CuranFormationMenuCanvas2(Clone)/Panel/AutoFormationDialog/PANEL_Auto2");
+				// The confirmation, moved down so the formed team stays in view, shows its question and both answers.
+				const string dialog = "Dialog_Information(Clone)/Panel/";
+				GameHost.RunUntil (() => GameHost.Find (dialog + "PicArea/LeftButton") != null);
+				Assert.Equal ("この編成でよろしいですか？", Shown (dialog + "Message"));
+				Press (dialog + "PicArea/RightButton");
+				// Yes saves the team of four different clans (the formation takes b, c and d) and names the strategy.
+				GameHost.RunUntil (() => GameHost.Find (dialog + "PicArea/CenterButton") != null);
+				Assert.Equal ("ダメ―ジ重視で編成しました。", Shown (dialog + "Message"));
+				Assert.Equal (new[] { "b", "c", "d" }, p.Decks.Select (d => d.player_clan_unique_id).Where (id => !id.StartsWith ("a")).OrderBy (id => id));
+			}
+		}
 	}
 }
