@@ -102,7 +102,8 @@ public static class Player
         foreach (var (type, fields) in new[] {
             ("TitleSceneBehaviour", "BRADAVAN_InfoUrl BRADAVAN_SyokaiUrl BRADAVAN_BackupUrl BRADAVAN_ToiawaseUrl BRADAVAN_Twitter"),
             ("MainMenu", "TermUrl CreditUrlText InformationUrl KTSDK_ToiawaseUrl KTSDK_Twitter"),
-            ("GachaSceneBehaviour", "GachaDescriptionUrl"), ("BattleSetupSceneBehaviour", "AboutSpecialBattleUrl") })
+            ("GachaSceneBehaviour", "GachaDescriptionUrl"), ("BattleSetupSceneBehaviour", "AboutSpecialBattleUrl"),
+            ("HomeSceneBehaviour", "HomeBannerUrl HomeBannerUrlSdbx InformationUrl InformationUrlSdbx") })
             foreach (var f in fields.Split(' '))
                 Engine.RegisterFieldValue(game.GetType(type), f, web + f + (f == "GachaDescriptionUrl" ? "/$ID$/" : "/"));
         // The prefabs the game loads by path that must carry one of its behaviours.
@@ -266,6 +267,25 @@ public static class Player
             // The home's canvas holds the story back and all-skip buttons hidden (no code shows them at home).
             if (scene.name == "Home" && GameObject.Find("Canvas") is GameObject homeCanvas)
                 foreach (var b in new[] { "BackButton", "AllSkipButton" }) homeCanvas.transform.Find("Anchor/EventSystemIcons/" + b).gameObject.SetActive(false);
+            // The home's scene behaviour holds the scene's icon canvas (the one the code also finds by name), and its
+            // control canvas holds the panel that locks the character menu hidden (no code shows it at home).
+            if (scene.name == "Home" && Engine.Roots.FirstOrDefault(r => r.name == "IconCanvas") is GameObject iconCanvas && sceneBehaviour?.GetType().GetField("IconCanvas") is FieldInfo iconField
+                && iconField.GetValue(sceneBehaviour) is Transform blankIcons && blankIcons != iconCanvas.transform)
+            {
+                iconField.SetValue(sceneBehaviour, iconCanvas.transform);
+                UnityEngine.Object.DestroyImmediate(blankIcons.gameObject);
+                GameObject.Find("ControlCanvas").transform.Find("UnControllablePanel").gameObject.SetActive(false);
+                // The Bye and Dive icons' animators start in the icon's idle state (again each time the icon shows); a tap's
+                // animation (Trigger1) or the icon's erase (Trigger2) leaves it for its clip. The Dive icon, which no code shows, lies hidden.
+                foreach (var icon in new[] { "Bye", "Dive" })
+                {
+                    var animator = iconCanvas.transform.Find($"IconRoot/{icon}Root/{icon}PosAnimation").GetComponent<Animator>();
+                    animator.runtimeAnimatorController = new RuntimeAnimatorController { name = icon + "Icon", defaultState = icon + "IconAnimation" };
+                    foreach (var trigger in new[] { "Trigger1", "Trigger2" })
+                        animator.runtimeAnimatorController.RegisterClip(trigger, new AnimationClip { name = icon + "Icon" + trigger, length = 1f });
+                }
+                iconCanvas.transform.Find("IconRoot/DiveRoot").gameObject.SetActive(false);
+            }
             // The home's circle menu holds its camera in its Camera field.
             if (UnityEngine.Object.FindObjectOfType(game.GetType("CircleMenu")) is Component circle && circle.GetType().GetField("Camera").GetValue(circle) is Transform circleCam && circleCam.GetComponents<Camera>().Length == 0)
                 circleCam.gameObject.AddComponent<Camera>();
@@ -341,7 +361,7 @@ public static class Player
 
     /// <summary>
     /// The scene's own buttons are scene content, which is not written: each public parameterless
-    /// OnClick* handler of the scene root's behaviours gets a button of that name under the root.
+    /// OnClick* handler (OnClic*, for the one the game spells so) of the scene root's behaviours gets a button of that name under the root.
     /// </summary>
     public static void WireSceneButtons()
     {
@@ -349,7 +369,7 @@ public static class Player
         if (root == null) return;
         foreach (var b in root.GetComponents<MonoBehaviour>())
             foreach (var m in b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
-                if (m.Name.StartsWith("OnClick") && m.GetParameters().Length == 0) AddHandlerButton(b, m);
+                if (m.Name.StartsWith("OnClic") && m.GetParameters().Length == 0) AddHandlerButton(b, m);
     }
 
     // A button named after the handler, under the object that holds the behaviour, unless it has one.
@@ -428,7 +448,9 @@ public static class Player
     static void Tap(GameObject go)
     {
         if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
-        var pos = (Vector2)go.transform.position;
+        // A tap that no UI element takes lands where the main camera shows the object (a character on the stage).
+        var ui = go.GetComponentInParent<Canvas>() != null || ExecuteEvents.GetEventHandler<IPointerDownHandler>(go) != null || ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null;
+        var pos = ui ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
         var e = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, button = PointerEventData.InputButton.Left, clickCount = 1, eligibleForClick = true, pointerId = -1 };
         Input.PressMouse(0, true, pos);
         // The input module selects the pressed selectable (a button), or clears the selection.

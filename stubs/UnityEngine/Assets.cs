@@ -180,6 +180,8 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, AnimationClip> triggers = new Dictionary<string, AnimationClip>();
         public AnimationClip[] animationClips => triggers.Values.ToArray();
+        /// <summary>Host API: the state an animator enters when it starts and after a trigger's clip (null: an unnamed one at the start; a clip's state is kept).</summary>
+        public string defaultState;
         /// <summary>Host API: the trigger plays this clip.</summary>
         public void RegisterClip(string trigger, AnimationClip clip) => triggers[trigger] = clip;
     }

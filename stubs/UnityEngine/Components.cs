@@ -90,7 +90,9 @@ namespace UnityEngine
         readonly Dictionary<int, string> layerState = new Dictionary<int, string>();
         readonly Dictionary<int, float> layerStart = new Dictionary<int, float>(), layerWeight = new Dictionary<int, float>();
         readonly List<StateMachineBehaviour> smbs = new List<StateMachineBehaviour>();
-        public RuntimeAnimatorController runtimeAnimatorController;
+        RuntimeAnimatorController controller;
+        /// <summary>An animator with a controller plays from its default state while enabled.</summary>
+        public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; if (value != null && !driven.Contains(this)) driven.Add(this); } }
         public Avatar avatar;
         public float speed = 1;
         public bool applyRootMotion, keepAnimatorControllerStateOnDisable;
@@ -165,7 +167,7 @@ namespace UnityEngine
                 if (a.isActiveAndEnabled)
                 {
                     // An enabled animator plays its controller's default state (a blank controller's is unnamed).
-                    if (a.layerState.Count == 0) a.Play("", 0);
+                    if (a.layerState.Count == 0) a.Play(a.controller?.defaultState ?? "", 0);
                     foreach (var l in a.entering.Keys.ToArray())
                     {
                         var old = a.entering[l]; a.entering.Remove(l);
@@ -174,6 +176,8 @@ namespace UnityEngine
                     }
                     foreach (var l in a.layerState.Keys.ToArray()) { var info = a.GetCurrentAnimatorStateInfo(l); a.Each(b => b.OnStateUpdate(a, info, l)); }
                     a.FireClipEvents();
+                    // A trigger's clip played out, a controller with a default state goes back to it (the transition at the clip's end).
+                    if (a.clip != null && a.controller?.defaultState != null && a.GetCurrentAnimatorStateInfo(0).normalizedTime >= a.clip.length) a.Play(a.controller.defaultState, 0);
                 }
                 // A disabled animator starts over when enabled again.
                 else if (!a.keepAnimatorControllerStateOnDisable) { a.layerState.Clear(); a.layerStart.Clear(); a.entering.Clear(); a.clip = null; }

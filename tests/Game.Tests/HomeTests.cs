@@ -192,6 +192,8 @@ namespace Game.Tests
 			using (var host = new GameHost ()) {
 				ToHomePastTheTutorial (host);
 				const string dialog = "Dialog_Information(Clone)/Panel/";
+				// The tutorial's last dialog leaves the character's icons taking taps, so the first back key is the Bye icon's.
+				Key (KeyCode.Escape);
 				Key (KeyCode.Escape);
 				GameHost.RunUntil (() => GameHost.Find (dialog + "Message") != null, 5);
 				Assert.Equal ("タイトル画面に戻りますか？", GameHost.Find (dialog + "Message").GetComponent<Text> ().text);
@@ -201,6 +203,41 @@ namespace Game.Tests
 				Key (KeyCode.Escape);
 				Tap (dialog + "PicArea/RightButton");
 				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<TitleSceneBehaviour> () != null, 10);
+			}
+		}
+
+		/// <summary>A tap on the character where she stands, at the screen's centre.</summary>
+		static void TapCharacter ()
+		{
+			var at = new Vector3 (Screen.width / 2, Screen.height / 2);
+			Input.PressMouse (0, true, at);
+			Engine.Tick (1f / 30f);
+			Input.PressMouse (0, false, at);
+			Engine.Tick (1f / 30f);
+		}
+
+		[Fact]
+		public void ATapOnTheCharacterOpensHerMenuWhoseProfileOpensAndReturnsAndByeLeavesIt ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				const string icons = "IconCanvas/IconRoot/";
+				Assert.False (Shown (icons + "ByeRoot"));
+				TapCharacter ();
+				GameHost.RunUntil (() => Shown (icons + "ByeRoot"), 5);
+				Assert.True (Shown (icons + "ProfileRoot") && Shown (icons + "DaydraRoot"));
+				// The icons take a tap once the menu's opening (a second) is over and the Bye icon is in its idle state.
+				Engine.RunFor (1);
+				Tap ("SceneBehaviour/OnClickProfileButton");
+				Tap ("ProfileWindow(Clone)/Panel/TopBar/ProfileButton");
+				// Its basic data page shows the character's age.
+				GameHost.RunUntil (() => GameHost.Find ("ProfileWindow(Clone)/Panel/Profile/ProfileDetail/AgeText")?.GetComponent<Text> ().text == "0");
+				Tap ("ProfileWindow(Clone)/Panel/TopBar/BackButton");
+				GameHost.RunUntil (() => !Shown ("ProfileWindow(Clone)") && Shown (icons + "ByeRoot"));
+				Engine.RunFor (1);
+				Tap ("SceneBehaviour/OnClickByeButton");
+				GameHost.RunUntil (() => !Shown (icons + "ByeRoot"), 5);
+				Assert.False (Shown (icons + "ProfileRoot"));
 			}
 		}
 
