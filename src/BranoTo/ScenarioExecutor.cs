@@ -77,6 +77,9 @@ namespace BranoTo
 			{ "WAIT", Spec(1, 0) },
 			{ "QUAKE", Spec(2, 0, 1) },
 			{ "SEL", Spec(3) },
+			{ "CHAT", Spec(1) },
+			{ "SELCOS", Spec(4) },
+			{ "EQUIP", Spec(3) },
 			{ "DIALOG", Spec(3) },
 			{ "EXIT", Spec(0) },
 			{ "GOBATTLE", Spec(0) },
@@ -180,7 +183,7 @@ namespace BranoTo
 			var tags = new HashSet<string>(result.Where(l => l.Com == "TAG").Select(l => l.Params[0]));
 			foreach (var l in result)
 			{
-				var targets = l.Com == "JUMP" ? new[] { l.Params[0] } : l.Com == "IF" ? new[] { l.Params[2] } :
+				var targets = l.Com == "JUMP" ? new[] { l.Params[0] } : l.Com == "IF" ? new[] { l.Params[2] } : l.Com == "SELCOS" ? new[] { l.Params[2], l.Params[3] } :
 					l.Com == "SEL" ? l.Params.Where((p, n) => n > 0 && n % 2 == 0).ToArray() : new string[0];
 				foreach (var t in targets.Where(t => !tags.Contains(t)))
 				{
@@ -460,6 +463,24 @@ namespace BranoTo
 							JumpTag(tags[index]);
 						});
 					}
+					break;
+				case "CHAT":
+					cmds.ActOpenChat(line.Params[0]);
+					break;
+				case "SELCOS":
+					{
+						// cid, TPO, the tag after a choice (its costume name in $costume$), the tag after a cancel.
+						string chosen = line.Params[2], cancel = line.Params[3];
+						cmds.ActCostumeSelect(line.Params[0], line.Params[1], name =>
+						{
+							cmds.ActSelectCostumeResult(chosen);
+							cmds.ActStoreFlashVariable("$costume$", name);
+							JumpTag(chosen);
+						}, () => JumpTag(cancel));
+					}
+					break;
+				case "EQUIP":
+					cmds.ActEquipCostume(line.Params[0], cmds.ReplaceVariable(line.Params[1]), line.Params[2]);
 					break;
 				case "DIALOG":
 					cmds.ActDialog(line.Params[0], line.Params[1], cmds.ReplaceVariable(line.Params[2]), line.Param(3, string.Empty));

@@ -217,7 +217,7 @@ namespace GameServer
             return a.Player;
         }
 
-        /// <summary>A new player: plain starting values, one character row per character in DefaultCostume.</summary>
+        /// <summary>A new player: plain starting values, one character row per character in DefaultCostume, whose default costumes it owns and wears.</summary>
         static PlayerState NewPlayer(Call c)
         {
             var p = new PlayerState { Id = c.Store.NewId("player") };
@@ -239,6 +239,7 @@ namespace GameServer
             foreach (var row in c.Master.Rows("Costume/DefaultCostume")) {
                 int ch = Master.Int(row, "character") ?? 0;
                 p.CurrentCostumes.Add(new Sc.CostumeJson { character = ch, timezone_name = Master.Str(row, "timezone_name"), costume = Master.Int(row, "costume") ?? 0 });
+                if (!p.Costumes.Any(x => x.costume == Master.Int(row, "costume"))) p.Costumes.Add(new Belririx.Api.Models.Costume.CostumeJson { costume = Master.Int(row, "costume") ?? 0 });
                 if (p.Characters.Any(x => x.character == ch)) continue;
                 p.Characters.Add(new CharacterJson { character = ch, level = 1, lovers = 1, chapter = 1, gokigen_level = 1, love2_level = 1, max_deck_cost = 10 });
                 p.Chapters.Add(new CharacterChapterJson { character = ch, chapter = 1 });

@@ -1,9 +1,11 @@
 // Stand-in for the scenario script server at the boot reply's scenario_url: a WebSocket that plays
 // the script side of the client's ADVCore link. It sends "ready", the stage and "startScript", reads the start
-// command from the client's UnityCB reply and sends the story of that scenarioTag from
-// resources/Scenario/<tag>.json (the "story" array the client's ScenarioExecutor reads).
+// command from the client's UnityCB reply and sends the story of that scenarioTag (or, for the home's, a date's and a
+// costume change's starts, which name none, of the Scenario row they ask for) from resources/Scenario/<tag>.json
+// (the "story" array the client's ScenarioExecutor reads).
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
@@ -55,12 +57,15 @@ namespace GameServer
                 message.SetLength(0);
                 if (reply == Pong) await Task.Delay(20);
                 if (reply != null) await send(reply);
+                // A story asks for no callback: a pong follows it, so the link stays alive while the story plays (a silent
+                // link is rebuilt, and its new startScript would start the scene's script again).
+                if (reply != null && reply != Pong) await send(Pong);
             }
         }
 
         /// <summary>
         /// The answer to one client message: a UnityCB reply whose "data" is a start command with a
-        /// scenarioTag gets that story as a storyScript command, a pong's callback the next pong;
+        /// scenarioTag (or a home, date or costume change start) gets that story as a storyScript command, a pong's callback the next pong;
         /// other messages get none.
         /// </summary>
         public static string Answer(string text, Master master)
@@ -75,6 +80,14 @@ namespace GameServer
             // The home's starts (startHome, startNightDefault) name no tag: they play the first Home-type (4) scenario.
             var com = Master.Str(start, "com");
             if (tag == null && (com == "startHome" || com == "startNightDefault")) tag = Master.Str(master.First("Scenario/Scenario", "scenario_type", 4), "scenario_tag");
+            // A date's and a costume change's starts (startDate, startCostumeSelect) name the trinary, time slot and chapter:
+            // they play the first Scenario row in that kind's folder (chapNN/date/, chapNN/cos/) of that character, time slot and chapter.
+            if (tag == null && (com == "startDate" || com == "startCostumeSelect")) {
+                var character = Master.Int(master.Rows("Character/Character").FirstOrDefault(r => Master.Str(r, "cid") == Master.Str(start, "trinary")), "id");
+                var folder = com == "startDate" ? "/date/" : "/cos/";
+                tag = Master.Str(master.Rows("Scenario/Scenario").FirstOrDefault(r => (Master.Str(r, "scenario_tag") ?? "").Contains(folder) && Master.Int(r, "character") == character
+                    && Master.Int(r, "timezone") == Master.Int(start, "timeSlot") && Master.Int(r, "chapter") == Master.Int(start, "chapter")), "scenario_tag");
+            }
             string story = Story(master, tag);
             if (story == null) return null;
             var cmd = new JsonData();

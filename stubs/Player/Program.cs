@@ -383,6 +383,8 @@ public static class Player
             {
                 case InputField f when f.enabled: sb.Append($" [input \"{f.text}\"]"); break;
                 case Text x when x.enabled && !string.IsNullOrEmpty(x.text): sb.Append($" \"{x.text.Replace("\n", "\\n")}\""); break;
+                // A character's talk balloon holds its words in a TextMesh.
+                case TextMesh x when !string.IsNullOrEmpty(x.text): sb.Append($" \"{x.text.Replace("\n", "\\n")}\""); break;
                 case Toggle g when g.enabled: sb.Append(g.isOn ? " [x]" : " [ ]"); break;
                 case Button b when b.enabled: sb.Append(b.IsInteractable() ? " [button]" : " [button, disabled]"); break;
                 case Image m when m.enabled && !string.IsNullOrEmpty(m.sprite?.name): sb.Append($" [image {m.sprite.name}]"); break;

@@ -218,6 +218,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheCostumeChangeFromHomeOffersTheOwnedCostumeInItsChatEquipsTheChoiceAndReturnsHome ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				// The Bye icon in its idle state, where the engine's controller leaves it: the icons take taps.
+				new UsualDayUtility ().GetIconAnimator (UsualDayUtility.IconKind.Bye).Play ("ByeIconAnimation");
+				Tap ("SceneBehaviour/OnClickCostumeButton");
+				const string costume = "SelectItemWindow(Clone)/Panel/ScrollView/Viewport/Content/Item1";
+				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown (costume); }, 30);
+				Assert.Equal ("Tsubame uniform", GameHost.Find (costume + "/Name").GetComponent<Text> ().text);
+				// The first tap tries it on, the second chooses it; she asks how it looks in her chat, which then closes.
+				Tap (costume);
+				Tap (costume);
+				GameHost.RunUntil (() => GameHost.Find ("ChatWindow(Clone)")?.GetComponentsInChildren<Text> ().Any (t => t.text == "How do I look?") == true);
+				GameHost.RunUntil (() => !Shown ("ChatWindow(Clone)") && ScenarioSelector.GetMode () == ScenarioMode.None);
+				Assert.Contains (12, host.Server.Store.Players.Single ().ReadScenarios);
+			}
+		}
+
+		[Fact]
 		public void AHomeVisitWithTheServerStoppedShowsTheConnectionErrorDialog ()
 		{
 			using (var host = new GameHost ()) {
