@@ -465,6 +465,7 @@ namespace BranoTo
 					}
 					break;
 				case "CHAT":
+					// The character's chat: talk goes there until the script ends.
 					cmds.ActOpenChat(line.Params[0]);
 					break;
 				case "SELCOS":
@@ -480,6 +481,7 @@ namespace BranoTo
 					}
 					break;
 				case "EQUIP":
+					// cid, costume (a name, a TPO or "default"), the time it is kept for (day, twilight, night ...).
 					cmds.ActEquipCostume(line.Params[0], cmds.ReplaceVariable(line.Params[1]), line.Params[2]);
 					break;
 				case "DIALOG":
