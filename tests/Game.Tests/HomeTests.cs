@@ -255,6 +255,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheCostumeChangeFromHomeOffersTheOwnedCostumeInItsChatEquipsTheChoiceAndReturnsHome ()
+		{
+			using (var host = new GameHost ()) {
+				ToHomePastTheTutorial (host);
+				// The character's menu, whose icons take taps once it has opened.
+				TapCharacter ();
+				GameHost.RunUntil (() => Shown ("IconCanvas/IconRoot/ByeRoot"), 5);
+				Engine.RunFor (1);
+				Tap ("SceneBehaviour/OnClickCostumeButton");
+				const string costume = "SelectItemWindow(Clone)/Panel/ScrollView/Viewport/Content/Item1";
+				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown (costume); }, 30);
+				Assert.Equal ("Tsubame uniform", GameHost.Find (costume + "/Name").GetComponent<Text> ().text);
+				// The first tap tries it on, the second chooses it; she asks how it looks in her chat, which then closes.
+				Tap (costume);
+				Tap (costume);
+				GameHost.RunUntil (() => GameHost.Find ("ChatWindow(Clone)")?.GetComponentsInChildren<Text> ().Any (t => t.text == "How do I look?") == true);
+				GameHost.RunUntil (() => !Shown ("ChatWindow(Clone)") && ScenarioSelector.GetMode () == ScenarioMode.None);
+				Assert.Contains (12, host.Server.Store.Players.Single ().ReadScenarios);
+			}
+		}
+
+		[Fact]
 		public void AHomeVisitWithTheServerStoppedShowsTheConnectionErrorDialog ()
 		{
 			using (var host = new GameHost ()) {
