@@ -337,7 +337,11 @@ public static class Player
                 var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                 while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
                 break;
-            case "tap": WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
+            case "tap":
+                // While the screen is faded out, the fade's panel lies over the scene and takes the tap.
+                if (!arg.StartsWith("ScreenFadeManager/") && gameAssembly.GetType("ScreenFadeManager") is Type fade
+                    && (bool)fade.GetProperty("IsFadeout").GetValue(fade.GetProperty("Instance").GetValue(null))) throw new Exception("the screen is faded out");
+                WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
                 var path = i < 0 ? arg : arg.Substring(0, i);
