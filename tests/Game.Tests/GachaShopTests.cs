@@ -53,9 +53,9 @@ namespace Game.Tests
 				Tap ("Dialog_Info_Jewel(Clone)/Panel/PicArea/RightButton");
 
 				// The result window shows the drawn unit the store holds, and its back button returns to the list.
+				var shown = TextAt ("GachaResultWindow(Clone)/Panel/ItemImage/ClanCard/KuranCardFrame(Clone)/ClanName");
 				Assert.Equal (970, p.FreeCoin);
-				Assert.Equal (GameServer.Master.Str (host.Server.Master.First ("Clan/Clan", "id", p.Clans.Single ().clan), "name"),
-					TextAt ("GachaResultWindow(Clone)/Panel/ItemImage/ClanCard/KuranCardFrame(Clone)/ClanName"));
+				Assert.Equal (GameServer.Master.Str (host.Server.Master.First ("Clan/Clan", "id", p.Clans.Single ().clan), "name"), shown);
 				Tap ("GachaResultWindow(Clone)/Panel/BackButton");
 				GameHost.RunUntil (() => GameHost.Find ("GachaResultWindow(Clone)") == null && GameHost.Find (Banner + "/Gacha01") != null);
 			}
