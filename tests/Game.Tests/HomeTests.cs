@@ -82,8 +82,8 @@ namespace Game.Tests
 	
 		static void Key (KeyCode key)
 		{
-			// The back key reaches the scene only while no dialog or lock holds it.
-			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !CommonWindow.Dialog.isDialogWindowActive, 10);
+			// The back key reaches the scene only while no dialog, lock or fade holds it.
+			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !CommonWindow.Dialog.isDialogWindowActive && !MyApplication.Instance.IsStoppingInput, 10);
 			Input.PressKey (key);
 			Engine.RunFor (0.5f);
 		}
