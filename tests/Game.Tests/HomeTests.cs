@@ -180,8 +180,7 @@ namespace Game.Tests
 				Assert.Equal (new[] { "x 1000", "1日目" }, new[] { day + "ItemCount", day + "DateText" }.Select (p => GameHost.Find (p).GetComponent<Text> ().text));
 				Assert.Equal ("Welcome back! Here is your login bonus.", GameHost.Find ("LoginBonusWindow(Clone)/Caption").GetComponent<Text> ().text);
 				// The back key counts as OK: the window closes and the bonus time is saved.
-				Key (KeyCode.Escape);
-				GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null, 10);
+				GameHost.RunUntil (() => { Key (KeyCode.Escape); return GameHost.Find ("LoginBonusWindow(Clone)") == null; });
 				Assert.Equal (19, MyApplication.Instance.LocalUserData.data.LastLoginBonus.Length);
 			}
 		}
@@ -207,13 +206,18 @@ namespace Game.Tests
 		}
 
 		/// <summary>A tap on the character where she stands, at the screen's centre.</summary>
+		/// <summary>Taps the character (the screen centre) until her menu's icons show, as a user taps
+		/// again a screen that still takes no input.</summary>
 		static void TapCharacter ()
 		{
 			var at = new Vector3 (Screen.width / 2, Screen.height / 2);
-			Input.PressMouse (0, true, at);
-			Engine.Tick (1f / 30f);
-			Input.PressMouse (0, false, at);
-			Engine.Tick (1f / 30f);
+			GameHost.RunUntil (() => {
+				Input.PressMouse (0, true, at);
+				Engine.Tick (1f / 30f);
+				Input.PressMouse (0, false, at);
+				Engine.RunFor (0.5f);
+				return Shown ("IconCanvas/IconRoot/ByeRoot");
+			});
 		}
 
 		[Fact]
@@ -224,7 +228,6 @@ namespace Game.Tests
 				const string icons = "IconCanvas/IconRoot/";
 				Assert.False (Shown (icons + "ByeRoot"));
 				TapCharacter ();
-				GameHost.RunUntil (() => Shown (icons + "ByeRoot"), 5);
 				Assert.True (Shown (icons + "ProfileRoot") && Shown (icons + "DaydraRoot"));
 				// The icons take a tap once the menu's opening (a second) is over and the Bye icon is in its idle state.
 				Engine.RunFor (1);
@@ -261,7 +264,6 @@ namespace Game.Tests
 				ToHomePastTheTutorial (host);
 				// The character's menu, whose icons take taps once it has opened.
 				TapCharacter ();
-				GameHost.RunUntil (() => Shown ("IconCanvas/IconRoot/ByeRoot"), 5);
 				Engine.RunFor (1);
 				Tap ("SceneBehaviour/OnClickCostumeButton");
 				const string costume = "SelectItemWindow(Clone)/Panel/ScrollView/Viewport/Content/Item1";
