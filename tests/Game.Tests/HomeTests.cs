@@ -205,7 +205,6 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>A tap on the character where she stands, at the screen's centre.</summary>
 		/// <summary>Taps the character (the screen centre) until her menu's icons show, as a user taps
 		/// again a screen that still takes no input.</summary>
 		static void TapCharacter ()
