@@ -7,9 +7,12 @@ namespace CommonWindow
 	/// <summary>
 	/// A modal message window: the prefab UI/&lt;name&gt; with its message, an optional picture and the
 	/// buttons under Panel/PicArea that its Kind uses (Ok: CenterButton; OkCancel and YesNo:
-	/// RightButton and LeftButton; Auto: LeftButton cancels, CenterButton and RightButton select 1
-	/// and 2). A button answers with its kind's event, else the other name of the same answer (Ok
-	/// or Yes, Cancel or No). A button or the hardware back key closes it before its event runs.
+	/// RightButton and LeftButton; Auto: all three). Which of them show is the prefab's and the
+	/// caller's start hook's choice (the hook runs first, and may also show a button its kind does
+	/// not use). Each button answers by its place: RightButton Ok/Yes, LeftButton Cancel/No,
+	/// CenterButton Ok, or choices 1 (centre) and 2 (right) where SetSelectEvent was used; the
+	/// kind's event first, else the other name of the same answer (Ok or Yes, Cancel or No).
+	/// A button or the hardware back key closes it before its event runs.
 	/// It shows its Panel once its texts and buttons are set, as the windows do whose start hook
 	/// hides their panel until they are set up.
 	/// </summary>
@@ -124,25 +127,24 @@ namespace CommonWindow
 			}
 			ApplySortOrder ();
 			ApplyAlignment ();
-			switch (kind) {
-			case Kind.Ok:
-				Wire (picArea, "CenterButton", () => onOk ?? onYes);
-				break;
-			case Kind.OkCancel:
-				Wire (picArea, "RightButton", () => onOk ?? onYes);
-				Wire (picArea, "LeftButton", () => onCancel ?? onNo);
-				break;
-			case Kind.YesNo:
-				Wire (picArea, "RightButton", () => onYes ?? onOk);
-				Wire (picArea, "LeftButton", () => onNo ?? onCancel);
-				break;
-			case Kind.Auto:
-				// The prefab's own buttons answer the events set: a choice where SetSelectEvent
-				// was used, else Ok/Yes on the right or centre and Cancel/No on the left.
-				Wire (picArea, "LeftButton", () => onCancel ?? onNo);
-				Wire (picArea, "CenterButton", () => onSelect != null ? Select (1) : onOk);
-				Wire (picArea, "RightButton", () => onSelect != null ? Select (2) : onYes ?? onOk);
-				break;
+			// The kind's buttons and any other that PicArea holds answer; which show is left as
+			// the prefab and the hook set them.
+			var buttons = new HashSet<string> (Buttons ());
+			for (var i = 0; i < picArea.childCount; i++) {
+				buttons.Add (picArea.GetChild (i).name);
+			}
+			foreach (var name in buttons) {
+				switch (name) {
+				case "RightButton":
+					Wire (picArea, name, () => onSelect != null ? Select (2) : kind == Kind.Ok || kind == Kind.OkCancel ? onOk ?? onYes : onYes ?? onOk);
+					break;
+				case "LeftButton":
+					Wire (picArea, name, Negative);
+					break;
+				case "CenterButton":
+					Wire (picArea, name, () => onSelect != null ? Select (1) : onOk ?? onYes);
+					break;
+				}
 			}
 			GetPanel ().gameObject.SetActive (true);
 		}
@@ -152,10 +154,26 @@ namespace CommonWindow
 			return onSelect == null ? (Action)null : () => onSelect (index);
 		}
 
+		/// <summary>The buttons of PicArea that the kind uses.</summary>
+		private string[] Buttons ()
+		{
+			switch (kind) {
+			case Kind.Ok: return new[] { "CenterButton" };
+			case Kind.OkCancel:
+			case Kind.YesNo: return new[] { "RightButton", "LeftButton" };
+			case Kind.Auto: return new[] { "LeftButton", "CenterButton", "RightButton" };
+			default: return new string[0];
+			}
+		}
+
+		private Action Negative ()
+		{
+			return kind == Kind.YesNo ? onNo ?? onCancel : onCancel ?? onNo;
+		}
+
 		private void Wire (Transform picArea, string name, Func<Action> action)
 		{
 			var button = picArea.FindChild (name).GetComponent<UnityEngine.UI.Button> ();
-			button.gameObject.SetActive (true);
 			button.onClick.AddListener (() => Answer (action ()));
 		}
 
@@ -192,7 +210,7 @@ namespace CommonWindow
 		protected override void OnUpdate ()
 		{
 			if (isReady && hardButton && kind != Kind.Nothing && Input.GetKeyDown (KeyCode.Escape)) {
-				Answer (kind == Kind.Ok ? onOk ?? onYes : kind == Kind.YesNo ? onNo ?? onCancel : onCancel ?? onNo);
+				Answer (kind == Kind.Ok ? onOk ?? onYes : Negative ());
 			}
 		}
 	}

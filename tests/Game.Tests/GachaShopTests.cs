@@ -62,6 +62,49 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheJewelConfirmationShowsOnlyYesAndNoAndItsNoLetsTheGachaTakeTapsAgain ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				p.FreeCoin = 30;
+				OpenGacha (host, 30);
+				Tap (Banner + "/Gacha01");
+
+				// The gacha's start hook hides the centre button and shows Yes and No.
+				const string buttons = "Dialog_Info_Jewel(Clone)/Panel/PicArea/";
+				GameHost.RunUntil (() => GameHost.Find (buttons + "LeftButton") != null);
+				Assert.Null (GameHost.Find (buttons + "CenterButton"));
+				Tap (buttons + "LeftButton");
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Jewel(Clone)") == null && GameHost.Find (Banner + "/Gacha01").GetComponent<Button> ().interactable);
+				Assert.Equal (30, p.FreeCoin);
+			}
+		}
+
+		[Fact]
+		public void TheShopsSlotPurchaseAsksYesOrNoBuysOnYesAndItsResultsOneButtonGivesTheMenuBack ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				var p = host.Server.Store.Players.Single ();
+				var slots = p.P.clan_count_max;
+				p.FreeCoin = 5;
+				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
+				const string clan = "ShopWindow(Clone)/Panel/ShopMenu/ShopList/Scroll View/Viewport/Clan";
+				HomeTests.Tap (clan);
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku(Clone)/Panel/PicArea/LeftButton") != null);
+				Assert.Null (GameHost.Find ("Dialog_Info_Waku(Clone)/Panel/PicArea/CenterButton"));
+				Tap ("Dialog_Info_Waku(Clone)/Panel/PicArea/RightButton");
+
+				// The result shows only the button its hook wires, which closes it and the purchase.
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku2(Clone)/Panel/PicArea/RightButton") != null);
+				Assert.Null (GameHost.Find ("Dialog_Info_Waku2(Clone)/Panel/PicArea/CenterButton"));
+				Tap ("Dialog_Info_Waku2(Clone)/Panel/PicArea/RightButton");
+				Assert.Equal (slots + 5, p.P.clan_count_max);
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku2(Clone)") == null && GameHost.Find ("ClanDilationWindow(Clone)") == null && GameHost.Find (clan).GetComponent<Button> ().interactable);
+			}
+		}
+
+		[Fact]
 		public void ADrawThePlayerCannotPayShowsTheShortageDialogAndSendsNothing ()
 		{
 			using (var host = new GameHost ()) {
