@@ -96,14 +96,15 @@ public static class Player
         Engine.RegisterSceneObject("WatchAnime", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         foreach (var o in new[] { "BackgroundCanvas", "FingerHelp", "VideoPlayer" }) Engine.RegisterSceneObject("WatchAnime", o);
         Engine.RegisterSceneObject("Home", "ClickAnimationCanvas", typeof(Canvas));
-        // The web addresses that the scenes and the main menu prefab hold: a setting's address and the field's name
-        // (the real pages are not known here); the gacha's description address holds the $ID$ the code fills in.
+        // The web addresses that the scenes, the main menu prefab and the start loading panel hold: a setting's address and
+        // the field's name (the real pages are not known here); the gacha's description address holds the $ID$ the code fills in.
         var web = (Environment.GetEnvironmentVariable("WEB_SERVER_URL") ?? "http://127.0.0.1:5080/web").TrimEnd('/') + "/";
         foreach (var (type, fields) in new[] {
             ("TitleSceneBehaviour", "BRADAVAN_InfoUrl BRADAVAN_SyokaiUrl BRADAVAN_BackupUrl BRADAVAN_ToiawaseUrl BRADAVAN_Twitter"),
             ("MainMenu", "TermUrl CreditUrlText InformationUrl KTSDK_ToiawaseUrl KTSDK_Twitter"),
             ("GachaSceneBehaviour", "GachaDescriptionUrl"), ("BattleSetupSceneBehaviour", "AboutSpecialBattleUrl"),
-            ("HomeSceneBehaviour", "HomeBannerUrl HomeBannerUrlSdbx InformationUrl InformationUrlSdbx") })
+            ("HomeSceneBehaviour", "HomeBannerUrl HomeBannerUrlSdbx InformationUrl InformationUrlSdbx"),
+            ("Loading_TypeStart", "InformationUrl InformationUrlSdbx") })
             foreach (var f in fields.Split(' '))
                 Engine.RegisterFieldValue(game.GetType(type), f, web + f + (f == "GachaDescriptionUrl" ? "/$ID$/" : "/"));
         // The prefabs the game loads by path that must carry one of its behaviours.

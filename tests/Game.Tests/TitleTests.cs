@@ -44,5 +44,23 @@ namespace Game.Tests
 				Assert.False (GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn);
 			}
 		}
+
+		[Fact]
+		public void TheFullDownloadShowsTheLoadingPageAtTheSettingsAddressAndTheTitleTakesInputOnceItCloses ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.StartFromTitle (host.Server.Url, "OnClickFullDownloadButton");
+				HomeTests.Tap ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK");
+				HomeTests.Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton");
+				HomeTests.SignUp ("Nia");
+				GameHost.RunUntil (() => Object.FindObjectOfType<UniWebView> () != null, 30);
+				Assert.Equal (new[] { "http://127.0.0.1:5080/web/InformationUrl/" }, Object.FindObjectOfType<UniWebView> ().loadedUrls);
+				// The loading page's back button closes it once the download has ended; the title fades in.
+				HomeTests.Tap ("ScreenFadeManager/Loading_TypeStart/BackButton");
+				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Loading_TypeStart") == null && !ScreenFadeManager.Instance.IsFadeout);
+				HomeTests.Tap ("SceneBehaviour/OnClickGameStartButton");
+				GameHost.RunUntil (() => Engine.ActiveScene == "Scenario", 30);
+			}
+		}
 	}
 }
