@@ -116,15 +116,17 @@ public class ScreenFadeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the panel named tag (none for an empty tag) in place of the current one.
+	/// Shows the panel named tag (none for an empty tag) in place of the current one; the panel already
+	/// shown stays as it is (its routines, such as the start panel's back key watch, go on).
 	/// </summary>
 	public Transform SetLoadingPanel (string tag)
 	{
-		if (loadingPanel != null) {
+		var next = string.IsNullOrEmpty (tag) ? null : transform.FindChild (tag);
+		if (loadingPanel != null && loadingPanel != next) {
 			loadingPanel.gameObject.SetActive (false);
 		}
 		IsLoadingScreenReady = true;
-		loadingPanel = string.IsNullOrEmpty (tag) ? null : transform.FindChild (tag);
+		loadingPanel = next;
 		if (loadingPanel != null) {
 			loadingPanel.gameObject.SetActive (true);
 		}

@@ -46,7 +46,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheFullDownloadShowsTheLoadingPageAtTheSettingsAddressAndTheTitleTakesInputOnceItCloses ()
+		public void TheFullDownloadShowsTheLoadingPageAtTheSettingsAddressAndTheTitleTakesInputOnceTheBackKeyClosesIt ()
 		{
 			using (var host = new GameHost ()) {
 				HomeTests.StartFromTitle (host.Server.Url, "OnClickFullDownloadButton");
@@ -55,8 +55,9 @@ namespace Game.Tests
 				HomeTests.SignUp ("Nia");
 				GameHost.RunUntil (() => Object.FindObjectOfType<UniWebView> () != null, 30);
 				Assert.Equal (new[] { "http://127.0.0.1:5080/web/InformationUrl/" }, Object.FindObjectOfType<UniWebView> ().loadedUrls);
-				// The loading page's back button closes it once the download has ended; the title fades in.
-				HomeTests.Tap ("ScreenFadeManager/Loading_TypeStart/BackButton");
+				// Once the download has ended (the close button's loading icon hides), the back key closes the page.
+				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Loading_TypeStart/CloseButtonLoadingIcon") == null, 30);
+				Input.PressKey (KeyCode.Escape);
 				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Loading_TypeStart") == null && !ScreenFadeManager.Instance.IsFadeout);
 				HomeTests.Tap ("SceneBehaviour/OnClickGameStartButton");
 				GameHost.RunUntil (() => Engine.ActiveScene == "Scenario", 30);
