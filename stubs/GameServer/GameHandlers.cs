@@ -55,16 +55,19 @@ namespace GameServer
                     p.CurrentCostumes.RemoveAll(x => x.character == k.character && x.timezone_name == k.timezone_name);
                     p.CurrentCostumes.Add(k);
                 }
-                // A scenario's rewards (rows of Scenario/ScenarioReward, a table of the server's own) come with its first finish.
+                // A scenario's rewards (rows of Scenario/ScenarioReward, a table of the server's own) come with its first finish;
+                // the items among them of the bromide category (10) are the reply's bromides too.
                 var tag = Master.Str(c.Master.First("Scenario/Scenario", "id", q.scenario), "scenario_tag");
                 var got = !p.RewardedScenarios.Add(q.scenario) ? new RewardJson[0] : c.Master.Rows("Scenario/ScenarioReward").Where(r => Master.Str(r, "scenario_tag") == tag)
                     .Select(r => Grant(c, Master.Int(r, "reward_type") ?? 0, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1)).ToArray();
+                var bromides = got.Where(r => r.reward_type == 3 && Master.Int(c.Master.First("Item/Item", "id", r.item ?? 0), "category") == 10)
+                    .Select(r => p.Items.First(i => i.item == r.item)).ToArray();
                 return new B.Scenario.Finish.ResponseJson {
                     new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
-                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = got,
+                    selection_logs = p.SelectionLogs.ToArray(), get_bromides = bromides, got_items = got,
                 };
             };
             map["/kt/api/scenario/reducetime"] = c => new B.Scenario.ReduceTime.ResponseJson { remaining_seconds = null };
