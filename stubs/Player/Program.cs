@@ -84,6 +84,8 @@ public static class Player
         // The photo card menu's five rarity stars and the unit detail's five limit-break marks.
         Engine.RegisterArraySize(game.GetType("BromideMenu"), "RareImages", 5);
         Engine.RegisterArraySize(game.GetType("CuranDetailCanvas"), "LimitBreak", 5);
+        // The photo card menu's full picture lies in its full screen view, which its zoom icon opens.
+        Engine.RegisterFieldPath(game.GetType("BromideMenu"), "FullScreenImage", "FullScreen/FullScreenImage");
         // The battle canvas's energy numbers sit in a group inside the HP/energy panel (the code walks up to the panel).
         Engine.RegisterFieldPath(game.GetType("BattleCanvas"), "EnergyMaxText", "Panel_TrinaryHP_Energy/Panel/EnergyMaxText");
         // Home: the scene objects its code finds by name.
@@ -224,6 +226,8 @@ public static class Player
             {
                 var tabs = (int)bromide.GetType().GetField("AllsNo").GetValue(bromide) + 1;
                 bromide.GetType().GetField("TrinaryButton").SetValue(bromide, Enumerable.Range(0, tabs).Select(i => { var g = new GameObject("TrinaryButton" + i); g.transform.SetParent(bromide.transform, false); new GameObject("Select").transform.SetParent(g.transform, false); return g.AddComponent<Button>(); }).ToArray());
+                // Its full screen view lies hidden until the zoom icon opens it.
+                bromide.transform.Find("FullScreen").gameObject.SetActive(false);
             }
             // The user settings window prefab holds one favourite-character picture per character.
             var userConfig = ((GameObject)Resources.Load("UI/UserConfigWindow")).GetComponent(game.GetType("UserConfig"));
