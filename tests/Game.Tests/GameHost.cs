@@ -42,6 +42,8 @@ namespace Game.Tests
 			BaseScene.LoadCommonAssetsDone = false;
 			BaseScene.SetagData = null;
 			typeof (Belririx.GameServer).GetField ("lastGetServerLocalTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, DateTime.FromFileTimeUtc (0));
+			// Home's own home request, made at most once an hour, has not been made yet.
+			typeof (HomeSceneBehaviour).GetField ("lastHomeRequestTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, new DateTime (2000, 1, 1));
 			BelririxWebView.isWebviewActive = BaseScene.BackbuttonLock = BaseScene.fatalErrorOccured = CommonWindow.Dialog.isDialogWindowActive = false;
 			Battle3SceneBehaviour.BattleSetupReady = Battle3SceneBehaviour.BattleLoadingReady = Battle3SceneBehaviour.BattleSetupStart = CommonWindow.MainMenuWindow.isMainmenuOpen = false;
 			AssetBundleManager.MamagerBusy = false;

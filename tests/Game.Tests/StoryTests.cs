@@ -109,6 +109,34 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ChapterOnesFirstFinishGivesItsBromideWhichTheBromideMenuShowsAndZooms ()
+		{
+			const string menu = "MainMenuWindow(Clone)/Panel/BromideMenu(Clone)";
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				HomeTests.Tap ("GrandMenuCanvas/StoryButton");
+				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
+				Press (Episodes + "StoryPlate(Clone)/StoryPanel");
+				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; }, 30);
+				Choice ("Stay home").onClick.Invoke ();
+				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
+				HomeTests.Tap ("GrandMenuCanvas/MenuButton");
+				HomeTests.Tap ("MainMenuWindow(Clone)/ButtonRoot/Button_bromaid/IconBack");
+				GameHost.RunUntil (() => GameHost.Find (menu + "/TitleText")?.GetComponent<Text> ().text == "Summer photo");
+				var view = GameHost.Find (menu).GetComponent<BromideMenu> ();
+				Assert.Equal ("007", view.bromaidNumber.text);
+				// The zoom icon opens the full picture; a tap on it closes it again.
+				Assert.False (view.FullScreen.gameObject.activeInHierarchy);
+				view.OnClickZoomIcon ();
+				Assert.True (view.FullScreenImage.gameObject.activeInHierarchy);
+				Assert.NotNull (view.FullScreenImage.sprite);
+				view.OnClickFullscreen ();
+				Assert.False (view.FullScreen.gameObject.activeInHierarchy);
+			}
+		}
+
 		static JSONArray Script (string json)
 		{
 			return JSONObject.Parse ("{\"story\":" + json + "}").GetArray ("story");
