@@ -804,8 +804,8 @@ namespace CommonWindow
 				// 保存、報告
 				MyApplication.Instance.SaveLocalUserOperate ();
 
-				// コーランの再取得
-				StartCoroutine(RecalcTrinaryBoost());
+				// コーランの再取得: curanBoostFinished does it once the report is answered (the report is what
+				// gives the boost's effect), as isSel is always set here.
 			}
 
 			// チュートだったらちょっと待つ
@@ -954,6 +954,7 @@ namespace CommonWindow
 				onError (scnarioFinishF.Exception);
 				yield break;
 			}
+			yield return StartCoroutine (RecalcTrinaryBoost ());
 		}
 
 		private void errorOccurd (System.Exception ex) {

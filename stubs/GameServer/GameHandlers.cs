@@ -59,6 +59,7 @@ namespace GameServer
                 var tag = Master.Str(c.Master.First("Scenario/Scenario", "id", q.scenario), "scenario_tag");
                 var got = !p.RewardedScenarios.Add(q.scenario) ? new RewardJson[0] : c.Master.Rows("Scenario/ScenarioReward").Where(r => Master.Str(r, "scenario_tag") == tag)
                     .Select(r => Grant(c, Master.Int(r, "reward_type") ?? 0, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1)).ToArray();
+                Boost(c, p, q.selections);
                 return new B.Scenario.Finish.ResponseJson {
                     new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
@@ -399,6 +400,26 @@ namespace GameServer
         {
             var p = c.Player;
             return rows.Select(r => new Sc.ListItemJson { scenario_id = Master.Int(r, "id") ?? 0, is_active = true, is_new = !p.ReadScenarios.Contains(Master.Int(r, "id") ?? 0), choice_complete_ratio = 0 }).ToArray();
+        }
+
+        /// <summary>A clan boost the client reports by its selection tag (cbsel_ch0&lt;character&gt;_&lt;chapter&gt;_&lt;boost number&gt;, as its
+        /// boost menu names it) adds its ClanBoost row's param to the character's buff of the row's kind, once per boost.</summary>
+        static void Boost(Call c, PlayerState p, Sc.SelectionJson[] selections)
+        {
+            foreach (var b in c.Master.Rows("Clan/ClanBoost")) {
+                int? who = Master.Int(c.Master.Rows("Character/Character").FirstOrDefault(x => Master.Str(x, "cid") == Master.Str(b, "cid")), "id");
+                string tag = string.Format("cbsel_ch0{0}_{1}_{2}", who, Master.Int(b, "chapter"), Master.Int(b, "boostNumber"));
+                var ch = p.Characters.FirstOrDefault(x => x.character == who);
+                if (ch == null || !(selections ?? new Sc.SelectionJson[0]).Any(s => s.tag_name == tag) || !p.Boosts.Add(Master.Int(b, "id") ?? 0)) continue;
+                int v = Master.Int(b, "param") ?? 0;
+                switch (Master.Str(b, "kind")) {
+                case "ATK": ch.buff_atk += v; break;
+                case "DEF": ch.buff_defense += v; break;
+                case "HEAL": ch.buff_heal += v; break;
+                case "AGILITY": ch.buff_agi += v; break;
+                case "HP": ch.buff_hp += v; break;
+                }
+            }
         }
 
         static void Log(PlayerState p, Sc.SelectionLogJson[] logs)

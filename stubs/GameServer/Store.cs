@@ -49,7 +49,7 @@ namespace GameServer
         public List<MailJson> Mails = new List<MailJson>();
         public List<MissionJson> Missions;
         public List<StoryJson> Stories = new List<StoryJson>();
-        public HashSet<int> ReadScenarios = new HashSet<int>(), DrawnGachas = new HashSet<int>(), RewardedScenarios = new HashSet<int>(), AcquiredClans = new HashSet<int>(), ClearedStages = new HashSet<int>();
+        public HashSet<int> ReadScenarios = new HashSet<int>(), DrawnGachas = new HashSet<int>(), RewardedScenarios = new HashSet<int>(), AcquiredClans = new HashSet<int>(), ClearedStages = new HashSet<int>(), Boosts = new HashSet<int>();
         public Dictionary<string, int> Friends = new Dictionary<string, int>();
         public Dictionary<string, int> Battles = new Dictionary<string, int>();
         public Dictionary<int, int> EventPoints = new Dictionary<int, int>(), ShopCounts = new Dictionary<int, int>(), BoxDrawn = new Dictionary<int, int>();

@@ -161,10 +161,11 @@ namespace Game.Tests
 				Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 
 				Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
-				// The tutorial's units and the tutorial gacha's ten draw are the player's.
+				// The tutorial's units and the tutorial gacha's ten draw are the player's, and each of the four characters' deck 0 holds four.
 				var p = host.Server.Store.Players.Single ();
-				Assert.Equal (18, p.Clans.Count);
+				Assert.Equal (30, p.Clans.Count);
 				Assert.Contains (6, p.DrawnGachas);
+				Assert.Equal (new[] { 4, 4, 4, 4 }, Enumerable.Range (1, 4).Select (ch => p.Decks.Count (d => d.character == ch && d.deck_number == 0)));
 			}
 		}
 

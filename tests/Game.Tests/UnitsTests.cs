@@ -244,6 +244,49 @@ namespace Game.Tests
 				Assert.Equal (int.Parse (Shown (bar + "Text_num_before")) + 5, int.Parse (Shown (bar + "Text_num_after")));
 				GameHost.RunUntil (() => p.ReadScenarios.Contains (7), 10);
 				Assert.Equal (new[] { 1 }, MyApplication.Instance.AcquiredClanList [1]);
+				// The report gives the boost's effect, the character's ATK buff, which the client then reads; a second report of it adds nothing.
+				GameHost.RunUntil (() => MyApplication.Instance.GetCharacterObjects () [0].BuffAtk == 5, 10);
+				var boost = new Belririx.Api.Models.Scenario.SelectionObject (Belririx.Masterdata.Scenario.SelectionType.Sel, "cbsel_ch01_1_1", "", "");
+				Call (Belririx.Api.Net.Scenario.Finish.Post (new Belririx.Api.Net.Scenario.Finish.Request (Belririx.Masterdata.Scenario.Scenario.GetByTag ("cbev_ch01_1"),
+					new[] { boost }, new Belririx.Api.Models.Scenario.CostumeObject[0], new Belririx.Api.Models.Scenario.SelectionLogObject[0])));
+				Assert.Equal (5, p.Characters.Single (c => c.character == 1).buff_atk);
+			}
+		}
+
+		[Fact]
+		public void DeckTwoIsChosenFilledFromDeckOneFormedForAnotherCharacterAndKept ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				// What the tutorial leaves (its test checks it): units of clans 1 to 4 in each of the four characters' deck 0; and a spare level-10 unit of clan 1.
+				var p = host.Server.Store.Players.Single ();
+				for (int ch = 1; ch <= 4; ch++)
+					for (int i = 0; i < 4; i++) {
+						p.Clans.Add (new ClanJson { unique_id = "u" + ch + i, clan = i + 1, level = 1 });
+						p.Decks.Add (new DeckJson { character = ch, deck_number = 0, in_deck_order = i, player_clan_unique_id = "u" + ch + i });
+					}
+				p.Clans.Add (new ClanJson { unique_id = "s", clan = 1, level = 10 });
+				HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_hensei");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/TopBar/Panel/TrinaryList/Ayami");
+				// DECK2, still empty, is filled with every character's deck 0 and kept as the current deck.
+				const string window = "CuranFormationMenuCanvas2(Clone)/";
+				HomeTests.Tap (window + "NextDeckButton");
+				HomeTests.Tap ("Dialog_SetDummyFormation(Clone)/Panel/PicArea/CenterButton");
+				Assert.Equal ("2", Shown (window + "DeckNumText"));
+				GameHost.RunUntil (() => p.CurrentDeck == 1 && p.Decks.Count (d => d.deck_number == 1) == 16);
+				// Ayami's automatic formation there takes the spare unit and is kept in deck 2 only.
+				HomeTests.Tap (window + "Panel/AutoFormationButton");
+				HomeTests.Tap (window + "Panel/AutoFormationDialog/PANEL_Auto1");
+				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				string[] Ayami (int deck) => p.Decks.Where (d => d.character == 2 && d.deck_number == deck).Select (d => d.player_clan_unique_id).OrderBy (id => id).ToArray ();
+				GameHost.RunUntil (() => Ayami (1).Contains ("s"));
+				Assert.Equal (new[] { "s", "u21", "u22", "u23" }, Ayami (1));
+				Assert.Equal (new[] { "u20", "u21", "u22", "u23" }, Ayami (0));
+				// DECK1 is chosen back.
+				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
+				HomeTests.Tap (window + "PrevDeckButton");
+				GameHost.RunUntil (() => GameHost.Find (window + "DeckNumText")?.GetComponent<Text> ().text == "1");
 			}
 		}
 
