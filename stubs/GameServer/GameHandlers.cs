@@ -94,6 +94,10 @@ namespace GameServer
                 if (q.stage_uuid == null || !p.Battles.TryGetValue(q.stage_uuid, out stage))
                     return new B.Battle.Finish.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such battle" };
                 p.Battles.Remove(q.stage_uuid);
+                // The tutorial battle's units (the client's tutorial clans) are held until that battle ends: the client then
+                // forms its decks without them (ClanDecks.SetupDecks), and its friend choice leaves out anyone holding them.
+                if (Master.Int(c.Master.First("Battle/Stage", "id", stage), "battle") == belririx.BattleLogic3.TutorialBattleId)
+                    RemoveClans(p, p.Clans.Where(x => Belririx.ClanDecks.IsTutorialClan(Util.TaggedInt32<Belririx.Masterdata.Clan.ClanTag>.Make(x.clan))).Select(x => x.unique_id).ToList());
                 var got = new List<RewardJson>();
                 var drops = new List<RewardJson>();
                 int? next = null;

@@ -20,7 +20,7 @@ namespace Game.Tests
 		static GameServer.PlayerState AtHomeWithUnits (GameHost host)
 		{
 			HomeTests.ToHomePastTheTutorial (host);
-			var me = host.Server.Store.Players.Single ();
+			var me = host.Server.Store.Players.Single (p => p.Profile.name == "Bob");
 			for (int n = 1; n <= 4; n++)
 				me.Clans.Add (new Belririx.Api.Models.Clan.ClanJson { unique_id = host.Server.Store.NewId ("clan"), clan = n, level = 1, created_at = DateTime.Now });
 			return me;
@@ -28,8 +28,8 @@ namespace Game.Tests
 
 		const string Episodes = "StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/ScrollView/Viewport/ScrollContent";
 
-		/// <summary>Story -> Main -> the battle episode of that name -> yes; no support candidate: on to the start check, whose start button is pressed.</summary>
-		static void StartStoryBattle (string name)
+		/// <summary>Story -> Main -> the battle episode of that name -> yes.</summary>
+		static void ChooseStoryBattle (string name)
 		{
 			HomeTests.Tap ("GrandMenuCanvas/StoryButton");
 			HomeTests.Tap ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
@@ -38,6 +38,12 @@ namespace Game.Tests
 			Engine.RunFor (0.5f);
 			Panel ().GetComponent<Button> ().onClick.Invoke ();
 			HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+		}
+
+		/// <summary>The battle episode chosen; no support candidate: on to the start check, whose start button is pressed.</summary>
+		static void StartStoryBattle (string name)
+		{
+			ChooseStoryBattle (name);
 			HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
 			UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
@@ -113,6 +119,30 @@ namespace Game.Tests
 				HomeTests.Tap (Row);
 				GameHost.RunUntil (() => me.Missions [0].mission_status_id == 3);
 				Assert.Equal (1, me.Items.Single (i => i.item == 1).quantity);
+			}
+		}
+
+		[Fact]
+		public void AnotherPlayerPastTheTutorialIsOfferedAsHelperAndHisSupportUnitJoinsTheParty ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.PlayTheTutorial (host, "Oli");
+				// A second device's player, on the same server.
+				using (new GameHost (withServer: false)) {
+					global::Api.Net.Requests.UserServerUrl = host.Server.Url;
+					host.Server.Store.Last = null;
+					var me = AtHomeWithUnits (host);
+					// He is offered, and chosen: his support unit is the party's fifth, in the battle too.
+					ChooseStoryBattle ("Chapter 1-1");
+					const string row = "BattleSetup/Panel_01_Friend_Choice/FrinedListRoot/Panel_FriendBase(Clone)";
+					GameHost.RunUntil (() => GameHost.Find (row + "/FriendName")?.GetComponent<Text> ().text == "Oli");
+					Engine.RunFor (1);	// the choice takes a tap once the screen has faded in
+					GameHost.Find (row).GetComponent<Panel_FriendBase> ().OnClickButton ();
+					GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
+					Assert.Equal (5, GameHost.Find ("BattleSetup/Panel_00_BattleStart_Check/MyClanList0/ClanList").transform.childCount);
+					UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+					GameHost.RunUntil (() => me.Battles.Count == 1 && GameHost.Find ("BattleCanvas(Clone)/ClanButtons")?.transform.childCount == 5);
+				}
 			}
 		}
 

@@ -24,6 +24,7 @@ namespace Game.Tests
 			typeof (MyApplication).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
 			typeof (ScenarioSelector).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
 			typeof (Belririx.Tutorial).GetField ("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
+			typeof (belririx.BattleLogic3).GetField ("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue (null, null);
 			BaseScene.TutorialCheckHook = null;
 			// and the rest of what one process keeps: open requests, the master file map and tables, the once-per-process
 			// boot and initialization, the asset loader's state.

@@ -117,53 +117,62 @@ namespace Game.Tests
 
 		static bool Shown (string path) => GameHost.Find (path) != null;
 
+		/// <summary>A new player signed up from the title and played through the tutorial (its scenario, battle, gacha
+		/// and deck steps) to its finished dialog; the player's server state.</summary>
+		internal static GameServer.PlayerState PlayTheTutorial (GameHost host, string name)
+		{
+			StartFromTitle (host.Server.Url, "OnClickGameStartButton");
+			SignUp (name);
+			// The tutorial scenario talks, then goes to the tutorial battle.
+			GameHost.RunUntil (() => { StoryTests.TapScreen (); return Engine.ActiveScene == "Battle3"; }, 60);
+			Assert.Equal (3, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+			// Its pages are closed and its turns played (the four units in order, the skill it teaches) until it ends.
+			const string pages = "SceneBehaviour/TutorialCanvas/", units = "BattleCanvas(Clone)/ClanButtons/BattleClanButton(Clone)";
+			GameHost.RunUntil (() => {
+				var page = GameHost.Find ("SceneBehaviour/TutorialCanvas")?.transform.Cast<Transform> ().FirstOrDefault (t => t.gameObject.activeInHierarchy);
+				if (page != null) {
+					Tap (pages + page.name + "/Panel/PicArea/CenterButton");
+					if (page.name == "Tutorial4B") {
+						const string skills = "BattleCanvas(Clone)/SkillSelectDialog(Clone)/";
+						GameHost.Find (skills + "SkillList").transform.GetChild (2).Find ("IconButton").GetComponent<Button> ().onClick.Invoke ();
+						Tap (skills + "UseSkillButton");
+					}
+				} else if (Shown (units)) {
+					foreach (Transform unit in GameHost.Find (units).transform.parent) unit.Find ("Button/Button").GetComponent<Button> ().onClick.Invoke ();
+				}
+				Engine.RunFor (2);
+				return Engine.ActiveScene != "Battle3";
+			}, 120);
+			// Home, after the scenario that follows the battle: the gacha step.
+			GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown ("Dialog_Tutorial_GachaLock(Clone)"); }, 60);
+			Tap ("Dialog_Tutorial_GachaLock(Clone)/Panel/PicArea/CenterButton");
+			const string gacha = "ClanGachaWindow(Clone)/Panel/Tutorial/TutorialGacha";
+			Tap (gacha + "1A/Panel/PicArea/CenterButton");
+			Tap (gacha + "1B/Panel/PicArea/CenterButton");
+			Tap ("GachaResultWindow(Clone)/Panel/BackButton");
+			Assert.Equal (8, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
+			Tap (gacha + "1C/Panel/PicArea/CenterButton");
+			// The clan menu's deck step, then back Home to the finished dialog.
+			Tap ("CuranMenuCanvas(Clone)/Panel/Tutorial/TutorialCuran1A/Panel/PicArea/CenterButton");
+			foreach (var step in new[] { "12B", "12C", "12E" })
+				Tap ("CuranFormationMenuCanvas2(Clone)/Panel/Tutorial/TutorialCuran" + step + "/Panel/PicArea/CenterButton");
+			GameHost.RunUntil (() => !Shown ("CuranFormationMenuCanvas2(Clone)"));
+			Key (KeyCode.Escape);
+			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
+
+			return host.Server.Store.Players.Single (p => p.Profile.name == name);
+		}
+
 		[Fact]
 		public void ANewPlayerPlaysTheTutorialFromSignUpThroughItsBattleGachaAndDeckStepsToTheUnlockedMenus ()
 		{
 			using (var host = new GameHost ()) {
-				StartFromTitle (host.Server.Url, "OnClickGameStartButton");
-				SignUp ("Alice");
-				// The tutorial scenario talks, then goes to the tutorial battle.
-				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Engine.ActiveScene == "Battle3"; }, 60);
-				Assert.Equal (3, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
-				// Its pages are closed and its turns played (the four units in order, the skill it teaches) until it ends.
-				const string pages = "SceneBehaviour/TutorialCanvas/", units = "BattleCanvas(Clone)/ClanButtons/BattleClanButton(Clone)";
-				GameHost.RunUntil (() => {
-					var page = GameHost.Find ("SceneBehaviour/TutorialCanvas")?.transform.Cast<Transform> ().FirstOrDefault (t => t.gameObject.activeInHierarchy);
-					if (page != null) {
-						Tap (pages + page.name + "/Panel/PicArea/CenterButton");
-						if (page.name == "Tutorial4B") {
-							const string skills = "BattleCanvas(Clone)/SkillSelectDialog(Clone)/";
-							GameHost.Find (skills + "SkillList").transform.GetChild (2).Find ("IconButton").GetComponent<Button> ().onClick.Invoke ();
-							Tap (skills + "UseSkillButton");
-						}
-					} else if (Shown (units)) {
-						foreach (Transform unit in GameHost.Find (units).transform.parent) unit.Find ("Button/Button").GetComponent<Button> ().onClick.Invoke ();
-					}
-					Engine.RunFor (2);
-					return Engine.ActiveScene != "Battle3";
-				}, 120);
-				// Home, after the scenario that follows the battle: the gacha step.
-				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown ("Dialog_Tutorial_GachaLock(Clone)"); }, 60);
-				Tap ("Dialog_Tutorial_GachaLock(Clone)/Panel/PicArea/CenterButton");
-				const string gacha = "ClanGachaWindow(Clone)/Panel/Tutorial/TutorialGacha";
-				Tap (gacha + "1A/Panel/PicArea/CenterButton");
-				Tap (gacha + "1B/Panel/PicArea/CenterButton");
-				Tap ("GachaResultWindow(Clone)/Panel/BackButton");
-				Assert.Equal (8, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
-				Tap (gacha + "1C/Panel/PicArea/CenterButton");
-				// The clan menu's deck step, then back Home to the finished dialog.
-				Tap ("CuranMenuCanvas(Clone)/Panel/Tutorial/TutorialCuran1A/Panel/PicArea/CenterButton");
-				foreach (var step in new[] { "12B", "12C", "12E" })
-					Tap ("CuranFormationMenuCanvas2(Clone)/Panel/Tutorial/TutorialCuran" + step + "/Panel/PicArea/CenterButton");
-				GameHost.RunUntil (() => !Shown ("CuranFormationMenuCanvas2(Clone)"));
-				Key (KeyCode.Escape);
-				Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
-
+				var p = PlayTheTutorial (host, "Alice");
 				Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
-				// The tutorial's units and the tutorial gacha's ten draw are the player's, and each of the four characters' deck 0 holds four.
-				var p = host.Server.Store.Players.Single ();
-				Assert.Equal (30, p.Clans.Count);
+				// The starter units and the tutorial gacha's ten draw are the player's (the tutorial battle's units went with its end),
+				// and each of the four characters' deck 0 holds four.
+				Assert.Equal (26, p.Clans.Count);
+				Assert.DoesNotContain (p.Clans, c => c.clan >= 216);
 				Assert.Contains (6, p.DrawnGachas);
 				Assert.Equal (new[] { 4, 4, 4, 4 }, Enumerable.Range (1, 4).Select (ch => p.Decks.Count (d => d.character == ch && d.deck_number == 0)));
 			}
