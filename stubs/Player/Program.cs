@@ -189,6 +189,15 @@ public static class Player
                     row.tag = tag;
                     row.SetActive(false);
                 }
+            // The limited and gokigen point shops' item template lies hidden (the shop clones it), with its sold-out and new marks
+            // hidden too (the shop shows them where they apply).
+            foreach (var (window, item) in new[] { ("LimitedShopWindow", "LimitedPoint/ShopList/Scroll View/Viewport/LimitedPointItem"), ("GokigenShopWindow", "GokigenPoint/ShopList/Scroll View/Viewport/GokigenPointItem") })
+                if (Resources.Load("UI/" + window) is GameObject shop)
+                {
+                    var template = shop.transform.Find("Panel/" + item);
+                    foreach (var mark in new[] { "SoldOut", "NEW" }) template.Find(mark).gameObject.SetActive(false);
+                    template.gameObject.SetActive(false);
+                }
             // The battle's 3D prefab holds the battle production: one sequence per trigger the battle queues, each
             // with its length and an animator on the prefab's child "Production" (the sequence's first slot is the
             // character's, set at the battle's start). That animator's controller plays for each trigger a clip whose

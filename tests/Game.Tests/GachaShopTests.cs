@@ -139,6 +139,7 @@ namespace Game.Tests
 				OpenLimitedShop (host);
 				var outright = GameHost.Find (Goods).transform.GetChild (2);
 				Assert.True (outright.Find ("SoldOut").gameObject.activeSelf);
+				Assert.False (GameHost.Find (Goods).transform.GetChild (1).Find ("SoldOut").gameObject.activeSelf);
 				outright.Find ("TitleBase").GetComponent<Button> ().onClick.Invoke ();
 				Engine.RunFor (1);
 				Assert.Null (GameHost.Find ("Dialog_Notice(Clone)"));
