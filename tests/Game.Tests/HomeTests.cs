@@ -207,7 +207,7 @@ namespace Game.Tests
 
 		/// <summary>Taps the character (the screen centre) until her menu's icons show, as a user taps
 		/// again a screen that still takes no input.</summary>
-		static void TapCharacter ()
+		internal static void TapCharacter ()
 		{
 			var at = new Vector3 (Screen.width / 2, Screen.height / 2);
 			GameHost.RunUntil (() => {
