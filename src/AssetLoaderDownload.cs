@@ -8,7 +8,7 @@ public partial class AssetLoader
 	/// <summary>
 	/// Loads an asset and hands it to func: from its asset bundle (an individual bundle for paths
 	/// under BundleResources/, the category bundle for the prefab directories) when the bundle
-	/// list holds it, otherwise from Resources.
+	/// list holds it, otherwise from Resources. Either way func gets the asset on a later frame, as a download completes.
 	/// </summary>
 	public static IEnumerator DownloadOperation<T> (string absolutePath, Action<T> func, bool noCache = false, bool noRetry = false, int retryCount = 10) where T : UnityEngine.Object
 	{
@@ -20,7 +20,9 @@ public partial class AssetLoader
 			bundle = (paths [0] + "_" + paths [1] + ".unity3d").ToLower ();
 		}
 		if (bundle == null || !ExistAsset (absolutePath)) {
-			func (Resources.Load<T> (absolutePath));
+			var asset = Resources.Load<T> (absolutePath);
+			yield return null;
+			func (asset);
 			yield break;
 		}
 		AssetBundle loaded = null;
