@@ -255,6 +255,16 @@ public static class Player
             if (Resources.Load("UI/Curan/CuranStrengthningMenuCanvas3") is GameObject cm)
                 foreach (var menu in new[] { "Curan_Strengthning", "Curan_Evolution" })
                     cm.transform.Find("Panel/" + menu + "/PANEL_TO_STRENGTHNING").GetComponent<Button>().interactable = false;
+            // The evolve menu's cut-in lies hidden until an evolution shows it; its animator then plays the result animation
+            // (Evolution_Starting), which shows the rarity's centre panel near its end.
+            if (Resources.Load("UI/Curan/CuranEvolutionMenuCanvas") is GameObject em && em.transform.Find("Panel/Curan_Evolution/ClanEvolution") is Transform ce
+                && ce.Find("CuranEvolutionCutin2").GetComponent<Animator>() is Animator ea && ea.runtimeAnimatorController == null)
+            {
+                ce.gameObject.SetActive(false);
+                var clip = new AnimationClip { name = "Evolution_Starting", length = 3f };
+                clip.SetCurve("EvolutionResult/Panel_rarety/Panel_CENTER", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0, 0), new Keyframe(2.5f, 0), new Keyframe(2.5f, 1)));
+                ea.runtimeAnimatorController = new RuntimeAnimatorController { name = "CuranEvolutionCutin2", defaultState = clip.name, defaultClip = clip };
+            }
             // The windows' first-time tutorial pages, in order under Panel/Tutorial, each hidden until shown, with its OK button.
             foreach (var (window, pages) in new[] { ("UI/ClanGachaWindow", new[] { "TutorialGacha1A", "TutorialGacha1B", "TutorialGacha1C" }),
                 ("UI/Curan/CuranMenuCanvas", new[] { "TutorialCuran1A" }), ("UI/Curan/CuranFormationMenuCanvas2", new[] { "TutorialCuran12B", "TutorialCuran12C", "TutorialCuran12E" }) })

@@ -165,6 +165,12 @@ namespace UnityEngine
         public float length { get; set; } public bool legacy { get; set; } public WrapMode wrapMode { get; set; } public float frameRate { get; set; } = 30;
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
         public void AddEvent(AnimationEvent e) => events = events.Append(e).OrderBy(x => x.time).ToArray();
+        internal readonly List<(string path, AnimationCurve curve)> activeCurves = new List<(string, AnimationCurve)>();
+        /// <summary>Of the curves a clip holds, a GameObject's m_IsActive: while the clip plays, the object at the path below the animator is active where the curve is above one half.</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (type == typeof(GameObject) && propertyName == "m_IsActive") activeCurves.Add((relativePath, curve));
+        }
     }
     /// <summary>A clip's event: at its time the engine calls the named method, with the parameter of the type it takes, on the animator's object.</summary>
     public class AnimationEvent
@@ -182,6 +188,8 @@ namespace UnityEngine
         public AnimationClip[] animationClips => triggers.Values.ToArray();
         /// <summary>Host API: the state an animator enters when it starts and after a trigger's clip (null: an unnamed one at the start; a clip's state is kept).</summary>
         public string defaultState;
+        /// <summary>Host API: the clip the default state plays when the animator starts (null: none).</summary>
+        public AnimationClip defaultClip;
         /// <summary>Host API: the trigger plays this clip.</summary>
         public void RegisterClip(string trigger, AnimationClip clip) => triggers[trigger] = clip;
     }

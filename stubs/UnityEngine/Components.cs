@@ -115,11 +115,12 @@ namespace UnityEngine
             if (!driven.Contains(this)) driven.Add(this);
         }
         AnimationClip clip; int clipFired;
-        // The playing clip's events that are due: each calls its method on this object's behaviours.
+        // The playing clip's events that are due: each calls its method on this object's behaviours; its active curves set their objects.
         void FireClipEvents()
         {
             if (clip == null) return;
             var at = GetCurrentAnimatorStateInfo(0).normalizedTime;
+            foreach (var (path, curve) in clip.activeCurves) transform.Find(path)?.gameObject.SetActive(curve.Evaluate(at) > 0.5f);
             while (clip != null && clipFired < clip.events.Length && clip.events[clipFired].time <= at)
             {
                 var e = clip.events[clipFired++];
@@ -167,7 +168,7 @@ namespace UnityEngine
                 if (a.isActiveAndEnabled)
                 {
                     // An enabled animator plays its controller's default state (a blank controller's is unnamed).
-                    if (a.layerState.Count == 0) a.Play(a.controller?.defaultState ?? "", 0);
+                    if (a.layerState.Count == 0) { a.Play(a.controller?.defaultState ?? "", 0); a.clip = a.controller?.defaultClip; a.clipFired = 0; }
                     foreach (var l in a.entering.Keys.ToArray())
                     {
                         var old = a.entering[l]; a.entering.Remove(l);

@@ -327,6 +327,8 @@ namespace UnityEngine
                 root = CopyTree(src, null, map, pairs);
                 root.name = src.name + "(Clone)";
                 foreach (var (from, to) in pairs) CopyFields(from, to, map);
+                // A copied animator with a controller plays it, as one given its controller does.
+                foreach (var (_, to) in pairs) if (to is Animator an && an.runtimeAnimatorController != null) an.runtimeAnimatorController = an.runtimeAnimatorController;
                 if (parent != null)
                 {
                     Vector3 wp = src.transform.position; Quaternion wr = src.transform.rotation;
