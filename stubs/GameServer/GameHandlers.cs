@@ -266,7 +266,12 @@ namespace GameServer
                     if (have == null || have.quantity < (Master.Int(r, "value") ?? 0)) return new B.Clan.Evolve.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough evolution items" };
                 }
                 foreach (var r in need) p.Items.First(x => x.item == Master.Int(r, "need_evolution_item")).quantity -= Master.Int(r, "value") ?? 0;
+                // The result the client's evolve window shows before it asks: the rarity's (int) ratio x 1000 coins, the evolved unit at level 1.
+                int rarity = Master.Int(c.Master.First("Clan/Clan", "id", target.clan), "rarity") ?? 0;
+                p.Profile.money -= (int)Master.Float(c.Master.First("Clan/EvolutionConsumeMoneyRatio", "rarity", rarity), "ratio") * 1000;
                 target.clan = evolved.Value;
+                target.level = 1;
+                target.exp = 0;
                 p.AcquiredClans.Add(target.clan);
                 return new B.Clan.Evolve.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, target_clan = target };
             };
