@@ -242,7 +242,7 @@ namespace Game.Tests
 			}
 		}
 		/// <summary>The player's items and the home reply the menus read them from.</summary>
-		static void LoadHome (GameHost host)
+		internal static void LoadHome (GameHost host)
 		{
 			bool got = false;
 			Belririx.GameServer.Instance.RequestHome (r => got = true);

@@ -161,14 +161,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void EvolvingAMaxLevelUnitShowsTheNeededItemAndCoinsAndSpendsTheItem ()
+		public void EvolvingAMaxLevelUnitShowsTheNeededItemAndCoinsSpendsThemAndShowsTheUnitEvolvedAtLevel1 ()
 		{
 			using (var host = new GameHost ()) {
 				const string evolve = "CuranEvolutionMenuCanvas(Clone)/Panel/Curan_Evolution/";
-				var p = SignUpWith (host, 1000, "a");
-				p.Clans [0].level = 10;
+				HomeTests.ToHomePastTheTutorial (host);
+				var p = host.Server.Store.Players.Single ();
+				p.Profile.money = 1000;
+				p.Clans.Add (new ClanJson { unique_id = "a", clan = 1, level = 10 });
+				p.Items.RemoveAll (x => x.item == 1);
 				p.Items.Add (new Belririx.Api.Models.Item.ItemJson { item = 1, quantity = 1 });
-				Open<CommonWindow.ClanEvolutionWindow> (host, w => w.isStrengthing = false);
+				SocialTests.LoadHome (host);
+				HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_evolution");
 				Press (evolve + "PANEL_UPPER/Panel_MainCuran/Image_Curan_Icon/KuranIconFrame/IconButton");
 				Press (Icon ("a"));
 
@@ -176,8 +181,20 @@ namespace Game.Tests
 				Assert.Equal ("1/1", Shown (evolve + "PANEL_UPPER/Panel_Right/Panel_L1/Image_ItemBase/Panel_ItemNum/Text_ItemNum"));
 				Assert.Equal ("1000", Shown (evolve + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM"));
 				Press (evolve + "PANEL_TO_STRENGTHNING");
-				GameHost.RunUntil (() => p.Clans [0].clan == 2);
-				Assert.Equal (0, p.Items.Single ().quantity);
+				// The result balloon's first tap skips the cut-in, the second compares the unit's stats before and after
+				// (level 10 of clan 1, level 1 of clan 2), the third closes it.
+				const string balloon = "CuranEvolutionMenuCanvas(Clone)/Panel/ClanBalloon/ClanBalloonButton";
+				Press (balloon);
+				Press (balloon);
+				const string stats = evolve + "ClanEvolution/CuranEvolutionCutin2/EvolutionResult/Panel_parameter/";
+				Assert.Equal ("10", Shown (stats + "Panel_LEFT/Panel_OUTLINE/Panel_PRM_Lv/Text_PRM"));
+				Assert.Equal ("<color=red>1</color>", Shown (stats + "Panel_RIGHT/Panel_OUTLINE/Panel_PRM_Lv/Text_PRM"));
+				Press (balloon);
+				// The evolution ends with its new-story notice (none for clan 2), which it leaves at the root once closed.
+				GameHost.RunUntil (() => GameHost.Find ("NewStoryNotice(Clone)") != null);
+				Assert.Null (GameHost.Find (evolve + "ClanEvolution"));
+				var unit = p.Clans.Single (x => x.unique_id == "a");
+				Assert.Equal (new[] { 2, 1, 0, 0 }, new[] { unit.clan, unit.level, p.Profile.money, p.Items.Single (x => x.item == 1).quantity });
 			}
 		}
 
