@@ -167,7 +167,7 @@ namespace UnityEngine
             foreach (var a in driven.ToArray())
                 if (a.isActiveAndEnabled)
                 {
-                    // An enabled animator plays its controller's default state (a blank controller's is unnamed).
+                    // An enabled animator plays its controller's default state (a blank controller's is unnamed) and the clip the host registered for it.
                     if (a.layerState.Count == 0) { a.Play(a.controller?.defaultState ?? "", 0); a.clip = a.controller?.defaultClip; a.clipFired = 0; }
                     foreach (var l in a.entering.Keys.ToArray())
                     {
