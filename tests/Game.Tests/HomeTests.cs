@@ -110,9 +110,8 @@ namespace Game.Tests
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/ItemCount") != null);
-			// The back key again until the window closes, as in the login bonus's own test (a first press was lost on a slow run).
-			GameHost.RunUntil (() => { Key (KeyCode.Escape); return GameHost.Find ("LoginBonusWindow(Clone)") == null; });
-			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
+			Key (KeyCode.Escape);
+			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null && !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
 			Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
 		}
 
