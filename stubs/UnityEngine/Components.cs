@@ -115,11 +115,12 @@ namespace UnityEngine
             if (!driven.Contains(this)) driven.Add(this);
         }
         AnimationClip clip; int clipFired;
-        // The playing clip's events that are due: each calls its method on this object's behaviours.
+        // The playing clip's events that are due: each calls its method on this object's behaviours; its active curves set their objects.
         void FireClipEvents()
         {
             if (clip == null) return;
             var at = GetCurrentAnimatorStateInfo(0).normalizedTime;
+            foreach (var (path, curve) in clip.activeCurves) transform.Find(path)?.gameObject.SetActive(curve.Evaluate(at) > 0.5f);
             while (clip != null && clipFired < clip.events.Length && clip.events[clipFired].time <= at)
             {
                 var e = clip.events[clipFired++];
@@ -166,8 +167,8 @@ namespace UnityEngine
             foreach (var a in driven.ToArray())
                 if (a.isActiveAndEnabled)
                 {
-                    // An enabled animator plays its controller's default state (a blank controller's is unnamed).
-                    if (a.layerState.Count == 0) a.Play(a.controller?.defaultState ?? "", 0);
+                    // An enabled animator plays its controller's default state (a blank controller's is unnamed) and the clip the host registered for it.
+                    if (a.layerState.Count == 0) { a.Play(a.controller?.defaultState ?? "", 0); a.clip = a.controller?.defaultClip; a.clipFired = 0; }
                     foreach (var l in a.entering.Keys.ToArray())
                     {
                         var old = a.entering[l]; a.entering.Remove(l);
