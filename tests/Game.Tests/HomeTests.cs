@@ -107,6 +107,9 @@ namespace Game.Tests
 		internal static void ToHomePastTheTutorial (GameHost host)
 		{
 			SignUpToHome (host, "Bob");
+			// Home's own mail list (asked as it gets ready) has come in before the dialog is closed, as a user's tap comes: the
+			// dialog's mail list, asked while that one is on its way, would share its reply and both would offer the bonus.
+			GameHost.RunUntil (() => MyApplication.Instance.NewMails.Any (m => m.LoginbonusReward != null));
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/ItemCount") != null);
