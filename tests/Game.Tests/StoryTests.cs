@@ -131,7 +131,8 @@ namespace Game.Tests
 				Assert.False (view.FullScreen.gameObject.activeInHierarchy);
 				view.OnClickZoomIcon ();
 				Assert.True (view.FullScreenImage.gameObject.activeInHierarchy);
-				Assert.NotNull (view.FullScreenImage.sprite);
+				// The full picture arrives as a download does, on a later frame.
+				GameHost.RunUntil (() => view.FullScreenImage.sprite != null);
 				view.OnClickFullscreen ();
 				Assert.False (view.FullScreen.gameObject.activeInHierarchy);
 			}
