@@ -432,8 +432,9 @@ namespace UnityEngine
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
     }
 
-    public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } public Bounds bounds => new Bounds(transform.position, Vector3.zero); }
-    public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
+    public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero); }
+    /// <summary>Its bounds: the box at its center, sized by its size and the object's scale (rotation not taken).</summary>
+    public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
     public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
     public class Rigidbody : Component { public Vector3 velocity { get; set; } public bool isKinematic { get; set; } public bool useGravity { get; set; } = true; }
 }

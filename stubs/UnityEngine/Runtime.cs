@@ -172,9 +172,10 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool GetKey(KeyCode k) => down.Contains(k);
         public static bool GetKeyUp(KeyCode k) => false;
-        public static bool GetButton(string name) => false;
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButtonUp(string name) => false;
+        // The default input settings' "Fire1" is the primary mouse button (a touch reads as it); other buttons are not pressed.
+        public static bool GetButton(string name) => name == "Fire1" && GetMouseButton(0);
+        public static bool GetButtonDown(string name) => name == "Fire1" && GetMouseButtonDown(0);
+        public static bool GetButtonUp(string name) => name == "Fire1" && GetMouseButtonUp(0);
         public static float GetAxis(string name) => 0;
         public static bool GetMouseButton(int b) => mouseHeld.Contains(b);
         public static bool GetMouseButtonDown(int b) => mouseDown.Contains(b);
@@ -249,11 +250,33 @@ namespace UnityEngine
     public static class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool Raycast(Ray ray, out RaycastHit hit) { hit = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask = -1) { hit = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1) { hit = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1) => false;
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1) => new RaycastHit[0];
+        public static bool Raycast(Ray ray, out RaycastHit hit) => Raycast(ray, out hit, float.PositiveInfinity);
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask = -1)
+        {
+            hit = RaycastAll(ray, maxDistance, layerMask).FirstOrDefault();
+            return hit.collider != null;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = -1) => Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1) => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
+        /// <summary>The active, enabled colliders whose bounds the ray crosses within maxDistance, nearest first.</summary>
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                // The slab test: where the ray enters and leaves the box on each axis.
+                Bounds b = c.bounds; float near = 0, far = maxDistance;
+                for (int i = 0; i < 3 && near <= far; i++)
+                {
+                    if (Math.Abs(ray.direction[i]) < 1e-9f) { if (ray.origin[i] < b.min[i] || ray.origin[i] > b.max[i]) near = far + 1; continue; }
+                    float t1 = (b.min[i] - ray.origin[i]) / ray.direction[i], t2 = (b.max[i] - ray.origin[i]) / ray.direction[i];
+                    near = Math.Max(near, Math.Min(t1, t2)); far = Math.Min(far, Math.Max(t1, t2));
+                }
+                if (near <= far) hits.Add(new RaycastHit { collider = c, distance = near, point = ray.GetPoint(near) });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
     }
 
     public static class Gizmos
