@@ -1,8 +1,8 @@
 // Stand-in for the scenario script server at the boot reply's scenario_url: a WebSocket that plays
 // the script side of the client's ADVCore link. It sends "ready", the stage and "startScript", reads the start
-// command from the client's UnityCB reply and sends the story of that scenarioTag (or, for the home's, a date's and a
-// costume change's starts, which name none, of the Scenario row they ask for) from resources/Scenario/<tag>.json
-// (the "story" array the client's ScenarioExecutor reads).
+// command from the client's UnityCB reply and sends the stage and the story of that scenarioTag (or, for the home's, a
+// date's and a costume change's starts, which name none, of the Scenario row they ask for) from
+// resources/Scenario/<tag>.json (the "story" array the client's ScenarioExecutor reads).
 using System;
 using System.IO;
 using System.Linq;
@@ -24,6 +24,9 @@ namespace GameServer
         /// asks for a callback, and each callback is answered by the next pong, so the client
         /// paces them.
         /// </summary>
+        /// <summary>The stage command; its callback (id 2) asks for nothing more.</summary>
+        const string Stage = "{\"command\":\"stage\",\"scenarioTag\":\"\",\"file\":\"stage_0\",\"id\":2,\"callBack\":true}";
+
         const string Pong = "{\"command\":\"pong\",\"scenarioTag\":\"\",\"id\":0,\"callBack\":true}";
 
         /// <summary>Serves one client link on its own task until it closes.</summary>
@@ -77,9 +80,12 @@ namespace GameServer
             if (!reply.IsObject || !reply.ContainsKey("data") || reply["data"] == null || !reply["data"].IsObject) return null;
             var start = reply["data"];
             string tag = start.ContainsKey("scenarioTag") ? Master.Str(start, "scenarioTag") : null;
-            // The home's starts (startHome, startNightDefault) name no tag: they play the first Home-type (4) scenario.
+            // The home's starts (startHome, startNightDefault) name no tag but the trinary: they play that character's first Home-type (4) scenario.
             var com = Master.Str(start, "com");
-            if (tag == null && (com == "startHome" || com == "startNightDefault")) tag = Master.Str(master.First("Scenario/Scenario", "scenario_type", 4), "scenario_tag");
+            if (tag == null && (com == "startHome" || com == "startNightDefault")) {
+                var character = Master.Int(master.Rows("Character/Character").FirstOrDefault(r => Master.Str(r, "cid") == Master.Str(start, "trinary")), "id");
+                tag = Master.Str(master.Rows("Scenario/Scenario").FirstOrDefault(r => Master.Int(r, "scenario_type") == 4 && Master.Int(r, "character") == character), "scenario_tag");
+            }
             // A date's and a costume change's starts (startDate, startCostumeSelect) name the trinary, time slot and chapter:
             // they play the first Scenario row in that kind's folder (chapNN/date/, chapNN/cos/) of that character, time slot and chapter.
             if (tag == null && (com == "startDate" || com == "startCostumeSelect")) {
@@ -94,7 +100,9 @@ namespace GameServer
             cmd["command"] = "storyScript";
             cmd["scenarioTag"] = tag;
             cmd["story"] = JsonMapper.ToObject(story);
-            return cmd.ToJson();
+            // The stage comes again before the story: a client whose script was reset (a home's character change) has
+            // deleted it, one that holds it answers the stage's callback false.
+            return "[" + Stage + "," + cmd.ToJson() + "]";
         }
 
         /// <summary>The story array text of a scenario tag, or null when resources/Scenario has none.</summary>
