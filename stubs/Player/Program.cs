@@ -289,6 +289,22 @@ public static class Player
             // The home's circle menu holds its camera in its Camera field.
             if (UnityEngine.Object.FindObjectOfType(game.GetType("CircleMenu")) is Component circle && circle.GetType().GetField("Camera").GetValue(circle) is Transform circleCam && circleCam.GetComponents<Camera>().Length == 0)
                 circleCam.gameObject.AddComponent<Camera>();
+            // The circle menu's shortcut panel holds a box per character and time slot (<cid>-1 to -3, in columns a unit
+            // apart, whose heights the code sets) and its Close below them, which a tap hits through the menu's camera.
+            if (scene.name == "Home" && GameObject.Find("CircleMenuCanvas") is GameObject menuCanvas)
+            {
+                var colliders = menuCanvas.transform.Find("AnchorImage/CircleMenu4/Shortcut/Colliders");
+                foreach (var cid in new[] { "tsubame", "ayami", "gabriella", "miyabi", "kagura" })
+                    for (int n = 1; n <= 3; n++)
+                    {
+                        var box = colliders.Find(cid + "-" + n);
+                        box.localPosition = new Vector3(n - 2, 0, 0);
+                        box.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.9f, 0.3f, 1);
+                    }
+                var close = colliders.Find("Close");
+                close.localPosition = new Vector3(0, -1, 0);
+                close.gameObject.AddComponent<BoxCollider>().size = new Vector3(2.9f, 0.5f, 1);
+            }
             // The ADV stage prefab holds its camera and the base position the characters stand on.
             var stage = Resources.Load("Scenario/stage_0") is GameObject sp ? sp.GetComponent(game.GetType("BranoTo.ADVStage")) : null;
             if (stage != null && !(stage.GetType().GetField("cams").GetValue(stage) is Array { Length: > 0 }))
@@ -341,6 +357,7 @@ public static class Player
                 // While the screen is faded out, the fade's panel lies over the scene and takes the tap.
                 if (!arg.StartsWith("ScreenFadeManager/") && gameAssembly.GetType("ScreenFadeManager") is Type fade
                     && (bool)fade.GetProperty("IsFadeout").GetValue(fade.GetProperty("Instance").GetValue(null))) throw new Exception("the screen is faded out");
+                if (Numbers(arg, 2) is float[] at) { Touch(at); break; }
                 WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
@@ -354,11 +371,12 @@ public static class Player
                 break;
             // A drag of a slider's handle to a value.
             case "slide":
+                if (Numbers(arg, 4) is float[] slide) { Touch(slide); break; }
                 var sp = arg.LastIndexOf(' ');
                 (Find(arg.Substring(0, sp)).GetComponent<Slider>() ?? throw new Exception("no Slider at " + arg)).value = float.Parse(arg.Substring(sp + 1), System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
-            default: Console.WriteLine("commands: show | tap PATH | type PATH TEXT | slide PATH VALUE | key NAME | wait SECONDS | quit"); break;
+            default: Console.WriteLine("commands: show | tap PATH | tap X Y | type PATH TEXT | slide PATH VALUE | slide X1 Y1 X2 Y2 | key NAME | wait SECONDS | quit"); break;
         }
         return true;
     }
@@ -448,6 +466,27 @@ public static class Player
         if (b == null) return false;
         b.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes).Invoke(b, null);
         return true;
+    }
+
+    // The argument as n numbers (screen coordinates), or null.
+    static float[] Numbers(string arg, int n)
+    {
+        var p = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var v = new float[p.Length];
+        for (int i = 0; i < p.Length; i++) if (!float.TryParse(p[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v[i])) return null;
+        return p.Length == n ? v : null;
+    }
+
+    // A touch at a screen position (x, y from the bottom left), or a slide from one to another: the primary
+    // button goes down, moves there over a few frames, and goes up. Only what reads the pointer (Input) sees it.
+    static void Touch(float[] p)
+    {
+        var from = new Vector3(p[0], p[1]);
+        var to = p.Length > 2 ? new Vector3(p[2], p[3]) : from;
+        Input.PressMouse(0, true, from);
+        Frame1(DateTime.UtcNow);
+        for (int i = 1; to != from && i <= 10; i++) { Input.mousePosition = Vector3.Lerp(from, to, i / 10f); Frame1(DateTime.UtcNow); }
+        Input.PressMouse(0, false, to);
     }
 
     // A tap as the device gives it: mouse down with pointer-down handlers, a frame, then mouse up with pointer-up and click handlers.

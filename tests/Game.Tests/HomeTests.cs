@@ -89,13 +89,14 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, and the
-		/// tutorial scenarios and window pages it has shown.
+		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, the ring
+		/// that its scenario after the battle unlocks, and the tutorial scenarios and window pages it has shown.
 		/// </summary>
 		internal static void SavedTutorialStep (int flag)
 		{
 			MyApplication.Instance.Initialize ();
 			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, flag);
+			MenuControlFlags.Set (MenuControlFlags.Type.RingMenuControl, 1);
 			foreach (var shown in new[] { "tutorial/tutorial_00", "tutorial/tutorial_04", "UI/ClanGachaWindow", "UI/Curan/CuranMenuCanvas", "UI/Curan/CuranFormationMenuCanvas2" })
 				MyApplication.Instance.AddTutirialShown (shown);
 		}
