@@ -202,6 +202,8 @@ namespace BranoTo
 			pc = 0;
 			running = !destroy;
 			cmds.PauseScript(false);
+			// The scene's start event (a home's character change fades back in on it) fires as the script starts.
+			cmds.OnScenarioStarted();
 		}
 
 		public void JumpTag(string tag)

@@ -31,7 +31,7 @@ namespace Game.Tests
 				GameHost.RunUntil (() => GameHost.Find (stage + "tsubame_move/tsubame") != null);
 				// The ring (the lower left of the menu's 720x1280 space, here 600,850 to 600,1130), slid down by about a character's step.
 				Slide (new Vector3 (1600, 363), new Vector3 (1600, 127));
-				GameHost.RunUntil (() => GameHost.Find (stage + "ayami_move/ayami") != null, 30);
+				GameHost.RunUntil (() => GameHost.Find (stage + "ayami_move/ayami") != null && !ScreenFadeManager.Instance.IsFadeout, 30);
 				Assert.Equal (1, MyApplication.Instance.GetCurrentTrinaryIndex ());
 				Assert.Equal ("2", GameHost.Find ("CircleMenu/CircleMenuRoot/Shortcut/Center/Morning/4ch/Cid").GetComponent<Text> ().text);
 				Assert.Null (GameHost.Find (stage + "tsubame_move"));
