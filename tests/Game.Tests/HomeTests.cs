@@ -89,13 +89,14 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, and the
-		/// tutorial scenarios and window pages it has shown.
+		/// The saved data the tutorial leaves at a step from 9 on (9: after the clan formation step): the flag, the ring
+		/// that its scenario after the battle unlocks, and the tutorial scenarios and window pages it has shown.
 		/// </summary>
 		internal static void SavedTutorialStep (int flag)
 		{
 			MyApplication.Instance.Initialize ();
 			MenuControlFlags.Set (MenuControlFlags.Type.tutorial_flag, flag);
+			MenuControlFlags.Set (MenuControlFlags.Type.RingMenuControl, 1);
 			foreach (var shown in new[] { "tutorial/tutorial_00", "tutorial/tutorial_04", "UI/ClanGachaWindow", "UI/Curan/CuranMenuCanvas", "UI/Curan/CuranFormationMenuCanvas2" })
 				MyApplication.Instance.AddTutirialShown (shown);
 		}
@@ -113,8 +114,9 @@ namespace Game.Tests
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/ItemCount") != null);
-			Key (KeyCode.Escape);
-			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null && !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
+			// The back key closes the bonus window, pressed again while the home's settling loses it (as the bonus test does).
+			GameHost.RunUntil (() => { Key (KeyCode.Escape); return GameHost.Find ("LoginBonusWindow(Clone)") == null; });
+			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
 			Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
 		}
 
