@@ -114,9 +114,8 @@ namespace Game.Tests
 			Tap ("Dialog_Tutorial_Finished(Clone)/Panel/PicArea/CenterButton");
 			Tap ("Dialog_GETBonus(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)/ScrollContent/BonusBox(Clone)/ItemCount") != null);
-			// The back key closes the bonus window, pressed again while the home's settling loses it (as the bonus test does).
-			GameHost.RunUntil (() => { Key (KeyCode.Escape); return GameHost.Find ("LoginBonusWindow(Clone)") == null; });
-			GameHost.RunUntil (() => !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
+			Key (KeyCode.Escape);
+			GameHost.RunUntil (() => GameHost.Find ("LoginBonusWindow(Clone)") == null && !BaseScene.BackbuttonLock && !BaseScene.GetBaseScene ().HasModalWindow ());
 			Assert.Equal (10, MenuControlFlags.Get (MenuControlFlags.Type.tutorial_flag));
 		}
 
