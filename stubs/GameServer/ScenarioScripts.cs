@@ -19,14 +19,14 @@ namespace GameServer
     {
         public const string Path = "/scenario";
 
+        /// <summary>The stage command; its callback (id 2) asks for nothing more.</summary>
+        const string Stage = "{\"command\":\"stage\",\"scenarioTag\":\"\",\"file\":\"stage_0\",\"id\":2,\"callBack\":true}";
+
         /// <summary>
         /// The client rebuilds a link that stays silent for 4 seconds (of its frame time): a pong
         /// asks for a callback, and each callback is answered by the next pong, so the client
         /// paces them.
         /// </summary>
-        /// <summary>The stage command; its callback (id 2) asks for nothing more.</summary>
-        const string Stage = "{\"command\":\"stage\",\"scenarioTag\":\"\",\"file\":\"stage_0\",\"id\":2,\"callBack\":true}";
-
         const string Pong = "{\"command\":\"pong\",\"scenarioTag\":\"\",\"id\":0,\"callBack\":true}";
 
         /// <summary>Serves one client link on its own task until it closes.</summary>
