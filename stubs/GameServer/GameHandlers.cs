@@ -217,7 +217,13 @@ namespace GameServer
             };
             map["/kt/api/shop/expand_maxclan"] = c => {
                 var p = c.Player;
-                p.P.clan_count_max = Math.Min(p.P.clan_count_max + c.Req<B.Shop.ExpandMaxClan.RequestJson>().quantity, Math.Max(p.P.clan_count_max_limit, p.P.clan_count_max));
+                int quantity = c.Req<B.Shop.ExpandMaxClan.RequestJson>().quantity;
+                // A jewel a slot, paid jewels first and then free ones (as the client's ClanDilationWindow computes what remains).
+                if (p.Jewel < quantity) return new B.Shop.ExpandMaxClan.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
+                int paid = Math.Min(p.PaidCoin, quantity);
+                p.PaidCoin -= paid;
+                p.FreeCoin -= quantity - paid;
+                p.P.clan_count_max = Math.Min(p.P.clan_count_max + quantity, Math.Max(p.P.clan_count_max_limit, p.P.clan_count_max));
                 return new B.Shop.ExpandMaxClan.ResponseJson { max_clan_count = p.P.clan_count_max };
             };
 
@@ -291,7 +297,7 @@ namespace GameServer
             map["/kt/api/clan/sell"] = c => {
                 var p = c.Player;
                 var ids = c.Req<B.Clan.Sell.RequestJson>().unique_ids ?? new string[0];
-                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Clan", x.clan);
+                foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Clan", x.clan, x.level);
                 RemoveClans(p, ids);
                 return new B.Clan.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
@@ -308,7 +314,7 @@ namespace GameServer
             map["/kt/api/equipment/sell"] = c => {
                 var p = c.Player;
                 var ids = c.Req<B.Equipment.Sell.RequestJson>().unique_ids ?? new string[0];
-                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Equipment", x.equipment);
+                foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Equipment", x.equipment, x.level);
                 p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
                 return new B.Equipment.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
@@ -388,13 +394,14 @@ namespace GameServer
             return true;
         }
 
-        // A sold unit or equipment (kind Clan or Equipment) pays its master row's base value in money
-        // and its rarity's clan jewels.
-        static void PaySale(Call c, PlayerState p, string kind, int id)
+        // A sold unit or equipment (kind Clan or Equipment) pays in money what the client's sell list shows (ClanObject.SellValue,
+        // Equipment.SellValue): its rarity's ratio x its master row's base value x (1 + (level - 1) x 0.5); and its rarity's clan jewels.
+        static void PaySale(Call c, PlayerState p, string kind, int id, int level)
         {
             var row = c.Master.First(kind + "/" + kind, "id", id);
-            p.Profile.money += Master.Int(row, "sell_base_value") ?? 0;
-            p.P.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", Master.Int(row, "rarity") ?? 0), "value") ?? 0;
+            int rarity = Master.Int(row, "rarity") ?? 0;
+            p.Profile.money += (int)Mathf.Floor(Master.Float(c.Master.First(kind + "/SellMoneyRatio", "rarity", rarity), "ratio") * (Master.Int(row, "sell_base_value") ?? 0) * (1f + (level - 1) * 0.5f));
+            p.P.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", rarity), "value") ?? 0;
         }
 
         static float RarityRatio(Call c, JsonData clan) => Master.Float(c.Master.First("Clan/ComposeRarityRatio", "rarity", Master.Int(clan, "rarity") ?? 0), "ratio");

@@ -265,6 +265,16 @@ public static class Player
                     icon.GetType().GetField("SelectedImage").SetValue(icon, frame.transform.Find("Selected").GetComponent<Image>());
                 }
             }
+            // Each character tab list (TrinaryList: the costume shop's, the unit menu's, the story lists') holds its tabs, one a
+            // character, as one toggle group: one tab on at a time.
+            foreach (var tabs in new[] { ((GameObject)Resources.Load("UI/CostumeShopWindow")).transform.Find("Panel/CostumeList/TrinaryList"),
+                ((GameObject)Resources.Load("UI/Curan/CuranMenuCanvas")).transform.Find("Panel/Curan_menu/TopBar/Panel/TrinaryList") }
+                .Concat(new[] { "01_STORY_MAIN", "03_EVENT_MAIN" }.Select(s => Resources.Load<Transform>("UI/story/" + s).Find("TopBar/Panel/TrinaryList"))))
+                if (tabs.GetComponents<ToggleGroup>().Length == 0)
+                {
+                    var group = tabs.gameObject.AddComponent<ToggleGroup>();
+                    foreach (var name in ((string[])game.GetType("AppConst").GetField("CHARACTER_NAME").GetValue(null)).Skip(1)) tabs.Find(name).GetComponent<Toggle>().group = group;
+                }
             // The compose and evolve menus' execute buttons start disabled until a target is picked.
             if (Resources.Load("UI/Curan/CuranStrengthningMenuCanvas3") is GameObject cm)
                 foreach (var menu in new[] { "Curan_Strengthning", "Curan_Evolution" })

@@ -62,5 +62,23 @@ namespace Game.Tests
 				Assert.Equal ("Tsubame casual", MyApplication.Instance.GetCurrentCostume ("tsubame", "day").Name);
 			}
 		}
+
+		[Fact]
+		public void OneTapOnAnotherCharactersTabInTheCostumeShopShowsHerListAndLeavesOnlyHerTabOn ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
+				HomeTests.Tap ("ShopWindow(Clone)/Panel/ShopMenu/ShopList/Scroll View/Viewport/Costume");
+				const string shop = "CostumeShopWindow(Clone)/Panel/CostumeList/";
+				foreach (var name in new[] { "Ayami", "Gabriella" }) {
+					HomeTests.Tap (shop + "TrinaryList/" + name);
+					Engine.RunFor (1);
+					Assert.NotNull (GameHost.Find (shop + "ShopList/Scroll View_" + name));
+					Assert.Null (GameHost.Find (shop + "ShopList/Scroll View_Tsubame"));
+					Assert.Equal (new[] { name }, GameHost.Find (shop + "TrinaryList").GetComponentsInChildren<Toggle> ().Where (t => t.isOn).Select (t => t.name));
+				}
+			}
+		}
 	}
 }

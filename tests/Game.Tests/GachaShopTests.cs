@@ -226,5 +226,27 @@ namespace Game.Tests
 				Assert.Equal (0, p.Jewel);
 			}
 		}
+
+		[Fact]
+		public void TheSlotPurchaseTakesItsFiveJewelsPaidOnesFirstAsTheNextServerReplyShows ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				var p = host.Server.Store.Players.Single ();
+				p.PaidCoin = 2;
+				p.FreeCoin = 10;
+				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
+				const string clan = "ShopWindow(Clone)/Panel/ShopMenu/ShopList/Scroll View/Viewport/Clan";
+				HomeTests.Tap (clan);
+				Tap ("Dialog_Info_Waku(Clone)/Panel/PicArea/RightButton");
+				Tap ("Dialog_Info_Waku2(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => GameHost.Find ("ClanDilationWindow(Clone)") == null && GameHost.Find (clan).GetComponent<Button> ().interactable);
+
+				// The next purchase asks the server first: its dialog shows the 2 paid and 3 free jewels gone.
+				HomeTests.Tap (clan);
+				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku(Clone)/Panel/PicArea/Jewels/Before2") != null);
+				Assert.Equal (new[] { "0", "7" }, new[] { TextAt ("Dialog_Info_Waku(Clone)/Panel/PicArea/Jewels/Before1"), TextAt ("Dialog_Info_Waku(Clone)/Panel/PicArea/Jewels/Before2") });
+			}
+		}
 	}
 }

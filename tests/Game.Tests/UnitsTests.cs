@@ -333,5 +333,25 @@ namespace Game.Tests
 				Assert.Equal (new[] { "b", "c", "d" }, p.Decks.Select (d => d.player_clan_unique_id).Where (id => !id.StartsWith ("a")).OrderBy (id => id));
 			}
 		}
+
+		[Fact]
+		public void SellingALevel6UnitPaysWhatTheListShows ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 1000, "a", "b");
+				p.Clans [1].level = 6;
+				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
+				Press (List + "PANEL_TO_SellingMode/PANEL_TO_SellingMode");
+				const string sell = List + "Panel_SELL_UNDER/PanelMask/";
+				Press (Icon ("b"));
+				// Level 6: base 100 x (1 + 5 x 0.5).
+				Assert.Equal ("350", Shown (sell + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD/Text_PRM"));
+				Press (sell + "PANEL_TO_Selling");
+				Assert.Equal ("1350", Shown ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/Jewels/After2"));
+				Press ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => p.Clans.Count == 1);
+				Assert.Equal (1350, p.Profile.money);
+			}
+		}
 	}
 }
