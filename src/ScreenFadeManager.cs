@@ -5,9 +5,10 @@ using Belririx.Masterdata.Scenario;
 using UnityEngine;
 
 /// <summary>
-/// The screen fade kept across scenes, and the loading panels under it (children named by their
-/// tag, e.g. "Loading_TypeStart"): the chosen panel shows from when it is set until the next fade
-/// in ends. FadeOut waits FadeOutDelayTime first; waits set with StartWait run from Update.
+/// The screen fade kept across scenes, and the loading panels under its Panel (one child named by
+/// its tag, e.g. "Loading_TypeStart"): the chosen panel shows from when it is set until the next fade
+/// in ends, and so does a scenario's panel that DaydraFader shows (Panel/Loading_Scenario/KIND).
+/// FadeOut waits FadeOutDelayTime first; waits set with StartWait run from Update.
 /// </summary>
 public class ScreenFadeManager : MonoBehaviour
 {
@@ -66,7 +67,7 @@ public class ScreenFadeManager : MonoBehaviour
 	{
 		IsFadeout = false;
 		Fade (0f, duration, color, false, () => {
-			SetLoadingPanel (string.Empty);
+			HideLoadingPanels ();
 			if (onEnd != null) {
 				onEnd ();
 			}
@@ -103,8 +104,16 @@ public class ScreenFadeManager : MonoBehaviour
 		}
 		IsFadeout = false;
 		ResetWaiter ();
-		SetLoadingPanel (string.Empty);
+		HideLoadingPanels ();
 		return ForceFadeInE (duration, onEnd);
+	}
+
+	void HideLoadingPanels ()
+	{
+		SetLoadingPanel (string.Empty);
+		foreach (Transform kind in transform.FindChild ("Panel/Loading_Scenario")) {
+			kind.gameObject.SetActive (false);
+		}
 	}
 
 	IEnumerator ForceFadeInE (float duration, Action onEnd)
@@ -121,7 +130,7 @@ public class ScreenFadeManager : MonoBehaviour
 	/// </summary>
 	public Transform SetLoadingPanel (string tag)
 	{
-		var next = string.IsNullOrEmpty (tag) ? null : transform.FindChild (tag);
+		var next = string.IsNullOrEmpty (tag) ? null : transform.FindChild ("Panel/" + tag);
 		if (loadingPanel != null && loadingPanel != next) {
 			loadingPanel.gameObject.SetActive (false);
 		}
@@ -167,7 +176,7 @@ public class ScreenFadeManager : MonoBehaviour
 	/// </summary>
 	public void resetWebview (bool hide)
 	{
-		var web = transform.FindChild ("Loading_TypeStart/WebView");
+		var web = transform.FindChild ("Panel/Loading_TypeStart/WebView");
 		if (web != null) {
 			web.gameObject.SetActive (!hide);
 		}

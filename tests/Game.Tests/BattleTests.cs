@@ -253,5 +253,25 @@ namespace Game.Tests
 				Assert.Equal (0, bl.KokoroEnergy);
 			}
 		}
+
+		[Fact]
+		public void TheBattlesLoadingPanelShowsTheEnemyWhileTheScreenChangesAndIsGoneBackAtTheStoryList ()
+		{
+			const string Loading = "ScreenFadeManager/Panel/BattleLoadingCanvas/BattleLoading";
+			using (var host = new GameHost ()) {
+				AtHomeWithUnits (host);
+				StartStoryBattle ("Chapter 1-1");
+				GameHost.RunUntil (() => GameHost.Find (Loading) != null && ScreenFadeManager.Instance.IsFadeout);
+				Assert.NotNull (GameHost.Find (Loading + "/CuranPic").GetComponent<Image> ().sprite);
+
+				// Retreat from the in-battle menu, back to the story list.
+				Fight (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf);
+				HomeTests.Tap ("SceneBehaviour/OnClickMenuButton");
+				HomeTests.Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK");
+				HomeTests.Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => GameHost.Find (Episodes) != null && !ScreenFadeManager.Instance.IsFadeout, 40);
+				Assert.Null (GameHost.Find (Loading));
+			}
+		}
 	}
 }

@@ -56,9 +56,9 @@ namespace Game.Tests
 				GameHost.RunUntil (() => Object.FindObjectOfType<UniWebView> () != null, 30);
 				Assert.Equal (new[] { "http://127.0.0.1:5080/web/InformationUrl/" }, Object.FindObjectOfType<UniWebView> ().loadedUrls);
 				// Once the download has ended (the close button's loading icon hides), the back key closes the page.
-				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Loading_TypeStart/CloseButtonLoadingIcon") == null, 30);
+				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Panel/Loading_TypeStart/CloseButtonLoadingIcon") == null, 30);
 				Input.PressKey (KeyCode.Escape);
-				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Loading_TypeStart") == null && !ScreenFadeManager.Instance.IsFadeout);
+				GameHost.RunUntil (() => GameHost.Find ("ScreenFadeManager/Panel/Loading_TypeStart") == null && !ScreenFadeManager.Instance.IsFadeout);
 				HomeTests.Tap ("SceneBehaviour/OnClickGameStartButton");
 				GameHost.RunUntil (() => Engine.ActiveScene == "Scenario", 30);
 			}
