@@ -87,6 +87,8 @@ namespace Game.Tests
 
 		public void Dispose ()
 		{
+			// The game's scenario links close first: a link cut by the server's end would report it (an error dialog) in the next test.
+			foreach (var core in UnityEngine.Object.FindObjectsOfType<BranoTo.ADVCore> ()) core.CmdFunc_Stop ();
 			if (Server != null) Server.Dispose ();
 			Engine.Reset (true);
 		}
