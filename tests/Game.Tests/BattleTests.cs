@@ -14,15 +14,15 @@ namespace Game.Tests
 	public class BattleTests
 	{
 		/// <summary>
-		/// A player past the tutorial at Home (signed up from the title) who owns four different units, as gacha
-		/// draws would give them.
+		/// A player past the tutorial at Home (signed up from the title) who owns four different units (or four for
+		/// each of the first characters' decks), as gacha draws would give them.
 		/// </summary>
-		static GameServer.PlayerState AtHomeWithUnits (GameHost host)
+		static GameServer.PlayerState AtHomeWithUnits (GameHost host, int units = 4)
 		{
 			HomeTests.ToHomePastTheTutorial (host);
 			var me = host.Server.Store.Players.Single (p => p.Profile.name == "Bob");
-			for (int n = 1; n <= 4; n++)
-				me.Clans.Add (new Belririx.Api.Models.Clan.ClanJson { unique_id = host.Server.Store.NewId ("clan"), clan = n, level = 1, created_at = DateTime.Now });
+			for (int n = 0; n < units; n++)
+				me.Clans.Add (new Belririx.Api.Models.Clan.ClanJson { unique_id = host.Server.Store.NewId ("clan"), clan = n % 4 + 1, level = 1, created_at = DateTime.Now });
 			return me;
 		}
 
@@ -251,6 +251,36 @@ namespace Game.Tests
 				Assert.Equal (bl.Setting.KokoroEnergyLimit, bl.KokoroEnergy);
 				bl.UseKokoroEnergy (bl.Setting.KokoroEnergyLimit + 1);
 				Assert.Equal (0, bl.KokoroEnergy);
+			}
+		}
+
+		[Fact]
+		public void AyamisStoryBattleNamesItsEnemyOnTheLoadingScreenAndGoesOnPastCriticalHitsCutInLinesToItsResult ()
+		{
+			using (var host = new GameHost ()) {
+				// Units enough for Tsubame's deck and Ayami's; Home's ring slid on to Ayami.
+				AtHomeWithUnits (host, 8);
+				CircleMenuTests.Slide (new Vector3 (1600, 363), new Vector3 (1600, 127));
+				GameHost.RunUntil (() => MyApplication.Instance.GetCurrentTrinaryIndex () == 1 && !ScreenFadeManager.Instance.IsFadeout, 30);
+				StartStoryBattle ("Chapter 1-1");
+
+				// The loading screen names the enemy (the clan of its icon) and tells its intro.
+				const string Loading = "ScreenFadeManager/Panel/BattleLoadingCanvas/BattleLoading/";
+				GameHost.RunUntil (() => GameHost.Find (Loading + "InfoText")?.GetComponent<Text> ().text == "A spirit of Clan 1.");
+				Assert.Equal ("Clan 1", TextAt (Loading + "EnemyNameText"));
+
+				// A critical hit (some come in every battle; the seed fixes them) shows the unit's line for Ayami before
+				// it lands, and the battle goes on to its result.
+				UnityEngine.Random.InitState (39);
+				int cutins = 0;
+				bool shown = false;
+				Fight (() => {
+					var now = UnityEngine.Object.FindObjectsOfType<Text> ().Any (t => t.text == "Take this!" && t.gameObject.activeInHierarchy);
+					if (now && !shown) cutins++;
+					shown = now;
+					return Engine.ActiveScene == "BattleResult";
+				});
+				Assert.True (cutins > 0);
 			}
 		}
 	}

@@ -10,7 +10,7 @@ namespace Game.Tests
 	public class CircleMenuTests
 	{
 		/// <summary>A slide of the primary button from one screen position to another, as a finger gives it.</summary>
-		static void Slide (Vector3 from, Vector3 to)
+		internal static void Slide (Vector3 from, Vector3 to)
 		{
 			Input.PressMouse (0, true, from);
 			for (int i = 1; i <= 10; i++) {
