@@ -131,6 +131,12 @@ public static class Player
         // SetupAssetBundle: a setting points it at this machine.
         Engine.RegisterFieldValue(game.GetType("SetupAssetBundle"), "DevelopUserAssetBundleUrl",
             Environment.GetEnvironmentVariable("ASSET_SERVER_URL") ?? "http://127.0.0.1:5080/resources/assets");
+        // The fade is a canvas of its own, sorted above the windows and their dialogs (the game sorts these up to 20) and below
+        // the dialogs shown over it: the Title's (100) and the connection error's.
+        Resources.RegisterPrefab("ScreenFadeManager", typeof(Canvas));
+        Resources.RegisterPrefab("UI/NetErrorDialog", typeof(Canvas));
+        ((GameObject)Resources.Load("ScreenFadeManager")).GetComponent<Canvas>().sortingOrder = 50;
+        ((GameObject)Resources.Load("UI/NetErrorDialog")).GetComponent<Canvas>().sortingOrder = 100;
         if (setUp) return;
         setUp = true;
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
@@ -378,10 +384,7 @@ public static class Player
                 while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
                 break;
             case "tap":
-                // While the screen is faded out, the fade's panel lies over the scene and takes the tap.
-                if (!arg.StartsWith("ScreenFadeManager/") && gameAssembly.GetType("ScreenFadeManager") is Type fade
-                    && (bool)fade.GetProperty("IsFadeout").GetValue(fade.GetProperty("Instance").GetValue(null))) throw new Exception("the screen is faded out");
-                if (Numbers(arg, 2) is float[] at) { Touch(at); break; }
+                if (Numbers(arg, 2) is float[] at) { Reach(null); Touch(at); break; }
                 WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
@@ -488,6 +491,7 @@ public static class Player
         if (i < 0 || !path.Substring(i + 1).StartsWith("On") || !path.Contains("Click")) return false;
         var b = Find(path.Substring(0, i)).GetComponents<MonoBehaviour>().FirstOrDefault(x => x.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes) != null);
         if (b == null) return false;
+        Reach(b.gameObject);
         b.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes).Invoke(b, null);
         return true;
     }
@@ -513,10 +517,22 @@ public static class Player
         Input.PressMouse(0, false, to);
     }
 
+    // While the screen is faded out, the fade's panel lies over the scene and takes the tap, as the engine gives a tap to the
+    // canvas sorted highest: only what lies on the fade's own canvas (its loading panels) or on a canvas sorted above it (a
+    // dialog shown over the fade) takes it (go null: a touch of the screen).
+    static void Reach(GameObject go)
+    {
+        if (!(gameAssembly.GetType("ScreenFadeManager") is Type t && t.GetProperty("Instance").GetValue(null) is Component fade && (bool)t.GetProperty("IsFadeout").GetValue(fade))) return;
+        var fadeCanvas = fade.GetComponent<Canvas>();
+        var canvas = go?.GetComponentInParent<Canvas>()?.rootCanvas;
+        if (canvas != fadeCanvas && !(canvas?.sortingOrder > fadeCanvas.sortingOrder)) throw new Exception("the screen is faded out");
+    }
+
     // A tap as the device gives it: mouse down with pointer-down handlers, a frame, then mouse up with pointer-up and click handlers.
     static void Tap(GameObject go)
     {
         if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
+        Reach(go);
         // A tap that no UI element takes lands where the main camera shows the object (a character on the stage).
         var ui = go.GetComponentInParent<Canvas>() != null || ExecuteEvents.GetEventHandler<IPointerDownHandler>(go) != null || ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null;
         var pos = ui ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);

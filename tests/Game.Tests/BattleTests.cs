@@ -253,5 +253,29 @@ namespace Game.Tests
 				Assert.Equal (0, bl.KokoroEnergy);
 			}
 		}
+
+		[Fact]
+		public void ABattleLeftInTheMiddleIsResumedByYesToTheTitlesQuestionShownOverItsFade ()
+		{
+			using (var host = new GameHost ()) {
+				var me = AtHomeWithUnits (host);
+				StartStoryBattle ("Chapter 1-1");
+				Fight (() => GameHost.Find ("BattleCanvas(Clone)/turnNumber")?.GetComponent<Text> ().text == "02");
+
+				// The game is left there and started again: the Title fades out and asks; yes is tapped as the Player taps.
+				using (new GameHost (withServer: false, saved: Application.persistentDataPath)) {
+					HomeTests.StartFromTitle (host.Server.Url, "OnClickGameStartButton");
+					HomeTests.Tap ("Panel_riyoukyodaku(Clone)/Panel/PicArea/Button_OK");
+					const string Yes = "Dialog_Information(Clone)/Panel/PicArea/RightButton";
+					GameHost.RunUntil (() => GameHost.Find (Yes) != null && ScreenFadeManager.Instance.IsFadeout, 30);
+					typeof (Player).GetMethod ("Run", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke (null, new object [] { "tap " + Yes });
+
+					// The battle left goes on, the one the server holds: no other was started and no act was taken again.
+					GameHost.RunUntil (() => Engine.ActiveScene == "Battle3" && GameHost.Find ("BattleCanvas(Clone)/ClanButtons") != null, 40);
+					Assert.Single (me.Battles);
+					Assert.Equal (95, me.P.act_point);
+				}
+			}
+		}
 	}
 }

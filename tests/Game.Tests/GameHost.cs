@@ -15,9 +15,10 @@ namespace Game.Tests
 	{
 		public readonly GameServer.Server Server;
 
-		public GameHost (bool withServer = true)
+		/// <param name="saved">The saved data of an earlier start (the game started again), in place of fresh.</param>
+		public GameHost (bool withServer = true, string saved = null)
 		{
-			var dir = Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
+			var dir = saved ?? Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
 			Environment.SetEnvironmentVariable ("PERSISTENT_DATA_PATH", dir);
 			Engine.Reset (true);
 			// A fresh start of the app: its singletons are made again from the saved data.
