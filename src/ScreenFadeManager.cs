@@ -7,7 +7,8 @@ using UnityEngine;
 /// <summary>
 /// The screen fade kept across scenes, and the loading panels under its Panel (one child named by
 /// its tag, e.g. "Loading_TypeStart"): the chosen panel shows from when it is set until the next fade
-/// in ends, and so does a scenario's panel that DaydraFader shows (Panel/Loading_Scenario/KIND).
+/// in ends, and so does any other panel the game's code showed there itself (a battle's enemy intro that
+/// a resumed battle filled, a scenario's panel that DaydraFader shows: Panel/Loading_Scenario/KIND).
 /// FadeOut waits FadeOutDelayTime first; waits set with StartWait run from Update.
 /// </summary>
 public class ScreenFadeManager : MonoBehaviour
@@ -111,6 +112,11 @@ public class ScreenFadeManager : MonoBehaviour
 	void HideLoadingPanels ()
 	{
 		SetLoadingPanel (string.Empty);
+		foreach (Transform panel in transform.FindChild ("Panel")) {
+			if (panel.name != "Loading_Scenario") {
+				panel.gameObject.SetActive (false);
+			}
+		}
 		foreach (Transform kind in transform.FindChild ("Panel/Loading_Scenario")) {
 			kind.gameObject.SetActive (false);
 		}
