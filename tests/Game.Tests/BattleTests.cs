@@ -117,7 +117,8 @@ namespace Game.Tests
 				GameHost.RunUntil (() => GameHost.Find (Row + "/textMissionProgress") != null);
 				Assert.Equal ("1/1", TextAt (Row + "/textMissionProgress"));
 				HomeTests.Tap (Row);
-				GameHost.RunUntil (() => me.Missions [0].mission_status_id == 3);
+				// The server marks the mission received before it grants the reward: both are waited for.
+				GameHost.RunUntil (() => me.Missions [0].mission_status_id == 3 && me.Items.Any (i => i.item == 1));
 				Assert.Equal (1, me.Items.Single (i => i.item == 1).quantity);
 			}
 		}
