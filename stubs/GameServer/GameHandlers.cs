@@ -219,10 +219,7 @@ namespace GameServer
                 var p = c.Player;
                 int quantity = c.Req<B.Shop.ExpandMaxClan.RequestJson>().quantity;
                 // A jewel a slot, paid jewels first and then free ones (as the client's ClanDilationWindow computes what remains).
-                if (p.Jewel < quantity) return new B.Shop.ExpandMaxClan.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
-                int paid = Math.Min(p.PaidCoin, quantity);
-                p.PaidCoin -= paid;
-                p.FreeCoin -= quantity - paid;
+                if (!PayJewel(p, quantity, paidFirst: true)) return new B.Shop.ExpandMaxClan.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
                 p.P.clan_count_max = Math.Min(p.P.clan_count_max + quantity, Math.Max(p.P.clan_count_max_limit, p.P.clan_count_max));
                 return new B.Shop.ExpandMaxClan.ResponseJson { max_clan_count = p.P.clan_count_max };
             };
@@ -385,12 +382,15 @@ namespace GameServer
 
         static int Count(Dictionary<int, int> d, int key) { int v; return d.TryGetValue(key, out v) ? v : 0; }
 
-        static bool PayJewel(PlayerState p, int price)
+        // Takes price jewels, free ones first (paid ones first where paidFirst); false, taking none, when they don't reach.
+        static bool PayJewel(PlayerState p, int price, bool paidFirst = false)
         {
             if (p.Jewel < price) return false;
-            int free = Math.Min(p.FreeCoin, price);
-            p.FreeCoin -= free;
-            p.PaidCoin -= price - free;
+            ref int first = ref paidFirst ? ref p.PaidCoin : ref p.FreeCoin;
+            ref int second = ref paidFirst ? ref p.FreeCoin : ref p.PaidCoin;
+            int taken = Math.Min(first, price);
+            first -= taken;
+            second -= price - taken;
             return true;
         }
 
