@@ -88,6 +88,8 @@ public static class Player
         Engine.RegisterFieldPath(game.GetType("BromideMenu"), "FullScreenImage", "FullScreen/FullScreenImage");
         // The battle canvas's energy numbers sit in a group inside the HP/energy panel (the code walks up to the panel).
         Engine.RegisterFieldPath(game.GetType("BattleCanvas"), "EnergyMaxText", "Panel_TrinaryHP_Energy/Panel/EnergyMaxText");
+        // The user settings window's comment selector is the panel that its comment list is built under.
+        Engine.RegisterFieldPath(game.GetType("UserConfig"), "commentSelector", "Panel/CommentSelector");
         // Home: the scene objects its code finds by name.
         Engine.RegisterSceneObject("Home", "SceneCtrl", game.GetType("BranoTo.ADVCtrl"));
         Engine.RegisterSceneObject("Home", "CircleMenu", game.GetType("CircleMenu"));
@@ -280,6 +282,8 @@ public static class Player
                 {
                     var group = tabs.gameObject.AddComponent<ToggleGroup>();
                     foreach (var name in ((string[])game.GetType("AppConst").GetField("CHARACTER_NAME").GetValue(null)).Skip(1)) tabs.Find(name).GetComponent<Toggle>().group = group;
+                    // Kagura's tab lies hidden: the game shows the tabs it wires, Kagura's only from five characters.
+                    tabs.Find("Kagura").gameObject.SetActive(false);
                 }
             // The compose and evolve menus' execute buttons start disabled until a target is picked.
             if (Resources.Load("UI/Curan/CuranStrengthningMenuCanvas3") is GameObject cm)

@@ -312,5 +312,28 @@ namespace Game.Tests
 				Assert.Equal ("Carol", TextAt ("UserConfigWindow(Clone)/playerName"));
 			}
 		}
+
+		[Fact]
+		public void TheUserSettingsCommentChosenAndOkIsSentShownAndItsListCloses ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUp (host, "Alice");
+				LoadMasters ();
+				var scene = SceneWithPlayerInfo (host);
+				LoadHome (host);
+				var win = scene.AddModalWindow<CommonWindow.UserConfigWindow> ();
+				win.OnStartHook = () => win.Make (() => { });
+				GameHost.RunUntil (() => TextAt ("UserConfigWindow(Clone)/playerName") == "Alice");
+				Tap ("UserConfigWindow(Clone)/commentSelectBtn");
+				GameHost.RunUntil (() => GameHost.Find ("UserConfigWindow(Clone)/Panel/CommentSelector/Scroll View/Viewport/Content")?.transform.childCount == 2);
+				var list = GameHost.Find ("UserConfigWindow(Clone)/Panel/CommentSelector");
+				list.transform.Find ("Scroll View/Viewport/Content").GetChild (1).GetComponent<Toggle> ().isOn = true;
+				Tap ("UserConfigWindow(Clone)/commentOkBtn");
+
+				GameHost.RunUntil (() => p.P.comment == "Let's be friends.");
+				Assert.Equal ("Let's be friends.", TextAt ("UserConfigWindow(Clone)/comment"));
+				Assert.False (list.activeInHierarchy);
+			}
+		}
 	}
 }
