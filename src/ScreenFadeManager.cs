@@ -6,9 +6,10 @@ using UnityEngine;
 
 /// <summary>
 /// The screen fade kept across scenes, and the loading panels under its Panel (one child named by
-/// its tag, e.g. "Loading_TypeStart"): the chosen panel shows from when it is set until the next fade
-/// in ends, and so does any other panel the game's code showed there itself (a battle's enemy intro that
-/// a resumed battle filled, a scenario's panel that DaydraFader shows: Panel/Loading_Scenario/KIND).
+/// its tag, e.g. "Loading_TypeStart"): the chosen panel shows from the fade out's start (at once if the
+/// screen is faded out or fading out) until the next fade in ends, and so does any other panel the game's
+/// code showed there itself (a battle's enemy intro that a resumed battle filled, a scenario's panel that
+/// DaydraFader shows: Panel/Loading_Scenario/KIND).
 /// FadeOut waits FadeOutDelayTime first; waits set with StartWait run from Update.
 /// </summary>
 public class ScreenFadeManager : MonoBehaviour
@@ -43,6 +44,8 @@ public class ScreenFadeManager : MonoBehaviour
 	Util.Waiter waiter = new Util.Waiter ();
 	Transform loadingPanel;
 	Coroutine fading;
+	/// <summary>True from a fade out's start until a fade in starts.</summary>
+	bool covered;
 
 	void Update ()
 	{
@@ -61,12 +64,16 @@ public class ScreenFadeManager : MonoBehaviour
 
 	public void FadeOut (float duration, Color color, Action onEnd)
 	{
+		covered = true;
+		if (loadingPanel != null) {
+			loadingPanel.gameObject.SetActive (true);
+		}
 		Fade (FadeOutDelayTime, duration, color, true, onEnd);
 	}
 
 	public void FadeIn (float duration, Color color, Action onEnd)
 	{
-		IsFadeout = false;
+		IsFadeout = covered = false;
 		Fade (0f, duration, color, false, () => {
 			HideLoadingPanels ();
 			if (onEnd != null) {
@@ -103,7 +110,7 @@ public class ScreenFadeManager : MonoBehaviour
 			StopCoroutine (fading);
 			fading = null;
 		}
-		IsFadeout = false;
+		IsFadeout = covered = false;
 		ResetWaiter ();
 		HideLoadingPanels ();
 		return ForceFadeInE (duration, onEnd);
@@ -131,8 +138,9 @@ public class ScreenFadeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the panel named tag (none for an empty tag) in place of the current one; the panel already
-	/// shown stays as it is (its routines, such as the start panel's back key watch, go on).
+	/// Chooses the panel named tag (none for an empty tag) in place of the current one, shown at once while
+	/// the screen is faded out or fading out; the panel already shown stays as it is then (its routines,
+	/// such as the start panel's back key watch, go on).
 	/// </summary>
 	public Transform SetLoadingPanel (string tag)
 	{
@@ -143,7 +151,7 @@ public class ScreenFadeManager : MonoBehaviour
 		IsLoadingScreenReady = true;
 		loadingPanel = next;
 		if (loadingPanel != null) {
-			loadingPanel.gameObject.SetActive (true);
+			loadingPanel.gameObject.SetActive (covered);
 		}
 		return loadingPanel;
 	}

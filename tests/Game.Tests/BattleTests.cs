@@ -265,8 +265,10 @@ namespace Game.Tests
 				GameHost.RunUntil (() => GameHost.Find (Loading) != null && ScreenFadeManager.Instance.IsFadeout);
 				Assert.NotNull (GameHost.Find (Loading + "/CuranPic").GetComponent<Image> ().sprite);
 
-				// Retreat from the in-battle menu, back to the story list.
-				Fight (() => GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf);
+				// No loading panel shows over the battle's turns; then retreat from the in-battle menu, back to the story list.
+				Fight (() => GameHost.Find ("BattleCanvas(Clone)/turnNumber")?.GetComponent<Text> ().text == "02" && GameHost.Find ("BattleCanvas(Clone)/Panel_BattleMenu") is GameObject m && m.activeSelf);
+				var panels = ScreenFadeManager.Instance.transform.FindChild ("Panel");
+				Assert.DoesNotContain (panels.GetComponentsInChildren<Transform> (), t => t.parent == panels && t.name != "Loading_Scenario" || t.parent.name == "Loading_Scenario");
 				HomeTests.Tap ("SceneBehaviour/OnClickMenuButton");
 				HomeTests.Tap ("InBattleMenuWindow(Clone)/Panel/Panel_Battle_Menu/Panel_Battle_Menu_Window/Panel_A/Button_OK");
 				HomeTests.Tap ("Dialog_YesNo(Clone)/Panel/PicArea/RightButton");
