@@ -17,7 +17,7 @@ namespace Game.Tests
 		/// A player past the tutorial at Home (signed up from the title) who owns four different units (or four for
 		/// each of the first characters' decks), as gacha draws would give them.
 		/// </summary>
-		static GameServer.PlayerState AtHomeWithUnits (GameHost host, int units = 4)
+		internal static GameServer.PlayerState AtHomeWithUnits (GameHost host, int units = 4)
 		{
 			HomeTests.ToHomePastTheTutorial (host);
 			var me = host.Server.Store.Players.Single (p => p.Profile.name == "Bob");

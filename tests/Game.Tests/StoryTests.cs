@@ -160,5 +160,48 @@ namespace Game.Tests
 			Assert.Contains ("no TAG nowhere", Assert.Throws<FormatException> (() => ScenarioExecutor.Parse (Script ("[{\"com\":\"SEL\",\"param\":[\"q\",\"Yes\",\"nowhere\"]}]"))).Message);
 			Assert.Throws<FormatException> (() => ScenarioExecutor.Parse (null));
 		}
+
+		[Fact]
+		public void TheEventTabListsTheEventRootsStoryWhichPlaysToItsFinishBackAtTheEventList ()
+		{
+			const string events = "StorySelectWindow(Clone)/03_EVENT_MAIN(Clone)/ScrollView/Viewport/ScrollContent/";
+			using (new GameHost ()) {
+				AtHome ();
+				GameHost.Find ("GrandMenuCanvas/StoryButton").GetComponent<Toggle> ().isOn = true;
+				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/Tab2/Sleeps");
+				Press ("StorySelectWindow(Clone)/02_EVENT_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
+				Press (events + "StoryPlate(Clone)/StoryPanel");
+				var title = GameHost.Find (events + "StoryPlate(Clone)/StoryPanel/Base/Battleevent/SubTitle").GetComponent<Text> ().text;
+				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."), 30);
+				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; });
+				Choice ("Stay home").onClick.Invoke ();
+				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (events + "StoryPlate(Clone)") != null; }, 30);
+				Assert.Equal ("Event story", title);
+			}
+		}
+
+		[Fact]
+		public void TheMemoriesSpecialTabListsTheSpecialBattleOpenedWhoseChoiceStartsTheBattle ()
+		{
+			const string special = "StorySelectWindow(Clone)/07_Special(Clone)/ScrollView/Viewport/ScrollContent/StoryPlate(Clone)/StoryPanel";
+			using (var host = new GameHost ()) {
+				var me = BattleTests.AtHomeWithUnits (host);
+				HomeTests.TapCharacter ();
+				Engine.RunFor (1);
+				HomeTests.Tap ("SceneBehaviour/OnClickDaydraButton");
+				Press ("StorySelectWindow(Clone)/06_Episode(Clone)/Tab2/Sleeps");
+				// An opened plate shows its kind's frame (a locked one its Gray frame).
+				GameHost.RunUntil (() => GameHost.Find (special + "/Base/Battle/SubTitle") != null);
+				var title = GameHost.Find (special + "/Base/Battle/SubTitle").GetComponent<Text> ().text;
+				Press (special);
+				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
+				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
+				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				GameHost.RunUntil (() => me.Battles.Count == 1, 30);
+				Assert.Equal ("Special battle", title);
+			}
+		}
 	}
 }

@@ -258,8 +258,7 @@ namespace Belririx.Masterdata.Story
 			foreach (var i in All()) act(StoryType.StoryType, i);
 			foreach (var i in AllEventQuest()) act(StoryType.QuestType, i);
 			foreach (var i in AllEpisodeStory()) act(StoryType.EpisodeType, i);
-			// Special battle rows are reported with the same StoryType as main story rows.
-			foreach (var i in AllSpecialBattle()) act(StoryType.StoryType, i);
+			foreach (var i in AllSpecialBattle()) act(StoryType.SpecialType, i);
 		}
     }
 }
