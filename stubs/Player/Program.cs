@@ -212,8 +212,8 @@ public static class Player
             // The story lists' chapter cell holds its disabled, new and complete marks hidden, and an episode plate its new mark
             // (the lists show them where they apply).
             foreach (var (prefab, marks) in new[] { ("StoryCell", new[] { "Disable", "new_icon", "complete_icon" }), ("StoryPlate", new[] { "StoryPanel/IconPanel/NewIcon" }) })
-                if (Resources.Load<GameObject>("UI/story/" + prefab) is GameObject plate)
-                    foreach (var mark in marks) plate.transform.Find(mark).gameObject.SetActive(false);
+                if (Resources.Load<GameObject>("UI/story/" + prefab) is GameObject storyPrefab)
+                    foreach (var mark in marks) storyPrefab.transform.Find(mark).gameObject.SetActive(false);
             // The battle's 3D prefab holds the battle production: one sequence per trigger the battle queues, each
             // with its length and an animator on the prefab's child "Production" (the sequence's first slot is the
             // character's, set at the battle's start). That animator's controller plays for each trigger a clip whose

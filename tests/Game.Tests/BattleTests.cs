@@ -44,6 +44,12 @@ namespace Game.Tests
 		static void StartStoryBattle (string name)
 		{
 			ChooseStoryBattle (name);
+			StartChosenBattle ();
+		}
+
+		/// <summary>After a battle's choice: no support candidate, on to the start check, whose start button is pressed.</summary>
+		internal static void StartChosenBattle ()
+		{
 			HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
 			GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
 			UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();

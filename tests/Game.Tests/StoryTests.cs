@@ -196,9 +196,7 @@ namespace Game.Tests
 				var title = GameHost.Find (special + "/Base/Battle/SubTitle").GetComponent<Text> ().text;
 				Press (special);
 				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
-				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
-				GameHost.RunUntil (() => UnityEngine.Object.FindObjectOfType<BattleStartCheck> () != null);
-				UnityEngine.Object.FindObjectOfType<BattleStartCheck> ().OnStartBattleButton ();
+				BattleTests.StartChosenBattle ();
 				GameHost.RunUntil (() => me.Battles.Count == 1, 30);
 				Assert.Equal ("Special battle", title);
 			}
