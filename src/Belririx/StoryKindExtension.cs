@@ -5,19 +5,12 @@ namespace Belririx
 	public static class StoryKindExtension
 	{
 		/// <summary>
-		/// The story group a kind of story is listed under: the main story and event kinds (anime,
-		/// daydra, battle event) under StoryAndEvent, the character episodes and battles under
-		/// EpsodeAndSpecial.
+		/// The story group a kind of story is listed under: every kind stands in both groups (a battle
+		/// is a main, an event or a special row, a script a main, an event or an episode row), so Both.
 		/// </summary>
 		public static GameServer.StoryGroup StoryGroup (this StoryKind kind)
 		{
-			switch (kind) {
-			case StoryKind.Himegoto:
-			case StoryKind.Battle:
-				return GameServer.StoryGroup.EpsodeAndSpecial;
-			default:
-				return GameServer.StoryGroup.StoryAndEvent;
-			}
+			return GameServer.StoryGroup.Both;
 		}
 	}
 }

@@ -12,9 +12,9 @@ namespace CommonWindow
 	/// </summary>
 	public partial class StoryMainView
 	{
-		int[] OpenedIds(StoryType storyType)
+		int[] OpenedIds(StoryType storyType, bool clearedOnly = false)
 		{
-			var opened = Belririx.GameServer.Instance.OpendStories.Where(s => s.StoryType == storyType);
+			var opened = Belririx.GameServer.Instance.OpendStories.Where(s => s.StoryType == storyType && (!clearedOnly || s.Cleared.Value != 0));
 			switch (storyType)
 			{
 				case StoryType.StoryType: return opened.Select(s => s.MainStory.Id.Get()).ToArray();
@@ -25,7 +25,7 @@ namespace CommonWindow
 		}
 
 		/// <summary>
-		/// One cell per chapter, showing opened/total episodes; a main chapter with nothing
+		/// One cell per chapter, showing cleared/total episodes; a main chapter with nothing
 		/// opened is shown disabled.
 		/// </summary>
 		private IEnumerator setupRootStory(IEnumerable<StoryRoot> rootlist, Mode rootMode, Mode mainMode)
@@ -38,6 +38,7 @@ namespace CommonWindow
 			nowScrollview = scrollview;
 
 			int[] openIds = OpenedIds(toStoryType[mainMode]);
+			int[] clearedIds = OpenedIds(toStoryType[mainMode], true);
 			MainStory[] subA = mainMode == Mode.StoryMain ? MainStory.All() : MainStory.AllEventQuest();
 			int firstEnable = -1;
 			int index = 0;
@@ -50,7 +51,7 @@ namespace CommonWindow
 
 				GameObject cell = Instantiate(Resources.Load<GameObject>("UI/story/StoryCell"));
 				cell.transform.SetParent(content, false);
-				cellButtonMake(cell, rootMode, st, new[] { opened, subs.Length }, anime, disable);
+				cellButtonMake(cell, rootMode, st, new[] { subs.Count(s => clearedIds.Contains(s.Id.Get())), subs.Length }, anime, disable);
 				if (!disable && firstEnable < 0)
 				{
 					firstEnable = index;

@@ -63,8 +63,9 @@ namespace GameServer
                 var bromides = got.Where(r => r.reward_type == 3 && Master.Int(c.Master.First("Item/Item", "id", r.item ?? 0), "category") == 10)
                     .Select(r => p.Items.First(i => i.item == r.item)).ToArray();
                 Boost(c, p, q.selections);
+                // The finished scenario comes back as read (its start marked it), so the client's list counts it viewed.
                 return new B.Scenario.Finish.ResponseJson {
-                    new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
+                    new_items = Scenarios(c, c.Master.Rows("Scenario/Scenario").Where(r => Master.Int(r, "id") == q.scenario)), changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
                     jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),

@@ -41,7 +41,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>The battle episode chosen; no support candidate: on to the start check, whose start button is pressed.</summary>
-		static void StartStoryBattle (string name)
+		internal static void StartStoryBattle (string name)
 		{
 			ChooseStoryBattle (name);
 			StartChosenBattle ();
@@ -59,7 +59,7 @@ namespace Game.Tests
 		/// Until done() holds, each turn the player taps the party's clan buttons (four attack; a tap out of turn
 		/// does nothing), and the battle's tutorial page when one shows (the full attack's, once its energy is there).
 		/// </summary>
-		static void Fight (Func<bool> done)
+		internal static void Fight (Func<bool> done)
 		{
 			GameHost.RunUntil (() => {
 				Engine.RunFor (0.5f);
@@ -70,6 +70,17 @@ namespace Game.Tests
 					b.onClick.Invoke ();
 				return false;
 			}, 120);
+		}
+
+		/// <summary>A won battle's result panels' OK buttons, until its story list shows again.</summary>
+		internal static void PastTheResult ()
+		{
+			GameHost.RunUntil (() => {
+				foreach (var panel in new[] { "Panel_Clear", "Panel_Gokigen", "Panel_GET", "Panel_HOUSHU_2" })
+					if (GameHost.Find ("SceneBehaviour/PanelRoot/" + panel + "/Button_OK") is GameObject ok) ok.GetComponent<Button> ().onClick.Invoke ();
+				Engine.RunFor (0.5f);
+				return GameHost.Find (Episodes) != null;
+			}, 40);
 		}
 
 		static string TextAt (string path) => GameHost.Find (path).GetComponent<Text> ().text;
@@ -109,12 +120,7 @@ namespace Game.Tests
 				Assert.Equal ("Bob", TextAt (Player + "Text_title"));
 				Assert.Equal ("+ 0 EXP", TextAt (Player + "Text _ExpNum"));
 				Assert.Equal (me.Profile.money.ToString (), TextAt ("SceneBehaviour/TotalCoin"));
-				GameHost.RunUntil (() => {
-					foreach (var panel in new[] { "Panel_Clear", "Panel_Gokigen", "Panel_GET", "Panel_HOUSHU_2" })
-						if (GameHost.Find ("SceneBehaviour/PanelRoot/" + panel + "/Button_OK") is GameObject ok) ok.GetComponent<Button> ().onClick.Invoke ();
-					Engine.RunFor (0.5f);
-					return GameHost.Find (Episodes) != null;
-				}, 40);
+				PastTheResult ();
 
 				// The win counts toward "Win a battle", whose reward the mission list gives.
 				HomeTests.Tap ("GrandMenuCanvas/HomeButton");

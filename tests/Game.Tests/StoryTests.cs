@@ -94,6 +94,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AStoryPlayedToItsFinishAndAWonBattleStoryAreClearedWhileOneNotPlayedKeepsItsNewMark ()
+		{
+			using (var host = new GameHost ()) {
+				var me = BattleTests.AtHomeWithUnits (host);
+				BattleTests.StartStoryBattle ("Chapter 1-1");
+				BattleTests.Fight (() => Engine.ActiveScene == "BattleResult");
+				BattleTests.PastTheResult ();
+				Press (Episodes + "StoryPlate(Clone)/StoryPanel");
+				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; }, 30);
+				Choice ("Stay home").onClick.Invoke ();
+				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
+				Engine.RunFor (1);
+				// Each plate's New mark, by its subtitle.
+				var marks = GameHost.Find (Episodes.TrimEnd ('/')).transform.Cast<Transform> ().ToDictionary (
+					p => p.GetComponentsInChildren<Text> ().First (t => t.name == "SubTitle").text, p => p.Find ("StoryPanel/IconPanel/NewIcon").gameObject.activeSelf);
+				Assert.Equal (new[] { false, false, true }, new[] { "Good morning", "Chapter 1-1", "Special battle (hard)" }.Select (t => marks [t]));
+				Assert.Equal (new int?[] { 1, 1, 0 }, new[] { 1, 3, 4 }.Select (id => me.Stories.Single (s => s.main_story == id).cleared));
+			}
+		}
+
+		[Fact]
 		public void SkipRunsToTheFirstChoiceAndAutoModeOnToTheEndWithoutTaps ()
 		{
 			const string icons = "Canvas/Anchor/EventSystemIcons/SystemBase/";
@@ -173,9 +195,7 @@ namespace Game.Tests
 				Press (events + "StoryPlate(Clone)/StoryPanel");
 				var title = GameHost.Find (events + "StoryPlate(Clone)/StoryPanel/Base/Battleevent/SubTitle").GetComponent<Text> ().text;
 				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
-				GameHost.RunUntil (() => LogLines ().Contains ("Good morning."), 30);
-				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; });
-				Choice ("Stay home").onClick.Invoke ();
+				GameHost.RunUntil (() => LogLines ().Contains ("The spirits are restless tonight."), 30);
 				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (events + "StoryPlate(Clone)") != null; }, 30);
 				Assert.Equal ("Event story", title);
 			}
