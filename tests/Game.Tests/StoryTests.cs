@@ -62,6 +62,16 @@ namespace Game.Tests
 			GameHost.Find (path).GetComponent<Button> ().onClick.Invoke ();
 		}
 
+		/// <summary>From the story list: "Chapter 1" (the first plate), yes, its script through "Stay home" back to the list.</summary>
+		static void PlayChapterOneToTheList ()
+		{
+			Press (Episodes + "StoryPlate(Clone)/StoryPanel");
+			Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
+			GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; }, 30);
+			Choice ("Stay home").onClick.Invoke ();
+			GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
+		}
+
 		[Fact]
 		public void TheStoryListShowsTheOpenedEpisodeWhoseScriptRunsThroughAChoiceBackToTheList ()
 		{
@@ -101,11 +111,7 @@ namespace Game.Tests
 				BattleTests.StartStoryBattle ("Chapter 1-1");
 				BattleTests.Fight (() => Engine.ActiveScene == "BattleResult");
 				BattleTests.PastTheResult ();
-				Press (Episodes + "StoryPlate(Clone)/StoryPanel");
-				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
-				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; }, 30);
-				Choice ("Stay home").onClick.Invoke ();
-				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
+				PlayChapterOneToTheList ();
 				Engine.RunFor (1);
 				// Each plate's New mark, by its subtitle.
 				var marks = GameHost.Find (Episodes.TrimEnd ('/')).transform.Cast<Transform> ().ToDictionary (
@@ -139,11 +145,7 @@ namespace Game.Tests
 				HomeTests.ToHomePastTheTutorial (host);
 				HomeTests.Tap ("GrandMenuCanvas/StoryButton");
 				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
-				Press (Episodes + "StoryPlate(Clone)/StoryPanel");
-				Press ("Dialog_Information(Clone)/Panel/PicArea/RightButton");
-				GameHost.RunUntil (() => { TapScreen (); return Choice ("Stay home") != null; }, 30);
-				Choice ("Stay home").onClick.Invoke ();
-				GameHost.RunUntil (() => { TapScreen (); return GameHost.Find (Episodes + "StoryPlate(Clone)") != null; }, 30);
+				PlayChapterOneToTheList ();
 				HomeTests.Tap ("GrandMenuCanvas/MenuButton");
 				HomeTests.Tap ("MainMenuWindow(Clone)/ButtonRoot/Button_bromaid/IconBack");
 				GameHost.RunUntil (() => GameHost.Find (menu + "/TitleText")?.GetComponent<Text> ().text == "Summer photo");
