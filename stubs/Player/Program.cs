@@ -215,6 +215,9 @@ public static class Player
                 ("Battle/Image_BOX", new[] { "AlreadyImage" }) })
                 if (Resources.Load<GameObject>("UI/" + prefab) is GameObject markedPrefab)
                     foreach (var mark in marks) markedPrefab.transform.Find(mark).gameObject.SetActive(false);
+            // So does the story info window's copy of the cell its new and complete marks (the window loads untyped, as windows do).
+            if (Resources.Load("UI/StorySelectWindow") is GameObject storyWindow)
+                foreach (var mark in new[] { "new_icon", "complete_icon" }) storyWindow.transform.Find("evpWindow/Panel/ButtonBase/CellButton/" + mark).gameObject.SetActive(false);
             // The battle's 3D prefab holds the battle production: one sequence per trigger the battle queues, each
             // with its length and an animator on the prefab's child "Production" (the sequence's first slot is the
             // character's, set at the battle's start). That animator's controller plays for each trigger a clip whose
