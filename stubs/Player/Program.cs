@@ -209,15 +209,14 @@ public static class Player
                     foreach (var mark in new[] { "SoldOut", "NEW" }) template.Find(mark).gameObject.SetActive(false);
                     template.gameObject.SetActive(false);
                 }
-            // The story lists' chapter cell holds its disabled, new and complete marks hidden, an episode plate its new mark, and
-            // a battle reward's box its already-got mark (the lists and the reward panels show them where they apply).
+            // The story lists' chapter cell holds its disabled, new and complete marks hidden, the story info window's copy of it
+            // its new and complete marks, an episode plate its new mark, and a battle reward's box its already-got mark (the lists,
+            // the window and the reward panels show them where they apply).
+            const string infoCell = "evpWindow/Panel/ButtonBase/CellButton/";
             foreach (var (prefab, marks) in new[] { ("story/StoryCell", new[] { "Disable", "new_icon", "complete_icon" }), ("story/StoryPlate", new[] { "StoryPanel/IconPanel/NewIcon" }),
-                ("Battle/Image_BOX", new[] { "AlreadyImage" }) })
+                ("StorySelectWindow", new[] { infoCell + "new_icon", infoCell + "complete_icon" }), ("Battle/Image_BOX", new[] { "AlreadyImage" }) })
                 if (Resources.Load<GameObject>("UI/" + prefab) is GameObject markedPrefab)
                     foreach (var mark in marks) markedPrefab.transform.Find(mark).gameObject.SetActive(false);
-            // So does the story info window's copy of the cell its new and complete marks (the window loads untyped, as windows do).
-            if (Resources.Load("UI/StorySelectWindow") is GameObject storyWindow)
-                foreach (var mark in new[] { "new_icon", "complete_icon" }) storyWindow.transform.Find("evpWindow/Panel/ButtonBase/CellButton/" + mark).gameObject.SetActive(false);
             // The battle's 3D prefab holds the battle production: one sequence per trigger the battle queues, each
             // with its length and an animator on the prefab's child "Production" (the sequence's first slot is the
             // character's, set at the battle's start). That animator's controller plays for each trigger a clip whose

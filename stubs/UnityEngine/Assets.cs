@@ -256,6 +256,10 @@ namespace UnityEngine
             if (cache.TryGetValue((path, type), out var c) && c) return c;
             Object r;
             var file = type.IsAssignableFrom(typeof(TextAsset)) || type.IsAssignableFrom(typeof(Texture2D)) ? FindFile(path) : null;
+            // A prefab is one asset, whether it is loaded untyped or as a GameObject.
+            if (file == null && (type == typeof(Object) || type == typeof(GameObject))
+                && cache.TryGetValue((path, type == typeof(Object) ? typeof(GameObject) : typeof(Object)), out var same) && same is GameObject)
+                return cache[(path, type)] = same;
             // A picture file is a texture asset; other files are text assets.
             if (file != null && (file.EndsWith(".png") || file.EndsWith(".jpg")) && type.IsAssignableFrom(typeof(Texture2D)))
             { var tex = new Texture2D(1, 1) { name = Path.GetFileNameWithoutExtension(file) }; tex.LoadImage(File.ReadAllBytes(file)); r = tex; }
