@@ -71,13 +71,11 @@ public class StoryCellButton : MonoBehaviour{
 			Text_EventNo.text = "EX";
 			if (story.StoryType == Belririx.Masterdata.Story.StoryType.QuestType)
 			{
-				// Text_Kazari is appended to, not replaced, so calling Setup twice on one cell
-				// repeats the text.
-				Text_Kazari.text += "EventQuest EX";
+				Text_Kazari.text = "EventQuest EX";
 			}
 			else
 			{
-				Text_Kazari.text += "MainStory EX";
+				Text_Kazari.text = "MainStory EX";
 			}
 		}
 		else
@@ -86,11 +84,11 @@ public class StoryCellButton : MonoBehaviour{
 			Text_EventNo.text = texts[0];
 			if (story.StoryType == Belririx.Masterdata.Story.StoryType.QuestType)
 			{
-				Text_Kazari.text += "EventQuest " + texts[0];
+				Text_Kazari.text = "EventQuest " + texts[0];
 
 			}
 			else{
-				Text_Kazari.text += "MainStory " + texts[0];
+				Text_Kazari.text = "MainStory " + texts[0];
 			}
 		}
 

@@ -162,6 +162,25 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void TheMainListsInfoWindowShowsTheRootsTextClosesAndOpensAgainFromItsEventButtonWithTheSameCell ()
+		{
+			const string info = "StorySelectWindow(Clone)/evpWindow/";
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				HomeTests.Tap ("GrandMenuCanvas/StoryButton");
+				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
+				foreach (var opening in new[] { "by itself", "EventButton" }) {
+					if (opening == "EventButton") Press ("StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/EventButton");
+					GameHost.RunUntil (() => GameHost.Find (info + "Panel/ButtonBase/CellButton/Text_Kazari")?.GetComponent<Text> ().text.Length > 0);
+					Assert.StartsWith ("The main story.", GameHost.Find (info + "EventInfo/Panel/Comment View/Viewport/Message").GetComponent<Text> ().text);
+					Assert.Equal ("MainStory 01", GameHost.Find (info + "Panel/ButtonBase/CellButton/Text_Kazari").GetComponent<Text> ().text);
+					Press (info + "EventInfo/Panel/BackButton");
+					GameHost.RunUntil (() => GameHost.Find ("StorySelectWindow(Clone)/evpWindow") == null);
+				}
+			}
+		}
+
 		static JSONArray Script (string json)
 		{
 			return JSONObject.Parse ("{\"story\":" + json + "}").GetArray ("story");
