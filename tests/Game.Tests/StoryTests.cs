@@ -170,14 +170,18 @@ namespace Game.Tests
 				HomeTests.ToHomePastTheTutorial (host);
 				HomeTests.Tap ("GrandMenuCanvas/StoryButton");
 				Press ("StorySelectWindow(Clone)/00_STORY_MAIN_TOP(Clone)/ScrollView/Viewport/ScrollContent/StoryCell(Clone)");
-				foreach (var opening in new[] { "by itself", "EventButton" }) {
-					if (opening == "EventButton") Press ("StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/EventButton");
+				// The window opens by itself on the first visit, and again from the list's EventButton.
+				void ShowsTheRootsTextAndItsCellThenCloses ()
+				{
 					GameHost.RunUntil (() => GameHost.Find (info + "Panel/ButtonBase/CellButton/Text_Kazari")?.GetComponent<Text> ().text.Length > 0);
 					Assert.StartsWith ("The main story.", GameHost.Find (info + "EventInfo/Panel/Comment View/Viewport/Message").GetComponent<Text> ().text);
 					Assert.Equal ("MainStory 01", GameHost.Find (info + "Panel/ButtonBase/CellButton/Text_Kazari").GetComponent<Text> ().text);
 					Press (info + "EventInfo/Panel/BackButton");
 					GameHost.RunUntil (() => GameHost.Find ("StorySelectWindow(Clone)/evpWindow") == null);
 				}
+				ShowsTheRootsTextAndItsCellThenCloses ();
+				Press ("StorySelectWindow(Clone)/01_STORY_MAIN(Clone)/EventButton");
+				ShowsTheRootsTextAndItsCellThenCloses ();
 			}
 		}
 
