@@ -19,7 +19,7 @@ namespace Game.Tests
 
 				var start = GameHost.Find ("SceneBehaviour/OnClickGameStartButton").GetComponent<Button> ();
 				Assert.Equal (1, start.onClick.ListenerCount);
-				Assert.True (GameHost.Find (Dialog + "Production").GetComponent<Toggle> ().isOn);
+				Assert.True (GameHost.Find (Dialog + "Staging").GetComponent<Toggle> ().isOn);
 			}
 		}
 

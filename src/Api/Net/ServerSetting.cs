@@ -18,7 +18,7 @@ namespace Api.Net
             }
             else
             {
-                Requests.CurrentServer = Debug.isDebugBuild ? ServerType.Production : ServerType.Staging;
+                Requests.CurrentServer = Debug.isDebugBuild ? ServerType.Staging : ServerType.Production;
             }
         }
 
