@@ -61,6 +61,7 @@ public class Banner : MonoBehaviour
         if (data.HasException)
         {
             Debuglogger.LogError("通信エラー:バナーの取得に失敗");
+            Api.Net.Requests.MaxRetryCount = Api.Net.Requests.DefauntRetryCount;
             yield break;
         }
 
@@ -166,7 +167,7 @@ public class Banner : MonoBehaviour
 
         // とりあえずready待つ
         nowIndex	=	0;
-        foreach(bool r in ready)
+        while(nowIndex < ready.Count)
         {
             // nowIndex is only a counter here. The loop ends when every image is ready.
             while(!ready[nowIndex])
