@@ -222,7 +222,7 @@ public abstract class BaseScene : MonoBehaviour {
                 yield break;
             }
 
-            ScreenFadeManager.Instance.ForceFadeInAndReset(0.01f);
+            yield return ScreenFadeManager.Instance.ForceFadeInAndReset(0.01f);
 
             // The CRC list is fetched here only if it is still empty, because the signup dialogs
             // load prefabs that may depend on it.
