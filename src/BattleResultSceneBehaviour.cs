@@ -641,6 +641,7 @@ public class BattleResultSceneBehaviour : BaseScene
                 int friendPoint = 0;
                 // This reads the list fetched at scene start. Applying and accepted friends both
                 // count toward the limit.
+                if (friendList != null)
                 foreach (FriendPlayerObject item in friendList.Friends)
                 {
                     if (item.Status == Belririx.Masterdata.Friend.Status.Friend || item.Status == Belririx.Masterdata.Friend.Status.Applying)
@@ -710,6 +711,10 @@ public class BattleResultSceneBehaviour : BaseScene
                                 return;
                             }
                         }
+                        else
+                        {
+                            done = true;
+                        }
                     });
                     StartCoroutine(friendListRequest.GetEnumerator());
                 }
@@ -719,9 +724,8 @@ public class BattleResultSceneBehaviour : BaseScene
                 done = true;
             });
         });
-        // The invite flow only ends when done is set by one of the dialogs closing or by No. If
-        // the list request in the Yes handler fails, no dialog appears and this loop keeps
-        // waiting.
+        // The invite flow only ends when done is set by one of the dialogs closing, by No, or by
+        // a failed list request in the Yes handler.
         while (!done)
         {
             if (stopsend)
@@ -1006,8 +1010,10 @@ public class BattleResultSceneBehaviour : BaseScene
                 if (future.HasException)
                 {
                     Debuglogger.LogError("FriendList Post HasException");
+                    done = true;
+                    return;
                 }
-                // Result is read even when the request failed. The error is only logged.
+                // When the request failed, the invite is skipped.
                 var response = future.Result;
 
                 // The invite is offered only if the helper is not already a confirmed friend. A
