@@ -396,6 +396,7 @@ public class BattleSetupSceneBehaviour : BaseScene
             BaseScene.prevHardButton();
             PlaySeTag("btlsetup_ng");
             showFriendChoice(false);
+            phase = Phase.NormalBattleSelect;
             showMainBattle(true);
         }
     }
@@ -666,8 +667,8 @@ public class BattleSetupSceneBehaviour : BaseScene
                 PlaySeTag("btlsetup_ng");
                 showFriendChoice(false);
                 showBattleStartCheck(false);
-                showMainBattle(true);
                 phase = Phase.NormalBattleSelect;
+                showMainBattle(true);
             }
         }
         else
