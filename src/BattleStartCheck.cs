@@ -166,7 +166,9 @@ public class BattleStartCheck : MonoBehaviour
         if (showEnemyCo != null) {
             StopCoroutine(showEnemyCo);
             showEnemyCo = null;
+            isEnemyPicLoading = false;
         }
+        newsprite.Clear();
     }
 
     /// <summary>
