@@ -713,7 +713,7 @@ namespace belririx
 
 			}
 
-			if (chainCount == 4)
+			if (chainCount >= 4)
 			{
 				FourStanceChainCount++;
 
