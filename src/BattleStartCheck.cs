@@ -225,7 +225,7 @@ public class BattleStartCheck : MonoBehaviour
                 break;
             }
             var clan = decks.GetClan(deckobjects[i].PlayerClanUniqueId);
-            setClanIcon(cic, clan.Clan, trinaryIndex);
+            if (clan != null) setClanIcon(cic, clan.Clan, trinaryIndex);
         }
 
         //NOTE 表示用 友人枠 追加

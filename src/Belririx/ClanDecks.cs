@@ -111,7 +111,8 @@ namespace Belririx
                 var tsubamedeck = this.decks.Where(d => d.Character.Cid == "tsubame").ToList();
                 tsubamedeck.ForEach(d =>
                 {
-                    if (IsTutorialClan(GetClan(d.PlayerClanUniqueId).Clan.Id))
+                    var tc = GetClan(d.PlayerClanUniqueId);
+                    if (tc != null && IsTutorialClan(tc.Clan.Id))
                     {
                         var freeclan = GetClanList().FirstOrDefault(c => IsFreeClan(c));
                         if (freeclan != null)
@@ -360,7 +361,7 @@ namespace Belririx
             var decks2 = decks.Where(d => d.Character.Id.Get() == trinaryIndex + 1);
             // Within the same character, the clan is free only if no other slot order already
             // holds it.
-            return (decks2.Any(d => this.GetClan(d.PlayerClanUniqueId).Clan.Id == clan.Clan.Id && d.InDeckOrder != clanIndex) == false);
+            return (decks2.Any(d => { var dc = this.GetClan(d.PlayerClanUniqueId); return dc != null && dc.Clan.Id == clan.Clan.Id && d.InDeckOrder != clanIndex; }) == false);
         }
 
         public List<List<bool>> AllCostCheck()

@@ -856,6 +856,7 @@ namespace CommonWindow
             {
                 if (string.IsNullOrEmpty(deck.PlayerClanUniqueId)) continue;
                 var clanData = clanDecks.GetClan(deck.PlayerClanUniqueId);
+                if (clanData == null) continue;
                 switch (clanData.Clan.PassiveSkill.Kind)
                 {
                     case Belririx.Masterdata.Clan.SkillKind.EffectEventPoint:

@@ -860,6 +860,7 @@ namespace CommonWindow
 				{
 					if (string.IsNullOrEmpty(deck.PlayerClanUniqueId)) continue;
 					var clan = clanDecks.GetClan(deck.PlayerClanUniqueId);
+					if (clan == null) continue;
 					// Only EventPointBonus-type passive skills add to the bonus; every other skill
 					// kind contributes nothing.
 					switch (clan.Clan.PassiveSkill.Kind)
