@@ -183,10 +183,11 @@ namespace Belririx
                     while (!end)
                     {
                         // With no centre button, any tap closes the pop-up once the touch is
-                        // released. That path leaves the loop without hiding the child.
+                        // released. That path hides the child before leaving the loop.
                         if (centerbuttonObj == null && Input.GetMouseButtonDown(0))
                         {
                             while (!Input.GetMouseButtonUp(0)) yield return null;
+                            children.gameObject.SetActive(false);
                             break;
                         }
                         if (canClose && Input.GetKeyDown(KeyCode.Escape))
