@@ -224,9 +224,9 @@ public class GameServer : MonoBehaviour
         if (!api.InRetrieving) yield break;
 
         // While onetime is true the cache is never used, so the list is always fetched even when a
-        // fresh copy exists. Because CacheCheck is evaluated first, a hit still calls onComplete
-        // and clears InRetrieving before the request goes out.
-        if (useCache && api.CacheCheck(5, onComplete) && !onetime) yield break;
+        // fresh copy exists. CacheCheck is only evaluated when onetime is false, so no cached
+        // response is delivered while the request is still sent.
+        if (useCache && !onetime && api.CacheCheck(5, onComplete)) yield break;
 
         var gacha = new Belririx.Api.Net.Gacha.List.Request();
 
