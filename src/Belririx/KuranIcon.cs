@@ -309,7 +309,8 @@ namespace Belririx
             {
                 // The lookup is retried here because it may run before Start has cached the image.
                 InitializeSupportClanIcon();
-                imageSupporClan.gameObject.SetActive(isVisible);
+                if (imageSupporClan != null)
+                    imageSupporClan.gameObject.SetActive(isVisible);
             }
 
         }
