@@ -89,8 +89,8 @@ public Transform Panel_BOX_Bottom;
 		SetupBattleStage( battle, hosyu );
 		write( true );
 		// Percentage in whole units by integer division, e.g. 7 of 9 obtained gives 700 / 9 = 77.
-		// Throws DivideByZeroException when no reward rows were built, since totalCount stays 0.
-		return gottonCount * 100 / totalCount;
+		// Returns 0 when no reward rows were built, since totalCount stays 0.
+		return totalCount == 0 ? 0 : gottonCount * 100 / totalCount;
 	}
 
 	/// <summary>
@@ -103,8 +103,8 @@ public Transform Panel_BOX_Bottom;
 		removeAllChildlen();
 		SetupBattleStage( battle, hosyu );
 		// Same integer percentage as SetupAcquired; a battle with no upper, middle or bottom
-		// rewards makes totalCount 0 and this divides by zero.
-		return gottonCount * 100 / totalCount;
+		// rewards makes totalCount 0 and this returns 0.
+		return totalCount == 0 ? 0 : gottonCount * 100 / totalCount;
 	}
 
 	HosyuItem.Type check( BattleReward rew, List<HosyuItem> hosyu )
