@@ -241,10 +241,10 @@ public class BelririxWebView : MonoBehaviour
 			var M_WIDTH = defaultSizeConsiderBar_WIDTH* scale;
 			var M_HEIGHT = defaultSizeConsiderBar_HEIGHT* scale;
 
-			var MARGIN_WIDTH = (UniWebViewHelper.screenWidth-M_WIDTH)*(L/(R+L));
-			var MARGIN_RIGHT = (UniWebViewHelper.screenWidth-M_WIDTH)*(R/(R+L));
-			var MARGIN_HEIGHT = (UniWebViewHelper.screenHeight-M_HEIGHT)*(H/(H+B));
-			var MARGIN_BOTTOM = (UniWebViewHelper.screenHeight-M_HEIGHT)*(B/(H+B));
+			var MARGIN_WIDTH = (UniWebViewHelper.screenWidth-M_WIDTH)*((R+L) != 0f ? L/(R+L) : 0f);
+			var MARGIN_RIGHT = (UniWebViewHelper.screenWidth-M_WIDTH)*((R+L) != 0f ? R/(R+L) : 0f);
+			var MARGIN_HEIGHT = (UniWebViewHelper.screenHeight-M_HEIGHT)*((H+B) != 0f ? H/(H+B) : 0f);
+			var MARGIN_BOTTOM = (UniWebViewHelper.screenHeight-M_HEIGHT)*((H+B) != 0f ? B/(H+B) : 0f);
 
 			Debug.Log("#bar:"+MARGIN_HEIGHT+"/"+MARGIN_BOTTOM+"/"+MARGIN_WIDTH+"/"+MARGIN_RIGHT+"//"+UniWebViewHelper.screenWidth+"/"+UniWebViewHelper.screenHeight);
 
