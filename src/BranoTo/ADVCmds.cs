@@ -588,8 +588,7 @@ namespace BranoTo
 
         public bool DeleteCharacter(string name)
         {
-            currentCamera = GetDefaultCamera();
-            SetCamera(currentCamera);
+            SetCamera(GetDefaultCamera());
             return _Character.DeleteCharacter(name, gobj =>
             {
                 Destroy(gobj);
@@ -607,8 +606,7 @@ namespace BranoTo
             // Cameras are reset only when the default stage camera exists.
             if (GameObject.Find("stage_0(Clone)/cam_bc") != null)
             {
-                currentCamera = GetDefaultCamera();
-                SetCamera(currentCamera);
+                SetCamera(GetDefaultCamera());
             }
             
             _Character.DeleteAllCharacter(go =>
@@ -632,8 +630,8 @@ namespace BranoTo
 
         protected string MakePosition(Vector3 pos, Quaternion rot)
         {
-            var castPos = Vector3.zero;
-            var castRot = Quaternion.identity;
+            var castPos = pos;
+            var castRot = rot;
 
             string posName = string.Concat(castPos.x, castPos.y, castPos.z,
                 castRot.eulerAngles.x, castRot.eulerAngles.y, castRot.eulerAngles.z);
@@ -1473,12 +1471,12 @@ namespace BranoTo
             if (scenarioExecutor.IsWaiting(ScenarioExecutor.WaitKind.ByDialog))
                 return;
 
-            scenarioExecutor.StartWait(ScenarioExecutor.WaitKind.ByDialog);
-
             if (IsIgnoreButton())
             {
                 return;
             }
+
+            scenarioExecutor.StartWait(ScenarioExecutor.WaitKind.ByDialog);
 
             // The completion flag is read and reset before the dialog opens, so only this
             // confirmation can act on it.
@@ -1558,7 +1556,7 @@ namespace BranoTo
                 this.selectItemShown = this.selectItemCommand.Show(false);
                 this.selectWindowShown = this.selectCommand.Show(false);
                 this.serifBalloonShown = this.textCommand.Show(false);
-                this.logWindowShown = this.logWindow.Show(false);
+                this.logWindowShown = this.logWindow != null && this.logWindow.Show(false);
                 if (dialog != null)
                 {
                     dialog.setActive(false);
@@ -1588,7 +1586,10 @@ namespace BranoTo
             this.selectItemCommand.Show(selectItemShown);
             this.selectCommand.Show(selectWindowShown);
             this.textCommand.Show(serifBalloonShown);
-            this.logWindow.Show(logWindowShown);
+            if (this.logWindow != null)
+            {
+                this.logWindow.Show(logWindowShown);
+            }
             if (dialog != null)
             {
                 dialog.setActive(true);
@@ -3415,7 +3416,10 @@ namespace BranoTo
                 {
                     ActLoadCharacter(cid, "C1", pose, face, true, "Default", "Default", () =>
                     {
-                        scenarioExecutor.StartWait(ScenarioExecutor.WaitKind.ByAnimation);
+                        if (inPreEvent)
+                            scenarioExecutor.StartWait(ScenarioExecutor.WaitKind.ByAnimation);
+                        else
+                            scenarioExecutor.EndWait(ScenarioExecutor.WaitKind.ByAnimation);
                     });
                 }
                 else
@@ -4289,7 +4293,7 @@ namespace BranoTo
                     Debug.LogException(respF.Exception);
                     BaseScene.GetBaseScene().ShowErrorDialog("不正なシナリオ処理が行われました。\n<size=20>(Code:201)</size>", 104);
                 }
-                if (respF.Result.IsError)
+                else if (respF.Result.IsError)
                 {
                     Debuglogger.LogError("Scenario.Finish Response Error: " + respF.Result.ErrorCode);
                     BaseScene.GetBaseScene().ShowErrorDialog("不正なシナリオ処理が行われました。\n<size=20>(Code:202)</size>", 105);
