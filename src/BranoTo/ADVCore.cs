@@ -164,6 +164,7 @@ namespace BranoTo
 			stopFunc = null;
 			isReady = false;
 			readyAct = null;
+			isGo = false;
 			jopool = new JSONArray();
 			jsons = new Queue<string>();
 
@@ -413,6 +414,15 @@ namespace BranoTo
 				while (true) {
 					jsonCmd = null;
 					if (GetObject ()) {
+						if (jsonCmd.GetString ("command") == "stop") {
+							CmdFunc_Stop ();
+							ph = 10;
+							if (SetBusy != null) {
+								SetBusy(false);
+							}
+							break;
+						}
+
 						// A command without a scenarioTag ends this batch and drops everything
 						// still queued.
 						if (jsonCmd.GetString ("scenarioTag") == null) {
