@@ -289,11 +289,14 @@ namespace BranoTo{
 						bool disprev = dpEnd.ContainsKey(textStr.Substring(strIdx,1));
 						// 文字数丸め
 						string sttx = area.text;
+						int stfs = area.fontSize;
 						// Each character is measured on its own by setting it into the area and
 						// reading the preferred size, then the old text is put back.
+						area.fontSize = textSize;
 						area.text = textStr.Substring(strIdx,1);
 						Vector2 stsz = new Vector2(area.preferredWidth, area.preferredHeight);
 						area.text = sttx;
+						area.fontSize = stfs;
 						strx += stsz.x;
 
 						if (sx < strx && force1Line == false && disprev == false) {
@@ -360,9 +363,12 @@ namespace BranoTo{
 				sd.sz = textSize;
 				sd.col = textCol;
 
+				int stfs = area.fontSize;
+				area.fontSize = textSize;
 				area.text = sd.str;
                 Vector2 stsz = new Vector2(area.preferredWidth, area.preferredHeight);
 				area.text = string.Empty;
+				area.fontSize = stfs;
 
 				sd.height = Mathf.Ceil(stsz.y);
 				sd.width = Mathf.Ceil(stsz.x);
@@ -620,6 +626,9 @@ namespace BranoTo{
 			// The voice tag only skips past its argument; its value is read earlier through
 			// GetTagStr.
 			int idx = textStr.IndexOf (")", startIdx);
+			if (idx == -1) {
+				return false;
+			}
 			startIdx = idx + 1;
 			strIdx = startIdx - 1;
 			return true;
