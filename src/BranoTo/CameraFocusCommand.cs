@@ -81,7 +81,12 @@ namespace BranoTo
             // starting a camera wait.
             if (string.IsNullOrEmpty(cameraPosName) || (cameraPosName.ToUpper() != "DEF" && cameraPosName.StartsWith("F") == false))
             {
-                if (onComplete != null) onComplete();
+                if (onComplete != null)
+                {
+                    Action tmp = onComplete;
+                    onComplete = null;
+                    tmp();
+                }
                 return;
             }
             
