@@ -211,6 +211,7 @@ namespace BranoTo
 			{
 				yield return null;
 			}
+			bool aliasLoaded = false;
 			yield return AssetLoader.DownloadOperation<TextAsset>("Characters/Common/name_alias", asset =>
 			{
 				if (asset == null)
@@ -220,10 +221,11 @@ namespace BranoTo
 				// name_alias is read with LitJson into a two-level string dictionary, while the
 				// other JSON files use Boomlagoon's JSONObject.
 				Instance.name_alias = JsonMapper.ToObject<Dictionary<string, Dictionary<string, string>>>(asset.text);
+				aliasLoaded = true;
 
 
 			});
-			while (Instance.name_alias == null)
+			while (!aliasLoaded)
 			{
 				yield return null;
 			}
