@@ -109,11 +109,11 @@ namespace BranoTo
 					mouthTime = 0.0f;
 					isMouth = false;
 
+					var hOnEndStartMouth = onEndStartMouth;
 					mouthEnd();
 
-					if( onEndStartMouth!=null )
+					if( hOnEndStartMouth!=null )
 					{
-						var hOnEndStartMouth = onEndStartMouth;
 						onEndStartMouth = null;
 						hOnEndStartMouth.Invoke();
 					}
