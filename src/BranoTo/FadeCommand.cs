@@ -39,6 +39,7 @@ namespace BranoTo
 			// run so its ByFader wait is ended.
 			if (isWaitingFadeOut) {
 				finishEvent();
+				isWaitingFadeOut = false;
 			}
 			// The fade image is hidden only when the fade-in ends, so it keeps covering the screen
 			// until then.
@@ -63,6 +64,7 @@ namespace BranoTo
 			// turns it back on.
 			if (isWaitingFadeIn) {
 				finishEvent();
+				isWaitingFadeIn = false;
 			}
 			finishEvent = () => {
 				executor.EndWait(ScenarioExecutor.WaitKind.ByFader);
