@@ -128,8 +128,8 @@ namespace BranoTo
 				executor.StartWait(ScenarioExecutor.WaitKind.ByAnimation);
 			}
 
-			// The model set is downloaded only when the talk controller is not cached yet, so on a
-			// cache hit modelSet keeps the value from an earlier load.
+			// The model set is downloaded on every load; the talk controller is downloaded only
+			// when it is not cached yet.
 			if (!animDic.ContainsKey(talkAnimatorCtrl)) {
 				// キャラになる時かならずポジションにあわせたモデルセットを読み込む
 				string modelSetPath = string.Format("Characters/CH_{0}/common/{1}", cid.Split('#')[0], modelSetName);
@@ -140,7 +140,11 @@ namespace BranoTo
 				});								
 			} else {
 				// アニメーションはロード済みなので、モデルをロードする
-				DownloadModel();
+				string modelSetPath = string.Format("Characters/CH_{0}/common/{1}", cid.Split('#')[0], modelSetName);
+				startDownload(modelSetPath, (UnityEngine.Object obj) => {
+					this.modelSet = obj;
+					DownloadModel();
+				});
 			}
 		}
 
@@ -345,10 +349,14 @@ namespace BranoTo
 						Debug.LogError ("モデルの読み込みに失敗しました。" + path);
 						var baseScene = BaseScene.GetBaseScene ();
 						baseScene.ShowErrorDialog ("データサーバーに接続できません。\n<size=20>(Model data failed.)</size>");
+						if (executor != null) {
+							executor.EndWait (ScenarioExecutor.WaitKind.ByAnimation);
+						}
+						return;
 					}
 
-					// A failed download still adds a null prefab to modelDic, and later loads of
-					// this cid reuse that null prefab.
+					// Only a downloaded model is added to modelDic, and later loads of this cid
+					// reuse it.
 					var objRef = new ObjRef ();
 					objRef.refCount = 0;
 					objRef.prefab = obj;
