@@ -52,6 +52,7 @@ namespace BranoTo
 			rotateAnimation.SetOnUpdate(t =>
 			{
 				Quaternion rotate = Quaternion.Lerp(sourceRotate, targetRotate, t);
+				if (castDic.ContainsKey(cid))
 				positionCommand.SetCharacterRotation(cid, rotate.eulerAngles, castDic);
 			});
 			rotateAnimation.SetFinishEvent(() =>
@@ -89,10 +90,13 @@ namespace BranoTo
 				moveAnimation = null;
 				// At the end, the target name is recorded and the model is deactivated before
 				// onEnd runs, so onEnd sees the character already off stage.
-				CharModelInfo cmi = castDic.CheckedAt(cid);
-				cmi.positionName = targetPositionName;
-				GameObject go = cmi.go;
-				go.SetActive(false);
+				if (castDic.ContainsKey(cid))
+				{
+					CharModelInfo cmi = castDic.CheckedAt(cid);
+					cmi.positionName = targetPositionName;
+					GameObject go = cmi.go;
+					go.SetActive(false);
+				}
 				onEnd();
 			});
 		}
