@@ -15,6 +15,9 @@ namespace BranoTo
 
 		List<AudioSource> audioList = new List<AudioSource>();
 
+		// Sources already assigned to a request whose clip download has not completed yet.
+		List<AudioSource> pendingList = new List<AudioSource>();
+
 		//同時再生できる数だけAudioSourceを生成する
 		void SetUp(Func<GameObject> getSceneControl)
 		{
@@ -36,16 +39,18 @@ namespace BranoTo
 			// object, so their lifetime follows that object.
 			if (audioList.Count <= 0) { SetUp(getSceneControl); }
 
-			var canPlayAudioList = audioList.FindAll(x => !x.isPlaying);
+			var canPlayAudioList = audioList.FindAll(x => !x.isPlaying && !pendingList.Contains(x));
 
 			if (canPlayAudioList.Count <= 0) { Debug.Log(string.Format("効果音の同時再生できる最大数を超えているため、{0}を再生できません。", seName)); return; }
 
 			string path = string.Format("SE/{0}", seName);
-			// The first source that is not playing is chosen before the download starts. The clip
-			// is set and played only in the callback.
+			// The first source that is neither playing nor waiting for a download is chosen before
+			// the download starts. The clip is set and played only in the callback.
 			AudioSource audio = canPlayAudioList[0];
+			pendingList.Add(audio);
 			downloadOperation(path, asset =>
 			{
+				pendingList.Remove(audio);
 				AudioClip clip = asset as AudioClip;
 				audio.clip = clip;
 				audio.loop = false;
