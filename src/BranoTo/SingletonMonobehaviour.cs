@@ -54,7 +54,8 @@ namespace BranoTo
 
 		protected virtual void OnDestroy()
 		{
-			instance = null;
+			if( object.ReferenceEquals( instance, this ) )
+				instance = null;
 		}
 	}
 }
