@@ -38,6 +38,12 @@ namespace BranoTo.Utils
 				start = end;
 				end = vertexList.Count;
 			}
+
+			using( var vertexHelper = new VertexHelper() )
+			{
+				vertexHelper.AddUIVertexTriangleStream( vertexList );
+				vertexHelper.FillMesh( mesh );
+			}
 		}
 	}
 }
