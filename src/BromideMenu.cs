@@ -122,6 +122,7 @@ public class BromideMenu : MonoBehaviour
             if (gotbromides.Any(b => b.Item.Id == bromide.Id))
             {
                 addBromideCard(bromideid, null);
+                BromideCard card = imageList[bromideid];
 
                 string path = "BundleResources/Individual/BackGround/Bromide/" + bromide.ImageName;
                 // Records the first owned card in master order so it is preselected and its sprite
@@ -134,7 +135,10 @@ public class BromideMenu : MonoBehaviour
                 // sprite, and selecting early copies that empty sprite.
                 StartCoroutine(AssetLoader.DownloadOperation<Sprite>(path, (Sprite sprite) =>
                 {
-                    imageList[bromideid].CardImage.overrideSprite = sprite;
+                    BromideCard current;
+                    if (!imageList.TryGetValue(bromideid, out current) || current != card)
+                        return;
+                    current.CardImage.overrideSprite = sprite;
                     if(firstid == bromideid)
                     {
                         BromideImage.overrideSprite = sprite;
