@@ -216,7 +216,10 @@ public partial class ChainEffect : MonoBehaviour {
 
             });
             // Runs after the load callback; if the asset failed to load this slot is still null.
-            cutinObjects[idx].GetComponentInChildren<Image>().sprite = chainClanDataList[i].ClanButton.ClanImageSprite;
+            if (cutinObjects[idx] != null)
+            {
+                cutinObjects[idx].GetComponentInChildren<Image>().sprite = chainClanDataList[i].ClanButton.ClanImageSprite;
+            }
 
             idx++;
         }
