@@ -48,6 +48,7 @@ public class CircleMenu : MonoBehaviour {
     private Vector3 circleMenuHide = new Vector3(2400f, -999f, -10f);
     private BarType activeBar = CircleMenu.BarType.NoBar;
     private bool isEnableShortCutMenu = true;
+    private bool shortcutMenuRequested = true;
     private bool isAnimating = false;
     private bool forceDisable = false;
     /// <summary>
@@ -373,7 +374,8 @@ public class CircleMenu : MonoBehaviour {
     public bool EnableShortCutMenu(bool en)
     {
         // Returns the previous flag so the caller can restore it later.
-        bool ret = isEnableShortCutMenu;
+        bool ret = shortcutMenuRequested;
+        shortcutMenuRequested = en;
         isEnableShortCutMenu = en;
 
         return ret;
@@ -382,7 +384,8 @@ public class CircleMenu : MonoBehaviour {
     public bool EnableAllTouches(bool en) {
         // Besides the shortcut flag, this also blocks press handling and dragging through
         // forceDisable.
-        bool ret = isEnableShortCutMenu;
+        bool ret = shortcutMenuRequested;
+        shortcutMenuRequested = en;
         isEnableShortCutMenu = en;
         forceDisable = !en;
 
@@ -651,7 +654,7 @@ public class CircleMenu : MonoBehaviour {
                 }
                 else
                 {
-                    isEnableShortCutMenu = true;
+                    isEnableShortCutMenu = shortcutMenuRequested;
                     isMenuAnimation = false;
                 }
             }
@@ -665,7 +668,7 @@ public class CircleMenu : MonoBehaviour {
                 }
                 else
                 {
-                    isEnableShortCutMenu = true;
+                    isEnableShortCutMenu = shortcutMenuRequested;
                     isMenuAnimation = false;
                 }
             }
