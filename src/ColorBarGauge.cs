@@ -36,6 +36,14 @@ public class ColorBarGauge : MonoBehaviour {
         }
 	}
 
+	void OnDisable () {
+		// The cut-off animation's value plays again once the gauge is back.
+		if (this.busy && this.delaydValue.Count == 0) {
+			this.delaydValue.Enqueue(this.lastValue);
+		}
+		this.busy = false;
+	}
+
 	public void SetMinMax(float min, float max)
 	{
 		this.minValue = min;
