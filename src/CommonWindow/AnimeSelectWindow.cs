@@ -125,9 +125,9 @@ namespace CommonWindow
 
 				while (true) {
 					JsonData chapData = Entity.AnimeInfo.Get(string.Format("stream_{0:000}", chapter * 10));
-					// The "activate" field is read before the null test, so a missing entry fails
-					// here rather than being skipped by that test.
-					if ( (string)chapData["activate"] == "False" || chapData == null) {
+					// The null test runs before the "activate" field is read, so a missing entry
+					// ends the loop like an inactive one.
+					if ( chapData == null || (string)chapData["activate"] == "False") {
 						break;
 					}
 					

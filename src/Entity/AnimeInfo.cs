@@ -24,7 +24,7 @@ namespace Entity
 				return null;
 			}
 
-			return mvData[streamTag];
+			return mvData.ContainsKey(streamTag) ? mvData[streamTag] : null;
 		}
 
 		//--------------------------------------------------------------------------------------------------------
