@@ -544,7 +544,7 @@ namespace CommonWindow
 				b.onClick.RemoveAllListeners ();
 				// The values are copied into locals so each button's lambda keeps its own mission.
 				// The loop variables would otherwise be shared by every button.
-				int index = missionIndex;
+				int index = missionList.IndexOf (mm);
 				string missionname = mm.Name;
 				int mid = mm.Id.Get ();
 				b.onClick.AddListener(() => {
@@ -604,6 +604,7 @@ namespace CommonWindow
 			missionIndex = index;
 			cbMainCanvas.ClearBoostPanel ();
 
+			specialId = mission.Specialid;
 			ClanBoost[] cblist = GetClanBoost(characterId, mission.Chapter, specialId);
 			if (cblist == null) {
 				// データがないのでダミーなど詰める
@@ -717,7 +718,7 @@ namespace CommonWindow
 
 			// The neighbour chapters are -1 at either end of the list. The rate is exist*200/total
 			// in integer math, so 3 owned out of 5 gives 120.
-			cbMainCanvas.SetMission( mission.Chapter, title, missionIndex <= 0 ? -1 : missionList [missionIndex - 1].Chapter,  missionIndex >= (missionList.Count - 1) ? -1 : missionList [missionIndex + 1].Chapter, (totalexist * 200 / totalneeds) );
+			cbMainCanvas.SetMission( mission.Chapter, title, missionIndex <= 0 ? -1 : missionList [missionIndex - 1].Chapter,  missionIndex >= (missionList.Count - 1) ? -1 : missionList [missionIndex + 1].Chapter, (totalneeds == 0 ? 0 : totalexist * 200 / totalneeds) );
 
 
 
@@ -885,7 +886,7 @@ namespace CommonWindow
 			string cid = NameUtil.GetCids() [characterId];
 
 			ClanBoost[] cbllist = GetClanBoost(characterId, chap, mission.Specialid);
-			if (cbllist == null) {
+			if (cbllist == null || cbllist.Length == 0) {
 				// データがないのでダミーなど詰める
 				Debuglogger.LogError(string.Format("Boostデータがありません。cid:{0}, chap:{1}, sp:{2}",characterId, chap, mission.Specialid));
 				return 0;
@@ -1061,6 +1062,7 @@ namespace CommonWindow
 				return;
 
 			PlaySeTag ("CateButton");
+			nowCategory = Category.Main;
 			MainMissionTitlePanel.gameObject.SetActive (true);
 			LimitedMissionTitlePanel.gameObject.SetActive (false);
 			SetMode (Mode.MenuMode);
@@ -1074,6 +1076,7 @@ namespace CommonWindow
 				return;
 
 			PlaySeTag ("CateButton");
+			nowCategory = Category.Special;
 			MainMissionTitlePanel.gameObject.SetActive (false);
 			LimitedMissionTitlePanel.gameObject.SetActive (true);
 			SetMode (Mode.MenuMode);
