@@ -92,7 +92,7 @@ namespace CommonWindow
 					// Chapters share the anime data, keyed by ten times the chapter number, e.g.
 					// "stream_020" for chapter 2.
 					JsonData chapData = Entity.AnimeInfo.Get(string.Format("stream_{0:000}", chapter * 10));
-					if ( (string)chapData["activate"] == "False" || chapData == null) {
+					if ( chapData == null || (string)chapData["activate"] == "False") {
 						break;
 					}
 					
