@@ -93,6 +93,7 @@ namespace CommonWindow
 
 			scriptXYpermit = false;
 			fingerMotion.SetOnClick(OnClickEnded);
+			fingerMotion.SetOnFlick(OnFlick);
 
 			var sliderButton = GetPanel("Panel").FindChild("SliderButton");
 			var sliderTrigger = sliderButton.GetComponent<UnityEngine.EventSystems.EventTrigger>();
@@ -167,6 +168,7 @@ namespace CommonWindow
 			GetPanel("Panel").FindChild("TopBar/CharaName").GetComponent<Text>().text = string.Format("{0}", NameUtil.GetFullName(ChatOwner));
 
 			Render();
+			int renderedCount = textList.Count;
 
 			yield return new WaitForSeconds(0.5f);
 
@@ -179,6 +181,20 @@ namespace CommonWindow
 
 			this.StartOpenAnimation(() =>
 			{
+				for (int i = renderedCount; i < textList.Count; i++)
+				{
+					var t = textList[i];
+					if (t.IsMyText)
+					{
+						AddMyBalloon(t.Text, t.Stamp);
+					}
+					else
+					{
+						var scrollPosition = GetScrollPosition();
+						AddBalloon(t.Cid, t.Text, t.BalloonParam, t.Stamp);
+						FitScrollContentHeight(scrollPosition);
+					}
+				}
 				isStarted = true;
 			});
 		}
@@ -1100,11 +1116,11 @@ namespace CommonWindow
 			{
 				if (isFadeOut)
 				{
-					SetBgmVol((9-i)/9);
+					SetBgmVol((9-i)/9f);
 				}
 				else
 				{
-					SetBgmVol((i)/9);
+					SetBgmVol((i)/9f);
 				}
 
 				yield return new WaitForSeconds(0.1f);
