@@ -502,7 +502,15 @@ namespace CommonWindow
 
             int sum = 0;
             {
-                var deck = GetClan(kind, sum);
+                List<Belririx.Api.Models.Clan.ClanObject> deck;
+                try
+                {
+                    deck = GetClan(kind, sum);
+                }
+                catch (System.Exception)
+                {
+                    deck = new List<Belririx.Api.Models.Clan.ClanObject>();
+                }
                 // Fewer than four candidates cannot fill a team, so the old entries go back and
                 // the dialog closes with a notice.
                 if (deck.Count < 4)
@@ -594,6 +602,7 @@ namespace CommonWindow
                             }
                             else
                             {
+                                sum += deck[i].Clan.DeckCost;
                                 if (exList != -1)
                                 {
                                     //トリナリを削除
@@ -601,7 +610,6 @@ namespace CommonWindow
                                     {
                                         clanDecks.GetDecks().Remove(d);
                                     }
-                                    sum += deck[i].Clan.DeckCost;
                                     deck.RemoveAt(exList);
                                 }
                                 break;
