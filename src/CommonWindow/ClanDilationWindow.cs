@@ -195,6 +195,14 @@ namespace CommonWindow
 				BaseScene.BackbuttonLock = false;
 				if (future.HasException) {
 					Debug.Log ("ShopExpandMaxClan Error!");
+					Dialog errorDialog = gameObject.AddComponent<Dialog>();
+					errorDialog.Make(Dialog.Kind.Ok, "Dialog_Alert", null, "サーバントクラン所持枠の拡張に失敗しました。", "DialogOpen");
+					errorDialog.SetSortOrder(11);
+					errorDialog.SetOkEvent(() => {
+						ButtonControl.ChangeButtonActive(ButtonList, true);
+						Close();
+						errorDialog.Close();
+					});
 					return;
 				}
 				var response = future.Result;
