@@ -727,10 +727,11 @@ namespace CommonWindow
 				// プレイヤーが所持している枚数を表示するための変数にセットする
 				if (consumeType == ConsumeType.GachaTicket) {
 					Belririx.Masterdata.Item.GachaTicket gachaTicketData = null;
-					// Uses the ticket of the last consume entry; if that entry has no ticket, the
-					// id comparison below throws.
+					// Uses the ticket of the last consume entry that has a ticket.
 					foreach (ConsumeDataObject data in repeat1.ConsumeDataList) {
-						gachaTicketData = data.GachaTicket;
+						if (data.GachaTicket != null) {
+							gachaTicketData = data.GachaTicket;
+						}
 					}
 
 					foreach (GachaTicketObject ticket in tickets) {
@@ -753,10 +754,12 @@ namespace CommonWindow
 						PlaySeTag("GachaStart");
 						BaseScene.HardButtonDefaultAction = false;
 
-						// After an error the callback still runs and reads future.Result below.
+						// After an error the draw stops here.
 						if (future.HasException) {
 							ButtonControl.ChangeButtonActive(gachaBtnList, true);
 							UnityEngine.Debug.Log (future);
+							ChangeNoEffectPanel(false);
+							return;
                         }
 
                         // Reloads tickets so UpdateDispPlayerData shows the processing state until
@@ -1110,7 +1113,7 @@ namespace CommonWindow
                 case ButtonKind.ClanGacha10:
                     // Only finds the first banner by name, so the tutorial can only control the
                     // first banner's buttons.
-                    trans = GetPanel("Panel").FindChild("GachaList/Scroll View/Viewport/Content/Bannar(Clone)").transform;
+                    trans = GetPanel("Panel").FindChild("GachaList/Scroll View/Viewport/Content/Banner(Clone)").transform;
                     if (kind == ButtonKind.ClanGacha1)
                     {
                         trans = trans.FindChild("Gacha01").transform;
