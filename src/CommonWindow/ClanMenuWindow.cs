@@ -356,7 +356,7 @@ namespace CommonWindow
 			OnTrinaryChanged((int)currentTrinary);
 
 			//パネル作成
-			for (int t = 0; t < 4; t++)
+			for (int t = 0; t < (MyApplication.Instance.GetTrinaryCount() < 5 ? 4 : 5); t++)
 			{
 				var content = this.GetPanel("Panel").FindChild("Curan_menu/TopBar/Panel/" + tnames[t] + "/Panel_Curans/Panel_Bottom/Viewport/Content");
 				var prefab = (GameObject)Resources.Load("UI/ClanBar");
@@ -368,13 +368,13 @@ namespace CommonWindow
 			}
 
 			// クランバー作成
-			for (var t = 0; t < 4; t++)
+			for (var t = 0; t < (MyApplication.Instance.GetTrinaryCount() < 5 ? 4 : 5); t++)
 			{
 				for (var n = 0; n < 4; n++)
 				{
 					makeClanbar(n, t);
-					// Yields one frame per bar, spreading the sixteen Setup calls over sixteen
-					// frames.
+					// Yields one frame per bar, spreading the Setup calls over as many frames as
+					// there are bars.
 					yield return null;
 				}
 			}
@@ -398,8 +398,8 @@ namespace CommonWindow
 			bar.transform.SetParent(content);
 			bar.transform.localScale = Vector3.one;
 			// Each trinary owns four consecutive bars: index = trinary * 4 + slot, so trinary 2
-			// slot 3 lands at 11. Only trinaries 0 to 3 are filled by initDeck, so indices 16 to
-			// 19 stay null.
+			// slot 3 lands at 11. Indices 16 to 19 are filled by initDeck only when five
+			// trinaries are reported.
 			clanBars[t * 4 + n] = bar.transform;
 		}
 
@@ -589,10 +589,9 @@ namespace CommonWindow
 				return;
 			this.longClickProcess = true;
 			var deck = this.clanDecks.GetDeck(((int)currentTrinary));
-			// Reads deck[n] by list position, then looks up the entry whose position is that
-			// entry's InDeckOrder. This needs the deck to have more than n entries and an in-range
-			// InDeckOrder.
-			var clan = this.clanDecks.GetClanList().FirstOrDefault(c => c.UniqueId == deck[deck[n].InDeckOrder].PlayerClanUniqueId);
+			// Looks up the entry whose InDeckOrder is n; a slot with no entry finds no clan.
+			var deckClan = deck.FirstOrDefault(d => d.InDeckOrder == n);
+			var clan = deckClan == null ? null : this.clanDecks.GetClanList().FirstOrDefault(c => c.UniqueId == deckClan.PlayerClanUniqueId);
 
 			// クランIDからクラン情報を取得
 			if (clan == null)
@@ -686,8 +685,8 @@ namespace CommonWindow
 		{
 			for (int t = 0; t < 5; t++)
 			{
-				// Kagura is skipped because no clan bars exist for it.
-				if (Enum.GetName(typeof(Trinaries), (Trinaries)t) != "Kagura")
+				// Kagura is skipped unless five trinaries are reported, since only then do its bars exist.
+				if (Enum.GetName(typeof(Trinaries), (Trinaries)t) != "Kagura" || MyApplication.Instance.GetTrinaryCount() >= 5)
 				{
 					for (int n = 0; n < 4; n++)
 					{
@@ -798,10 +797,9 @@ namespace CommonWindow
 			{
 				var clanbar = clanBars[(int)currentTrinary * 4 + n].GetComponent<ClanBar>();
 
-				// A slot at or past the deck's entry count is shown empty. Below that count the
-				// entry is looked up by InDeckOrder rather than by list position, so list order
-				// does not matter.
-				if (n < deck.Count())
+				// A slot with no entry in the deck is shown empty. Otherwise the entry is looked
+				// up by InDeckOrder rather than by list position, so list order does not matter.
+				if (deck.Any(d => d.InDeckOrder == n))
 				{
 					var deckClan = deck.FirstOrDefault( d => d.InDeckOrder == n );
 					// An entry with no match, or one whose unique id is missing from the clan
@@ -917,9 +915,8 @@ namespace CommonWindow
 			ClanObject clan = null;
 			int origin = GetExchangeOrigin();
 
-			// Diffs are computed only when a candidate is selected and the origin slot falls
-			// within the deck's entry count. Otherwise every stat diff is zero.
-			if (deck.Count() > this.exchangeOrigin && selectClanUid != null)
+			// Diffs are computed only when a candidate is selected. Otherwise every stat diff is zero.
+			if (selectClanUid != null)
 			{
 				//clan = this.clanDecks.GetClan(selectClanUid);の中固有のArrayを作っていて呼び出し毎にManagedHeap増えるのでこっちだけで処理をするために以下のコードとしています
 				clan = clanDecks.GetClanList().FirstOrDefault(c => c.UniqueId == selectClanUid);
@@ -942,14 +939,14 @@ namespace CommonWindow
                 // candidate's trinary-adjusted value minus current's. For example, HP 1200 against
                 // 1000 gives +200.
                 var deckClan = deck.FirstOrDefault( d => d.InDeckOrder == this.exchangeOrigin );
-                var current  = this.clanDecks.GetClanList().FirstOrDefault( c => c.UniqueId == deckClan.PlayerClanUniqueId);
+                var current  = this.clanDecks.GetClanList().FirstOrDefault( c => deckClan != null && c.UniqueId == deckClan.PlayerClanUniqueId);
 				var no = (int)this.currentTrinary;
-				dic.Add("HP", clan.CalcAffinity(clan.Hp, no) - current.CalcAffinity(current.Hp, no));
-				dic.Add("ATK", clan.CalcAffinity(clan.Attack, no) - current.CalcAffinity(current.Attack, no));
-				dic.Add("DEF", clan.CalcAffinity(clan.Defense, no) - current.CalcAffinity(current.Defense, no));
-				dic.Add("HEAL", clan.CalcAffinity(clan.Heal, no) - current.CalcAffinity(current.Heal, no));
-				dic.Add("DEX", clan.CalcAffinity(clan.Dex, no) - current.CalcAffinity(current.Dex, no));
-				dic.Add("COST", clan.Clan.DeckCost - current.Clan.DeckCost);
+				dic.Add("HP", clan.CalcAffinity(clan.Hp, no) - (current == null ? 0 : current.CalcAffinity(current.Hp, no)));
+				dic.Add("ATK", clan.CalcAffinity(clan.Attack, no) - (current == null ? 0 : current.CalcAffinity(current.Attack, no)));
+				dic.Add("DEF", clan.CalcAffinity(clan.Defense, no) - (current == null ? 0 : current.CalcAffinity(current.Defense, no)));
+				dic.Add("HEAL", clan.CalcAffinity(clan.Heal, no) - (current == null ? 0 : current.CalcAffinity(current.Heal, no)));
+				dic.Add("DEX", clan.CalcAffinity(clan.Dex, no) - (current == null ? 0 : current.CalcAffinity(current.Dex, no)));
+				dic.Add("COST", clan.Clan.DeckCost - (current == null ? 0 : current.Clan.DeckCost));
 			}
 			return dic;
 		}
@@ -1013,12 +1010,12 @@ namespace CommonWindow
 					var deck = this.clanDecks.GetDeck((int)currentTrinary);
 					var deckClan = deck.FirstOrDefault( d => d.InDeckOrder == this.exchangeOrigin );
 					var clan = this.clanDecks.GetClanList().FirstOrDefault(c => c.UniqueId == selectClanUid);
-					var current = this.clanDecks.GetClanList().FirstOrDefault(c => c.UniqueId == deckClan.PlayerClanUniqueId);
+					var current = this.clanDecks.GetClanList().FirstOrDefault(c => deckClan != null && c.UniqueId == deckClan.PlayerClanUniqueId);
 
 					// A diff shows in pink for a gain or blue for a loss, but only when the
 					// candidate differs from the clan already in the slot; otherwise the label
 					// shows "(+0)".
-					if (value != 0 && clan != null && clan.UniqueId != current.UniqueId)
+					if (value != 0 && clan != null && (current == null || clan.UniqueId != current.UniqueId))
 					{
 						label = value >= 0 ? String.Format("{0}<color=#FF7F9AFF>(+{1})</color>", v + dic[t.ToString()], value) : String.Format("{0}<color=#4F6ADEFF>({1})</color>", v + dic[t.ToString()], value);
 					}

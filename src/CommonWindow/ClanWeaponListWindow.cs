@@ -305,11 +305,11 @@ namespace CommonWindow
 			case ModeType.DeckSelect:
 				// デッキから来た場合はスロット指定します。
 				var deck = clanDecks.GetDeck(currentTrinary, null).ToList();
-				// The slot's current clan is preselected only if the deck has an entry at
-				// clanIndex; otherwise selectedClan stays null.
-				if (deck.Count() > clanIndex)
+				// The slot's current clan is preselected only if the deck has an entry whose
+				// InDeckOrder is clanIndex; otherwise selectedClan stays null.
+				if (deck.Any(d => d.InDeckOrder == clanIndex))
 				{
-					var c = clanDecks.GetClanList().FirstOrDefault(clan => clan.UniqueId == deck[clanIndex].PlayerClanUniqueId);
+					var c = clanDecks.GetClanList().FirstOrDefault(clan => deck.Any(d => d.InDeckOrder == clanIndex && d.PlayerClanUniqueId == clan.UniqueId));
 					if (c != null)
 					{
 						for (var d = 0; d < clanDecks.GetClanList().Count(); d++)
@@ -414,11 +414,10 @@ namespace CommonWindow
 			if (deck.Count () == 0) {
 				return;
 			}
-			// This indexes deck[deck[i].InDeckOrder], so the matched deck must hold at least four
-			// entries and each InDeckOrder must be a valid index into it. A missing clan adds
-			// null.
+			// Slot i takes the clan of the entry whose InDeckOrder is i. A slot with no entry or a
+			// missing clan adds null.
 			for (int i = 0; i < 4; i++) {
-				clans.Add (clanDecks.GetClanList ().FirstOrDefault (clan => clan.UniqueId == deck [deck [i].InDeckOrder].PlayerClanUniqueId));
+				clans.Add (clanDecks.GetClanList ().FirstOrDefault (clan => deck.Any (d => d.InDeckOrder == i && d.PlayerClanUniqueId == clan.UniqueId)));
 			}
 		}
 
@@ -726,14 +725,14 @@ namespace CommonWindow
 				return;
 			}
 			for (int i = 0; i < 4; i++) {
-				var clan = GetClanList ().FirstOrDefault (x => x.UniqueId == deck [deck [i].InDeckOrder].PlayerClanUniqueId);
+				var clan = GetClanList ().FirstOrDefault (x => deck.Any (d => d.InDeckOrder == i && d.PlayerClanUniqueId == x.UniqueId));
 				if (clan != null) {
 					deckClanIds.Add(clan.Clan.Id.Get());
 				}
 			}
 			// 選択したクランのアイコンを非活性にしていく
 			var deckClan = deck.FirstOrDefault (d => d.InDeckOrder == exchangeOrigin);
-			var selectClan = clanDecks.GetClanList ().FirstOrDefault (x => x.UniqueId == deckClan.PlayerClanUniqueId);
+			var selectClan = clanDecks.GetClanList ().FirstOrDefault (x => deckClan != null && x.UniqueId == deckClan.PlayerClanUniqueId);
 			var equalClan1 = (Func<ClanObject,int,bool>)((clan, clanId) => clan.Clan.Id.Get() == clanId);
 
 			kuranIconIndexList.Clear();
@@ -743,7 +742,7 @@ namespace CommonWindow
 				bool trueorfalse = false;
 
 				// 現在選択してるクランアイコンの位置を保存
-				if (c1.UniqueId == selectClan.UniqueId) {
+				if (selectClan != null && c1.UniqueId == selectClan.UniqueId) {
 					selectIndex = i;
 				} else {
 					// 現在編成してないアイコンのトリアドの色が現在選択してるクランのトリアドの色と同じなら処理
@@ -755,7 +754,7 @@ namespace CommonWindow
 					// 他のコストダウンを考慮する
 					if (!trueorfalse) {
 						foreach (var id in deckClanIds) {
-							if (id != selectClan.Clan.Id.Get() && equalClan1 (c1, id)){
+							if ((selectClan == null || id != selectClan.Clan.Id.Get()) && equalClan1 (c1, id)){
 								trueorfalse = true;
 							}
 						}

@@ -308,6 +308,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WithFiveCharactersOnTheRingTheFormationsKaguraTabHoldsHerFourBars ()
+		{
+			using (var host = new GameHost ()) {
+				HomeTests.ToHomePastTheTutorial (host);
+				// Home's change button turns the character ring from four to five.
+				Object.FindObjectOfType<HomeSceneBehaviour> ().OnClickChangeButton ();
+				HomeTests.Tap ("GrandMenuCanvas/CuranButton");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/Curan_mainMenu/Curanmenu/Scroll View/Viewport/Button_hensei");
+				HomeTests.Tap ("CuranMenuCanvas(Clone)/Panel/Curan_menu/TopBar/Panel/TrinaryList/Kagura");
+				Engine.RunFor (1);
+				Assert.Equal (4, GameHost.Find ("CuranMenuCanvas(Clone)/Panel/Curan_menu/TopBar/Panel/CuranFormation_Kagura/Panel_Curans/Panel_Bottom/Viewport/Content").transform.childCount);
+			}
+		}
+
+		[Fact]
 		public void AnAutomaticFormationConfirmedWithYesIsKept ()
 		{
 			using (var host = new GameHost ()) {
