@@ -827,7 +827,6 @@ namespace CommonWindow
 					StartCoroutine( DoStrengthing() );
 				}
 			}
-			doStrengthing = false;
 		}
 		
 		/// <summary>
@@ -855,7 +854,7 @@ namespace CommonWindow
 			// The pre-compose clan is kept so that the gauge can compare old and new level and
 			// exp.
 			clan = targetClanObject;	// 頭撫で用
-			// The back button stays locked until two seconds after the result is drawn (waitBack).
+			// On success the back button stays locked until two seconds after the result is drawn (waitBack).
 			BaseScene.BackbuttonLock = true;
 			this.GetPanel("Panel").Find("Processing").gameObject.SetActive(true);
 			var ComposeF = Belririx.Api.Net.Clan.Compose.Post(new Belririx.Api.Net.Clan.Compose.Request(target, seeds));
@@ -865,12 +864,14 @@ namespace CommonWindow
 				// shown.
 				if(clanCompose.HasException) {
 					Debug.LogError("Composeで例外発生:");
+					BaseScene.BackbuttonLock = false;
 					return;
 				}
 				Belririx.Api.Net.Clan.Compose.Response result = clanCompose.Result;
 				if (result.IsError)
 				{
 					Debug.LogError( "Composeに失敗:" + result.ErrorCode);
+					BaseScene.BackbuttonLock = false;
 					return;
 				}
 				clanUp = result.TargetClan;
@@ -956,7 +957,6 @@ namespace CommonWindow
 			{
 				StartCoroutine( DoEvolution() );
 			}
-			doEvolution = false;
 		}
 
 		/// <summary>
@@ -985,12 +985,14 @@ namespace CommonWindow
 				this.GetPanel("Panel").Find("Processing").gameObject.SetActive(false);
 				if(clanEvolve.HasException) {
 					Debug.LogError("Evolveで例外発生:");
+					BaseScene.BackbuttonLock = false;
 					return;
 				}
 				Belririx.Api.Net.Clan.Evolve.Response result = clanEvolve.Result;
 				if (result.IsError)
 				{
 					Debug.LogError( "CEvolveに失敗:" + result.ErrorCode);
+					BaseScene.BackbuttonLock = false;
 					return;
 				}
 
@@ -1091,11 +1093,13 @@ namespace CommonWindow
 			doEvolution = false;
 			selected.Clear();
 			// The target is cleared after evolving; the player has to pick again.
-			targetClanObject = null;
-			canEvolate = false;
+			if(clan != null) {
+				targetClanObject = null;
+				canEvolate = false;
+			}
 
-			// This loop does not end until the result animation has activated the centre panel.
-			while(!panel.gameObject.activeSelf) {
+			// On success, this loop does not end until the result animation has activated the centre panel.
+			while(clan != null && !panel.gameObject.activeSelf) {
 				yield return null;
 			}
 
