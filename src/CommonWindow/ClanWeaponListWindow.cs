@@ -1413,9 +1413,9 @@ namespace CommonWindow
 			case CuranSortWindow.ClanSortType.Hp:
 				return filterdlist.OrderByDescending(a => a.Hp);
 			case CuranSortWindow.ClanSortType.IdFirst:
-				return filterdlist.OrderByDescending(a => a.Clan.Id.Get());
-			case CuranSortWindow.ClanSortType.IdLast:
 				return filterdlist.OrderBy(a => a.Clan.Id.Get());
+			case CuranSortWindow.ClanSortType.IdLast:
+				return filterdlist.OrderByDescending(a => a.Clan.Id.Get());
 			case CuranSortWindow.ClanSortType.NewGet:
 				return filterdlist.OrderByDescending(a => a.CreatedAt);
 			case CuranSortWindow.ClanSortType.OldGet:

@@ -54,6 +54,7 @@ namespace CommonWindow
 		public Action onClose = null;
 		public ClanSortType sortKind = ClanSortType.OldGet;
 		List<bool> filterList = new List<bool>();
+		List<bool> filterListBackup = new List<bool>();
 		ClanWeaponListWindow.ModeType modeType;
 		bool sirentSeMode = false, sirentBackbuttonMode = false;
 
@@ -72,6 +73,7 @@ namespace CommonWindow
 		void setup()
 		{
 			sirentSeMode = true;
+			filterListBackup = new List<bool> (filterList);
 			var scr1 = GetPanel ("Panel").FindChild ("CuranSort/OrderSheet1/Scroll View/Viewport");
 			var scr2 = GetPanel ("Panel").FindChild ("CuranSort/OrderSheet2/Scroll View/Viewport");
 			//戻る
@@ -437,9 +439,9 @@ namespace CommonWindow
 						return b.Level - a.Level;
 					}
 					if (sortKind == ClanSortType.IdFirst) {
-						return b.Clan.Id.Get () - a.Clan.Id.Get ();
-					}else{
 						return a.Clan.Id.Get () - b.Clan.Id.Get ();
+					}else{
+						return b.Clan.Id.Get () - a.Clan.Id.Get ();
 					}
 				};
 				break;
@@ -467,6 +469,8 @@ namespace CommonWindow
 			if (!sirentSeMode) {
 				this.PlaySeTag ("Cancel");
 			}
+			filterList.Clear ();
+			filterList.AddRange (filterListBackup);
 			BaseScene.prevHardButton();
 			Close ();
 		}

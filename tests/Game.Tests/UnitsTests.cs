@@ -91,6 +91,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheUnitListSortsByIdAscendingAsItsLabelSays ()
+		{
+			using (var host = new GameHost ()) {
+				var p = SignUpWith (host, 0, "a", "b", "c");
+				p.Clans [0].clan = 3;
+				p.Clans [2].clan = 2;
+				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
+				GameHost.RunUntil (() => GameHost.Find (List + "ScrollView/Viewport/Content")?.GetComponentsInChildren<Text> (true).Count (x => x.name == "Text" && x.transform.parent.name == "InDeck") == 3);
+				Press (List + "SortButton");
+				const string idFirst = "CuranSortWindow(Clone)/Panel/CuranSort/OrderSheet1/Scroll View/Viewport/IdFirst";
+				GameHost.RunUntil (() => GameHost.Find (idFirst) != null);
+				GameHost.Find (idFirst).GetComponent<Toggle> ().isOn = true;
+				Press ("CuranSortWindow(Clone)/Panel/CuranSort/OK");
+				var listed = GameHost.Find (List + "ScrollView/Viewport/Content").GetComponentsInChildren<Text> (true)
+					.Where (x => x.name == "Text" && x.transform.parent.name == "InDeck").Select (x => x.text).ToArray ();
+				Assert.Equal (new[] { "b", "c", "a" }, listed);
+			}
+		}
+
+		[Fact]
 		public void TheClanMenusUnitListOpensAndNoClosedWindowIsUpdated ()
 		{
 			using (var host = new GameHost ()) {
