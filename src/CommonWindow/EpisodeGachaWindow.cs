@@ -108,13 +108,14 @@ namespace CommonWindow
 						if(gacha.GroupNumber == gachaNum)
 						{
 							var boxGachaContents = gacha.BoxGacha.Contents.ToList();
+							var cardDecription = decription;
 							DrawPointGacha(decription, numText1,numText10, isJewel, repeat1, repeat10, ()=>
 							{
 								contentWindow = gameObject.AddComponent<GachaContentWindow>();
 								// Stores the fields read later by the contents window; the local
 								// decription only exists inside Make, the field copy is what
 								// reaches contentWindow.
-								SetContentData(boxGachaContents, gacha.Title, decription);
+								SetContentData(boxGachaContents, gacha.Title, cardDecription);
 								StartWait("GachaContentWindow(Clone)", ()=>
 								{
 									contentWindow.Make(title, this.decription, data, probability);
@@ -249,9 +250,8 @@ namespace CommonWindow
 			//回すボタン設定
 			Button gacha1Btn = gachaContent.transform.FindChild("Gacha1Button").GetComponent<Button>();
 			ConsumeType kind = isJewel ? ConsumeType.Jewel : ConsumeType.GachaTicket;
-			// Buttons are bound by the clone's path name, so with several cards every lookup
-			// resolves to whichever GachaItem(Clone) Find returns first.
-			SetButtonEvent("ScrollView/Content/GachaItem(Clone)/Content/GachaImage/Gacha1Button", ()=>
+			// Buttons are bound on this clone's own components.
+			gacha1Btn.onClick.AddListener(()=>
 			{OnClickGacha1Button(repeat1, kind, numTxt1);});
 			Text num1Text = gachaContent.transform.FindChild("Gacha1Button/NumText").GetComponent<Text>();
 			num1Text.text = numTxt1;
@@ -262,7 +262,7 @@ namespace CommonWindow
 			Text text = itemPanel.transform.FindChild("Content/GachaImage/GuideText").GetComponent<Text>();
 			text.text = txt;
 			//コンテンツボタン設定
-			SetButtonEvent("ScrollView/Content/GachaItem(Clone)/Content/GachaImage/ContentButton", ContentDataSet);
+			gachaContent.transform.FindChild("ContentButton").GetComponent<Button>().onClick.AddListener(()=>ContentDataSet());
 		}
 
 		void OnClickGacha1Button(GachaObject item, ConsumeType kind, string numTxt)
@@ -289,10 +289,11 @@ namespace CommonWindow
 			}
 			else
 			{
-				// Takes the ticket of the last consume entry in the list.
+				// Takes the ticket of the ticket consume entry in the list.
 				foreach(var data in item.ConsumeDataList.ToList())
 				{
-					ticket = data.GachaTicket;
+					if(data.ConsumeType == ConsumeType.GachaTicket)
+						ticket = data.GachaTicket;
 				}
 				drawFuture = Belririx.Api.Net.Gacha.Draw.Post(new Belririx.Api.Net.Gacha.Draw.Request(item.GachaId, ConsumeType.GachaTicket, ticket));
 				drawFuture.SetCallback((Util.Future<Belririx.Api.Net.Gacha.Draw.Response> future) => 

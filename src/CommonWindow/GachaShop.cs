@@ -44,9 +44,9 @@ namespace CommonWindow
 			{
 				foreach(Belririx.Api.Models.Gacha.ConsumeDataObject item in gachaObject.ConsumeDataList)
 				{
-					// Only the last entry's ticket survives the loop, so with several consume
-					// entries the final one is sent; with none, the request carries null.
-					ticketId = item.GachaTicket;
+					// The ticket consume entry's ticket is sent; with none, the request carries null.
+					if(item.ConsumeType == ConsumeType.GachaTicket)
+						ticketId = item.GachaTicket;
 				}
 			}
 			return Draw.Post(new Draw.Request(gachaObject.GachaId,kind,ticketId));
