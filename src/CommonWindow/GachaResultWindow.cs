@@ -1452,12 +1452,13 @@ namespace CommonWindow
                         {
                             GetPanel("Panel").Find("Processing").gameObject.SetActive(false);
                             BaseScene.BackbuttonLock = false;
-                            // On error the buttons are turned back on, but the code below still
-                            // runs and reads future.Result.
+                            // On error the buttons are turned back on and nothing below runs.
                             if (future.HasException)
                             {
                                 ButtonControl.ChangeButtonActive(gachaBtnList, true);
+                                GetPanel("Panel").FindChild("NoEffectPanel").gameObject.SetActive(false);
                                 Debug.Log(future);
+                                return;
                             }
                             // The ticket count is lowered by one on the device; it is not fetched
                             // from the server again.
