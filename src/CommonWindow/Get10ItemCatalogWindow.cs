@@ -105,9 +105,11 @@ namespace CommonWindow
 			{
 				grandMenu = grandMenuCanvas.GetComponent<GrandMenu>();
 			}
-			// grandMenu is only assigned when GrandMenuCanvas exists, yet it is used here without
-			// a check.
-			grandMenu.Show(false);
+			// grandMenu is only assigned when GrandMenuCanvas exists.
+			if (null != grandMenu)
+			{
+				grandMenu.Show(false);
+			}
 			scene.showHomeBackground(false);
 			DrawZipBox();
 			autoClick = true;
@@ -273,7 +275,10 @@ namespace CommonWindow
 		private void OnClose(bool GachaWindowClose = false)
 		{
 			// Restores the menu and background hidden in Make before closing.
-			grandMenu.Show(true);
+			if (null != grandMenu)
+			{
+				grandMenu.Show(true);
+			}
 			scene.showHomeBackground(true);
 			if (null != OnCloseAlwaysCB)
 			{

@@ -153,9 +153,8 @@ namespace CommonWindow {
 			if (GrandMenu!=null) {
 				grandMenu=GrandMenu.GetComponent<GrandMenu>();
 			}
-			// Requires a GrandMenuCanvas object in the scene; otherwise grandMenu is still null
-			// here.
-			grandMenu.Show(false);
+			// grandMenu is only assigned when GrandMenuCanvas exists.
+			if (grandMenu != null) grandMenu.Show(false);
 			scene.showHomeBackground(false);
 			DrawZipBox();
 			// Set last so the automatic tap runs only after the box and the button are prepared.
@@ -379,7 +378,7 @@ namespace CommonWindow {
 		private void OnClose(bool gachaClose=false) {
 			// The main menu and home background come back before any callback runs, so callers see
 			// the home state.
-			grandMenu.Show(true);
+			if (grandMenu != null) grandMenu.Show(true);
 			scene.showHomeBackground(true);
 			if (OnCloseAlwaysCB != null)
 				this.OnCloseAlwaysCB(gachaClose);
