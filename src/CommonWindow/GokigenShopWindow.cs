@@ -125,7 +125,7 @@ namespace CommonWindow{
 					SetChapterButton();
 					// The range toggle that holds MaxChapter is switched on first, which runs
 					// onClickChapBtn before the first execGokigen.
-					double chap = System.Math.Floor(MaxChapter / ChapterBlock);
+					double chap = System.Math.Floor(System.Math.Max(MaxChapter - 1, 0d) / ChapterBlock);
 					string div = string.Format("GokigenPoint/ChapterButton/Chapter{0}", chap);
 					var topButton = GetPanel("Panel").Find( div );
 					var active = topButton.GetComponent<Toggle>();
@@ -421,7 +421,7 @@ namespace CommonWindow{
 		{
 			// With MaxChapter 23, ChapCount is 2, so buttons Chapter0 to Chapter2 are enabled with
 			// labels 1~10, 11~20 and 21~23.
-			double ChapCount = Math.Floor(MaxChapter / ChapterBlock);
+			double ChapCount = Math.Floor(Math.Max(MaxChapter - 1, 0d) / ChapterBlock);
 			string sButton = string.Empty;
 			double maxChap = 0.0d;
 			for (int i=0; i<=ChapCount; i++) {
