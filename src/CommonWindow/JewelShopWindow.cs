@@ -390,6 +390,9 @@ namespace CommonWindow
 							if(future.Result.Birthday == null)
 							{
 								Debug.Log("誕生日の登録ができませんでした。");
+								GetPanel ("Panel").Find ("Processing").gameObject.SetActive (false);
+								BaseScene.BackbuttonLock = false;
+								return;
 							}
 							CheckMoneyLimit(future.Result.Birthday,amountMoney,index);
 						}
