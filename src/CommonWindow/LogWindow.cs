@@ -379,17 +379,18 @@ namespace CommonWindow
 	    private void OnDragEndLogButton()
 	    {
 
-	        if (!isButtonActive) { return; }
-
 	        if (!isDraggingWindow) { return; }
 	        isDraggingWindow = false;
 
+	        if (!isButtonActive) { return; }
+
 	        float currentX = GetXPosition();
 	        // Distances to the two ends of the slide range. If either is at most 0.1, the drag
-	        // already reached that end, so no animation is started and the open state stays as it
-	        // was.
+	        // already reached that end; a closed log that reached the open end is put in the open
+	        // state, otherwise the open state stays as it was.
 	        float maxX = currentX - GetOpenLogPosition();
 	        float minX = GetInitialLogPosition() - currentX;
+	        if (maxX <= 0.1f && !isOpenLog) { StartOpenAnimation(); return; }
 	        if (maxX <= 0.1f || minX <= 0.1f) { return; }
 
 	        // A negative last drag step means the final motion was toward the open position
