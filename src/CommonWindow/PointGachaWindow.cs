@@ -538,13 +538,16 @@ namespace CommonWindow {
                 }
 
                 future.SetCallback(delegate(Util.Future<Belririx.Api.Net.Gacha.Draw.Response> future1) {
-                    // On an error the buttons come back, but there is no return, so the flow goes
-                    // on and future1.Result is read below.
+                    // On an error the buttons come back and the method returns before the deck
+                    // reload, so no result window opens.
                     if (future1.HasException) {
+                        this.ChangeNoEffectPanel(false);
+
                         // ガチャから先に進まなくする処理
                         ButtonControl.ChangeButtonActive(this.gachaBtnList, true);
 
                         Debug.Log(future1);    
+                        return;
                     }
 
                     // The clan deck cache is marked stale and reloaded, because the draw has added
