@@ -681,6 +681,7 @@ namespace CommonWindow
         void SetTopBarButtonEvent()
         {
             var topbar = GetPanel("Panel").FindChild("TopBar");
+            topbar.FindChild("BackButton").GetComponent<Button>().onClick.RemoveAllListeners();
             topbar.FindChild("BackButton").GetComponent<Button>().onClick.AddListener(() => {
 
                 if (saveing)
@@ -691,12 +692,14 @@ namespace CommonWindow
                 forceBreak = true;
                 PlaySeTag("Cancel");
                 StopVoice(0.5f);
+                BaseScene.GetBaseScene().SetBackButtonCallback(OnBackButton, false);
                 OnClose();
             });
 
             string topBarName = GetTrinaryName(index).ToLower();
 
             var button_pulldown = topbar.FindChild("PullDownButton").GetComponent<Button>();
+            button_pulldown.onClick.RemoveAllListeners();
             button_pulldown.onClick.AddListener(() =>
             {
                 forceBreak = true;
@@ -706,6 +709,7 @@ namespace CommonWindow
             });
 
             var button_status = topbar.FindChild("StatusButton").GetComponent<Button>();
+            button_status.onClick.RemoveAllListeners();
             button_status.onClick.AddListener(() =>
             {
                 PlaySeTag("CateButton");
@@ -713,6 +717,7 @@ namespace CommonWindow
                 OnClickTopBarMenu(topBarName, "Status");
             });
             var button_profile = topbar.FindChild("ProfileButton").GetComponent<Button>();
+            button_profile.onClick.RemoveAllListeners();
             button_profile.onClick.AddListener(() =>
             {
                 PlaySeTag("CateButton");
@@ -720,6 +725,7 @@ namespace CommonWindow
                 OnClickTopBarMenu(topBarName, "Profile");
             });
             var button_heart = topbar.FindChild("HeartButton").GetComponent<Button>();
+            button_heart.onClick.RemoveAllListeners();
             button_heart.onClick.AddListener(() =>
             {
                 PlaySeTag("CateButton");
@@ -727,6 +733,7 @@ namespace CommonWindow
                 OnClickTopBarMenu(topBarName, "Heart");
             });
             var button_himitsu = topbar.FindChild("HimitsuButton").GetComponent<Button>();
+            button_himitsu.onClick.RemoveAllListeners();
             button_himitsu.onClick.AddListener(() =>
             {
                 PlaySeTag("CateButton");
@@ -734,6 +741,7 @@ namespace CommonWindow
                 OnClickTopBarMenu(topBarName, "Himitsu");
             });
             var button_voice = topbar.FindChild("VoiceButton").GetComponent<Button>();
+            button_voice.onClick.RemoveAllListeners();
             button_voice.onClick.AddListener(() =>
             {
                 PlaySeTag("CateButton");
@@ -906,8 +914,8 @@ namespace CommonWindow
                 GetPanel("Panel").FindChild("CharacterSelect").gameObject.SetActive(false);
                 GetPanel("Panel").FindChild("CharacterSelectSheld").gameObject.SetActive(false);
             });
-            // SetTopBarButtonEvent is also called from SetButtonEvent, so the top-bar buttons end
-            // up with two listeners each.
+            // SetTopBarButtonEvent is also called from SetButtonEvent. It clears the top-bar
+            // listeners first, so each button keeps a single listener.
             SetTopBarButtonEvent();
         }
 
