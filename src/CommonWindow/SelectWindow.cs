@@ -234,7 +234,7 @@ namespace CommonWindow {
           log = GameObject.Find("LogWindow(Clone)");
           if (log != null)
           {
-            log.transform.FindChild("Panel").gameObject.SetActive(false);
+            log.transform.FindChild("Panel").gameObject.SetActive(true);
           }
         },0, GachaSceneBehaviour.ShortCutKind.Candy, null);
       };
