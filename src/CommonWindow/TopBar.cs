@@ -213,7 +213,7 @@ namespace CommonWindow
 						}
 					},
 					1.0f,
-					() => { } ) );
+					() => { DiveCountdownCoroutine = null; } ) );
 			} );
 		}
 		
