@@ -338,7 +338,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 			button.onClick.RemoveAllListeners ();
 			// These locals are copied per iteration so each button's listener keeps its own
 			// mission rather than the last one.
-			var index = missionIndex;
+			var index = missionList.IndexOf(ms);
 			var missionname = ms.Name;
 			var mid = ms.Id.Get();
 			button.onClick.AddListener(()=>{
@@ -382,6 +382,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 
 		CB_Main_Canvas cbMainCanvas = MainCanvas.GetComponent<CB_Main_Canvas>();
 		missionIndex = index;
+		specialId = mission.Specialid;
 		var cblist = GetClanBoost(this.characterId,mission.Chapter,specialId);
 
 		if (cblist == null) {
@@ -475,7 +476,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 		// The last value is twice the percentage of slots filled. With 3 of 5 slots filled,
 		// 3*200/5 = 120. The neighbour chapters are -1 at either end of missionList, which marks
 		// that there is no mission on that side.
-		cbMainCanvas.SetMission(mission.Chapter, title, missionIndex<=0?-1:missionList[missionIndex-1].Chapter, missionIndex>=missionList.Count-1?-1:missionList[missionIndex+1].Chapter, totalexist*200/totalneeds);
+		cbMainCanvas.SetMission(mission.Chapter, title, missionIndex<=0?-1:missionList[missionIndex-1].Chapter, missionIndex>=missionList.Count-1?-1:missionList[missionIndex+1].Chapter, totalneeds==0?0:totalexist*200/totalneeds);
 
 		// ストーリー
 		switch(cid) {
@@ -729,6 +730,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 		// The category tabs do nothing until at least one special mission exists.
 		if (!isLimited) return;
 		PlaySeTag("CateButton");
+		nowCategory = Category.Main;
 		MainMissionTitlePanel.gameObject.SetActive(true);
 		LimitedMissionTitlePanel.gameObject.SetActive(false);
 		SetMode(Mode.MenuMode);
@@ -736,6 +738,7 @@ public partial class CuranBoostSceneBehaviour : BaseScene
 	public void OnClickSpecialmission () {
 		if (!isLimited) return;
 		PlaySeTag("CateButton");
+		nowCategory = Category.Special;
 		MainMissionTitlePanel.gameObject.SetActive(false);
 		LimitedMissionTitlePanel.gameObject.SetActive(true);
 		SetMode(Mode.MenuMode);
