@@ -131,7 +131,7 @@ class DaydraFader
 			return true;
 		};
 		// fadeIn終了通知時にコールされるコールバック
-		var onCompleteFadein = new System.Action( () => { getScenarioEngine.Invoke().NotifyEndFadeIn();});
+		var onCompleteFadein = new System.Action( () => { var engine = getScenarioEngine.Invoke(); if (engine != null) engine.NotifyEndFadeIn();});
 
 		// The old music fades out over half a second, which may also stop the track started above.
 		BgmManager.Instance.Stop(0.5f);
@@ -151,13 +151,14 @@ class DaydraFader
 		};
 
 		var waitSec = isTest ? 0.1f : 2f;
+		var timerSec = waitSec;
 		var waitAnimation = new Shand.Easing();
 		var first = true;
 		System.Func<bool> readyFadeIn  = () => {
 			if (first)
 			{
 				// The timer starts on the first readiness poll, not when this method is called.
-				waitAnimation.Start(Shand.EasingPattern.Linear, waitSec, 0f, 1f);
+				waitAnimation.Start(Shand.EasingPattern.Linear, timerSec, 0f, 1f);
 				first = false;
 			}
 			waitAnimation.Update(Time.deltaTime);
