@@ -37,13 +37,14 @@ namespace Entity
 					if (titles != null) {
 						mvData = JsonMapper.ToObject (titles.text);
 						if (mvData != null) {
+							onEnd(true);
 							yield break;
 						}
 					}
 				}
 				yield return AssetLoader.DownloadOperation<TextAsset>("Characters/Common/anime_titles", (TextAsset asset)=>
 					{
-						mvData = LitJson.JsonMapper.ToObject(asset.text);
+						mvData = (asset != null) ? LitJson.JsonMapper.ToObject(asset.text) : null;
 						if (mvData == null)
 						{
 							Debug.LogError("AnimeInfo.mvData load failed.");
