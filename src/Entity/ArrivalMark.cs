@@ -64,6 +64,7 @@ namespace Entity
 		private static Dictionary<string,List<bool>> filterVal;
 
 		public void SaveSortVd(CommonWindow.CuranSortWindow.ClanSortType SortType,List<bool> filters,CommonWindow.ClanWeaponListWindow.ModeType modeType){
+			if (sortVal == null) LoadSortVd (modeType);
 			sortVal [modeType.ToString()] = (int)SortType;
 			filterVal [modeType.ToString()] = filters;
 			Storage.Save<Dictionary<string,List<bool>>>("CuranFilter",filterVal);//フィルター保存
@@ -71,7 +72,11 @@ namespace Entity
 		}
 		public CommonWindow.CuranSortWindow.ClanSortType LoadSortVd(CommonWindow.ClanWeaponListWindow.ModeType modeType){
 			if(Storage.Load<Dictionary<string,int>>("CuranSort",out sortVal)){
-				return (CommonWindow.CuranSortWindow.ClanSortType)(sortVal [modeType.ToString ()]);//ソートデータ有り
+				int sortNum;
+				if(sortVal.TryGetValue (modeType.ToString (), out sortNum)){
+					return (CommonWindow.CuranSortWindow.ClanSortType)sortNum;//ソートデータ有り
+				}
+				return (modeType == CommonWindow.ClanWeaponListWindow.ModeType.DeckSelect) ? CommonWindow.CuranSortWindow.ClanSortType.HighLevel : CommonWindow.CuranSortWindow.ClanSortType.OldGet;
 			}else{
 				setDefaultSort ();
 				return (CommonWindow.CuranSortWindow.ClanSortType)(sortVal [modeType.ToString ()]);
