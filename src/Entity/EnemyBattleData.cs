@@ -24,10 +24,9 @@ namespace Entity
         {
             Constant = ec.Clone();
             Attribute = attr;
-            // Current hit points come unscaled from the enemy data while the maximum is scaled.
-            hitPoint = Constant.HitPoint;
-
             int magX = 100 + ((level - 1) * 4);
+            // Current and maximum hit points are both scaled by level.
+            hitPoint = (Constant.HitPoint * magX) / 100;
             // Integer division truncates; multiplying first avoids losing precision before the
             // divide.
             hitPointMax = (Constant.MaxHitPoint * magX) / 100;
