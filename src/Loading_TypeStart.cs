@@ -171,8 +171,8 @@ public class Loading_TypeStart : LoadingBase
 	}
     
     /// <summary>
-    /// The close listeners are added only in Normal non-tutorial mode; calling this twice adds them
-    /// twice.
+    /// The close listeners are added only in Normal non-tutorial mode; calling this again replaces
+    /// them.
     /// </summary>
     public void SetPanel(string mode, bool isTutorial)
     {
@@ -188,9 +188,11 @@ public class Loading_TypeStart : LoadingBase
 				isAlreadyPermit = false;
 				
 				// 戻るボタン
+				tsBackButtonEvent.RemoveListener(OnCloseButton);
 				tsBackButtonEvent.AddListener(OnCloseButton);
-				// The back button listener is never removed in this class, so only the event
-				// listener is cleared once a press is handled.
+				// The back button listener stays after a press and is only replaced here, so only
+				// the event listener is cleared once a press is handled.
+				BackButton.onClick.RemoveListener(OnCloseButton);
 				BackButton.onClick.AddListener(OnCloseButton);
 				
 				CloseButton.gameObject.SetActive(true);
