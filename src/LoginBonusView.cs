@@ -91,8 +91,7 @@ public class LoginBonusView : MonoBehaviour
 	int contentsCount;
 
 	/// <summary>
-	/// Reward boxes keyed by master reward id. Entries are added in setSetup and never removed, so
-	/// calling setSetup twice with an overlapping bonus set throws on a duplicate key.
+	/// Reward boxes keyed by master reward id. Entries are cleared and rebuilt in setSetup.
 	/// </summary>
 	Dictionary<int, Belririx.BonusBOX> rewards = new Dictionary<int, Belririx.BonusBOX>();
 
@@ -266,6 +265,7 @@ public class LoginBonusView : MonoBehaviour
         this.enableGetIcon = true;
 		int line = 0;
 		rewardLine.Clear();
+		rewards.Clear();
 		this.bonusList.GetComponent<ScrollRect>().verticalNormalizedPosition = 1;
 		BaseScene.DestroyAllChildlen(ScrollContent);
 		var reward = Reward.Get(Util.TaggedInt32<RewardTag>.Make(mail.LoginbonusReward.Value));
