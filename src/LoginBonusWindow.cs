@@ -57,7 +57,8 @@ public class LoginBonusWindow : Window {
 			}
 			// Saved in the same format SetupView parses back with DateTime.Parse, so the next
 			// login only shows mail created after this time.
-			MyApplication.Instance.LocalUserData.data.LastLoginBonus = latestMail.ToString("yyyy/MM/dd HH:mm:ss");
+			if(latestMail > DateTime.Parse(MyApplication.Instance.LocalUserData.data.LastLoginBonus))
+				MyApplication.Instance.LocalUserData.data.LastLoginBonus = latestMail.ToString("yyyy/MM/dd HH:mm:ss");
 			MyApplication.Instance.SaveLocalUserOperate ();
 			PlayBgm ( "Revert" );
 		}
@@ -247,6 +248,7 @@ public class LoginBonusWindow : Window {
 					BaseScene.BackbuttonLock = false;
 					if(result.HasException){
 						Debug.LogError("Belririx.Api.Net.Mail.Receiveにしっぱい");
+						closeDialog = true;
 					}
 					else
 					{
@@ -258,7 +260,7 @@ public class LoginBonusWindow : Window {
 						});
 					}
 				});
-				// On failure closeDialog never becomes true, so the wait below does not end.
+				// On failure closeDialog is set at once, so the wait below ends without a dialog.
 				yield return request.GetEnumerator();
 				needRequestHome = true;
 				while(!closeDialog){ yield return null; }
