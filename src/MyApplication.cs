@@ -218,7 +218,7 @@ public class MyApplication
     /// <summary>
     /// The list passed in becomes the stored list itself, so later changes by the caller show here.
     /// </summary>
-    public void SetGetClanIdList( List<int> ls){ getClanIdList.Clear(); getClanIdList = ls;}
+    public void SetGetClanIdList( List<int> ls){ if (!ReferenceEquals(getClanIdList, ls)) getClanIdList.Clear(); getClanIdList = ls;}
 
     public List<int> GetClanIdList{ get {return (getClanIdList);}}
     public int GachaTicket { get { return (gachaTicket); } }
