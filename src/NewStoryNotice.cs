@@ -52,7 +52,7 @@ public class NewStoryNotice : MonoBehaviour
         {
             if (f.HasException || f.Result.IsError)
             {
-                Debuglogger.LogError("OpenStoryに失敗" + f.Result.ErrorCode);
+                Debuglogger.LogError("OpenStoryに失敗" + (f.HasException ? f.Exception.Message : f.Result.ErrorCode));
             }
             else
             {
@@ -90,8 +90,13 @@ public class NewStoryNotice : MonoBehaviour
         {
             yield return wait;
         }
-        // If the request failed, CreateDialog never ran and dialog is still null, so this wait
-        // needs the success path.
+        // If the request failed, CreateDialog never ran and dialog is still null, so the caller's
+        // callback runs at once and the wait is skipped.
+        if (dialog == null)
+        {
+            OnClose();
+            yield break;
+        }
         while (!dialog.isWindowResourceLoaded && !dialog.isReady)
         {
             yield return null;
