@@ -115,8 +115,8 @@ public class OptionScript : MonoBehaviour
         im.enabled = !t.isOn;
         
 
-        // Reports whether a Toggle component exists, not its isOn value.
-        return t ? true : false;
+        // Reports the Toggle's isOn value.
+        return t.isOn;
     }
 
     public void OnValuChangeNoticeFromOfficial()
