@@ -7,6 +7,8 @@ public class ParticleAlphaControll : MonoBehaviour {
 
     CanvasGroup AlphaSource;
 
+    Dictionary<ParticleSystem, float> BaseAlphas = new Dictionary<ParticleSystem, float>();
+
     void Awake()
     {
         // Needs a CanvasGroup on the same object; without one Update throws on AlphaSource.
@@ -19,9 +21,14 @@ public class ParticleAlphaControll : MonoBehaviour {
         {
             if (pc != null)
             {
-                // Multiplies the current alpha every frame, so alpha keeps shrinking toward zero
-                // unless the group alpha is 1; for example 0.5 gives 1, 0.5, 0.25.
-                pc.startColor = new Color(pc.startColor.r, pc.startColor.g, pc.startColor.b, pc.startColor.a * AlphaSource.alpha);
+                // Multiplies the particle's original alpha by the group alpha, so alpha follows the group.
+                float baseAlpha;
+                if (!BaseAlphas.TryGetValue(pc, out baseAlpha))
+                {
+                    baseAlpha = pc.startColor.a;
+                    BaseAlphas[pc] = baseAlpha;
+                }
+                pc.startColor = new Color(pc.startColor.r, pc.startColor.g, pc.startColor.b, baseAlpha * AlphaSource.alpha);
             }
         }
 	}
