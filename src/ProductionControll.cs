@@ -35,7 +35,9 @@ public class ProductionControll : MonoBehaviour {
 	public void Next() {
 		// This brings the elapsed time forward by the current sequence's length, so Update starts
 		// the next sequence sooner.
-		this.timeElapsed += this.Sequences[this.current].EndTime;
+		if (this.current > 0) {
+			this.timeElapsed += this.Sequences[this.current - 1].EndTime;
+		}
 	}
 
 	// Update is called once per frame
