@@ -15,6 +15,7 @@ using UnityEngine.UI;
 public class ScreenSaverSceneBehaviour : BaseScene {
     SceneType previousScene;
     public Transform[] TrinaryPic;
+    bool isLeaving;
     
     public override string GetBgmName() {
         return "";
@@ -37,8 +38,9 @@ public class ScreenSaverSceneBehaviour : BaseScene {
     protected override void OnUpdate()
     {
         base.OnUpdate();
-        if (Input.GetMouseButton(0))
+        if (!isLeaving && Input.GetMouseButton(0))
         {
+            isLeaving = true;
             // targetFrameRate is global, so the 3 fps setting would carry into Home unless the
             // rate is changed again before leaving.
             dgw.setFps();
