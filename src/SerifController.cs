@@ -238,7 +238,7 @@ public class SerifController : MonoBehaviour
 		// Each newline-separated line goes to FirstLine through FourthLine; text objects without a
 		// line are hidden.
 		string[] array = text.Split('\n');
-		TypefaceAnimator[] array2 = new TypefaceAnimator[array.Length];
+		TypefaceAnimator[] array2 = new TypefaceAnimator[Math.Min(array.Length, TextObjectNames.Length)];
 		for (int i = 0; i < TextObjectNames.Length; i++)
 		{
 			Transform transform = target.FindChild(TextObjectNames[i]);
