@@ -133,12 +133,16 @@ public class SkillSelectDialog : MonoBehaviour
             onclickfunc.RemoveAllListeners();
             int sindex = index;
             // When doinit is false, earlier selections and AlreadyUsed marks survive a re-setup.
-            // The energy total, however, restarts at 0.
+            // The energy total is rebuilt from the slots that stay Selected.
             if (doinit)
             {
                 skillSelected[index] = SkillSelectType.NotSelected;
             }
             var skill = shirikodama_local_index != 0 ? clanData.Clan.Clan.PassiveSkill : clanData.Clan.Clan.ActiveSkill;
+            if (skillSelected[index] == SkillSelectType.Selected)
+            {
+                this.mayUseKokoroEnergy += skill.Cost;
+            }
             // The bind overlay is shown even for passive slots. The enable refresh skips disabled
             // slots entirely.
             btnframe.FindChild("BindImage").gameObject.SetActive(skillDisabled[index] > 0);
@@ -200,7 +204,7 @@ public class SkillSelectDialog : MonoBehaviour
                 });
             }
         }
-        updateClanSkillButton(0, clanList, kokoroEnergy, true);
+        updateClanSkillButton(this.mayUseKokoroEnergy, clanList, kokoroEnergy, true);
     }
 
     void playSeTag(string tagname)
@@ -212,8 +216,8 @@ public class SkillSelectDialog : MonoBehaviour
     {
         int mayusemax = belririx.BattleLogic3.Instance.Setting.KokoroEnergyLimit;
         // The remaining energy is computed from the field, not from the parameter of the same
-        // name. Both are expected to agree when called from a click. Setup passes 0 while the
-        // field has just been reset to 0.
+        // name. Both are expected to agree when called from a click. Setup passes the field
+        // itself.
         int okiiE = kokoroEnergy - this.mayUseKokoroEnergy;
         if (mayUseKokoroEnergy == 0)
         {
