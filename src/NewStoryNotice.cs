@@ -193,7 +193,7 @@ public class NewStoryNotice : MonoBehaviour
             {
                 if (quest.Condition1 == condition.Id.Get())
                 {
-                    var storys = GameServer.Instance.OpendStories.Where((s) => { return s.Id() == quest.Id.Get(); });
+                    var storys = GameServer.Instance.OpendStories.Where((s) => { return s.StoryType == StoryType.QuestType && s.Id() == quest.Id.Get(); });
                     Debuglogger.Log($"{storys.Count()}");
                     // A known story whose IsOpened is explicitly false is re-announced through
                     // storyObject. A quest with no local record is a first unlock and is reported
@@ -227,7 +227,7 @@ public class NewStoryNotice : MonoBehaviour
             {
                 if (story.Condition1 == condition.Id.Get())
                 {
-                    var storys = GameServer.Instance.OpendStories.Where((s) => { return s.Id() == story.Id.Get(); });
+                    var storys = GameServer.Instance.OpendStories.Where((s) => { return s.StoryType == StoryType.StoryType && s.Id() == story.Id.Get(); });
                     if (storys != null && storys.Count() > 0)
                     {
                         foreach (var ol in storys)

@@ -213,8 +213,8 @@ public class StoryProgressCheck
             var openlist = makeStoryList((s, t) =>
             {
                 // A follow-up has the same type, names this story as ConditionNormal, and has no
-                // Condition1. The opened check compares only ids.
-                if (t == so.StoryType && s.ConditionNormal == so.Id() && s.Condition1 == 0 && !opendList.Any(os => os.Id() == s.Id.Get()))
+                // Condition1. The opened check compares type and id.
+                if (t == so.StoryType && s.ConditionNormal == so.Id() && s.Condition1 == 0 && !opendList.Any(os => os.StoryType == t && os.Id() == s.Id.Get()))
                 {
                     return true;
                 }
