@@ -187,14 +187,13 @@ namespace UI
             }
 
             // The slide runs only after isReady, so it waits for OnStartCorutine. While the slide
-            // runs, its direction is read again from the application each frame, not from the
-            // override.
+            // runs, its direction is read from GetOpenAnimationType, the same as StartOpenAnimation.
             if (isReady &&
                 openAnimation != null &&
                 GetOpenAnimationType() != OpenAnimationType.None && !openAnimation.Ended) {
-                // Any type other than LeftToRight drives Y here, including RightToLeft, even
-                // though StartOpenAnimation eased an X value for that case.
-                if (MyApplication.Instance.GetIsChapterWindow() == OpenAnimationType.LeftToRight)
+                // LeftToRight and RightToLeft drive X here; TopToBottom drives Y.
+                var animType = GetOpenAnimationType();
+                if (animType == OpenAnimationType.LeftToRight || animType == OpenAnimationType.RightToLeft)
                 {
                     SetXPosition(openAnimation.UpdateValue(Time.deltaTime));
                 }
