@@ -53,6 +53,7 @@ public class VoiceManager : MonoBehaviour
 	int current = 0;
 	float masterVolume;
 	private Dictionary<string, float> volumeDic = new Dictionary<string, float>();
+	private Dictionary<MasterVolumeAudioSource, Coroutine> fadeDic = new Dictionary<MasterVolumeAudioSource, Coroutine>();
 
 	#endregion
 
@@ -156,6 +157,14 @@ public class VoiceManager : MonoBehaviour
 		}
 	}
 	
+	private void StartFade(MasterVolumeAudioSource source, float toVolume, float timeSeconds)
+	{
+		Coroutine running;
+		if (fadeDic.TryGetValue(source, out running) && running != null)
+			StopCoroutine(running);
+		fadeDic[source] = StartCoroutine( Fade( source, toVolume, timeSeconds ) );
+	}
+
 	/// <summary>
 	/// Play the specified voiceName, fadeInTimeSeconds and loop.
 	/// </summary>
@@ -186,7 +195,7 @@ public class VoiceManager : MonoBehaviour
 			source.Source.Play();
 		
 			// フェードするコルーチンを作動
-			StartCoroutine( Fade( source, 1.0f, fadeInTimeSeconds ) );
+			StartFade( source, 1.0f, fadeInTimeSeconds );
 
 			// nowSourceは現在のものを格納しておく
 			nowSource = source.Source;
@@ -224,7 +233,7 @@ public class VoiceManager : MonoBehaviour
 		source.Source.Play();
 		
 		// フェードするコルーチンを作動
-		StartCoroutine( Fade( source, 1.0f, fadeInTimeSeconds ) );
+		StartFade( source, 1.0f, fadeInTimeSeconds );
 		
 		// nowSourceは現在のものを格納しておく
 		nowSource = source.Source;
@@ -243,7 +252,7 @@ public class VoiceManager : MonoBehaviour
 	{
 		foreach( MasterVolumeAudioSource source in audioSources ) {
 			// Only the volume fades to 0. The sources are not stopped here.
-			StartCoroutine( Fade( source, 0f, fadeOutTimeSeconds ) );
+			StartFade( source, 0f, fadeOutTimeSeconds );
 		}
 	}
 	#endregion
