@@ -101,7 +101,7 @@ public class WatchAnimeScript {
 		// once and the play button is unlocked.
 		if (stoppingTime != 0) {
 			if (currentTime > stoppingTime) {
-				setBtn("play", true);
+				setBtn("play", false);
 				doStopMovie();
 				setTapAnnounce(true);
 				stoppingTime = 0;
@@ -116,6 +116,7 @@ public class WatchAnimeScript {
 	public void SetScript(List<Field> script) {
 		eventQueue.Clear();
 		eventScripts.Clear();
+		ActEventTask.Clear();
 
 		rootScripts = script;
 
@@ -131,6 +132,7 @@ public class WatchAnimeScript {
 	public IEnumerator Load(string tag, int characterId, Action onEnd) {
 		eventQueue.Clear();
 		eventScripts.Clear();
+		ActEventTask.Clear();
 
 		VideoTag = tag;
 		tag = string.Format ("{0}_ch{1:00}", tag, characterId);
@@ -545,8 +547,8 @@ public class WatchAnimeScript {
 
 
 	/// <summary>
-	/// Returns false when the event is undefined or the guard flag for that name is set; note the
-	/// flag is set under CurrentEventName, not the queued name.
+	/// Returns false when the event is undefined or the guard flag for that name is set; the
+	/// flag is set under the queued name.
 	/// </summary>
 	public bool EventOccurred(string name) {
 		bool b = false;
@@ -561,7 +563,7 @@ public class WatchAnimeScript {
 				return false;
 			}
 			else {
-				ActEventTask[CurrentEventName] = true;
+				ActEventTask[name] = true;
 				eventQueue.Enqueue(name);
 				return true;
 			}
