@@ -31,7 +31,7 @@ namespace uTools {
 			var to = pos + new Vector3(eventData.delta.x, eventData.delta.y);
 			// Each drag delta is tweened over 0.02 seconds from the current position, not applied
 			// directly.
-			uTweenPosition.Begin(gameObject, pos, to, 0.02f);
+			uTweenPosition.Begin(cacheTarget.gameObject, pos, to, 0.02f);
 
 		}
 	}
