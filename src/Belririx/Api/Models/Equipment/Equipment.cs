@@ -34,7 +34,7 @@ namespace Belririx.Api.Models.Equipment
             var x = (float)(Level - 1) / (Equipment.MaxLevel - 1);
             if (expr.ExpressionType == Belririx.Masterdata.Clan.ExpressionType.Bezier)
             {
-                var y = Garravik.RawEasing.BezierFunc(x, expr.X1, expr.Y1, expr.X2, expr.Y2, 0.01f);
+                var y = Shand.RawEasing.BezierFunc(x, expr.X1, expr.Y1, expr.X2, expr.Y2, 0.01f);
                 return (maxValue - initialValue) * y + initialValue;
             }
             else

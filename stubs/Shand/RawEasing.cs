@@ -1,4 +1,5 @@
-namespace Garravik
+// Stand-in for the Shand library: its easing curves as plain functions.
+namespace Shand
 {
 	/// <summary>
 	/// Easing curves as plain functions.
