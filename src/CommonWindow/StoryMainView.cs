@@ -703,12 +703,12 @@ namespace CommonWindow
 					if (!enableButton) return;
 					EventInfoViewOpen(mode, story, false, true);
 				});
-				// Parsed as (!sameflag && !isNewStory) || isButton, so a button press always opens
+				// Parsed as (!sameflag && !isStoryRead) || isButton, so a button press always opens
 				// the window.
-				if (!sameflag && !strage.isNewStory(story.TagName) || isButton)
+				if (!sameflag && !strage.isStoryRead(story.TagName) || isButton)
 				{
 					// Records the tag as viewed. This runs before opening the window, so the
-					// automatic display depends on isNewStory on the next visit.
+					// automatic display depends on isStoryRead on the next visit.
 					strage.SaveStoryVd(story.TagName);
 					var evpInfo = evpWindow.GetComponent<Belririx.EventInfoDialog>();
 					evpInfoClose = () =>

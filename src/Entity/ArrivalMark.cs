@@ -54,7 +54,7 @@ namespace Entity
 				kidokuStory = data;
 			}
 		}
-		public bool isNewStory(string tag){
+		public bool isStoryRead(string tag){
 			int txt = 0;
 			return kidokuStory.TryGetValue (tag, out txt);
 		}
