@@ -104,7 +104,7 @@ public class Battle3SceneBehaviour : BaseScene
 	/// <summary> SkillSelectDialog </summary>
 	SkillSelectDialog skillSelectDialog             = null;
 	bool autoMode                                   = false;
-	int attackPhase                                 = 5;
+	int attackPhase                                 = FirstAttackPhase;
 	Transform[] clanButtons                         = new Transform[5];
 	ClanDecks  clanDecks                            = new ClanDecks();
 
@@ -418,7 +418,7 @@ public class Battle3SceneBehaviour : BaseScene
 		Debuglogger.Log("######TEX PURGE");
 
 		trinaryDead   = false;
-		attackPhase   = 5;
+		attackPhase   = FirstAttackPhase;
 
 		if (BaseScene.LoadCommonAssetsDone == false)
 		{
@@ -2102,7 +2102,7 @@ public class Battle3SceneBehaviour : BaseScene
 			}
 		}
 
-		if(attackPhase != 5)
+		if(attackPhase != FirstAttackPhase)
 		{
 			foreach(var clan in battleLogic.ClanList)
 			{

@@ -412,7 +412,7 @@ public class MyApplication
     /// <returns></returns>
     public int GetMaxTrinaryCount()
     {
-        int cnt = GetMaxCharacterChapter() >= 36 ? AppConst.CHAPTAR_36_TRYNARY_MAX_COUNT : AppConst.CHAPTAR_35_TRYNARY_MAX_COUNT;
+        int cnt = GetMaxCharacterChapter() >= AppConst.TRYNARY_INCREASE_CHAPTAR ? AppConst.CHAPTAR_36_TRYNARY_MAX_COUNT : AppConst.CHAPTAR_35_TRYNARY_MAX_COUNT;
 
         return cnt;
     }

@@ -598,7 +598,7 @@ namespace belririx
 				chars.Add(1);
 				chars.Add(2);
 				chars.Add(3);
-				if(chapter>=36)
+				if(chapter>=AppConst.TRYNARY_INCREASE_CHAPTAR)
 					chars.Add(4);
 			}
 			return chars;
