@@ -836,9 +836,7 @@ public abstract class BaseScene : MonoBehaviour {
 
     // 基本的なテキストコンポーネントを返す。
     public Text GetText(string id) {
-        var text = GetPanel("Panel").FindChild(id).GetComponent<Text>();
-
-        return text;
+        return GetPanel("Panel").FindChild(id).GetComponent<Text>();
     }
 
 	// ヒエラルキー中の特定の子要素(階層アリ)のトランスフォームを返す。
@@ -881,9 +879,7 @@ public abstract class BaseScene : MonoBehaviour {
 
     // ボタンコンポーネントを返す。
     public Button GetButton(string id) {
-		var button = GetLayeredTransform(id).GetComponent<Button>();
-
-        return button;
+		return GetLayeredTransform(id).GetComponent<Button>();
     }
 
     // ボタンの様々な値を変更し終わったらコールバックを返す。
@@ -905,9 +901,7 @@ public abstract class BaseScene : MonoBehaviour {
 
     // スライダーコンポーネントを返す。
     public Slider GetSlider(string id) {
-        var slider = GetPanel("Panel").FindChild(id).GetComponent<Slider>();
-
-        return slider;
+        return GetPanel("Panel").FindChild(id).GetComponent<Slider>();
     }
 
 	public void PlayBgm(string fileName, float volume, bool loop = true, bool isRes = false) 

@@ -412,9 +412,7 @@ public class MyApplication
     /// <returns></returns>
     public int GetMaxTrinaryCount()
     {
-        int cnt = GetMaxCharacterChapter() >= AppConst.TRYNARY_INCREASE_CHAPTAR ? AppConst.CHAPTAR_36_TRYNARY_MAX_COUNT : AppConst.CHAPTAR_35_TRYNARY_MAX_COUNT;
-
-        return cnt;
+        return GetMaxCharacterChapter() >= AppConst.TRYNARY_INCREASE_CHAPTAR ? AppConst.CHAPTAR_36_TRYNARY_MAX_COUNT : AppConst.CHAPTAR_35_TRYNARY_MAX_COUNT;
     }
 
     public Belririx.Api.Models.Character.CharacterChapterObject GetChapterCharacterStatus(string cid, int chapter)
@@ -512,8 +510,7 @@ public class MyApplication
         this.physicalCount = count;
     }
     public int GetVacancesCount(){
-        int ret = 5;
-        return ret;
+        return 5;
     }
     public int GetTicketNum(){
         return 0;

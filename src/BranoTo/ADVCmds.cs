@@ -772,15 +772,12 @@ namespace BranoTo
 
         private Button GetAllSkipButton()
         {
-            Button button = GetButton("EventSystemIcons/AllSkipButton");
-            return button;
+            return GetButton("EventSystemIcons/AllSkipButton");
         }
 
         private Button GetBackButton()
         {
-            Button button = GetButton("EventSystemIcons/BackButton");
-
-            return button;
+            return GetButton("EventSystemIcons/BackButton");
         }
 
         private Button GetCameraButton()

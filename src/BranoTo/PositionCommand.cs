@@ -44,8 +44,7 @@ namespace BranoTo
                 }
                 // The pair's Key is the position and its Value the Euler rotation, as filled in by
                 // SetBucTable.
-                var pos = table.CheckedAt( positionName ).Key;
-                return pos;
+                return table.CheckedAt( positionName ).Key;
             }
             catch
             {
@@ -62,8 +61,7 @@ namespace BranoTo
             try
             {
                 var table = bucTable.CheckedAt( currentBucName );
-                var pos = table.CheckedAt( positionName ).Value;
-                return pos;
+                return table.CheckedAt( positionName ).Value;
             }
             catch
             {
@@ -93,8 +91,7 @@ namespace BranoTo
             var charInfo = castDic.CheckedAt( cid );
             var charModel = charInfo.go;
             var renderer = charModel.transform.parent.parent;
-            var charaRotate = renderer.transform.localRotation;
-            return charaRotate;
+            return renderer.transform.localRotation;
         }
 
         public void SetCharacterPosition( string cid, Vector3 pos, Dictionary<string, CharModelInfo> castDic )

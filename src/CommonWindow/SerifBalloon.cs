@@ -624,8 +624,7 @@ namespace CommonWindow
 
 			textMeshRenderer.material = font.material;
 
-			var bounds = targetTextObject.GetComponent<MeshRenderer> ().bounds;
-			return bounds;
+			return targetTextObject.GetComponent<MeshRenderer> ().bounds;
 		}
 		/// <summary>
 		/// 吹き出しオブジェクトの破棄

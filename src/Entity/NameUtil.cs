@@ -47,10 +47,7 @@ namespace Entity
         {
             try
             {
-                var id = Character.GetbyName(name).Id.Get();
-
-
-                return id;
+                return Character.GetbyName(name).Id.Get();
             }
             catch
             {

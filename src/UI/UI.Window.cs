@@ -318,8 +318,7 @@ namespace UI
             GetSceneBehaviour<BaseScene>().SetBgmVol(vol);
         }
         public UnityEngine.UI.Button GetButton(string id) {
-            var btn = GetPanel().FindChild(id).GetComponent<UnityEngine.UI.Button>();
-            return btn;
+            return GetPanel().FindChild(id).GetComponent<UnityEngine.UI.Button>();
         }
 
         public void SetButtonEvent(string id, System.Action onButton, bool autoDisable=false) {
