@@ -587,8 +587,8 @@ public abstract class BaseScene : MonoBehaviour {
     IEnumerator Start() {
         MyApplication.Instance.Initialize();
 
-        MenuControlFlags.AddHook(this, (v,tp)=>{
-            OnSetMenuFlag1(v,tp);
+        MenuControlFlags.AddHook(this, (tp,v)=>{
+            OnSetMenuFlag1(tp,v);
         });
 
         // ライフサイクルと無関係で、起動時１回しか行われない処理を書く
