@@ -218,7 +218,7 @@ public class SkillSelectDialog : MonoBehaviour
         // The remaining energy is computed from the field, not from the parameter of the same
         // name. Both are expected to agree when called from a click. Setup passes the field
         // itself.
-        int okiiE = kokoroEnergy - this.mayUseKokoroEnergy;
+        int remainingEnergy = kokoroEnergy - this.mayUseKokoroEnergy;
         if (mayUseKokoroEnergy == 0)
         {
             this.EnergyGauge.CancelPredict();
@@ -229,9 +229,9 @@ public class SkillSelectDialog : MonoBehaviour
         {
             // The gauge preview is a fraction of the configured limit. For example, 30 remaining
             // against a limit of 100 gives 0.3.
-            float value = ((float)okiiE) / mayusemax;
+            float value = ((float)remainingEnergy) / mayusemax;
             this.EnergyGauge.SetPredictValue(value);
-            EnergyLessText.GetComponent<Text>().text = okiiE.ToString();
+            EnergyLessText.GetComponent<Text>().text = remainingEnergy.ToString();
             EnergyLessText.GetComponent<Text>().color = Color.red;
         }
 
@@ -263,7 +263,7 @@ public class SkillSelectDialog : MonoBehaviour
                 continue;
             }
             bool enable = skillSelected[index] != SkillSelectType.AlreadyUsed;
-            if (okiiE < skill.Cost)
+            if (remainingEnergy < skill.Cost)
             {
                 enable = false;
             }

@@ -177,7 +177,7 @@ public class StoryProgressCheck
     {
         // Only opened stories that belong to the requested group are considered.
         var storyObj = GameServer.Instance.OpendStories.Where(s => group.CompareTo(s.StoryKind().StoryGroup()) == 0);
-        Func<int, string> scenarioIDe = id => Belririx.Masterdata.Scenario.Scenario.Get(TaggedInt32<Belririx.Masterdata.Scenario.ScenarioTag>.Make(id)).ScenarioTag;
+        Func<int, string> scenarioTagOf = id => Belririx.Masterdata.Scenario.Scenario.Get(TaggedInt32<Belririx.Masterdata.Scenario.ScenarioTag>.Make(id)).ScenarioTag;
         // A scenario counts as viewed when it is active and no longer new.
         var senlist = GameServer.Instance.ScenarioItems.Where(s
             => s.IsActive && !s.IsNew
@@ -189,14 +189,14 @@ public class StoryProgressCheck
                 // For battle stories the tag name holds the battle id, parsed through float so
                 // that "12.0" gives 12.
                 int bid = (int)float.Parse(so.TagName());
-                if (Belririx.Masterdata.Battle.Stage.All().Where(bs => bs.Battle.Id.Get() == bid && !string.IsNullOrEmpty(bs.ScenarioTag)).Any(bs => senlist.Any(sc => scenarioIDe(sc.ScenarioId) == bs.ScenarioTag)))
+                if (Belririx.Masterdata.Battle.Stage.All().Where(bs => bs.Battle.Id.Get() == bid && !string.IsNullOrEmpty(bs.ScenarioTag)).Any(bs => senlist.Any(sc => scenarioTagOf(sc.ScenarioId) == bs.ScenarioTag)))
                 {
                     return true;
                 }
             }
             else if (!isBattle && so.StoryKind() != Belririx.Masterdata.Story.StoryKind.Battle)
             {
-                if (senlist.Any(sc => scenarioIDe(sc.ScenarioId) == so.TagName()))
+                if (senlist.Any(sc => scenarioTagOf(sc.ScenarioId) == so.TagName()))
                 {
                     return true;
                 }

@@ -279,7 +279,7 @@ namespace BranoTo
 
 		public void NonWalkMove(string cid, string currentPosition, string position, float speed, string pose, string face, Action onEnd)
         {
-            this.walkMoveCommand.Act2(
+            this.walkMoveCommand.ActAtSpeed(
                 cid,
                 currentPosition,
                 position,

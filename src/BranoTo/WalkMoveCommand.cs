@@ -18,13 +18,13 @@ namespace BranoTo
 		public void Act(string cid, string currentPositionName, string targetPositionName, string pose, string face, Action onEnd,
 			Dictionary<string, CharModelInfo> castDic, PositionCommand positionCommand, CharacterAnimationCommand characterAnimationCommand)
 		{
-			Act2(cid, currentPositionName, targetPositionName, pose, face, Constants.Instance.WalkSpeed, onEnd, castDic, positionCommand, characterAnimationCommand);
+			ActAtSpeed(cid, currentPositionName, targetPositionName, pose, face, Constants.Instance.WalkSpeed, onEnd, castDic, positionCommand, characterAnimationCommand);
 		}
 
 		/// <summary>
 		/// As Act, at the given speed (units per second).
 		/// </summary>
-		public void Act2(string cid, string currentPositionName, string targetPositionName, string pose, string face, float speed, Action onEnd,
+		public void ActAtSpeed(string cid, string currentPositionName, string targetPositionName, string pose, string face, float speed, Action onEnd,
 			Dictionary<string, CharModelInfo> castDic, PositionCommand positionCommand, CharacterAnimationCommand characterAnimationCommand)
 		{
 			Vector3 sourcePosition = positionCommand.GetCharacterPosition(cid, currentPositionName, castDic);

@@ -554,10 +554,10 @@ namespace CommonWindow
 					toStrengthning.interactable = Evolvable;
 					/*                 進化合成終了            */
 
-					int seedExp = (targetClanObject.Level) * seedlist.Count() * 100;
+					int moneyNeeded = (targetClanObject.Level) * seedlist.Count() * 100;
 					
 					var goldNeedBlank = rootMenu.FindChild("Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD_NEED/Text_PRM");
-					setText(goldNeedBlank,seedExp);
+					setText(goldNeedBlank,moneyNeeded);
 
 				}
 				else
@@ -747,16 +747,16 @@ namespace CommonWindow
 		/// </summary>
 		bool CheckGold(string msg,int seedCnt)
 		{
-			int seedExp = 0;
+			int moneyNeeded = 0;
 			int playerMoney =  MyApplication.Instance.GetPlayerObject().Player.Money;
 			if(isStrengthing){
-				seedExp = (targetClanObject.Level) * seedCnt * 100;
+				moneyNeeded = (targetClanObject.Level) * seedCnt * 100;
 			}
 			else{
-				seedExp = seedCnt * 1000;
+				moneyNeeded = seedCnt * 1000;
 			}
 
-			if( playerMoney >= seedExp){
+			if( playerMoney >= moneyNeeded){
 				return true;
 			}
 

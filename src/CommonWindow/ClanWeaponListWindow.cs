@@ -987,12 +987,12 @@ namespace CommonWindow
 			var rank = iconFrame.transform.FindChild("Panel_Curan/Image_Curan_Rank");
 			// The status text and the rank image are mutually exclusive: the text shows when
 			// CheckIconData returns true.
-			var isProtect = CheckIconData(statusText, clan);
+			var showsStatus = CheckIconData(statusText, clan);
 
 			var clanGeneId = iconFrame.transform.FindChild("InDeck/Text").GetComponent<Text>();
 
-			statusText.gameObject.SetActive(isProtect);
-			rank.gameObject.SetActive(!isProtect);
+			statusText.gameObject.SetActive(showsStatus);
+			rank.gameObject.SetActive(!showsStatus);
 
 			// The UniqueId is written into a hidden text; ChangeLockImage matches icons by this
 			// text.

@@ -80,7 +80,7 @@ namespace Util
 			} else if (BranoTo.ADVCmds.GetInstance ().HasModalWindow () && !BranoTo.ADVCmds.clickPermitDialog) {
 				return;
 			}
-			bool test = false;
+			bool pressedOrReleased = false;
 			if (Input.GetMouseButtonDown (0)) {
 				var go = eventSystem.currentSelectedGameObject;
 				if (go != null) {
@@ -93,15 +93,15 @@ namespace Util
 				}
 
 				OnTouch (TouchPhase.Began, getMousePosition (), go);
-				test = true;
+				pressedOrReleased = true;
 			}
 			if (Input.GetMouseButtonUp (0)) {
 				OnTouch (TouchPhase.Ended, getMousePosition (), null);
-				test = true;
+				pressedOrReleased = true;
 				endFlick = false;
 			}
 			// No move is reported on a press or release frame.
-			if (test)
+			if (pressedOrReleased)
 				return;
 
 			if (Input.GetMouseButton (0)) {
