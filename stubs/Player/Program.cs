@@ -26,8 +26,8 @@ public static class Player
         var input = new BlockingCollection<string>();
         new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) input.Add(l); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
-        SceneManager_LoadTitle();
-        Frame1(DateTime.UtcNow);
+        LoadTitle();
+        RunPacedFrame(DateTime.UtcNow);
         while (!Application.quitRequested)
         {
             var started = DateTime.UtcNow;
@@ -37,7 +37,7 @@ public static class Player
                 try { if (!Run(line.Trim())) break; }
                 catch (Exception e) { Console.WriteLine("error: " + e.Message); Console.Error.WriteLine(e); }
             }
-            Frame1(started);
+            RunPacedFrame(started);
         }
         return 0;
     }
@@ -378,14 +378,14 @@ public static class Player
         return seq;
     }
 
-    static void SceneManager_LoadTitle()
+    static void LoadTitle()
     {
         if (Engine.IsSceneRegistered("Title")) UnityEngine.SceneManagement.SceneManager.LoadScene("Title");
         else Console.Error.WriteLine("Title is not registered; nothing to show");
     }
 
     // One frame, paced to real time so that replies from other threads (HTTP) can arrive.
-    static void Frame1(DateTime started)
+    static void RunPacedFrame(DateTime started)
     {
         Engine.Tick(Frame);
         var rest = Frame * 1000 - (DateTime.UtcNow - started).TotalMilliseconds;
@@ -403,10 +403,10 @@ public static class Player
             case "show": WireHandlers(); foreach (var r in Engine.Roots) Show(r.transform, r.name); break;
             case "wait":
                 var end = Time.unscaledTime + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
-                while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) Frame1(DateTime.UtcNow);
+                while (Time.unscaledTime < end - Frame / 2 && !Application.quitRequested) RunPacedFrame(DateTime.UtcNow);
                 break;
             case "tap":
-                if (Numbers(arg, 2) is float[] at) { Reach(null); Touch(at); break; }
+                if (Numbers(arg, 2) is float[] at) { ThrowIfTheFadeCovers(null); Touch(at); break; }
                 WireHandlers(); if (!TapHandler(arg)) Tap(Find(arg)); break;
             case "type":
                 var i = arg.IndexOf(' ');
@@ -513,7 +513,7 @@ public static class Player
         if (i < 0 || !path.Substring(i + 1).StartsWith("On") || !path.Contains("Click")) return false;
         var b = Find(path.Substring(0, i)).GetComponents<MonoBehaviour>().FirstOrDefault(x => x.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes) != null);
         if (b == null) return false;
-        Reach(b.gameObject);
+        ThrowIfTheFadeCovers(b.gameObject);
         b.GetType().GetMethod(path.Substring(i + 1), Type.EmptyTypes).Invoke(b, null);
         return true;
     }
@@ -534,15 +534,15 @@ public static class Player
         var from = new Vector3(p[0], p[1]);
         var to = p.Length > 2 ? new Vector3(p[2], p[3]) : from;
         Input.PressMouse(0, true, from);
-        Frame1(DateTime.UtcNow);
-        for (int i = 1; to != from && i <= 10; i++) { Input.mousePosition = Vector3.Lerp(from, to, i / 10f); Frame1(DateTime.UtcNow); }
+        RunPacedFrame(DateTime.UtcNow);
+        for (int i = 1; to != from && i <= 10; i++) { Input.mousePosition = Vector3.Lerp(from, to, i / 10f); RunPacedFrame(DateTime.UtcNow); }
         Input.PressMouse(0, false, to);
     }
 
     // While the screen is faded out, the fade's panel lies over the scene and takes the tap, as the engine gives a tap to the
     // canvas sorted highest: only what lies on the fade's own canvas (its loading panels) or on a canvas sorted above it (a
     // dialog shown over the fade) takes it (go null: a touch of the screen).
-    static void Reach(GameObject go)
+    static void ThrowIfTheFadeCovers(GameObject go)
     {
         if (!(gameAssembly.GetType("ScreenFadeManager") is Type t && t.GetProperty("Instance").GetValue(null) is Component fade && (bool)t.GetProperty("IsFadeout").GetValue(fade))) return;
         var fadeCanvas = fade.GetComponent<Canvas>();
@@ -554,7 +554,7 @@ public static class Player
     static void Tap(GameObject go)
     {
         if (!go.activeInHierarchy) throw new Exception(go.name + " is not active");
-        Reach(go);
+        ThrowIfTheFadeCovers(go);
         // A tap that no UI element takes lands where the main camera shows the object (a character on the stage).
         var ui = go.GetComponentInParent<Canvas>() != null || ExecuteEvents.GetEventHandler<IPointerDownHandler>(go) != null || ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null;
         var pos = ui ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
@@ -563,7 +563,7 @@ public static class Player
         // The input module selects the pressed selectable (a button), or clears the selection.
         if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(ExecuteEvents.GetEventHandler<ISelectHandler>(go));
         e.pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler);
-        Frame1(DateTime.UtcNow);
+        RunPacedFrame(DateTime.UtcNow);
         Input.PressMouse(0, false, pos);
         var up = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerUpHandler);
         var click = go.activeInHierarchy ? ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerClickHandler) : null;
