@@ -57,35 +57,35 @@ namespace GameServer
                 bool created;
                 var p = Signup(c, c.Req<B.Player.Signup.RequestJson>().name, out created);
                 if (p == null) return new B.Player.Signup.ResponseJson { is_error = true, error_code = "REY001", message = "name refused" };
-                return new B.Player.Signup.ResponseJson { created = created, player = p.P };
+                return new B.Player.Signup.ResponseJson { created = created, player = p.Status };
             };
             map["/api/home"] = c => new A.Home.Home.ResponseJson { player = c.Player.Profile };
             map["/kt/api/home"] = c => {
                 var p = c.Player;
                 LoginBonus(c, p);
                 return new B.Home.Home.ResponseJson {
-                    player = p.P, characters = p.Characters.ToArray(), character_chapters = p.Chapters.ToArray(),
+                    player = p.Status, characters = p.Characters.ToArray(), character_chapters = p.Chapters.ToArray(),
                     equipments = p.EquipmentArray, items = p.Items.ToArray(), candies = p.Candies.ToArray(),
-                    vacance_point = p.P.vacance_point, player_costumes = p.Costumes.ToArray(), current_costumes = p.CurrentCostumes.ToArray(),
+                    vacance_point = p.Status.vacance_point, player_costumes = p.Costumes.ToArray(), current_costumes = p.CurrentCostumes.ToArray(),
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
                     unexchanged_shop_item_count = 0,
                 };
             };
             map["/kt/api/player/player_info"] = c => {
                 var p = c.Player;
-                return new B.Player.PlayerInfo.ResponseJson { player = p.P, characters = p.Characters.ToArray(), free_coin = p.FreeCoin, paid_coin = p.PaidCoin, support_player_clan_unique_id = p.SupportClan };
+                return new B.Player.PlayerInfo.ResponseJson { player = p.Status, characters = p.Characters.ToArray(), free_coin = p.FreeCoin, paid_coin = p.PaidCoin, support_player_clan_unique_id = p.SupportClan };
             };
             map["/kt/api/player/set_properties"] = c => {
                 var p = c.Player;
                 var q = c.Req<B.Player.SetProperties.RequestJson>();
-                p.P.favorite_character = q.favorite_character;
-                p.P.comment = q.comment;
-                p.P.max_kizuna_atack_damage = q.max_kizuna_atack_damage;
+                p.Status.favorite_character = q.favorite_character;
+                p.Status.comment = q.comment;
+                p.Status.max_kizuna_atack_damage = q.max_kizuna_atack_damage;
                 if (q.birthday != null) p.Profile.birthday = q.birthday;
-                p.P.current_main_story = q.current_main_story;
-                p.P.tutorial_flag = q.tutorial_flag;
-                p.P.menu_flag = q.menu_flag;
-                return new B.Player.SetProperties.ResponseJson { player = p.P };
+                p.Status.current_main_story = q.current_main_story;
+                p.Status.tutorial_flag = q.tutorial_flag;
+                p.Status.menu_flag = q.menu_flag;
+                return new B.Player.SetProperties.ResponseJson { player = p.Status };
             };
             map["/kt/api/player/set_verified_info"] = c => {
                 var p = c.Player;
@@ -157,11 +157,11 @@ namespace GameServer
             };
 
             map["/kt/api/mission/list"] = c => {
-                var p = Missions(c);
+                var p = WithMissions(c);
                 return new B.Mission.List.ResponseJson { missions_cleared = p.Missions.Where(m => m.mission_status_id == 2).ToArray(), missions = p.Missions.Where(m => m.mission_status_id != 2).ToArray() };
             };
             map["/kt/api/mission/receive_reward"] = c => {
-                var p = Missions(c);
+                var p = WithMissions(c);
                 var q = c.Req<B.Mission.ReceiveReward.RequestJson>();
                 var m = p.Missions.FirstOrDefault(x => x.unique_id == q.unique_id);
                 if (m == null) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such mission" };
@@ -224,7 +224,7 @@ namespace GameServer
             p.Profile.short_number = (100000001 + c.Store.Players.Count()).ToString();
             p.Profile.money = Store.StartMoney;
             p.FreeCoin = Store.StartJewels;
-            var j = p.P;
+            var j = p.Status;
             j.player = p.Profile;
             j.level = 1;
             j.act_point = j.act_point_max = 100;
@@ -251,7 +251,7 @@ namespace GameServer
         }
 
         /// <summary>Missions come from the Mission rows on first ask: one per row, unstarted (status 1).</summary>
-        internal static PlayerState Missions(Call c)
+        internal static PlayerState WithMissions(Call c)
         {
             var p = c.Player;
             if (p.Missions != null) return p;
@@ -304,9 +304,9 @@ namespace GameServer
         {
             var support = o.Clans.FirstOrDefault(x => x.unique_id == o.SupportClan) ?? o.Clans.FirstOrDefault();
             return new FriendPlayerJson {
-                player_id = o.Id, name = o.Profile.name, short_number = o.Profile.short_number, level = o.P.level, last_signed_in_at = DateTime.Now,
-                status = status, favorite_character = o.P.favorite_character, clans = o.ClanArray, support_clan = support,
-                max_kizunatack_damage = o.P.max_kizuna_atack_damage, comment = o.P.comment, reached_max_friends = o.Friends.Count(f => f.Value == 4) >= o.P.friends_max,
+                player_id = o.Id, name = o.Profile.name, short_number = o.Profile.short_number, level = o.Status.level, last_signed_in_at = DateTime.Now,
+                status = status, favorite_character = o.Status.favorite_character, clans = o.ClanArray, support_clan = support,
+                max_kizunatack_damage = o.Status.max_kizuna_atack_damage, comment = o.Status.comment, reached_max_friends = o.Friends.Count(f => f.Value == 4) >= o.Status.friends_max,
             };
         }
 

@@ -41,7 +41,7 @@ namespace GameServer
                 Log(p, c.Req<B.Scenario.Apply.RequestJson>().selection_logs);
                 return new B.Scenario.Apply.ResponseJson {
                     new_items = new Sc.ListItemJson[0], changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
-                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point, remaining_touch_count = p.P.remaining_touch_count,
+                    jewel_count = p.Jewel, gokigen_point = p.Status.gokigen_point, remaining_touch_count = p.Status.remaining_touch_count,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
                     selection_logs = p.SelectionLogs.ToArray(), get_bromides = new ItemJson[0], got_items = new RewardJson[0],
@@ -66,7 +66,7 @@ namespace GameServer
                 // The finished scenario comes back as read (its start marked it), so the client's list counts it viewed.
                 return new B.Scenario.Finish.ResponseJson {
                     new_items = Scenarios(c, c.Master.Rows("Scenario/Scenario").Where(r => Master.Int(r, "id") == q.scenario)), changed_characters = new Belririx.Api.Models.Character.CharacterJson[0], changed_character_chapters = new Belririx.Api.Models.Character.CharacterChapterJson[0],
-                    jewel_count = p.Jewel, gokigen_point = p.P.gokigen_point,
+                    jewel_count = p.Jewel, gokigen_point = p.Status.gokigen_point,
                     get_costumes = new Belririx.Api.Models.Costume.CostumeJson[0], delete_costumes = new Belririx.Api.Models.Costume.CostumeJson[0],
                     player_variables = p.Variables.ToArray(), player_character_variables = p.CharacterVariables.ToArray(),
                     selection_logs = p.SelectionLogs.ToArray(), get_bromides = bromides, got_items = got,
@@ -83,8 +83,8 @@ namespace GameServer
                 var stage = c.Master.First("Battle/Stage", "id", q.stage);
                 if (stage == null) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such stage" };
                 int act = Master.Int(stage, "stage_number") != 1 ? 0 : Master.Int(c.Master.First("Battle/Battle", "id", Master.Int(stage, "battle") ?? 0), "act") ?? 0;
-                if (p.P.act_point < act) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough act point" };
-                p.P.act_point -= act;
+                if (p.Status.act_point < act) return new B.Battle.Start.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough act point" };
+                p.Status.act_point -= act;
                 string uuid = Guid.NewGuid().ToString();
                 p.Battles[uuid] = q.stage;
                 var drop = c.Master.First("Battle/DroptableDetail", "droptable", Master.Int(stage, "droptable") ?? 0);
@@ -106,7 +106,7 @@ namespace GameServer
                 var drops = new List<RewardJson>();
                 int? next = null;
                 if (q.result) {
-                    p.P.gokigen_point = Math.Min(p.P.gokigen_point + q.gokigen_point, Math.Max(p.P.gokigen_point_max, p.P.gokigen_point));
+                    p.Status.gokigen_point = Math.Min(p.Status.gokigen_point + q.gokigen_point, Math.Max(p.Status.gokigen_point_max, p.Status.gokigen_point));
                     var row = c.Master.First("Battle/Stage", "id", stage);
                     var drop = c.Master.First("Battle/DroptableDetail", "droptable", Master.Int(row, "droptable") ?? 0);
                     if (Master.Int(drop, "reward_type") != null) {
@@ -126,7 +126,7 @@ namespace GameServer
                     if (i >= 0 && i + 1 < rows.Count && Master.Int(rows[i + 1], "battle") == Master.Int(row, "battle")) next = Master.Int(rows[i + 1], "id");
                     // A battle won (its last stage cleared) counts toward the open missions whose condition counts battle wins.
                     if (next == null)
-                        foreach (var m in AccountHandlers.Missions(c).Missions.Where(m => m.mission_status_id == 1))
+                        foreach (var m in AccountHandlers.WithMissions(c).Missions.Where(m => m.mission_status_id == 1))
                             if (Master.Int(c.Master.First("Mission/MissionCondition", "id", Master.Int(c.Master.First("Mission/Mission", "id", m.mission_id), "mission_condition") ?? 0), "mission_condition_type") == 1
                                 && ++m.progress_value >= m.need_value) m.mission_status_id = 2;
                 }
@@ -148,7 +148,7 @@ namespace GameServer
             map["/kt/api/gacha/list"] = c => {
                 var p = c.Player;
                 return new B.Gacha.List.ResponseJson {
-                    gachas = c.Master.Rows("Gacha/Gacha").Select(r => Gacha(c, p, r)).ToArray(), player = p.P,
+                    gachas = c.Master.Rows("Gacha/Gacha").Select(r => Gacha(c, p, r)).ToArray(), player = p.Status,
                     gacha_tickets = p.Tickets.ToArray(), free_coin = p.FreeCoin, paid_coin = p.PaidCoin,
                 };
             };
@@ -169,9 +169,9 @@ namespace GameServer
                 var r = c.Master.Rows("Shop/Goods").FirstOrDefault(x => Master.Int(x, "shop_type") == q.shop_type && Master.Int(x, "item") == q.shop_item_id);
                 if (r == null || c.Master.First("Item/Item", "id", q.shop_item_id) == null) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such item" };
                 int price = (Master.Int(r, "price") ?? 0) * q.quantity;
-                bool paid = Master.Int(r, "money_type") == 1 ? p.P.gokigen_point >= price : PayJewel(p, price);
+                bool paid = Master.Int(r, "money_type") == 1 ? p.Status.gokigen_point >= price : PayJewel(p, price);
                 if (!paid) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough to pay" };
-                if (Master.Int(r, "money_type") == 1) p.P.gokigen_point -= price;
+                if (Master.Int(r, "money_type") == 1) p.Status.gokigen_point -= price;
                 Grant(c, 3, q.shop_item_id, q.quantity);
                 p.ShopCounts[q.shop_item_id] = Count(p.ShopCounts, q.shop_item_id) + q.quantity;
                 return new B.Shop.Exchange.ResponseJson { items = p.Items.ToArray() };
@@ -198,8 +198,8 @@ namespace GameServer
                 var r = c.Master.First("Shop/ClanjewelShop", "id", q.goods_id);
                 if (r == null) return new B.Shop.ClanjewelShop.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such goods" };
                 int price = (Master.Int(r, "price") ?? 0) * q.quantity;
-                if (p.P.clanjewel < price) return new B.Shop.ClanjewelShop.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough clanjewel" };
-                p.P.clanjewel -= price;
+                if (p.Status.clanjewel < price) return new B.Shop.ClanjewelShop.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough clanjewel" };
+                p.Status.clanjewel -= price;
                 p.ShopCounts[-q.goods_id] = Count(p.ShopCounts, -q.goods_id) + q.quantity;
                 p.ShopDates[q.goods_id] = DateTime.Now;
                 return new B.Shop.ClanjewelShop.ResponseJson { goods = Grant(c, Master.Int(r, "reward_type") ?? 3, Master.Int(r, "reward_id"), (Master.Int(r, "reward") ?? 1) * q.quantity) };
@@ -221,14 +221,14 @@ namespace GameServer
                 int quantity = c.Req<B.Shop.ExpandMaxClan.RequestJson>().quantity;
                 // A jewel a slot, paid jewels first and then free ones (as the client's ClanDilationWindow computes what remains).
                 if (!PayJewel(p, quantity, paidFirst: true)) return new B.Shop.ExpandMaxClan.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
-                p.P.clan_count_max = Math.Min(p.P.clan_count_max + quantity, Math.Max(p.P.clan_count_max_limit, p.P.clan_count_max));
-                return new B.Shop.ExpandMaxClan.ResponseJson { max_clan_count = p.P.clan_count_max };
+                p.Status.clan_count_max = Math.Min(p.Status.clan_count_max + quantity, Math.Max(p.Status.clan_count_max_limit, p.Status.clan_count_max));
+                return new B.Shop.ExpandMaxClan.ResponseJson { max_clan_count = p.Status.clan_count_max };
             };
 
             // Clans
             map["/kt/api/clan/list"] = c => {
                 var p = c.Player;
-                return new B.Clan.List.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, formations = p.Decks.ToArray(), current_deck_number = p.CurrentDeck };
+                return new B.Clan.List.ResponseJson { player = p.Status, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, formations = p.Decks.ToArray(), current_deck_number = p.CurrentDeck };
             };
             map["/kt/api/clan/form"] = c => {
                 var p = c.Player;
@@ -244,7 +244,7 @@ namespace GameServer
                     if (e.equipping_player_clan_unique_id == q.player_clan_unique_id) e.equipping_player_clan_unique_id = null;
                     if ((q.player_equipment_unique_ids ?? new string[0]).Contains(e.unique_id)) e.equipping_player_clan_unique_id = q.player_clan_unique_id;
                 }
-                return new B.Clan.Equip.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+                return new B.Clan.Equip.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
             map["/kt/api/clan/compose"] = c => {
                 var p = c.Player;
@@ -264,7 +264,7 @@ namespace GameServer
                 for (int next; target.level != Master.Int(row, "max_level") && target.exp >= (next = (int)Mathf.Floor(RarityRatio(c, row) * (5 + Mathf.Pow(target.level * 1.07f, 3f)))); target.level++)
                     target.exp -= next;
                 RemoveClans(p, seeds.Select(x => x.unique_id));
-                return new B.Clan.Compose.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray, target_clan = target, success_type = 1 };
+                return new B.Clan.Compose.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray, target_clan = target, success_type = 1 };
             };
             map["/kt/api/clan/evolve"] = c => {
                 var p = c.Player;
@@ -285,7 +285,7 @@ namespace GameServer
                 target.level = 1;
                 target.exp = 0;
                 p.AcquiredClans.Add(target.clan);
-                return new B.Clan.Evolve.ResponseJson { player = p.P, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, target_clan = target };
+                return new B.Clan.Evolve.ResponseJson { player = p.Status, clans = p.ClanArray, evolution_items = p.EvolutionItems.ToArray(), equipments = p.EquipmentArray, target_clan = target };
             };
             map["/kt/api/clan/favorite"] = c => {
                 var q = c.Req<B.Clan.Favorite.RequestJson>();
@@ -297,13 +297,13 @@ namespace GameServer
                 var ids = c.Req<B.Clan.Sell.RequestJson>().unique_ids ?? new string[0];
                 foreach (var x in p.Clans.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Clan", x.clan, x.level);
                 RemoveClans(p, ids);
-                return new B.Clan.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+                return new B.Clan.Sell.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
             map["/kt/api/clan/acquired"] = c => new B.Clan.Acquired.ResponseJson { clan_ids = c.Player.AcquiredClans.OrderBy(x => x).ToArray() };
             map["/kt/api/clan/set_support_clan"] = c => { c.Player.SupportClan = c.Req<B.Clan.SetSupportClan.RequestJson>().support_clan_unique_id; return new B.Clan.SetSupportClan.ResponseJson(); };
 
             // Equipment
-            map["/kt/api/equipment/list"] = c => { var p = c.Player; return new B.Equipment.List.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray }; };
+            map["/kt/api/equipment/list"] = c => { var p = c.Player; return new B.Equipment.List.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray }; };
             map["/kt/api/equipment/favorite"] = c => {
                 var q = c.Req<B.Equipment.Favorite.RequestJson>();
                 foreach (var x in c.Player.Equipments.Where(x => x.unique_id == q.unique_id)) x.favorite = q.favorite;
@@ -314,7 +314,7 @@ namespace GameServer
                 var ids = c.Req<B.Equipment.Sell.RequestJson>().unique_ids ?? new string[0];
                 foreach (var x in p.Equipments.Where(x => ids.Contains(x.unique_id))) PaySale(c, p, "Equipment", x.equipment, x.level);
                 p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
-                return new B.Equipment.Sell.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray };
+                return new B.Equipment.Sell.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray };
             };
             map["/kt/api/equipment/compose"] = c => {
                 var p = c.Player;
@@ -323,7 +323,7 @@ namespace GameServer
                 if (target == null) return new B.Equipment.Compose.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such equipment" };
                 var ids = (q.source_unique_ids ?? new string[0]).Where(u => u != target.unique_id).ToList();
                 p.Equipments.RemoveAll(x => ids.Contains(x.unique_id));
-                return new B.Equipment.Compose.ResponseJson { player = p.P, clans = p.ClanArray, equipments = p.EquipmentArray, target_equipment = target, success_type = 1 };
+                return new B.Equipment.Compose.ResponseJson { player = p.Status, clans = p.ClanArray, equipments = p.EquipmentArray, target_equipment = target, success_type = 1 };
             };
         }
 
@@ -334,7 +334,7 @@ namespace GameServer
             var r = new RewardJson { reward_type = type, value = value };
             int n = id ?? 0;
             switch (type) {
-            case 1: p.P.exp += value; break;
+            case 1: p.Status.exp += value; break;
             case 2:
                 r.clan = n;
                 r.already_owned = p.AcquiredClans.Contains(n);
@@ -344,7 +344,7 @@ namespace GameServer
                 break;
             case 3: r.item = n; Add(p.Items, n, value); break;
             case 4: p.Profile.money += value; break;
-            case 9: p.P.vacance_point += value; break;
+            case 9: p.Status.vacance_point += value; break;
             case 10:
                 r.gacha_ticket = n;
                 var t = p.Tickets.FirstOrDefault(x => x.gacha_ticket == n);
@@ -368,7 +368,7 @@ namespace GameServer
                 if (k == null) p.Candies.Add(k = new CandyJson { candy = n });
                 k.quantity += value;
                 break;
-            case 17: p.P.clan_point += value; break;
+            case 17: p.Status.clan_point += value; break;
             default: r.param = id; break;
             }
             return r;
@@ -402,7 +402,7 @@ namespace GameServer
             var row = c.Master.First(kind + "/" + kind, "id", id);
             int rarity = Master.Int(row, "rarity") ?? 0;
             p.Profile.money += (int)Mathf.Floor(Master.Float(c.Master.First(kind + "/SellMoneyRatio", "rarity", rarity), "ratio") * (Master.Int(row, "sell_base_value") ?? 0) * (1f + (level - 1) * 0.5f));
-            p.P.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", rarity), "value") ?? 0;
+            p.Status.clanjewel += Master.Int(c.Master.First(kind + "/SellClanjewel", "rarity", rarity), "value") ?? 0;
         }
 
         static float RarityRatio(Call c, JsonData clan) => Master.Float(c.Master.First("Clan/ComposeRarityRatio", "rarity", Master.Int(clan, "rarity") ?? 0), "ratio");
@@ -524,7 +524,7 @@ namespace GameServer
             int value = Master.Int(cost, "value") ?? 0;
             bool paid = true;
             switch (q.consume_type) {
-            case 2: paid = p.P.clan_point >= value; if (paid) p.P.clan_point -= value; break;
+            case 2: paid = p.Status.clan_point >= value; if (paid) p.Status.clan_point -= value; break;
             case 3: case 7: paid = PayJewel(p, value); break;
             case 4:
                 var t = p.Tickets.FirstOrDefault(x => x.gacha_ticket == Master.Int(cost, "gacha_ticket"));
@@ -556,7 +556,7 @@ namespace GameServer
                 }
             }
             return new B.Gacha.Draw.ResponseJson {
-                rewards = got.ToArray(), player = p.P, items = p.Items.ToArray(), gacha_tickets = p.Tickets.ToArray(), clans = p.ClanArray, equipments = p.EquipmentArray,
+                rewards = got.ToArray(), player = p.Status, items = p.Items.ToArray(), gacha_tickets = p.Tickets.ToArray(), clans = p.ClanArray, equipments = p.EquipmentArray,
             };
         }
     }

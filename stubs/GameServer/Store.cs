@@ -29,7 +29,7 @@ namespace GameServer
     {
         public string Id;
         public ApiPlayer.PlayerJson Profile = new ApiPlayer.PlayerJson { birthday = "" };
-        public Belririx.Api.Models.Player.PlayerJson P = new Belririx.Api.Models.Player.PlayerJson();
+        public Belririx.Api.Models.Player.PlayerJson Status = new Belririx.Api.Models.Player.PlayerJson();
         public int FreeCoin, PaidCoin, CurrentDeck;
         public string SupportClan;
         public List<CharacterJson> Characters = new List<CharacterJson>();

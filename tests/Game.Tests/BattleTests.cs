@@ -92,7 +92,7 @@ namespace Game.Tests
 				var me = AtHomeWithUnits (host);
 				StartStoryBattle ("Chapter 1-1");
 				GameHost.RunUntil (() => me.Battles.Count == 1);
-				Assert.Equal (95, me.P.act_point);
+				Assert.Equal (95, me.Status.act_point);
 				var bl = BattleLogic3.Instance;
 				GameHost.RunUntil (() => bl.EnemyHp == 40 && bl.BattleTrinaryHp > 0);
 
@@ -111,7 +111,7 @@ namespace Game.Tests
 				Assert.Empty (me.Battles);
 				Assert.Contains (3, me.ClearedStages);
 				// The second stage took no act again.
-				Assert.Equal (95, me.P.act_point);
+				Assert.Equal (95, me.Status.act_point);
 
 				// The result shows the player, the experience and the coins the battle brought; past its panels' OK
 				// buttons it returns to the story list.
@@ -338,7 +338,7 @@ namespace Game.Tests
 					// The battle left goes on, the one the server holds: no other was started and no act was taken again.
 					GameHost.RunUntil (() => Engine.ActiveScene == "Battle3" && GameHost.Find ("BattleCanvas(Clone)/ClanButtons") != null, 40);
 					Assert.Single (me.Battles);
-					Assert.Equal (95, me.P.act_point);
+					Assert.Equal (95, me.Status.act_point);
 				}
 			}
 		}

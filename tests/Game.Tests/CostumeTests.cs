@@ -20,7 +20,7 @@ namespace Game.Tests
 				var p = host.Server.Store.Players.Single ();
 				// The gokigen point shop opened (as the memory's SET_PARAM leaves it) and ten points earned.
 				MenuControlFlags.Set (MenuControlFlags.Type.GokigenShop, 1);
-				p.P.gokigen_point = 10;
+				p.Status.gokigen_point = 10;
 
 				const string menu = "ShopWindow(Clone)/Panel/ShopMenu/ShopList/Scroll View/Viewport/";
 				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
@@ -30,7 +30,7 @@ namespace Game.Tests
 				HomeTests.Tap (ticket);
 				HomeTests.Tap ("Dialog_Info_Gokigen(Clone)/Panel/PicArea/RightButton");
 				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
-				Assert.Equal (0, p.P.gokigen_point);
+				Assert.Equal (0, p.Status.gokigen_point);
 				HomeTests.Tap ("GokigenShopWindow(Clone)/Panel/GokigenPoint/BackButton");
 
 				// The costume shop exchanges the ticket for her casual costume.

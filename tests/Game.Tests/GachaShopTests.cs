@@ -86,7 +86,7 @@ namespace Game.Tests
 			using (var host = new GameHost ()) {
 				HomeTests.ToHomePastTheTutorial (host);
 				var p = host.Server.Store.Players.Single ();
-				var slots = p.P.clan_count_max;
+				var slots = p.Status.clan_count_max;
 				p.FreeCoin = 5;
 				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
 				const string clan = "ShopWindow(Clone)/Panel/ShopMenu/ShopList/Scroll View/Viewport/Clan";
@@ -99,7 +99,7 @@ namespace Game.Tests
 				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku2(Clone)/Panel/PicArea/RightButton") != null);
 				Assert.Null (GameHost.Find ("Dialog_Info_Waku2(Clone)/Panel/PicArea/CenterButton"));
 				Tap ("Dialog_Info_Waku2(Clone)/Panel/PicArea/RightButton");
-				Assert.Equal (slots + 5, p.P.clan_count_max);
+				Assert.Equal (slots + 5, p.Status.clan_count_max);
 				GameHost.RunUntil (() => GameHost.Find ("Dialog_Info_Waku2(Clone)") == null && GameHost.Find ("ClanDilationWindow(Clone)") == null && GameHost.Find (clan).GetComponent<Button> ().interactable);
 			}
 		}

@@ -119,10 +119,10 @@ namespace Game.Tests
 				var carol = SignUp (host, "Carol");
 				var bob = SignUp (host, "Bob");
 				bob.Clans.Add (new ClanJson { unique_id = "c1", clan = 1, level = 1 });
-				bob.P.friends_max = 0;
+				bob.Status.friends_max = 0;
 				var alice = SignUp (host, "Alice");
 				// One place left, taken by a pending apply: pending applies count toward one's own limit.
-				alice.P.friends_max = 1;
+				alice.Status.friends_max = 1;
 				alice.Friends [carol.Id] = (int)Status.Applying;
 				LoadMasters ();
 				OpenFriendSearch (host);
@@ -132,7 +132,7 @@ namespace Game.Tests
 				Assert.Contains ("Bobさんの\nフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
 				Tap ("Dialog_Notice(Clone)/Panel/PicArea/CenterButton");
 
-				bob.P.friends_max = 30;
+				bob.Status.friends_max = 30;
 				SearchFor (bob.Profile.short_number);
 				Apply ();
 				Assert.Contains ("あなたのフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
@@ -330,7 +330,7 @@ namespace Game.Tests
 				list.transform.Find ("Scroll View/Viewport/Content").GetChild (1).GetComponent<Toggle> ().isOn = true;
 				Tap ("UserConfigWindow(Clone)/commentOkBtn");
 
-				GameHost.RunUntil (() => p.P.comment == "Let's be friends.");
+				GameHost.RunUntil (() => p.Status.comment == "Let's be friends.");
 				Assert.Equal ("Let's be friends.", TextAt ("UserConfigWindow(Clone)/comment"));
 				Assert.False (list.activeInHierarchy);
 			}

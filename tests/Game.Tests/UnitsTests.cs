@@ -242,7 +242,7 @@ namespace Game.Tests
 				Press ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/RightButton");
 				GameHost.RunUntil (() => p.Clans.Count == 2);
 				Assert.Equal (new[] { "a", "d" }, p.Clans.Select (c => c.unique_id));
-				Assert.Equal (new[] { 1200, 2 }, new[] { p.Profile.money, p.P.clanjewel });
+				Assert.Equal (new[] { 1200, 2 }, new[] { p.Profile.money, p.Status.clanjewel });
 			}
 		}
 
