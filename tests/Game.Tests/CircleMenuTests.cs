@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Home's circle menu: the character ring (issue 33).</summary>
+	/// <summary>Home's circle menu: the character ring.</summary>
 	[Collection ("game state")]
 	public class CircleMenuTests
 	{

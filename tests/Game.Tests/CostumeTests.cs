@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The gokigen point shop, the costume ticket's exchange and the costume change at Home (issue 29).</summary>
+	/// <summary>The gokigen point shop, the costume ticket's exchange and the costume change at Home.</summary>
 	[Collection ("game state")]
 	public class CostumeTests
 	{

@@ -11,7 +11,7 @@ using Signup = Belririx.Api.Net.Player.Signup;
 
 namespace Game.Tests
 {
-	/// <summary>The gacha and shop jobs (issues 8 and 9) through the game's windows and API classes and the server stand-in, and the cost, price and limit rules they rest on.</summary>
+	/// <summary>The gacha and shop through the game's windows and API classes and the server stand-in, and the cost, price and limit rules they rest on.</summary>
 	[Collection ("game state")]
 	public class GachaShopTests
 	{

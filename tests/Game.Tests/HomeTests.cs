@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The Home scene and its menus, options and tutorial rules (issues 5 and 13).</summary>
+	/// <summary>The Home scene and its menus, options and tutorial rules.</summary>
 	[Collection ("game state")]
 	public class HomeTests
 	{

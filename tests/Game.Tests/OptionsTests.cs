@@ -6,7 +6,7 @@ using static Game.Tests.HomeTests;
 
 namespace Game.Tests
 {
-	/// <summary>Anime viewing, the error scene, the web view and the debug menu (issue 13).</summary>
+	/// <summary>Anime viewing, the error scene, the web view and the debug menu.</summary>
 	[Collection ("game state")]
 	public class OptionsTests
 	{

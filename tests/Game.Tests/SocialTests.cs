@@ -16,7 +16,7 @@ using Status = Belririx.Masterdata.Friend.Status;
 
 namespace Game.Tests
 {
-	/// <summary>Friends, missions and mail (issues 11 and 12) through the game's windows and API classes and the server stand-in, and the rules they rest on.</summary>
+	/// <summary>Friends, missions and mail through the game's windows and API classes and the server stand-in, and the rules they rest on.</summary>
 	[Collection ("game state")]
 	public class SocialTests
 	{

@@ -7,7 +7,7 @@ using static Game.Tests.MenusTests;
 
 namespace Game.Tests
 {
-	/// <summary>The units' jobs (list, compose, evolve, sell) through the clan menu's windows and the server stand-in, and the rules they rest on.</summary>
+	/// <summary>The units (list, compose, evolve, sell) through the clan menu's windows and the server stand-in, and the rules they rest on.</summary>
 	[Collection ("game state")]
 	public class UnitsTests
 	{
