@@ -26,7 +26,7 @@ namespace Game.Tests
 				HomeTests.Tap ("GrandMenuCanvas/ShopButton");
 				HomeTests.Tap (menu + "GokigenPoint");
 				const string ticket = "GokigenShopWindow(Clone)/Panel/GokigenPoint/ShopList/Scroll View/Viewport/GokigenPointItem(Clone)/TitleBase";
-				Assert.Equal ("Costume ticket", MenusTests.TextAt (ticket + "/ItemNameText"));
+				Assert.Equal ("Costume ticket", MenuSteps.TextAt (ticket + "/ItemNameText"));
 				HomeTests.Tap (ticket);
 				HomeTests.Tap ("Dialog_Info_Gokigen(Clone)/Panel/PicArea/RightButton");
 				HomeTests.Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
@@ -36,7 +36,7 @@ namespace Game.Tests
 				// The costume shop exchanges the ticket for her casual costume.
 				HomeTests.Tap (menu + "Costume");
 				const string costume = "CostumeShopWindow(Clone)/Panel/CostumeList/ShopList/Scroll View_Tsubame/Viewport/Tsubame casual";
-				Assert.Equal ("所持コスチューム引換券：1 枚", MenusTests.TextAt ("CostumeShopWindow(Clone)/Panel/CostumeList/CostumeTicket/Text"));
+				Assert.Equal ("所持コスチューム引換券：1 枚", MenuSteps.TextAt ("CostumeShopWindow(Clone)/Panel/CostumeList/CostumeTicket/Text"));
 				Assert.False (GameHost.Find (costume).transform.Find ("SoldOut").gameObject.activeSelf);
 				HomeTests.Tap (costume + "/TitleBase");
 				HomeTests.Tap ("Dialog_Info_Costume(Clone)/Panel/PicArea/RightButton");
@@ -51,8 +51,8 @@ namespace Game.Tests
 				HomeTests.Tap ("SceneBehaviour/OnClickCostumeButton");
 				const string items = "SelectItemWindow(Clone)/Panel/ScrollView/Viewport/Content/";
 				GameHost.RunUntil (() => { StoryTests.TapScreen (); return Shown (items + "Item6"); }, 30);
-				Assert.Equal ("Tsubame uniform", MenusTests.TextAt (items + "Item1/Name"));
-				Assert.Equal ("Tsubame casual", MenusTests.TextAt (items + "Item6/Name"));
+				Assert.Equal ("Tsubame uniform", MenuSteps.TextAt (items + "Item1/Name"));
+				Assert.Equal ("Tsubame casual", MenuSteps.TextAt (items + "Item6/Name"));
 				HomeTests.Tap (items + "Item6");
 				HomeTests.Tap (items + "Item6");
 				GameHost.RunUntil (() => GameHost.Find ("ChatWindow(Clone)")?.GetComponentsInChildren<Text> ().Any (t => t.text == "How do I look?") == true);

@@ -5,7 +5,7 @@ using Belririx.Masterdata.Gacha;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.MenusTests;
+using static Game.Tests.MenuSteps;
 using B = Belririx.Api.Net;
 using Signup = Belririx.Api.Net.Player.Signup;
 

@@ -28,7 +28,7 @@ namespace Game.Tests
 		/// </summary>
 		static void SignUpToHome (GameHost host, string name)
 		{
-			MenusTests.SignUp (host, name);
+			MenuSteps.SignUp (host, name);
 			SavedTutorialStep (9);
 			StartFromTitle (host.Server.Url, "OnClickGameStartButton");
 			GameHost.RunUntil (() => GameHost.Find (Consent) != null, 30);

@@ -9,7 +9,7 @@ using Belririx.Api.Models.Reward;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.MenusTests;
+using static Game.Tests.MenuSteps;
 using B = Belririx.Api.Net;
 using Signup = Belririx.Api.Net.Player.Signup;
 using Status = Belririx.Masterdata.Friend.Status;

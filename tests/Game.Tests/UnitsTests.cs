@@ -3,7 +3,7 @@ using Belririx.Api.Models.Clan;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.MenusTests;
+using static Game.Tests.MenuSteps;
 
 namespace Game.Tests
 {

@@ -15,7 +15,7 @@ using Signup = Belririx.Api.Net.Player.Signup;
 namespace Game.Tests
 {
 	/// <summary>What the menus' tests share: a signed-up player, a call run to its reply, the master tables, a scene to open windows on and a tap.</summary>
-	public static class MenusTests
+	public static class MenuSteps
 	{
 		internal static GameServer.PlayerState SignUp (GameHost host, string name)
 		{
