@@ -10,6 +10,7 @@ using Belririx.Api.Models.Character;
 using Belririx.Api.Models.Friend;
 using Belririx.Api.Models.Mail;
 using Belririx.Api.Models.Mission;
+using MissionStatus = Belririx.Masterdata.Mission.MissionStatus;
 using Belririx.Api.Models.Reward;
 using Belririx.Api.Models.Story;
 using Sc = Belririx.Api.Models.Scenario;
@@ -158,7 +159,7 @@ namespace GameServer
 
             map["/kt/api/mission/list"] = c => {
                 var p = WithMissions(c);
-                return new B.Mission.List.ResponseJson { missions_cleared = p.Missions.Where(m => m.mission_status_id == 2).ToArray(), missions = p.Missions.Where(m => m.mission_status_id != 2).ToArray() };
+                return new B.Mission.List.ResponseJson { missions_cleared = p.Missions.Where(m => m.mission_status_id == (int)MissionStatus.Clear).ToArray(), missions = p.Missions.Where(m => m.mission_status_id != (int)MissionStatus.Clear).ToArray() };
             };
             map["/kt/api/mission/receive_reward"] = c => {
                 var p = WithMissions(c);
@@ -166,16 +167,16 @@ namespace GameServer
                 var m = p.Missions.FirstOrDefault(x => x.unique_id == q.unique_id);
                 if (m == null) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such mission" };
                 // Status (the client's MissionStatus): 1 challenge, 2 cleared and not received, 3 received.
-                if (m.mission_status_id != 2) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_CLEARED", message = "mission not cleared" };
+                if (m.mission_status_id != (int)MissionStatus.Clear) return new B.Mission.ReceiveReward.ResponseJson { is_error = true, error_code = "NOT_CLEARED", message = "mission not cleared" };
                 {
-                    m.mission_status_id = 3;
+                    m.mission_status_id = (int)MissionStatus.Received;
                     var row = c.Master.First("Mission/Mission", "id", m.mission_id);
                     int? type = Master.Int(row, "reward_type");
                     if (type != null) GameHandlers.Grant(c, type.Value, Master.Int(row, "reward_id"), Master.Int(row, "reward_value") ?? 1);
                 }
                 return new B.Mission.ReceiveReward.ResponseJson {
-                    missions_cleared = p.Missions.Where(x => x.mission_status_id == 2).ToArray(), missions = p.Missions.Where(x => x.mission_status_id != 2).ToArray(),
-                    complete_flag = p.Missions.Where(x => x.mission_category_type == m.mission_category_type).All(x => x.mission_status_id == 3),
+                    missions_cleared = p.Missions.Where(x => x.mission_status_id == (int)MissionStatus.Clear).ToArray(), missions = p.Missions.Where(x => x.mission_status_id != (int)MissionStatus.Clear).ToArray(),
+                    complete_flag = p.Missions.Where(x => x.mission_category_type == m.mission_category_type).All(x => x.mission_status_id == (int)MissionStatus.Received),
                 };
             };
 
@@ -250,7 +251,7 @@ namespace GameServer
             return p;
         }
 
-        /// <summary>Missions come from the Mission rows on first ask: one per row, unstarted (status 1).</summary>
+        /// <summary>Missions come from the Mission rows on first ask: one per row, unstarted (Challenge).</summary>
         internal static PlayerState WithMissions(Call c)
         {
             var p = c.Player;
@@ -258,7 +259,7 @@ namespace GameServer
             var cat = c.Master.Rows("Mission/MissionCategory").FirstOrDefault();
             p.Missions = c.Master.Rows("Mission/Mission").Select(r => new MissionJson {
                 mission_category_type = Master.Int(cat, "mission_category_type") ?? 1, unique_id = "mission" + Master.Int(r, "id"),
-                title = Master.Str(r, "description"), mission_id = Master.Int(r, "id") ?? 0, mission_status_id = 1,
+                title = Master.Str(r, "description"), mission_id = Master.Int(r, "id") ?? 0, mission_status_id = (int)MissionStatus.Challenge,
                 progress_value = 0, need_value = Master.Int(r, "need_value") ?? 0,
             }).ToList();
             return p;

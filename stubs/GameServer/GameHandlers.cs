@@ -13,6 +13,8 @@ using Belririx.Api.Models.Equipment;
 using Belririx.Api.Models.Gacha;
 using Belririx.Api.Models.Item;
 using Belririx.Api.Models.Reward;
+using MissionStatus = Belririx.Masterdata.Mission.MissionStatus;
+using RewardType = Belririx.Masterdata.Reward.RewardType;
 using Sc = Belririx.Api.Models.Scenario;
 using Mathf = UnityEngine.Mathf;
 using Shop = Belririx.Api.Models.Shop;
@@ -60,7 +62,7 @@ namespace GameServer
                 var tag = Master.Str(c.Master.First("Scenario/Scenario", "id", q.scenario), "scenario_tag");
                 var got = !p.RewardedScenarios.Add(q.scenario) ? new RewardJson[0] : c.Master.Rows("Scenario/ScenarioReward").Where(r => Master.Str(r, "scenario_tag") == tag)
                     .Select(r => Grant(c, Master.Int(r, "reward_type") ?? 0, Master.Int(r, "reward_id"), Master.Int(r, "reward_value") ?? 1)).ToArray();
-                var bromides = got.Where(r => r.reward_type == 3 && Master.Int(c.Master.First("Item/Item", "id", r.item ?? 0), "category") == 10)
+                var bromides = got.Where(r => r.reward_type == (int)RewardType.Item && Master.Int(c.Master.First("Item/Item", "id", r.item ?? 0), "category") == 10)
                     .Select(r => p.Items.First(i => i.item == r.item)).ToArray();
                 Boost(c, p, q.selections);
                 // The finished scenario comes back as read (its start marked it), so the client's list counts it viewed.
@@ -126,9 +128,9 @@ namespace GameServer
                     if (i >= 0 && i + 1 < rows.Count && Master.Int(rows[i + 1], "battle") == Master.Int(row, "battle")) next = Master.Int(rows[i + 1], "id");
                     // A battle won (its last stage cleared) counts toward the open missions whose condition counts battle wins.
                     if (next == null)
-                        foreach (var m in AccountHandlers.WithMissions(c).Missions.Where(m => m.mission_status_id == 1))
+                        foreach (var m in AccountHandlers.WithMissions(c).Missions.Where(m => m.mission_status_id == (int)MissionStatus.Challenge))
                             if (Master.Int(c.Master.First("Mission/MissionCondition", "id", Master.Int(c.Master.First("Mission/Mission", "id", m.mission_id), "mission_condition") ?? 0), "mission_condition_type") == 1
-                                && ++m.progress_value >= m.need_value) m.mission_status_id = 2;
+                                && ++m.progress_value >= m.need_value) m.mission_status_id = (int)MissionStatus.Clear;
                 }
                 return new B.Battle.Finish.ResponseJson {
                     next_stage = next, drop_rewards = drops.ToArray(), stage_rewards = got.ToArray(), missed_rewards = new RewardJson[0],
@@ -172,7 +174,7 @@ namespace GameServer
                 bool paid = Master.Int(r, "money_type") == 1 ? p.Status.gokigen_point >= price : PayJewel(p, price);
                 if (!paid) return new B.Shop.Exchange.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough to pay" };
                 if (Master.Int(r, "money_type") == 1) p.Status.gokigen_point -= price;
-                Grant(c, 3, q.shop_item_id, q.quantity);
+                Grant(c, (int)RewardType.Item, q.shop_item_id, q.quantity);
                 p.ShopCounts[q.shop_item_id] = Count(p.ShopCounts, q.shop_item_id) + q.quantity;
                 return new B.Shop.Exchange.ResponseJson { items = p.Items.ToArray() };
             };
@@ -183,7 +185,7 @@ namespace GameServer
                 if (r == null) return new B.Shop.CandyShop.ResponseJson { is_error = true, error_code = "NOT_FOUND", message = "no such goods" };
                 if (!PayJewel(p, (Master.Int(r, "price") ?? 0) * q.quantity)) return new B.Shop.CandyShop.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough jewel" };
                 int candy = Master.Int(r, "candy") ?? 0;
-                Grant(c, 14, candy, (Master.Int(r, "reward") ?? 1) * q.quantity);
+                Grant(c, (int)RewardType.Candy, candy, (Master.Int(r, "reward") ?? 1) * q.quantity);
                 return new B.Shop.CandyShop.ResponseJson { candy = p.Candies.First(x => x.candy == candy) };
             };
             map["/kt/api/shop/clanjewel_list"] = c => {
@@ -202,7 +204,7 @@ namespace GameServer
                 p.Status.clanjewel -= price;
                 p.ShopCounts[-q.goods_id] = Count(p.ShopCounts, -q.goods_id) + q.quantity;
                 p.ShopDates[q.goods_id] = DateTime.Now;
-                return new B.Shop.ClanjewelShop.ResponseJson { goods = Grant(c, Master.Int(r, "reward_type") ?? 3, Master.Int(r, "reward_id"), (Master.Int(r, "reward") ?? 1) * q.quantity) };
+                return new B.Shop.ClanjewelShop.ResponseJson { goods = Grant(c, Master.Int(r, "reward_type") ?? (int)RewardType.Item, Master.Int(r, "reward_id"), (Master.Int(r, "reward") ?? 1) * q.quantity) };
             };
             map["/kt/api/shop/exchange_costume"] = c => {
                 var p = c.Player;
@@ -213,7 +215,7 @@ namespace GameServer
                 var have = p.Items.FirstOrDefault(x => x.item == ticket);
                 if (spend > 0 && (have == null || have.quantity < spend)) return new B.Shop.ExchangeCostume.ResponseJson { is_error = true, error_code = "NOT_ENOUGH", message = "not enough tickets" };
                 if (spend > 0) have.quantity -= spend;
-                Grant(c, 13, id, 1);
+                Grant(c, (int)RewardType.Costume, id, 1);
                 return new B.Shop.ExchangeCostume.ResponseJson { items = p.Items.ToArray(), costume = new Belririx.Api.Models.Costume.CostumeJson { costume = id } };
             };
             map["/kt/api/shop/expand_maxclan"] = c => {
@@ -333,42 +335,42 @@ namespace GameServer
             var p = c.Player;
             var r = new RewardJson { reward_type = type, value = value };
             int n = id ?? 0;
-            switch (type) {
-            case 1: p.Status.exp += value; break;
-            case 2:
+            switch ((RewardType)type) {
+            case RewardType.PlayerExp: p.Status.exp += value; break;
+            case RewardType.Clan:
                 r.clan = n;
                 r.already_owned = p.AcquiredClans.Contains(n);
                 r.player_clan = new ClanJson { unique_id = c.Store.NewId("clan"), clan = n, level = 1, created_at = DateTime.Now };
                 p.Clans.Add(r.player_clan);
                 p.AcquiredClans.Add(n);
                 break;
-            case 3: r.item = n; Add(p.Items, n, value); break;
-            case 4: p.Profile.money += value; break;
-            case 9: p.Status.vacance_point += value; break;
-            case 10:
+            case RewardType.Item: r.item = n; Add(p.Items, n, value); break;
+            case RewardType.Money: p.Profile.money += value; break;
+            case RewardType.VacancePointAdd: p.Status.vacance_point += value; break;
+            case RewardType.GachaTicket:
                 r.gacha_ticket = n;
                 var t = p.Tickets.FirstOrDefault(x => x.gacha_ticket == n);
                 if (t == null) p.Tickets.Add(t = new GachaTicketJson { gacha_ticket = n });
                 t.quantity += value;
                 break;
-            case 11:
+            case RewardType.Equipment:
                 r.equipment = n;
                 r.player_equipment = new EquipmentJson { unique_id = c.Store.NewId("equipment"), equipment = n, level = 1, created_at = DateTime.Now };
                 p.Equipments.Add(r.player_equipment);
                 break;
-            case 12: p.FreeCoin += value; break;
-            case 13:
+            case RewardType.Jewel: p.FreeCoin += value; break;
+            case RewardType.Costume:
                 r.costume = n;
                 r.already_owned = p.Costumes.Any(x => x.costume == n);
                 if (r.already_owned == false) p.Costumes.Add(new Belririx.Api.Models.Costume.CostumeJson { costume = n });
                 break;
-            case 14:
+            case RewardType.Candy:
                 r.candy = n;
                 var k = p.Candies.FirstOrDefault(x => x.candy == n);
                 if (k == null) p.Candies.Add(k = new CandyJson { candy = n });
                 k.quantity += value;
                 break;
-            case 17: p.Status.clan_point += value; break;
+            case RewardType.ClanPoint: p.Status.clan_point += value; break;
             default: r.param = id; break;
             }
             return r;
