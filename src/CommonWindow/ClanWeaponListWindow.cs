@@ -307,9 +307,10 @@ namespace CommonWindow
 				var deck = clanDecks.GetDeck(currentTrinary, null).ToList();
 				// The slot's current clan is preselected only if the deck has an entry whose
 				// InDeckOrder is clanIndex; otherwise selectedClan stays null.
-				if (deck.Any(d => d.InDeckOrder == clanIndex))
+				var slot = deck.FirstOrDefault(d => d.InDeckOrder == clanIndex);
+				if (slot != null)
 				{
-					var c = clanDecks.GetClanList().FirstOrDefault(clan => deck.Any(d => d.InDeckOrder == clanIndex && d.PlayerClanUniqueId == clan.UniqueId));
+					var c = clanDecks.GetClanList().FirstOrDefault(clan => clan.UniqueId == slot.PlayerClanUniqueId);
 					if (c != null)
 					{
 						for (var d = 0; d < clanDecks.GetClanList().Count(); d++)
