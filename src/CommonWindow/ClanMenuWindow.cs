@@ -355,8 +355,10 @@ namespace CommonWindow
 			// finish.
 			OnTrinaryChanged((int)currentTrinary);
 
+			// Four trinaries have bars, five once Kagura's button is made above.
+			int barTrinaries = MyApplication.Instance.GetTrinaryCount() < 5 ? 4 : 5;
 			//パネル作成
-			for (int t = 0; t < (MyApplication.Instance.GetTrinaryCount() < 5 ? 4 : 5); t++)
+			for (int t = 0; t < barTrinaries; t++)
 			{
 				var content = this.GetPanel("Panel").FindChild("Curan_menu/TopBar/Panel/" + tnames[t] + "/Panel_Curans/Panel_Bottom/Viewport/Content");
 				var prefab = (GameObject)Resources.Load("UI/ClanBar");
@@ -368,7 +370,7 @@ namespace CommonWindow
 			}
 
 			// クランバー作成
-			for (var t = 0; t < (MyApplication.Instance.GetTrinaryCount() < 5 ? 4 : 5); t++)
+			for (var t = 0; t < barTrinaries; t++)
 			{
 				for (var n = 0; n < 4; n++)
 				{
