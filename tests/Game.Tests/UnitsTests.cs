@@ -63,6 +63,10 @@ namespace Game.Tests
 
 		static string Shown (string path) => GameHost.Find (path).GetComponent<Text> ().text;
 
+		/// <summary>The list window's unit ids in the order listed (null before the list is there).</summary>
+		static string[] Listed () => GameHost.Find (List + "ScrollView/Viewport/Content")?.GetComponentsInChildren<Text> (true)
+			.Where (x => x.name == "Text" && x.transform.parent.name == "InDeck").Select (x => x.text).ToArray ();
+
 		[Fact]
 		public void TheUnitListSortsNewestFirstAndFiltersToFavourites ()
 		{
@@ -71,8 +75,6 @@ namespace Game.Tests
 				for (int i = 0; i < 3; i++) p.Clans [i].created_at = new System.DateTime (2020, 1, 1 + i);
 				p.Clans [1].favorite = true;
 				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
-				string[] Listed () => GameHost.Find (List + "ScrollView/Viewport/Content")?.GetComponentsInChildren<Text> (true)
-					.Where (x => x.name == "Text" && x.transform.parent.name == "InDeck").Select (x => x.text).ToArray ();
 				GameHost.RunUntil (() => Listed ()?.Length == 3);
 				Assert.Equal (new[] { "a", "b", "c" }, Listed ());
 
@@ -98,15 +100,13 @@ namespace Game.Tests
 				p.Clans [0].clan = 3;
 				p.Clans [2].clan = 2;
 				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
-				GameHost.RunUntil (() => GameHost.Find (List + "ScrollView/Viewport/Content")?.GetComponentsInChildren<Text> (true).Count (x => x.name == "Text" && x.transform.parent.name == "InDeck") == 3);
+				GameHost.RunUntil (() => Listed ()?.Length == 3);
 				Press (List + "SortButton");
 				const string idFirst = "CuranSortWindow(Clone)/Panel/CuranSort/OrderSheet1/Scroll View/Viewport/IdFirst";
 				GameHost.RunUntil (() => GameHost.Find (idFirst) != null);
 				GameHost.Find (idFirst).GetComponent<Toggle> ().isOn = true;
 				Press ("CuranSortWindow(Clone)/Panel/CuranSort/OK");
-				var listed = GameHost.Find (List + "ScrollView/Viewport/Content").GetComponentsInChildren<Text> (true)
-					.Where (x => x.name == "Text" && x.transform.parent.name == "InDeck").Select (x => x.text).ToArray ();
-				Assert.Equal (new[] { "b", "c", "a" }, listed);
+				Assert.Equal (new[] { "b", "c", "a" }, Listed ());
 			}
 		}
 
