@@ -602,6 +602,8 @@ namespace CommonWindow
 							BaseScene.BackbuttonLock = false;
 						}
 					);
+					// A failed sale has no clan list to read; the list stays as it was.
+					if (future.HasException) return;
 
 					// The returned clan list replaces the local one before the count, selection,
 					// price and icons are redrawn, so sold clans disappear from the list.
@@ -908,27 +910,12 @@ namespace CommonWindow
 				
 			case ModeType.Viewer:
 			case ModeType.SellSelect:
-				foreach (var icon in kuranIcons)
+				// This icon's own lock (a favourite) and trinary marks are set below, so its clan is
+				// read: such a unit, or the support clan, takes no tap while selling, as OnSellMode
+				// leaves it.
+				if (clan.Favorite || clan.InDeck (clanDecks.GetDecks ().ToArray ()) || clan.UniqueId == MyApplication.Instance.SupportClanUniqueId)
 				{
-					if (icon.LockImage.gameObject.activeSelf)
-					{
-						icon.IconButton.interactable = Mode == ModeType.Viewer;
-						// sortCnt is this icon's future index. Indices collected here feed
-						// SetKuranIconsActive on the next refresh.
-						if(!kuranIconIndexList.Any(x => x == sortCnt)){
-							kuranIconIndexList.Add (sortCnt);
-						}
-						break;
-					}
-					foreach (var trinary in icon.TrinaryIcon) {
-						if (trinary.gameObject.activeSelf) {
-							icon.IconButton.interactable = Mode == ModeType.Viewer;
-							if(!kuranIconIndexList.Any(x => x == sortCnt)){
-								kuranIconIndexList.Add (sortCnt);
-							}
-							break;
-						}
-					}
+					isActive = Mode == ModeType.Viewer;
 				}
 				if(!string.IsNullOrEmpty(MyApplication.Instance.SupportClanUniqueId)){
 					if (clan.UniqueId == MyApplication.Instance.SupportClanUniqueId){

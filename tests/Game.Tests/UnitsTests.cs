@@ -243,6 +243,37 @@ namespace Game.Tests
 				GameHost.RunUntil (() => p.Clans.Count == 2);
 				Assert.Equal (new[] { "a", "d" }, p.Clans.Select (c => c.unique_id));
 				Assert.Equal (new[] { 1200, 2 }, new[] { p.Profile.money, p.Status.clanjewel });
+
+				// The list rebuilt after the sale, still selling, keeps the favourite from sale.
+				GameHost.RunUntil (() => Listed ()?.Length == 2);
+				Press (Icon ("d"));
+				Assert.Equal ("0", Shown (sell + "Panel_BOTTOM_GOLD/Panel_OUTLINE/Panel_PRM_GOLD/Text_PRM"));
+			}
+		}
+
+		[Fact]
+		public void ASaleWhoseReplyFailsReadsNoReplyAndLeavesTheList ()
+		{
+			using (var host = new GameHost ()) {
+				SignUpWith (host, 1000, "a", "b");
+				Open<CommonWindow.ClanWeaponListWindow> (host, w => w.GetExchangeOrigin = () => 0);
+				Press (List + "PANEL_TO_SellingMode/PANEL_TO_SellingMode");
+				Press (Icon ("b"));
+				Press (List + "Panel_SELL_UNDER/PanelMask/PANEL_TO_Selling");
+				var exceptions = 0;
+				Application.LogCallback log = (_, _, type) => exceptions += type == LogType.Exception ? 1 : 0;
+				Application.logMessageReceived += log;
+				Api.Net.Requests.ForceError = true;
+				try {
+					Press ("Dialog_Info_Baikyaku(Clone)/Panel/PicArea/RightButton");
+					// The player info asked after the failed sale fails too, and its error dialog shows.
+					GameHost.RunUntil (() => BaseScene.fatalErrorOccured);
+				} finally {
+					Api.Net.Requests.ForceError = false;
+					Application.logMessageReceived -= log;
+				}
+				Assert.Equal (0, exceptions);
+				Assert.Equal (new[] { "a", "b" }, Listed ());
 			}
 		}
 
