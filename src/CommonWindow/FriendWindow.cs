@@ -575,8 +575,10 @@ namespace CommonWindow  {
       FriendPlayerObject friend = friendData;
       if (isConsent) {                                                                  // 同意のとき
         kind = "承認";
-        // Only accepting checks your own limit, because rejecting never adds a friend.
+        // Only accepting checks your own limit, because rejecting never adds a friend. Its notice
+        // ends the row's flow, so the row buttons and the close button answer again.
         if (CheckFriendMaxCount(kind, delegate () {
+          isButtonActive = false;
           if (close != null) close();
         })) return;
       } else {                                                                          // 拒否のとき
@@ -919,6 +921,8 @@ namespace CommonWindow  {
             Debuglogger.Log("FriendList Post HasException");
             string msg = "フレンドが取得できません。\nもう一度お試しください。";
             DrawDialogMassage(msg, Dialog.Kind.Ok, DialogKind.Dialog_Alert, "DialogOpen");
+            // Releases the back-key lock that the caller set before this check.
+            BaseScene.BackbuttonLock = false;
             return;
           }
 
@@ -967,6 +971,8 @@ namespace CommonWindow  {
             Debuglogger.Log("FriendList Post HasException");
             string msg = "フレンドが取得できません。\nもう一度お試しください。";
             DrawDialogMassage(msg, Dialog.Kind.Ok, DialogKind.Dialog_Alert, "DialogOpen");
+            // Releases the back-key lock that Apply set before this check.
+            BaseScene.BackbuttonLock = false;
             return;
           }
 

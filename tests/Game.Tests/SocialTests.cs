@@ -63,29 +63,52 @@ namespace Game.Tests
 			Engine.RunFor (1);
 		}
 
+		const string Received = "FriendWindow(Clone)/Panel/FriendApplied/ScrollView/Viewport/Content/FriendPanel(Clone)/";
+
+		/// <summary>Alice applies to Bob, whose friend window then shows her request on its received tab (bob's list limit set first).</summary>
+		static (GameServer.PlayerState alice, GameServer.PlayerState bob) ReceivedRequest (GameHost host, int bobsLimit)
+		{
+			var alice = SignUp (host, "Alice");
+			var aliceAccount = host.Server.Store.Last;
+			var bob = SignUp (host, "Bob");
+			var bobAccount = host.Server.Store.Last;
+			bob.Status.friends_max = bobsLimit;
+			host.Server.Store.Last = aliceAccount;
+			Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
+			host.Server.Store.Last = bobAccount;
+			LoadMasters ();
+			OpenFriendSearch (host);
+			Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ConsentWaitButton");
+			Assert.Equal ("Alice", TextAt (Received + "FriendData/NameText"));
+			return (alice, bob);
+		}
+
 		[Fact]
 		public void AReceivedRequestAcceptedFromItsRowMakesBothPlayersFriendsAndLeavesTheReceivedList ()
 		{
 			using (var host = new GameHost ()) {
-				var alice = SignUp (host, "Alice");
-				var aliceAccount = host.Server.Store.Last;
-				var bob = SignUp (host, "Bob");
-				var bobAccount = host.Server.Store.Last;
-				host.Server.Store.Last = aliceAccount;
-				Call (B.Friend.Apply.Post (new B.Friend.Apply.Request (bob.Id)));
-				host.Server.Store.Last = bobAccount;
-				LoadMasters ();
-				OpenFriendSearch (host);
-
-				Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ConsentWaitButton");
-				const string row = "FriendWindow(Clone)/Panel/FriendApplied/ScrollView/Viewport/Content/FriendPanel(Clone)/";
-				Assert.Equal ("Alice", TextAt (row + "FriendData/NameText"));
+				var (alice, bob) = ReceivedRequest (host, 30);
+				const string row = Received;
 				GameHost.Find (row + "ConsentSelectButton/ConsentButton").GetComponent<Toggle> ().isOn = true;
 				Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton");
 				Assert.Contains ("Aliceさんと\nフレンドになりました", TextAt ("Dialog_Information(Clone)/Panel/Message"));
 				Assert.Equal ((int)Status.Friend, alice.Friends [bob.Id]);
 				Assert.Equal ((int)Status.Friend, bob.Friends [alice.Id]);
 				Assert.Null (GameHost.Find (row));
+			}
+		}
+
+		[Fact]
+		public void AnAcceptRefusedForOnesOwnFullListLeavesTheWindowClosable ()
+		{
+			using (var host = new GameHost ()) {
+				var (alice, bob) = ReceivedRequest (host, 0);
+				GameHost.Find (Received + "ConsentSelectButton/ConsentButton").GetComponent<Toggle> ().isOn = true;
+				Assert.Contains ("あなたのフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
+				Tap ("Dialog_Notice(Clone)/Panel/PicArea/CenterButton");
+				Tap ("FriendWindow(Clone)/Panel/FriendApplied/TopBar/Panel/BackButton");
+				Assert.Null (GameHost.Find ("FriendWindow(Clone)"));
+				Assert.Equal ((int)Status.Applied, bob.Friends [alice.Id]);
 			}
 		}
 
@@ -137,6 +160,45 @@ namespace Game.Tests
 				Apply ();
 				Assert.Contains ("あなたのフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
 				Assert.False (alice.Friends.ContainsKey (bob.Id));
+			}
+		}
+
+		/// <summary>Runs a step whose friend list read fails (its reply is dropped), to the window's alert.</summary>
+		static void WithTheListReadFailing (System.Action step)
+		{
+			Requests.ForceError = true;
+			try {
+				step ();
+				Assert.Contains ("フレンドが取得できません", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
+			} finally {
+				Requests.ForceError = false;
+			}
+			Tap ("Dialog_Alert(Clone)/Panel/PicArea/CenterButton");
+		}
+
+		[Fact]
+		public void AnApplyOrACancelWhoseListReadFailsReleasesTheBackKey ()
+		{
+			using (var host = new GameHost ()) {
+				var bob = SignUp (host, "Bob");
+				bob.Clans.Add (new ClanJson { unique_id = "c1", clan = 1, level = 1 });
+				var alice = SignUp (host, "Alice");
+				LoadMasters ();
+				OpenFriendSearch (host);
+				SearchFor (bob.Profile.short_number);
+				Assert.Equal ("Bob", TextAt (Data + "PANEL_Friend/UserName/Text"));
+				WithTheListReadFailing (Apply);
+				Assert.False (BaseScene.BackbuttonLock);
+
+				Apply ();
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
+				Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ApplyingButton");
+				const string row = "FriendWindow(Clone)/Panel/FriendApplying/ScrollView/Viewport/Content/FriendPanel(Clone)/";
+				GameHost.RunUntil (() => GameHost.Find (row + "CancelButton") != null);
+				GameHost.Find (row + "CancelButton").GetComponent<Toggle> ().isOn = true;
+				WithTheListReadFailing (() => Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton"));
+				Assert.False (BaseScene.BackbuttonLock);
+				Assert.Equal ((int)Status.Applying, alice.Friends [bob.Id]);
 			}
 		}
 
