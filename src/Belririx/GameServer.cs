@@ -587,6 +587,7 @@ public class GameServer : MonoBehaviour
     #region ショップ
 
     private ApiStatus<Belririx.Api.Net.Shop.List.Response> shopListApi = new ApiStatus<Belririx.Api.Net.Shop.List.Response>();
+    private ShopType shopListCacheType;
 
     public void RetrieveShopList(ShopType shoptype, Action<Belririx.Api.Net.Shop.List.Response> onComplete = null, bool useCache = false)
     {
@@ -598,9 +599,8 @@ public class GameServer : MonoBehaviour
         yield return api.busyWait(onComplete);
         if (!api.InRetrieving) yield break;
 
-        // The shop cache ignores shoptype. A cached list fetched for one type is returned for a
-        // request for another type within 5 minutes.
-        if (useCache && api.CacheCheck(5, onComplete)) yield break;
+        // The cached list serves only a request for the shop type it was fetched for.
+        if (useCache && Instance.shopListCacheType == shoptype && api.CacheCheck(5, onComplete)) yield break;
 
 
         var result = Belririx.Api.Net.Shop.List.Post(new Belririx.Api.Net.Shop.List.Request(shoptype));
@@ -608,6 +608,7 @@ public class GameServer : MonoBehaviour
         result.SetCallback(delegate(Future<Belririx.Api.Net.Shop.List.Response> f) {
             if (api.Check(f))
             {
+                Instance.shopListCacheType = shoptype;
                 api.Complete(f.Result, onComplete);
             }
         });

@@ -38,5 +38,21 @@ namespace Game.Tests
 				Assert.Equal ("Bob", MyApplication.Instance.GetPlayerObject ().Player.Name);
 			}
 		}
+
+		[Fact]
+		public void AShopListKeptForOneShopIsNotHandedToARequestForAnother ()
+		{
+			using (new GameHost ()) {
+				TestServer.Run (Signup.Post (new Signup.Request ("Bob")));
+				Belririx.Api.Net.Shop.List.Response gokigen = null, clanJewel = null;
+				var server = Belririx.GameServer.Instance;
+				server.RetrieveShopList (Belririx.Masterdata.Shop.ShopType.GokigenPointShop, r => gokigen = r, true);
+				GameHost.RunUntil (() => gokigen != null);
+				server.RetrieveShopList (Belririx.Masterdata.Shop.ShopType.ClanJewelShop, r => clanJewel = r, true);
+				GameHost.RunUntil (() => clanJewel != null);
+				Assert.NotEmpty (gokigen.Items);
+				Assert.Empty (clanJewel.Items);
+			}
+		}
 	}
 }
