@@ -612,6 +612,7 @@ public class AssetBundleManager : MonoBehaviour
 			//前のファイルでキャンセルフラグが立てられている限りは処理を中止する
 			AssetLoadingActiveCount--;
 			MamagerBusy = false;
+			callback( null, "cancel" );
 			yield break;
 		}
 		GameObject scene = GameObject.Find( "SceneBehaviour" );
@@ -714,7 +715,8 @@ public class AssetBundleManager : MonoBehaviour
 					if( www.error != null ) {
 						Debuglogger.LogError( path + "のダウンロードがエラーです。" + www.error );
 					}
-					// アセットバンドル保持
+					// アセットバンドル保持 (a second request's timeout may have removed the entry meanwhile)
+					loadAssetBundles[path] = newData;
 					loadAssetBundles[path].assetBundle	= www.assetBundle;
 					loadAssetBundles[path].state		= AssetBundleData.State.Complete;
 					AssetLoadingActiveCount--;
