@@ -191,9 +191,9 @@ namespace CommonWindow {
 			var img = GetPanel("Panel").FindChild("ZipBoxImage");
 			img.gameObject.SetActive(true);
 			// Rarity and item types are collected in reward order; itemTypeList is only ever
-			// appended to.
+			// appended to, and so is the clan list for the cut-in.
+			this.clans = new List<TaggedInt32<ClanTag>>();
 			foreach (RewardObject item in this.result.Rewards) {
-				this.clans = new List<TaggedInt32<ClanTag>>();
 				// A reward without a clan stores id 0 and ends the scan, so later rewards add no
 				// item type and rare keeps the value from the previous reward.
 				if (item.Clan == null) {
