@@ -816,9 +816,8 @@ namespace CommonWindow
 
                 StartCoroutine(getScenarioItemCore(ex =>
                 {
-                    // The record is ended on failure as well, so a failed restore is not tried
-                    // again on the next chapter click.
-                    tr.endTransaction(evtag);
+                    // The record stays on failure, so the restore is tried again on the next
+                    // chapter click.
                     GetPanel("Panel").Find("Processing").gameObject.SetActive(false);
                     BaseScene.BackbuttonLock = false;
                 }, () =>
