@@ -2089,7 +2089,7 @@ public class HomeSceneBehaviour : BaseScene {
 
 
     /// <summary>
-    /// This always creates a dialog window, but fills it only during the tutorial (flag below 9).
+    /// This shows a dialog window only during the tutorial (flag below 9).
     /// It returns true when it has shown the notice.
     /// </summary>
     private bool tutorialErrorDialog() {
@@ -2097,9 +2097,8 @@ public class HomeSceneBehaviour : BaseScene {
 
 
 
-        var d              =  AddModalWindow<CommonWindow.Dialog>();
-
         if (tutorialFlag < 9) {
+            var d              =  AddModalWindow<CommonWindow.Dialog>();
             d.Make(CommonWindow.Dialog.Kind.Ok, "Dialog_Notice", "", "チュートリアル中は\n戻るボタンは使えません。", "DialogOpen");
             d.SetOkEvent(() => {
                 PlaySeTag("Cancel");
