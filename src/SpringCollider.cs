@@ -14,9 +14,14 @@ public class SpringCollider : MonoBehaviour {
   #endregion
 
   /// <summary>
-  /// Multiplies in place, so calling it twice compounds the scale.
+  /// Multiplies in place, so calling it twice compounds the scale. A disabled collider scales the
+  /// radius it holds for OnEnable.
   /// </summary>
   public void SetLocalScale(Transform transform) {
+    if (!this.enabled) {
+      defaultradius *= transform.localScale.x;
+      return;
+    }
     radius *= transform.localScale.x;
     defaultradius = radius;
   }

@@ -57,7 +57,7 @@ public class SpringManager : MonoBehaviour {
       var sc = springCollider;
       #region scale倍率を取得
       // Uses only the x scale, so colliders assume uniform scaling.
-      sc.radius *= gameObject.transform.localScale.x;
+      sc.SetLocalScale(gameObject.transform);
       #endregion
     }
     #endregion
