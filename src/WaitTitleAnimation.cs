@@ -83,7 +83,8 @@ public class WaitTitleAnimation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// STOP is returned at most once; after that, any call returns START and ends the wait.
+	/// STOP is returned at most once and held while the notice shows; once it is gone, START ends
+	/// the wait.
 	/// </summary>
 	STATE ConditionPro(){
 		//注意事項を表示したらアニメーション遅らせるさせる処理
@@ -93,6 +94,7 @@ public class WaitTitleAnimation : MonoBehaviour
 					isStopped = true;
 					return STATE.STOP;
 				}
+				return STATE.NONE;
 			}
 		}
 		if (!isStopped) {
