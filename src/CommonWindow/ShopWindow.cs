@@ -529,7 +529,11 @@ namespace CommonWindow {
 		//資金決済法に基づく表示を表示する
 		private void OnClickShikinkessaiButton(){
 			PlaySeTag("GachaInfo");
-			GetSceneBehaviour<BaseScene>().GetWebView("Important Information", "資金決済法に基づく表示", "WebView_Standard").OpenUrl ("http://203.0.113.10/kiyaku/kessaihou.html");
+			if (BelririxDebug.ShowDebugMenuMode) {
+				GetSceneBehaviour<BaseScene>().GetWebView("Important Information", "資金決済法に基づく表示", "WebView_Standard").OpenUrl ("http://203.0.113.10/kiyaku/kessaihou.html");
+			} else {
+				GetSceneBehaviour<BaseScene>().GetWebView("Important Information", "資金決済法に基づく表示", "WebView_Standard").OpenUrl ("https://www.game.example/kiyaku/kessaihou.html");
+			}
 		}
 
 		private void OnClickCandy() {
