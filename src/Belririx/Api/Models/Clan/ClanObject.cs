@@ -73,9 +73,9 @@ namespace Belririx.Api.Models.Clan
         }
 
         /// <summary>
-        /// Experience this unit gives when used as compose material. The element bonus applies when
-        /// the given element equals this unit's element. At level 1 the power term is 0, so the
-        /// result is ceil(rarityRatio * ComposeBaseValue * elementRatio).
+        /// Experience this unit gives when used as compose material for the given clan. The element
+        /// bonus applies when the given element equals that clan's element. At level 1 the power term
+        /// is 0, so the result is ceil(rarityRatio * ComposeBaseValue * elementRatio).
         /// </summary>
         public int GetComposedExp(ClanObject clan, Masterdata.Clan.Element element)
         {
