@@ -63,6 +63,19 @@ namespace Game.Tests
 			Engine.RunFor (1);
 		}
 
+		/// <summary>Runs a step whose friend list read fails (its reply is dropped), to the window's alert.</summary>
+		static void WithTheListReadFailing (System.Action step)
+		{
+			Requests.ForceError = true;
+			try {
+				step ();
+				Assert.Contains ("フレンドが取得できません", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
+			} finally {
+				Requests.ForceError = false;
+			}
+			Tap ("Dialog_Alert(Clone)/Panel/PicArea/CenterButton");
+		}
+
 		const string Received = "FriendWindow(Clone)/Panel/FriendApplied/ScrollView/Viewport/Content/FriendPanel(Clone)/";
 
 		/// <summary>Alice applies to Bob, whose friend window then shows her request on its received tab (bob's list limit set first).</summary>
@@ -113,7 +126,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheFriendSearchShowsTheNotFoundMessageOrThePlayerWhomTheApplyButtonAppliesTo ()
+		public void TheFriendSearchShowsTheNotFoundMessageOrThePlayerWhomTheApplyButtonAppliesToAndAFailedListReadFreesTheBackKey ()
 		{
 			using (var host = new GameHost ()) {
 				var bob = SignUp (host, "Bob");
@@ -128,10 +141,22 @@ namespace Game.Tests
 
 				SearchFor (bob.Profile.short_number);
 				Assert.Equal ("Bob", TextAt (Data + "PANEL_Friend/UserName/Text"));
+				WithTheListReadFailing (Apply);
+				Assert.False (BaseScene.BackbuttonLock);
 				Apply ();
 				Assert.Contains ("フレンド申請を送りました", TextAt ("Dialog_Information(Clone)/Panel/Message"));
 				Assert.Equal ((int)Status.Applying, alice.Friends [bob.Id]);
 				Assert.Equal ((int)Status.Applied, bob.Friends [alice.Id]);
+
+				// The applying row's cancel, its list read failing, leaves the apply and frees the back key too.
+				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
+				Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ApplyingButton");
+				const string row = "FriendWindow(Clone)/Panel/FriendApplying/ScrollView/Viewport/Content/FriendPanel(Clone)/";
+				GameHost.RunUntil (() => GameHost.Find (row + "CancelButton") != null);
+				GameHost.Find (row + "CancelButton").GetComponent<Toggle> ().isOn = true;
+				WithTheListReadFailing (() => Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton"));
+				Assert.False (BaseScene.BackbuttonLock);
+				Assert.Equal ((int)Status.Applying, alice.Friends [bob.Id]);
 			}
 		}
 
@@ -160,45 +185,6 @@ namespace Game.Tests
 				Apply ();
 				Assert.Contains ("あなたのフレンド数がいっぱい", TextAt ("Dialog_Notice(Clone)/Panel/Message"));
 				Assert.False (alice.Friends.ContainsKey (bob.Id));
-			}
-		}
-
-		/// <summary>Runs a step whose friend list read fails (its reply is dropped), to the window's alert.</summary>
-		static void WithTheListReadFailing (System.Action step)
-		{
-			Requests.ForceError = true;
-			try {
-				step ();
-				Assert.Contains ("フレンドが取得できません", TextAt ("Dialog_Alert(Clone)/Panel/Message"));
-			} finally {
-				Requests.ForceError = false;
-			}
-			Tap ("Dialog_Alert(Clone)/Panel/PicArea/CenterButton");
-		}
-
-		[Fact]
-		public void AnApplyOrACancelWhoseListReadFailsReleasesTheBackKey ()
-		{
-			using (var host = new GameHost ()) {
-				var bob = SignUp (host, "Bob");
-				bob.Clans.Add (new ClanJson { unique_id = "c1", clan = 1, level = 1 });
-				var alice = SignUp (host, "Alice");
-				LoadMasters ();
-				OpenFriendSearch (host);
-				SearchFor (bob.Profile.short_number);
-				Assert.Equal ("Bob", TextAt (Data + "PANEL_Friend/UserName/Text"));
-				WithTheListReadFailing (Apply);
-				Assert.False (BaseScene.BackbuttonLock);
-
-				Apply ();
-				Tap ("Dialog_Information(Clone)/Panel/PicArea/CenterButton");
-				Tap ("FriendWindow(Clone)/Panel/FriendSearch/Panel_Middle/ApplyingButton");
-				const string row = "FriendWindow(Clone)/Panel/FriendApplying/ScrollView/Viewport/Content/FriendPanel(Clone)/";
-				GameHost.RunUntil (() => GameHost.Find (row + "CancelButton") != null);
-				GameHost.Find (row + "CancelButton").GetComponent<Toggle> ().isOn = true;
-				WithTheListReadFailing (() => Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton"));
-				Assert.False (BaseScene.BackbuttonLock);
-				Assert.Equal ((int)Status.Applying, alice.Friends [bob.Id]);
 			}
 		}
 
