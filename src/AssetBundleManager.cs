@@ -715,7 +715,8 @@ public class AssetBundleManager : MonoBehaviour
 					if( www.error != null ) {
 						Debuglogger.LogError( path + "のダウンロードがエラーです。" + www.error );
 					}
-					// アセットバンドル保持 (a second request's timeout may have removed the entry meanwhile)
+					// アセットバンドル保持
+					// The entry is set again, as a second request's timeout may have removed it meanwhile.
 					loadAssetBundles[path] = newData;
 					loadAssetBundles[path].assetBundle	= www.assetBundle;
 					loadAssetBundles[path].state		= AssetBundleData.State.Complete;
