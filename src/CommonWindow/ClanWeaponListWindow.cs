@@ -911,14 +911,15 @@ namespace CommonWindow
 			case ModeType.Viewer:
 			case ModeType.SellSelect:
 				// This icon's own lock (a favourite) and trinary marks are set below, so its clan is
-				// read: such a unit, or the support clan, takes no tap while selling, as OnSellMode
-				// leaves it.
-				if (clan.Favorite || clan.InDeck (clanDecks.GetDecks ().ToArray ()) || clan.UniqueId == MyApplication.Instance.SupportClanUniqueId)
+				// read: such a unit, like the support clan below, takes no tap while selling, as
+				// OnSellMode leaves it.
+				if (clan.Favorite || clan.InDeck (clanDecks.GetDecks ().ToArray ()))
 				{
 					isActive = Mode == ModeType.Viewer;
 				}
 				if(!string.IsNullOrEmpty(MyApplication.Instance.SupportClanUniqueId)){
 					if (clan.UniqueId == MyApplication.Instance.SupportClanUniqueId){
+						isActive = Mode == ModeType.Viewer;
 						iconFrameMenu.SetVisibleSuportClan (true);
 					}
 				}

@@ -101,13 +101,12 @@ namespace Game.Tests
 		{
 			using (var host = new GameHost ()) {
 				var (alice, bob) = ReceivedRequest (host, 30);
-				const string row = Received;
-				GameHost.Find (row + "ConsentSelectButton/ConsentButton").GetComponent<Toggle> ().isOn = true;
+				GameHost.Find (Received + "ConsentSelectButton/ConsentButton").GetComponent<Toggle> ().isOn = true;
 				Tap ("Dialog_Notice(Clone)/Panel/PicArea/RightButton");
 				Assert.Contains ("Aliceさんと\nフレンドになりました", TextAt ("Dialog_Information(Clone)/Panel/Message"));
 				Assert.Equal ((int)Status.Friend, alice.Friends [bob.Id]);
 				Assert.Equal ((int)Status.Friend, bob.Friends [alice.Id]);
-				Assert.Null (GameHost.Find (row));
+				Assert.Null (GameHost.Find (Received));
 			}
 		}
 
